@@ -1,0 +1,118 @@
+using System;
+using System.Windows.Forms;
+using WelvidorRevitAPI151;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Plumbing;
+
+namespace Welvidor.RevitCommonUtils
+{
+    public class CGasComponentFamily : CPipeComponentFamily
+    {
+        public unsafe CGasComponentFamily(
+            int partClassId,
+            int rfaCategory,
+            string productId,
+            string rfaParams,
+            string familyName,
+            string symbolName,
+            string twoDFilename,
+            CMcSymbolModel* m_mcs2Dsymbol,
+            double pipeSize,
+            CQpdSize* shapeSize)
+            : base(partClassId, rfaCategory, productId, rfaParams, familyName, symbolName,
+            twoDFilename, m_mcs2Dsymbol, pipeSize, shapeSize)
+        {
+
+        }
+
+        public override void setConnectorParams(Autodesk.Revit.DB.Document doc)
+        {
+            CRevFamilyConnector conn = null;
+
+            string countStr = null;
+            int connCount = m_rfaConnectors.Count > 1 ? 1 : 0;
+
+            foreach (CRevFamilyConnector tmpConn in m_rfaConnectors)
+            {
+                if (connCount == 0)
+                {
+                    countStr = "";
+                }
+                else
+                {
+                    countStr = Convert.ToString(connCount);
+                }
+                conn = tmpConn;
+                if (conn.qmdTypeID >= 521 && conn.qmdTypeID <= 599)
+                {
+                    if (conn.qmdTypeID >= 541 && conn.qmdTypeID <= 550)
+                    {
+                        conn.connectorParamsAdd((BuiltInParameter)(-1140248), new CRevParamValue(2));
+                    }
+                    else
+                    {
+                        conn.connectorParamsAdd((BuiltInParameter)(-1140248), new CRevParamValue(0));
+                    }
+                    conn.creationMethod = CConnectorCreationMethod.E_UNDERSIDE;
+                    conn.mepDiscipline = CMepDiscipline.E_MEP_HI_SYSTEM; 
+                    conn.pSystemType = (PipeSystemType)22;
+                    conn.connectorParamsAdd((BuiltInParameter)(-1140249), new CRevParamValue(0));
+                    if (!isParametric)
+                    {
+                        conn.connectorParamsAdd(
+                        (BuiltInParameter)(-1133401),
+                        "MC_R" + countStr,
+                        (ParameterType)143,
+                        (BuiltInParameterGroup)(-5000113));
+                    }
+                    conn.holderParamsAdd(
+                        "concLocR",
+                        "concLocR" + countStr,
+                        ParameterType.Length,
+                        (BuiltInParameterGroup)(-5000101));
+                    conn.holderParamsAdd(
+                        "concLocTheta",
+                        "concLocTheta" + countStr,
+                        ParameterType.Angle,
+                        (BuiltInParameterGroup)(-5000101));
+                    conn.holderParamsAdd(
+                        "concLocPhi",
+                        "concLocPhi" + countStr,
+                        ParameterType.Angle,
+                        (BuiltInParameterGroup)(-5000101));
+                    conn.holderParamsAdd(
+                        "concDirTheta",
+                        "concDirTheta" + countStr,
+                        ParameterType.Angle,
+                        (BuiltInParameterGroup)(-5000101));
+                    conn.holderParamsAdd(
+                        "concDirPhi",
+                        "concDirPhi" + countStr,
+                        ParameterType.Angle,
+                        (BuiltInParameterGroup)(-5000101));
+                    conn.holderFamilyName = "XYZconnectorHolder";
+                    conn.holderSymbolName = "XYZconnectorHolder";
+                }
+                connCount++;
+            }
+        }
+
+        public override bool skipConnector(int qmdConnectorTypeId)
+        {
+            bool skip;
+            if (qmdConnectorTypeId < 521 || qmdConnectorTypeId > 599)
+            {
+                skip = true;
+            }
+            else
+            {
+                skip = false;
+            }
+            return skip;
+        }
+
+        public override void setBuiltInFamilyParams()
+        {
+        }
+    }
+}

@@ -1,0 +1,163 @@
+using System;
+
+using Autodesk.Revit;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.ApplicationServices;
+
+using Welvidor;
+using Welvidor.QmdLayer;
+using Welvidor.RevitCommonUtils;
+
+namespace Welvidor.RevitCommonUtils
+{
+    /// <summary>
+    /// Class represents the pump family
+    /// </summary>
+    public class CPumpFamily : CProductFamily
+    {
+        /// <summary>
+        /// pipe size
+        /// </summary>
+        protected Double m_pipeSize;
+
+        public unsafe CPumpFamily(Int32 partClassId,
+                                        Int32 rfaCategory,
+                                        String productId,
+                                        String rfaParams,
+                                        String familyName,
+                                        String symbolName,
+                                        String twoDFilename,
+                                        CMcSymbolModel* m_mcs2Dsymbol)
+            : base(partClassId,
+                             rfaCategory,
+                             productId,
+                             rfaParams,
+                             familyName,
+                             symbolName,
+                             twoDFilename,
+                             m_mcs2Dsymbol,
+                             0)
+        {
+            try
+            {
+                options.connectorsHasPositionParams = true;
+                options.connectorsOnDemandAdd = true;
+                options.connectorsRotationCheck = false;
+            }
+            catch
+            {
+                Dispose(true);
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Which views should the rfa-part be visible
+        /// </summary>
+        public override Int32 geometryVisibility
+        {
+            get
+            {
+                return 0x803E;
+            }
+        }
+
+
+        public override unsafe void setRfaParams(CQbase* qb)
+        {
+            m_rfaParams = addMissingRfaParams(qb, m_rfaParams, 301, 319, m_pipeSize / 2);
+        }
+        
+
+        /// <summary>
+        /// Set params for connector
+        /// </summary>
+        /// <param name="doc"></param>
+        public override void setConnectorParams(Autodesk.Revit.DB.Document doc)
+        {
+            CRevFamilyConnector conn = null;
+            String orderNum = null;
+            Int32 orderNum2;
+
+            if (m_rfaConnectors.Count > 1)
+            {
+                orderNum2 = 1;
+            }
+            else
+            {
+                orderNum2 = 0;
+            }
+
+            foreach (CRevFamilyConnector conn2 in m_rfaConnectors)
+            {
+                conn = conn2;
+                if (orderNum2 == 0)
+                {
+                    orderNum = "";
+                }
+                else
+                {
+                    orderNum = Convert.ToString(orderNum2);
+                }
+
+                if ((301 <= conn.qmdTypeID) && (conn.qmdTypeID <= 319))
+                {
+                    conn.creationMethod = CConnectorCreationMethod.CreateConnectorOnDemand;
+                    conn.mepDiscipline = CMepDiscipline.Piping;
+                    conn.pSystemType = Autodesk.Revit.DB.Plumbing.PipeSystemType.OtherPipe;
+                    conn.connectorParamsAdd(BuiltInParameter.RBS_CALCULATED_SIZE, new CRevParamValue(2));
+                    
+                    if (!isParametric)
+                    {
+                        conn.connectorParamsAdd(BuiltInParameter.CONNECTOR_RADIUS, "MC_R" + orderNum, ParameterType.PipeSize, BuiltInParameterGroup.PG_GENERAL, false);
+                    }
+
+                    // Holder params
+                    conn.holderParamsAdd("concLocR", "concLocR" + orderNum, ParameterType.Length, BuiltInParameterGroup.PG_GEOMETRY, false);
+                    conn.holderParamsAdd("concLocTheta", "concLocTheta" + orderNum, ParameterType.Angle, BuiltInParameterGroup.PG_GEOMETRY, false);
+                    conn.holderParamsAdd("concLocPhi", "concLocPhi" + orderNum, ParameterType.Angle, BuiltInParameterGroup.PG_GEOMETRY, false);
+                    conn.holderParamsAdd("concDirTheta", "concDirTheta" + orderNum, ParameterType.Angle, BuiltInParameterGroup.PG_GEOMETRY, false);
+                    conn.holderParamsAdd("concDirPhi", "concDirPhi" + orderNum, ParameterType.Angle, BuiltInParameterGroup.PG_GEOMETRY, false);
+
+                    conn.holderFamilyName = "XYZconnectorHolder";
+                    conn.holderSymbolName = "XYZconnectorHolder";
+
+                    conn.connectorParamsAdd(doc, BuiltInParameter.RBS_PIPE_FLOW_CONFIGURATION_PARAM, CSharedParamId.piping_qv);
+
+                    if (conn.qmdTypeID == 301)
+                        conn.connectorParamsAdd(BuiltInParameter.RBS_PIPE_FLOW_PARAM, new CRevParamValue(1));
+                    else
+                        conn.connectorParamsAdd(BuiltInParameter.RBS_PIPE_FLOW_PARAM, new CRevParamValue(2));
+                }
+                orderNum2++;
+            }
+        }
+
+
+        /// <summary>
+        /// Add built-in (Revit) parameters
+        /// </summary>
+        public override void setBuiltInFamilyParams()
+        {
+            String fam_param_val = "";
+
+            CParamDef pDef = null;
+            fam_param_val = "";
+
+            BuiltInCategory builtInCat = builtInCategory;
+
+            pDef = new CParamDef();
+            pDef.paramId = -1114206;
+            fam_param_val = "";
+
+            if (connectorsInLine)
+                fam_param_val = "4";
+            else
+                fam_param_val = "0";
+
+            pDef.categoryBindings.Add(new CCategoryBinding(builtInCat, false, false, fam_param_val, ""));
+            m_builtInFamilyParams.Add(pDef);
+        }
+    }
+}

@@ -1,0 +1,22 @@
+namespace Welvidor.RevitCommonUtils
+{
+   public class Unit
+   {
+      double pi;
+
+      public double mmTofeet(double mm)
+      {
+         double ft = mm * 0.00328083989501312;
+         return ft;
+      }
+
+      public double PI
+      {
+         get
+         {
+            pi = 3.14159265358979;
+            return pi;
+         }
+      }
+   }
+}

@@ -1,0 +1,199 @@
+using Autodesk.Revit;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
+using Autodesk.Revit.Creation;
+using Autodesk.Revit.ApplicationServices;
+
+using System;
+using System.Windows;
+
+using Welvidor.RevitCommonUtils;
+using Welvidor.RevitCommonUtils.Support;
+
+namespace Welvidor.SymbolUtils.Creation
+{
+    class TextNoteCreationData
+    {
+        XYZ m_origin;
+        XYZ m_baseVec;
+        XYZ m_upVec;
+        Double m_textSize;
+        TextAlignFlags m_textAlign;
+        Int16 m_txtAlignFlag;
+        String m_text;
+
+        public TextNoteCreationData(XYZ origin, XYZ baseVec, XYZ upVec, Double textSize, Int16 textAlignFlag, String text)
+        {
+            m_origin = origin;
+            m_baseVec = baseVec;
+            m_upVec = upVec;
+            m_textSize = textSize;
+            m_txtAlignFlag = textAlignFlag;
+            m_text = text;
+        }
+        public TextNoteCreationData(XYZ origin, XYZ baseVec, XYZ upVec, Double textSize, TextAlignFlags textAlign, String text)
+        {
+            m_origin = origin;
+            m_baseVec = baseVec;
+            m_upVec = upVec;
+            m_textSize = textSize;
+            m_textAlign = textAlign;
+            m_text = text;
+        }
+
+        public XYZ origin
+        {
+            get
+            {
+                XYZ val = m_origin;
+                return val;
+            }
+        }
+
+        public XYZ baseVec
+        {
+            get
+            {
+                XYZ val = m_baseVec;
+                return val;
+            }
+        }
+
+        public XYZ upVec
+        {
+            get
+            {
+                XYZ val = m_upVec;
+                return val;
+            }
+        }
+
+        public Double textSize
+        {
+            get
+            {
+                Double val = m_textSize;
+                return val;
+            }
+        }
+
+        public Int16 textAlignFlag
+        {
+            get
+            {
+                Int16 val = m_txtAlignFlag;
+                return val;
+            }
+        }
+
+        public String text
+        {
+            get
+            {
+                String val = m_text;
+                return val;
+            }
+        }
+
+
+    }
+
+    class CTextAttribute
+    {
+        XYZ m_origin;
+        XYZ m_baseVec;
+        XYZ m_upVec;
+        Double m_textSize;
+        TextAlignFlags m_hAlign;
+        TextAlignFlags m_vAlign;
+        Int16 m_txtAlignFlag;
+        String m_text;
+        String m_tag;
+
+        public CTextAttribute(XYZ origin, XYZ baseVec, XYZ upVec, Double textSize, Int16 textAlignFlag, String text, String tag)
+        {
+            m_origin = origin;
+            m_baseVec = baseVec;
+            m_upVec = upVec;
+            m_textSize = textSize;
+            m_txtAlignFlag = textAlignFlag;
+            m_text = text;
+            m_tag = tag;
+        }
+        
+        public CTextAttribute(XYZ origin, XYZ baseVec, XYZ upVec, Double textSize, TextAlignFlags hAlign, TextAlignFlags vAlign, String text, String tag)
+        {
+            m_origin = origin;
+            m_baseVec = baseVec;
+            m_upVec = upVec;
+            m_textSize = textSize;
+            m_hAlign = hAlign;
+            m_vAlign = vAlign;
+            m_text = text;
+            m_tag = tag;
+        }
+
+        public XYZ origin
+        {
+            get
+            {
+                XYZ val = m_origin;
+                return val;
+            }
+        }
+
+        public XYZ baseVec
+        {
+            get
+            {
+                XYZ val = m_baseVec;
+                return val;
+            }
+        }
+
+        public XYZ upVec
+        {
+            get
+            {
+                XYZ val = m_upVec;
+                return val;
+            }
+        }
+
+        public Double textSize
+        {
+            get
+            {
+                Double val = m_textSize;
+                return val;
+            }
+        }
+
+        public Int16 textAlignFlag
+        {
+            get
+            {
+                Int16 val = m_txtAlignFlag;
+                return val;
+            }
+        }
+
+        public String text
+        {
+            get
+            {
+                String val = m_text;
+                return val;
+            }
+        }
+
+        public String tag
+        {
+            get
+            {
+                String val = m_tag;
+                return val;
+            }
+        }
+    }
+}

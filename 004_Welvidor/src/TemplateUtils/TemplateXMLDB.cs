@@ -1,0 +1,208 @@
+using System;
+using System.IO;
+using System.Xml;
+using System.Xml.Serialization;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using System.Collections.Generic;
+using Welvidor.RevitCommonUtils;
+using System.Reflection.Emit;
+using System.Windows.Forms;
+
+namespace Welvidor.TemplateUtils
+{
+    public class TemplateXMLDB
+    {
+        static StringReader m_textReader = CResourcesXMLManger.TemplateXML;
+        static string m_xmlFilePath = @"E:\Revit\RevitCommonUtils\RevitCommonUtils\Xml\TemplatesXML.xml";
+        static private TemplateDataBase m_templateDB = null;
+
+
+        private static List<CParamDef> getParamter(int partClassId)
+        {
+            readrXML();
+
+            List<CParamDef> paramDefList = new List<CParamDef>();
+            CParamDef paramDef = null;
+
+            CXMLParameterDef xmlParamDef = null;
+            CPartClassIdBinding pCBinding = null;
+
+            foreach (CXMLParameterDef parameter in m_templateDB.Parameters)
+            {
+                foreach (CPartClassIdBinding partClass in parameter.PartClassList)
+                {
+                    if (partClass.PartClassID == partClassId)
+                    {
+                        paramDef = new CParamDef();
+                        paramDef.paramId = (int)Enum.Parse(typeof(BuiltInParameter), parameter.BuiltInParameter);
+                        paramDef.partClassBindings.Add(new CPartClassBinding(partClassId, false, false, partClass.DefaultValue, ""));
+                        paramDefList.Add(paramDef);
+                    }
+                }
+            }
+            
+            return paramDefList;
+        }
+
+        private static List<CParamDef> getParamter(string category)
+        {
+            readrXML();
+
+            List<CParamDef> paramDefList = new List<CParamDef>();
+            CParamDef paramDef = null;
+
+            CXMLParameterDef xmlParamDef = null;
+            CBuiltInCategoryBinding bCBinding = null;
+
+            foreach (CXMLParameterDef parameter in m_templateDB.Parameters)
+            {
+                foreach (CBuiltInCategoryBinding BuiltInCategory in parameter.CateList)
+                {
+                    if (BuiltInCategory.BuiltInCategory == category )
+                    {
+                        paramDef = new CParamDef();
+                        paramDef.paramId = (int)Enum.Parse(typeof(BuiltInParameter), parameter.BuiltInParameter);
+                        paramDef.categoryBindings.Add( new CCategoryBinding((Autodesk.Revit.DB.BuiltInCategory)Enum.Parse(typeof(Autodesk.Revit.DB.BuiltInCategory), category),
+                                false, false, BuiltInCategory.DefaultValue, ""));
+                        paramDefList.Add(paramDef);
+                    }
+                }
+            }
+            
+            return paramDefList;
+        }
+
+        public static List<CParamDef> getParamter(string category, int partClassId)
+        {
+             readrXML();
+
+             List<CParamDef> paramDefClassIdList = new List<CParamDef>();
+             List<CParamDef> paramDefCategoryList = new List<CParamDef>();
+        
+
+            paramDefClassIdList = getParamter(partClassId);
+            paramDefCategoryList = getParamter(category);
+
+            if (paramDefCategoryList.Count > 0)
+                paramDefClassIdList.AddRange(paramDefCategoryList);
+            return paramDefClassIdList;
+        }
+
+        public static CTemplate getTemplate(int partClassId, int hostType, int geomType)
+        {
+            readrXML();
+
+            List<CTemplate> templateList = new List<CTemplate>();
+
+
+            CTemplate template = null;
+            CPartClassIdBinding partClass = null;
+            foreach (CTemplate tp in m_templateDB.Templates)
+            {
+                if (tp.HostType == hostType && tp.GeomType == geomType)
+                {
+                    foreach (CPartClassIdBinding part in tp.PartClassList)
+                    {
+                        if (part.PartClassID == partClassId)
+                        {
+                            tp.ConnectorHolder = part.ConnectorHolder;
+                            templateList.Add(tp);
+                        }
+                    }
+                }
+            }
+            if (templateList.Count == 1)
+            {
+                template = templateList[0];
+                
+                return template;
+            }
+            return null;
+        }
+
+        public static CTemplate getTemplate(string category, int hostType, int geomType)
+        {
+            readrXML();
+            List<CTemplate> templateList = new List<CTemplate>();
+
+            CTemplate template = null;
+            CBuiltInCategoryBinding categoryBinding = null;
+            foreach (CTemplate tp in m_templateDB.Templates)
+            {
+                if (tp.HostType == hostType && tp.GeomType == geomType)
+                {
+                    foreach (CBuiltInCategoryBinding cate in tp.CateList)
+                    {
+                        if (cate.BuiltInCategory == category)
+                        {
+                            tp.ConnectorHolder = cate.ConnectorHolder;
+                            templateList.Add(tp);
+                        }
+                    }
+                }
+            }
+            if (templateList.Count == 1)
+            {
+                template = templateList[0];
+
+                return template;
+            }
+            return null;
+        }
+
+        public static CTemplate getTemplate(string category, int partClassId, int hostType, int geomType)
+        {
+            readrXML();
+            List<CTemplate> templateList = new List<CTemplate>();
+            
+            CTemplate template = null;
+            CBuiltInCategoryBinding categoryBinding = null;
+            CPartClassIdBinding partClass = null;
+            foreach (CTemplate tp in m_templateDB.Templates)
+            {
+                if (tp.HostType == hostType && tp.GeomType == geomType)
+                {
+                    foreach (CPartClassIdBinding part in tp.PartClassList)
+                    {
+                        if (part.PartClassID == partClassId)
+                        {
+                            tp.ConnectorHolder = part.ConnectorHolder;
+                            templateList.Add(tp);
+                        }
+                    }
+
+                    foreach (CBuiltInCategoryBinding cate in tp.CateList)
+                    {
+                        if (cate.BuiltInCategory == category)
+                        {
+                            tp.ConnectorHolder = cate.ConnectorHolder;
+                            templateList.Add(tp);
+                        }
+                    }
+                }
+            }
+            if (templateList.Count == 1)
+            {
+                template = templateList[0];
+
+                return template;
+            }
+            return null;
+
+        }
+
+        public static bool readrXML()
+        {
+            object obj = null;
+            if (m_textReader != null && m_templateDB == null)
+            {
+                XmlSerializer s = new XmlSerializer(typeof(TemplateDataBase));
+                obj = s.Deserialize(m_textReader);
+                m_templateDB = (TemplateDataBase)obj;
+            }
+
+            return true;
+        } 
+    }
+}
