@@ -44,7 +44,7 @@ namespace Welvidor.RevitAPI.ExtStorage
 		/// Writes the entity to the element if changes are pending.
 		/// </summary>
 		/// <param name="targetElement">Element to write to.</param>
-		public void SaveTo(Element targetElement)
+		public void SaveTo(Autodesk.Revit.DB.Element targetElement)
 		{
 			this.SaveTo(targetElement, false);
 		}
@@ -54,7 +54,7 @@ namespace Welvidor.RevitAPI.ExtStorage
 		/// </summary>
 		/// <param name="targetElement">Element to write to.</param>
 		/// <param name="forceSave">Write even without pending changes.</param>
-		public void SaveTo(Element targetElement, Boolean forceSave)
+		public void SaveTo(Autodesk.Revit.DB.Element targetElement, Boolean forceSave)
 		{
 			// ChangesPending is only reset after SetEntity returns, so if the write throws the
 			// changes stay pending and a later SaveTo will try again.

@@ -13,6 +13,8 @@ using System.Drawing;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using System.Text.RegularExpressions;
+using Welvidor.RevitAPI.Element;
+using Welvidor.SymbolUtils;
 
 
 namespace Welvidor.RevitCommonUtils

@@ -4,7 +4,6 @@ using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.DB.Electrical;
 
 
-using Welvidor.RevitCommonUtils.Support;
 
 using System.Windows;
 

@@ -8,7 +8,6 @@ using System;
 using System.Windows;
 
 using Welvidor.RevitCommonUtils;
-using Welvidor.RevitCommonUtils.Support;
 
 namespace Welvidor.SymbolUtils.Creation
 {
