@@ -79,9 +79,14 @@ namespace Autodesk.Revit.DB
 			Owner.Document.checkModifiable();
 			m_refs.Remove(other); other.m_refs.Remove(this);
 		}
-		public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2} at {3} dir {4}{5}", Domain, Shape,
-			Shape == ConnectorProfileType.Round ? "D=" + Math.Round(Radius * 2 * 304.8, 1) + "mm" : Math.Round(Width * 304.8, 1) + "x" + Math.Round(Height * 304.8, 1) + "mm",
-			Origin, Direction, IsConnected ? " connected to " + string.Join(",", m_refs.Select(r => r.Owner.Id.IntegerValue)) : "");
+		public override string ToString()
+		{
+			Func<double, string> mm = v => Math.Round(v * 304.8, 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
+			XYZ d = Direction;
+			return Domain + " " + Shape + " " + (Shape == ConnectorProfileType.Round ? "D=" + mm(Radius * 2) : mm(Width) + "x" + mm(Height)) + " mm"
+				+ " at (" + mm(Origin.X) + ", " + mm(Origin.Y) + ", " + mm(Origin.Z) + ") mm, direction (" + Math.Round(d.X, 3) + ", " + Math.Round(d.Y, 3) + ", " + Math.Round(d.Z, 3) + ")"
+				+ (IsConnected ? ", connected to " + string.Join(",", m_refs.Select(r => r.Owner.Id.IntegerValue)) : "");
+		}
 	}
 
 	public interface IConnector
@@ -304,7 +309,7 @@ namespace Autodesk.Revit.DB.Mechanical
 		{
 			doc.checkModifiable();
 			DuctType type = (DuctType)doc.GetElement(ductTypeId);
-			Duct d = doc.addElement(new Duct(doc, start, end, type.Shape));
+			Duct d = doc.addElement(new Duct(doc, start, end, type.Shape) { Name = type.Name });
 			d.m_typeId = ductTypeId; d.LevelId = levelId; d.ReferenceLevel = doc.GetElement(levelId) as Level;
 			if (doc.GetElement(systemTypeId) is MechanicalSystemType st) foreach (Connector c in d.ConnectorManager.m_connectors) c.DuctSystemType = st.SystemClassification;
 			return d;
@@ -360,7 +365,7 @@ namespace Autodesk.Revit.DB.Plumbing
 		public static Pipe Create(Document doc, ElementId systemTypeId, ElementId pipeTypeId, ElementId levelId, XYZ start, XYZ end)
 		{
 			doc.checkModifiable();
-			Pipe p = doc.addElement(new Pipe(doc, start, end));
+			Pipe p = doc.addElement(new Pipe(doc, start, end) { Name = ((PipeType)doc.GetElement(pipeTypeId)).Name });
 			p.m_typeId = pipeTypeId; p.LevelId = levelId; p.ReferenceLevel = doc.GetElement(levelId) as Level;
 			if (doc.GetElement(systemTypeId) is PipingSystemType st) foreach (Connector c in p.ConnectorManager.m_connectors) c.PipeSystemType = st.SystemClassification;
 			return p;
