@@ -21,9 +21,3 @@ unsafe struct HDC__
 unsafe struct HINSTANCE__
 {
 }
-
-[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Size=4)]
-[System.Runtime.CompilerServices.NativeCppClass]
-unsafe struct HWND__
-{
-}

@@ -130,10 +130,10 @@ namespace Welvidor.Pelletix
         public bool runExSelAir()
         {
             string targeturl = null;
-            CExSelAirDlg dlg = null;
+            ExSelAirDialog dlg = null;
             string buf;
 
-            dlg = new CExSelAirDlg();
+            dlg = new ExSelAirDialog();
             
             targeturl = m_configuratorUrl;
             // add parameters

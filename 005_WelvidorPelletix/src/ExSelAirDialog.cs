@@ -102,7 +102,7 @@ namespace Welvidor.Pelletix
 				// Held in a field so the delegate stays referenced while the native window
 				// enumeration calls back into it.
 				m_callBackPtr = new CallBackPtr(this.EnumWindows_FindExSelAirAppMainWindow);
-				Module1.EnumWindows(m_callBackPtr, 0);
+				NativeMethods.EnumWindows(m_callBackPtr, 0);
 			}
 		}
 		private unsafe void dlg_Activated(Object sender, EventArgs e)
@@ -121,9 +121,9 @@ namespace Welvidor.Pelletix
 						// The action to abort the ExSelAir dialog, after the
 						// activation of revit, requires a full method to work.
 						// Only taking focus is not sufficient....
-						Module1.BringWindowToTop(winHandle);
-						Module1.ShowWindow(winHandle, 9); // == SW_RESTORE
-						Module1.SetForegroundWindow(winHandle);
+						NativeMethods.BringWindowToTop(winHandle);
+						NativeMethods.ShowWindow(winHandle, 9); // == SW_RESTORE
+						NativeMethods.SetForegroundWindow(winHandle);
 					}
 				}
 				catch (Exception ex)
