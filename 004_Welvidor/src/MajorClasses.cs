@@ -13,6 +13,7 @@ using UnmanagedLib;
 using System.Runtime.InteropServices;
 using Welvidor.Revit;
 using Welvidor.Revit.Qmodel;
+using Welvidor.RevitAPI.Common;
 
 namespace Welvidor
 {

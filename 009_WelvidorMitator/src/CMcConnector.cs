@@ -13,6 +13,8 @@ using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI.Selection;
 
 using Welvidor.RevitCommonUtils;
+using Welvidor.RevitAPI.Element;
+using Welvidor.RevitAPI.Utils;
 
 namespace Welvidor.Mitator
 {

@@ -6,6 +6,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.DB.Mechanical;
 using Welvidor.RevitCommonUtils;
+using Welvidor.RevitAPI.Element;
 
 
 namespace Welvidor.Mitator

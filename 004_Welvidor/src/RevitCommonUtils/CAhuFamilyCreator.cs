@@ -9,6 +9,9 @@ using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.ApplicationServices;
+using Welvidor.RevitAPI.Document;
+using Welvidor.RevitAPI.Element;
+using Welvidor.RevitAPI.Utils;
 
 namespace Welvidor.RevitCommonUtils {
     public partial class CAhuFamilyCreator : IDisposable

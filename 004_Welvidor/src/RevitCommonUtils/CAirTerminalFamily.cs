@@ -2,6 +2,9 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using System;
 using System.Windows;
+using Welvidor.RevitAPI.Categories;
+using Welvidor.RevitAPI.Common;
+using WelvidorRevitAPI151;
 
 namespace Welvidor.RevitCommonUtils
 {

@@ -1,6 +1,9 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using System;
+using Welvidor.RevitAPI.Categories;
+using Welvidor.RevitAPI.Common;
+using WelvidorRevitAPI151;
 
 namespace Welvidor.RevitCommonUtils
 {

@@ -12,6 +12,9 @@ using Autodesk.Revit.ApplicationServices;
 using Welvidor;
 using Welvidor.QmdLayer;
 using Welvidor.RevitCommonUtils;
+using Welvidor.RevitAPI.Categories;
+using Welvidor.RevitAPI.Common;
+using Welvidor.RevitAPI.Utils;
 
 namespace Welvidor.RevitCommonUtils
 {

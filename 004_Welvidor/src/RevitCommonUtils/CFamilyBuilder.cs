@@ -7,6 +7,10 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.Exceptions;
 
 using Welvidor.RevitAPI.Element;
+using Welvidor.RevitAPI.Common;
+using Welvidor.RevitAPI.Document;
+using Welvidor.SymbolUtils;
+using WelvidorRevitAPI151;
 
 namespace Welvidor.RevitCommonUtils
 {

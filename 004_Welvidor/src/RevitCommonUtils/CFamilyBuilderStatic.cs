@@ -1,6 +1,7 @@
 namespace Welvidor.RevitCommonUtils
 {
    using System.Collections.Generic;
+   using Welvidor.RevitAPI.Element;
 
    /// <summary>
    /// Class for building classic RFA-static families. Also called "fixed param families".

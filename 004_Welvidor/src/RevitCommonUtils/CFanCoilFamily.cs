@@ -4,6 +4,8 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
+using Welvidor.RevitAPI.Utils;
+using WelvidorRevitAPI151;
 
 namespace Welvidor.RevitCommonUtils
 {

@@ -3,6 +3,7 @@ using Autodesk.Revit.DB;
 using Welvidor.RevitAPI.Categories;
 using Welvidor.RevitAPI.Utils;
 using Autodesk.Revit.DB.Mechanical;
+using WelvidorRevitAPI151;
 
 namespace Welvidor.RevitCommonUtils
 {

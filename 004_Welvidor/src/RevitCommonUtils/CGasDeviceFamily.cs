@@ -9,6 +9,8 @@ using Autodesk.Revit.ApplicationServices;
 using Welvidor;
 using Welvidor.QmdLayer;
 using Welvidor.RevitCommonUtils;
+using Welvidor.RevitAPI.Utils;
+using WelvidorRevitAPI151;
 
 namespace Welvidor.RevitCommonUtils
 {

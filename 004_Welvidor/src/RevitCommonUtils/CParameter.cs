@@ -2,6 +2,7 @@ using System;
 
 using Autodesk.Revit.DB;
 using System.Xml.XPath;
+using Welvidor.RevitAPI.Common;
 
 
 namespace Welvidor.RevitCommonUtils

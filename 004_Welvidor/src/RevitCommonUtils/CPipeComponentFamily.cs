@@ -2,6 +2,9 @@ using System;
 using System.Linq;
 using Autodesk.Revit.DB; //Revit
 using Autodesk.Revit.DB.Plumbing; //Revit
+using Welvidor.RevitAPI.Categories;
+using Welvidor.RevitAPI.Common;
+using WelvidorRevitAPI151;
 
 namespace Welvidor.RevitCommonUtils
 {

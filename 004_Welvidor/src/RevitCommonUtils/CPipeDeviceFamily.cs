@@ -2,6 +2,8 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using System;
 using System.Collections.Generic;
+using Welvidor.RevitAPI.Utils;
+using WelvidorRevitAPI151;
 
 namespace Welvidor.RevitCommonUtils
 {

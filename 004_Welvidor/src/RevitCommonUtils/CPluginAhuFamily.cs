@@ -12,6 +12,7 @@ using Autodesk.Revit.ApplicationServices;
 using Welvidor;
 using Welvidor.QmdLayer;
 using Welvidor.RevitCommonUtils;
+using WelvidorRevitAPI151;
 
 namespace Welvidor.RevitCommonUtils
 {

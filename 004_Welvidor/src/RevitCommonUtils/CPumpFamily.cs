@@ -8,6 +8,10 @@ using Autodesk.Revit.ApplicationServices;
 using Welvidor;
 using Welvidor.QmdLayer;
 using Welvidor.RevitCommonUtils;
+using Welvidor.RevitAPI.Categories;
+using Welvidor.RevitAPI.Common;
+using Welvidor.RevitAPI.Utils;
+using WelvidorRevitAPI151;
 
 namespace Welvidor.RevitCommonUtils
 {

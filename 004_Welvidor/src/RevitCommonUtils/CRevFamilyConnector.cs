@@ -10,6 +10,8 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.Exceptions;
 using Welvidor.RevitAPI.Element;
+using Welvidor.RevitAPI.Utils;
+using WelvidorRevitAPI151;
 namespace Welvidor.RevitCommonUtils
 {
     public partial class CRevFamilyConnector

@@ -4,6 +4,7 @@ using Autodesk.Revit.DB;
 using System.Runtime.ExceptionServices;
 using Autodesk.Revit.UI;
 using System.Windows.Forms;
+using Welvidor.RevitAPI.Common;
 
 namespace Welvidor.RevitCommonUtils
 {

@@ -3,6 +3,8 @@ using System.Windows.Forms;
 using WelvidorRevitAPI151;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
+using Welvidor.RevitAPI.Element;
+using Welvidor.RevitAPI.Utils;
 
 namespace Welvidor.RevitCommonUtils
 {

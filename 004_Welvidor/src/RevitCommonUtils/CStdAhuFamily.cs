@@ -3,6 +3,8 @@ using System;
 using Autodesk.Revit.DB;
 using Welvidor.RevitAPI.Categories;
 using Autodesk.Revit.DB.Mechanical;
+using Welvidor.RevitAPI.Common;
+using WelvidorRevitAPI151;
 
 namespace Welvidor.RevitCommonUtils
 {

@@ -8,6 +8,8 @@ using Autodesk.Revit.ApplicationServices;
 using Welvidor;
 using Welvidor.QmdLayer;
 using Welvidor.RevitCommonUtils;
+using Welvidor.RevitAPI.Categories;
+using Welvidor.RevitAPI.Common;
 
 namespace Welvidor.RevitCommonUtils
 {

@@ -8,6 +8,8 @@ using System.Collections.Generic;
 using Welvidor.RevitCommonUtils;
 using System.Reflection.Emit;
 using System.Windows.Forms;
+using Welvidor.RevitAPI.Categories;
+using Welvidor.RevitAPI.Common;
 
 namespace Welvidor.TemplateUtils
 {

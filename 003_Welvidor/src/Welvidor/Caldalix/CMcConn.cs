@@ -15,6 +15,8 @@ using System.Reflection;
 
 using Welvidor;
 using Welvidor.RevitCommonUtils;
+using Welvidor.RevitAPI.Element;
+using Welvidor.RevitAPI.Utils;
 
 namespace Welvidor.Caldalix
 {

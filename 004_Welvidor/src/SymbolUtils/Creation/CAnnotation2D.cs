@@ -7,6 +7,7 @@ using Autodesk.Revit.Exceptions;
 
 using Welvidor.RevitCommonUtils;
 using Welvidor.SymbolUtils.Utility;
+using Welvidor.RevitAPI.Element;
 
 using Document = Autodesk.Revit.DB.Document;
 

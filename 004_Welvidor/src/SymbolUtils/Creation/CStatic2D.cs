@@ -4,6 +4,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.ApplicationServices;
 using Welvidor.SymbolUtils.Utility;
 using Welvidor.RevitCommonUtils;
+using Welvidor.RevitAPI.Element;
 
 namespace Welvidor.SymbolUtils.Creation
 {

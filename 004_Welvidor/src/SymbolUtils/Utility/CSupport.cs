@@ -9,6 +9,7 @@ using Welvidor.RevitCommonUtils;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.Creation;
 using Autodesk.Revit.ApplicationServices;
+using Welvidor.RevitAPI.Element;
 
 namespace Welvidor.SymbolUtils.Utility
 {
