@@ -7,6 +7,7 @@ using Welvidor.RevitAPI.Common;
 using Welvidor.RevitAPI.Document;
 using Welvidor.RevitAPI.Element;
 using Welvidor.RevitAPI.Utils;
+using Welvidor.RevitCommonUtils;
 using WelvidorRevitAPI151;
 using Xunit;
 using RevitApp = Autodesk.Revit.ApplicationServices.Application;
@@ -170,6 +171,23 @@ namespace Welvidor.Tests
 			Assert.Equal(10 / 304.8, fm.CurrentType.AsDouble(fm.get_Parameter("W2D")).Value, 9);
 			Assert.True(fm.get_Parameter("ang2D").IsInstance);
 			Assert.Equal("magiActivePower / magiCosPhi", fm.get_Parameter("Apparent Load").Formula);
+		}
+
+		[Fact]
+		public void ASharedParameterIsBoundToTheElementsCategoryWhenFirstSet()
+		{
+			Document project = new RevitApp().NewProjectDocument("Bind");
+			using (CParameterManager manager = new CParameterManager(project))
+			{
+				Assert.False(manager.parameter(CSharedParamId.ParamsCreated, project.ProjectInformation).bindingExists);
+				using (Transaction t = new Transaction(project, "bind"))
+				{
+					t.Start();
+					Assert.True(manager.parameter(CSharedParamId.ParamsCreated, project.ProjectInformation).set(""));
+					t.Commit();
+				}
+				Assert.True(manager.parameter(CSharedParamId.ParamsCreated, project.ProjectInformation).bindingExists);
+			}
 		}
 	}
 }

@@ -45,7 +45,7 @@ namespace Welvidor.RevitAPI.Utils
 	/// <summary>
 	/// The names of CParamId and the definitions (name, GUID, type, group, instance or type) of CSharedParamId.
 	/// </summary>
-	internal static class CParamTable
+	public static class CParamTable
 	{
 		private static readonly Dictionary<CParamId, string> m_names = new Dictionary<CParamId, string>
 		{

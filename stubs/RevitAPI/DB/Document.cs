@@ -127,7 +127,7 @@ namespace Autodesk.Revit.DB
 
 	public partial class ProjectInfo : Element
 	{
-		internal ProjectInfo(Document doc) : base(doc) { Name = "Project Information"; }
+		internal ProjectInfo(Document doc) : base(doc) { Name = "Project Information"; Category = doc.Settings.Categories.get_Item(BuiltInCategory.OST_ProjectInformation); }
 	}
 
 	public partial class SaveAsOptions

@@ -11,7 +11,7 @@ namespace Autodesk.Revit.DB
 		OST_ElectricalCircuit, OST_SpecialityEquipment, OST_Furniture,
 		OST_Levels, OST_Views, OST_Sheets, OST_Lines, OST_CLines, OST_ReferenceLines, OST_ConnectorElem, OST_IOSSketchGrid,
 		OST_GenericAnnotation, OST_DetailComponents, OST_TextNotes, OST_Dimensions, OST_FilledRegion, OST_IOS_GeoSite,
-		OST_DuctTerminalTags, OST_MechanicalEquipmentTags, OST_Rooms, OST_Walls, OST_Floors, OST_Ceilings
+		OST_DuctTerminalTags, OST_MechanicalEquipmentTags, OST_Rooms, OST_Walls, OST_Floors, OST_Ceilings, OST_ProjectInformation
 	}
 
 	public enum BuiltInParameter
