@@ -133,15 +133,6 @@ namespace Autodesk.Revit.DB
 		public bool IsEmpty => m_items.Count == 0;
 		public bool Contains(FamilyParameter p) => m_items.Contains(p);
 		public IEnumerator GetEnumerator() => m_items.GetEnumerator();
-		public FamilyParameterSetIterator ForwardIterator() => new FamilyParameterSetIterator(m_items);
-	}
-	public partial class FamilyParameterSetIterator : IEnumerator
-	{
-		private readonly List<FamilyParameter> m_items; private int m_pos = -1;
-		internal FamilyParameterSetIterator(List<FamilyParameter> items) { m_items = items; }
-		public object Current => m_items[m_pos];
-		public bool MoveNext() => ++m_pos < m_items.Count;
-		public void Reset() => m_pos = -1;
 	}
 
 	public partial class FamilyType
@@ -164,15 +155,6 @@ namespace Autodesk.Revit.DB
 		public int Size => m_items.Count;
 		public bool IsEmpty => m_items.Count == 0;
 		public IEnumerator GetEnumerator() => m_items.GetEnumerator();
-		public FamilyTypeSetIterator ForwardIterator() => new FamilyTypeSetIterator(m_items);
-	}
-	public partial class FamilyTypeSetIterator : IEnumerator
-	{
-		private readonly List<FamilyType> m_items; private int m_pos = -1;
-		internal FamilyTypeSetIterator(List<FamilyType> items) { m_items = items; }
-		public object Current => m_items[m_pos];
-		public bool MoveNext() => ++m_pos < m_items.Count;
-		public void Reset() => m_pos = -1;
 	}
 
 	public partial class FamilyManager

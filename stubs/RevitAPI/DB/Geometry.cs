@@ -272,17 +272,8 @@ namespace Autodesk.Revit.DB
 		public void Clear() => m_items.Clear();
 		public Curve this[int i] { get => m_items[i]; set => m_items[i] = value; }
 		public IEnumerator GetEnumerator() => m_items.GetEnumerator();
-		public CurveArrayIterator ForwardIterator() => new CurveArrayIterator(m_items);
 	}
 
-	public partial class CurveArrayIterator : IEnumerator
-	{
-		private readonly List<Curve> m_items; private int m_pos = -1;
-		internal CurveArrayIterator(List<Curve> items) { m_items = items; }
-		public object Current => m_items[m_pos];
-		public bool MoveNext() => ++m_pos < m_items.Count;
-		public void Reset() => m_pos = -1;
-	}
 
 	public partial class CurveArrArray : IEnumerable
 	{

@@ -105,15 +105,6 @@ namespace Autodesk.Revit.DB
 		public int Size => m_items.Count;
 		public bool IsEmpty => m_items.Count == 0;
 		public IEnumerator GetEnumerator() => m_items.GetEnumerator();
-		public ConnectorSetIterator ForwardIterator() => new ConnectorSetIterator(m_items);
-	}
-	public partial class ConnectorSetIterator : IEnumerator
-	{
-		private readonly List<Connector> m_items; private int m_pos = -1;
-		internal ConnectorSetIterator(List<Connector> items) { m_items = items; }
-		public object Current => m_items[m_pos];
-		public bool MoveNext() => ++m_pos < m_items.Count;
-		public void Reset() => m_pos = -1;
 	}
 
 	public partial class ConnectorManager

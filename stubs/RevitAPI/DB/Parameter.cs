@@ -120,17 +120,8 @@ namespace Autodesk.Revit.DB
 		public int Size => m_items.Count;
 		public bool IsEmpty => m_items.Count == 0;
 		public IEnumerator GetEnumerator() => m_items.GetEnumerator();
-		public ParameterSetIterator ForwardIterator() => new ParameterSetIterator(m_items);
 	}
 
-	public partial class ParameterSetIterator : IEnumerator
-	{
-		private readonly List<Parameter> m_items; private int m_pos = -1;
-		internal ParameterSetIterator(List<Parameter> items) { m_items = items; }
-		public object Current => m_items[m_pos];
-		public bool MoveNext() => ++m_pos < m_items.Count;
-		public void Reset() => m_pos = -1;
-	}
 
 	public enum UnitType { UT_Undefined = -2, UT_Custom = -1, UT_Length = 0, UT_Area, UT_Volume, UT_Angle, UT_HVAC_Airflow, UT_Piping_Flow }
 
