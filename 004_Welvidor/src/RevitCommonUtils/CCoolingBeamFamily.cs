@@ -4,6 +4,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
+using static Welvidor.RevitCommonUtils.NativeModule;
 
 namespace Welvidor.RevitCommonUtils
 {

@@ -297,7 +297,7 @@ namespace Welvidor.RevitCommonUtils
                 {
                     if (m_productFamily.twoDFilename == "" || m_productFamily.twoDFilename == null)
                     {
-                        if (m_productFamily.mcs2Dsymbol.getCore().getShape() != 1050) //or this organic family
+                        if (m_productFamily.mcs2Dsymbol->getCore().getShape() != 1050) //or this organic family
                         {
                             CFamilyCreator.placeSymbolTo3DRFA(m_familyDocument, m_productFamily.partClassId, m_productFamily.mcs2Dsymbol,
                                                               m_productFamily.gmModel, m_templateFolder, 0.0, 0.0);

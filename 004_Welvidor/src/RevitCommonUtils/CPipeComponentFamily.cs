@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Autodesk.Revit.DB; //Revit
 using Autodesk.Revit.DB.Plumbing; //Revit
+using static Welvidor.RevitCommonUtils.NativeModule;
 
 namespace Welvidor.RevitCommonUtils
 {

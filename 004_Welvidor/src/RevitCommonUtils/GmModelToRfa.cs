@@ -4,6 +4,7 @@ namespace Welvidor.RevitCommonUtils
    using Autodesk.Revit.ApplicationServices;
    using Autodesk.Revit.DB;
    using System.Collections.Generic;
+   using static Welvidor.RevitCommonUtils.NativeModule;
   
    public unsafe partial class GmModelToRfa : IDisposable
    {
