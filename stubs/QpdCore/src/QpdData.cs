@@ -79,7 +79,8 @@ namespace QpdCore
 
         public static string folder
         {
-            get { return Path.GetDirectoryName(typeof(Ddq).Assembly.Location); }
+            // where the assembly was loaded from (its code base), also when the runner shadow-copies it
+            get { return Path.GetDirectoryName(new Uri(typeof(Ddq).Assembly.CodeBase).LocalPath); }
         }
 
         /// <summary>The dictionary beside the core (MagiQpd.ddq).</summary>
