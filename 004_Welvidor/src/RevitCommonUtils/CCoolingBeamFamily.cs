@@ -6,6 +6,7 @@ using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
 using Welvidor.RevitAPI.Utils;
 using WelvidorRevitAPI151;
+using static Welvidor.RevitCommonUtils.NativeModule;
 
 namespace Welvidor.RevitCommonUtils
 {

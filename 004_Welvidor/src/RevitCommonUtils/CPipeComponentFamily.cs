@@ -5,6 +5,7 @@ using Autodesk.Revit.DB.Plumbing; //Revit
 using Welvidor.RevitAPI.Categories;
 using Welvidor.RevitAPI.Common;
 using WelvidorRevitAPI151;
+using static Welvidor.RevitCommonUtils.NativeModule;
 
 namespace Welvidor.RevitCommonUtils
 {
