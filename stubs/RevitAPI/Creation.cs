@@ -64,8 +64,6 @@ namespace Autodesk.Revit.Creation
 		}
 		public FamilyInstance NewTransitionFitting(Connector a, Connector b) => fitting("Transition", fittingCategory(a), a, b);
 		public FamilyInstance NewElbowFitting(Connector a, Connector b) => fitting("Elbow", fittingCategory(a), a, b);
-		public FamilyInstance NewUnionFitting(Connector a, Connector b) => fitting("Union", fittingCategory(a), a, b);
-		public FamilyInstance NewTeeFitting(Connector a, Connector b, Connector c) => fitting("Tee", fittingCategory(a), a, b, c);
 		private static BuiltInCategory fittingCategory(Connector c) => c.Domain == Domain.DomainPiping ? BuiltInCategory.OST_PipeFitting : BuiltInCategory.OST_DuctFitting;
 
 		public Autodesk.Revit.DB.Mechanical.Duct NewDuct(XYZ a, XYZ b, Autodesk.Revit.DB.Mechanical.DuctType type)

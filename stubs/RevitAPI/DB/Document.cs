@@ -37,9 +37,7 @@ namespace Autodesk.Revit.DB
 		public string Title { get; internal set; }
 		public string PathName { get; internal set; } = "";
 		public bool IsModified { get; internal set; }
-		public bool IsReadOnly => false;
 		public bool IsModifiable => m_activeTransaction != null;
-		public bool IsLinked => false;
 		public Settings Settings { get; }
 		public Family OwnerFamily { get; }
 		public FamilyManager FamilyManager { get; }
@@ -47,7 +45,6 @@ namespace Autodesk.Revit.DB
 		public Autodesk.Revit.Creation.FamilyItemFactory FamilyCreate { get; }
 		public ProjectInfo ProjectInformation { get; }
 		public View ActiveView { get; set; }
-		public DisplayUnit DisplayUnitSystem => DisplayUnit.METRIC;
 
 		internal void checkModifiable()
 		{
@@ -97,7 +94,6 @@ namespace Autodesk.Revit.DB
 		}
 
 		public void Regenerate() { checkModifiable(); foreach (Element e in elements) e.regenerate(); }
-		public void AutoJoinElements() { }
 
 		public bool Close() => Close(true);
 		public bool Close(bool saveModified)
@@ -133,8 +129,6 @@ namespace Autodesk.Revit.DB
 	public partial class SaveAsOptions
 	{
 		public bool OverwriteExistingFile { get; set; }
-		public bool Compact { get; set; }
-		public int MaximumBackups { get; set; }
 	}
 
 	public partial class Transaction : IDisposable
@@ -147,12 +141,9 @@ namespace Autodesk.Revit.DB
 
 		public Transaction(Document doc) { m_doc = doc; }
 		public Transaction(Document doc, string name) { m_doc = doc; m_name = name; }
-		public string GetName() => m_name;
-		public void SetName(string name) { m_name = name; }
 		public bool HasStarted() => m_status == TransactionStatus.Started;
 		public bool HasEnded() => m_status == TransactionStatus.Committed || m_status == TransactionStatus.RolledBack;
 		public TransactionStatus GetStatus() => m_status;
-		public bool IsValidObject => true;
 		public FailureHandlingOptions GetFailureHandlingOptions() => m_failureOptions;
 		public void SetFailureHandlingOptions(FailureHandlingOptions o) { m_failureOptions = o; }
 
@@ -188,32 +179,12 @@ namespace Autodesk.Revit.DB
 		}
 	}
 
-	public partial class SubTransaction : IDisposable
-	{
-		private readonly Document m_doc;
-		public SubTransaction(Document doc) { m_doc = doc; }
-		public TransactionStatus Start() { m_doc.checkModifiable(); return TransactionStatus.Started; }
-		public TransactionStatus Commit() => TransactionStatus.Committed;
-		public TransactionStatus RollBack() => TransactionStatus.RolledBack;
-		public void Dispose() { }
-	}
 
-	public partial class TransactionGroup : IDisposable
-	{
-		public TransactionGroup(Document doc) { }
-		public TransactionGroup(Document doc, string name) { }
-		public TransactionStatus Start() => TransactionStatus.Started;
-		public TransactionStatus Commit() => TransactionStatus.Committed;
-		public TransactionStatus Assimilate() => TransactionStatus.Committed;
-		public TransactionStatus RollBack() => TransactionStatus.RolledBack;
-		public void Dispose() { }
-	}
 
 	public partial class FailureHandlingOptions
 	{
 		internal IFailuresPreprocessor FailuresPreprocessor;
 		public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor p) { FailuresPreprocessor = p; return this; }
-		public FailureHandlingOptions SetClearAfterRollback(bool v) => this;
 	}
 
 	public interface IFailuresPreprocessor
@@ -228,17 +199,11 @@ namespace Autodesk.Revit.DB
 	{
 		private readonly Document m_doc;
 		internal FailuresAccessor(Document doc) { m_doc = doc; }
-		public Document GetDocument() => m_doc;
 		public IList<FailureMessageAccessor> GetFailureMessages() => new List<FailureMessageAccessor>();
-		public void DeleteWarning(FailureMessageAccessor f) { }
-		public void ResolveFailure(FailureMessageAccessor f) { }
 	}
 
 	public partial class FailureMessageAccessor
 	{
-		public FailureSeverity GetSeverity() => FailureSeverity.None;
-		public string GetDescriptionText() => "";
-		public bool HasResolutions() => false;
 	}
 
 	// ---------------- element filtering ----------------
@@ -246,7 +211,6 @@ namespace Autodesk.Revit.DB
 	public abstract partial class ElementFilter
 	{
 		internal abstract bool passes(Element e);
-		public bool PassesFilter(Element e) => passes(e);
 	}
 	public partial class ElementClassFilter : ElementFilter
 	{
@@ -270,30 +234,6 @@ namespace Autodesk.Revit.DB
 		public ElementIsElementTypeFilter(bool inverted) { m_inverted = inverted; }
 		internal override bool passes(Element e) => (e is ElementType) != m_inverted;
 	}
-	public partial class LogicalAndFilter : ElementFilter
-	{
-		private readonly ElementFilter m_a, m_b;
-		public LogicalAndFilter(ElementFilter a, ElementFilter b) { m_a = a; m_b = b; }
-		internal override bool passes(Element e) => m_a.passes(e) && m_b.passes(e);
-	}
-	public partial class LogicalOrFilter : ElementFilter
-	{
-		private readonly ElementFilter m_a, m_b;
-		public LogicalOrFilter(ElementFilter a, ElementFilter b) { m_a = a; m_b = b; }
-		internal override bool passes(Element e) => m_a.passes(e) || m_b.passes(e);
-	}
-	public partial class FamilySymbolFilter : ElementFilter
-	{
-		private readonly ElementId m_family;
-		public FamilySymbolFilter(ElementId familyId) { m_family = familyId; }
-		internal override bool passes(Element e) => e is FamilySymbol s && s.Family != null && s.Family.Id == m_family;
-	}
-	public partial class FamilyInstanceFilter : ElementFilter
-	{
-		private readonly ElementId m_symbol;
-		public FamilyInstanceFilter(Document doc, ElementId symbolId) { m_symbol = symbolId; }
-		internal override bool passes(Element e) => e is FamilyInstance i && i.GetTypeId() == m_symbol;
-	}
 
 	public partial class FilteredElementCollector : IEnumerable<Element>
 	{
@@ -312,16 +252,14 @@ namespace Autodesk.Revit.DB
 		private FilteredElementCollector add(ElementFilter f) { m_filters.Add(f); return this; }
 		public FilteredElementCollector OfClass(Type t) => add(new ElementClassFilter(t));
 		public FilteredElementCollector OfCategory(BuiltInCategory c) => add(new ElementCategoryFilter(c));
-		public FilteredElementCollector OfCategoryId(ElementId c) => add(new ElementCategoryFilter(c));
 		public FilteredElementCollector WhereElementIsElementType() => add(new ElementIsElementTypeFilter());
 		public FilteredElementCollector WhereElementIsNotElementType() => add(new ElementIsElementTypeFilter(true));
 		public FilteredElementCollector WherePasses(ElementFilter f) => add(f);
 		private IEnumerable<Element> items => m_doc.elements.Where(e => m_filters.All(f => f.passes(e))
-			&& (m_viewId == null || !e.ViewSpecific || e.OwnerViewId == m_viewId)).OrderBy(e => e.Id.IntegerValue);
+			&& (m_viewId == null || e.OwnerViewId == ElementId.InvalidElementId || e.OwnerViewId == m_viewId)).OrderBy(e => e.Id.IntegerValue);
 		public IList<Element> ToElements() => items.ToList();
 		public ICollection<ElementId> ToElementIds() => items.Select(e => e.Id).ToList();
 		public Element FirstElement() => items.FirstOrDefault();
-		public ElementId FirstElementId() => items.FirstOrDefault()?.Id;
 		public int GetElementCount() => items.Count();
 		public IEnumerator<Element> GetEnumerator() => items.GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -333,14 +271,10 @@ namespace Autodesk.Revit.DB
 	{
 		internal View(Document doc, ViewType type, string name) : base(doc) { ViewType = type; Name = name; Category = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Views); }
 		public ViewType ViewType { get; }
-		public bool IsTemplate => false;
-		public int Scale { get; set; } = 100;
-		public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Coarse;
 		public SketchPlane SketchPlane { get; set; }
 		public Level GenLevel { get; internal set; }
 		public XYZ ViewDirection { get; internal set; } = XYZ.BasisZ;
 		public XYZ UpDirection { get; internal set; } = XYZ.BasisY;
-		public XYZ RightDirection { get; internal set; } = XYZ.BasisX;
 		public XYZ Origin { get; internal set; } = XYZ.Zero;
 		/// <summary>Makes a view of the given type; used by the stand-in's host.</summary>
 		public static View create(Document doc, ViewType type, string name, Level level = null)
@@ -352,15 +286,12 @@ namespace Autodesk.Revit.DB
 		}
 	}
 	public partial class ViewPlan : View { internal ViewPlan(Document doc, ViewType type, string name) : base(doc, type, name) { } }
-	public partial class ViewSheet : View { internal ViewSheet(Document doc, string name) : base(doc, ViewType.DrawingSheet, name) { } }
 
 	public partial class Level : Element
 	{
 		internal Level(Document doc) : base(doc) { Category = doc.Settings.Categories.get_Item(BuiltInCategory.OST_Levels); }
 		public double Elevation { get; set; }
-		public double ProjectElevation => Elevation;
 		public static Level Create(Document doc, double elevation) { doc.checkModifiable(); return doc.addElement(new Level(doc) { Elevation = elevation, Name = "Level " + (new FilteredElementCollector(doc).OfClass(typeof(Level)).GetElementCount() + 1) }); }
-		public Reference GetPlaneReference() => new Reference(this);
 	}
 
 	public partial class SketchPlane : Element
@@ -397,7 +328,6 @@ namespace Autodesk.Revit.DB
 		public XYZ Direction { get; private set; }
 		public Plane GetPlane() => new Plane(Normal, BubbleEnd);
 		public Reference GetReference() => new Reference(this);
-		public SketchPlane GetSketchPlane() => new SketchPlane(Document, GetPlane());
 		/// <summary>Moves the plane along its normal; used by the stand-in when a dimension drives it.</summary>
 		internal void offset(double d) { XYZ v = Normal.Multiply(d); BubbleEnd = BubbleEnd.Add(v); FreeEnd = FreeEnd.Add(v); }
 	}

@@ -40,13 +40,11 @@ namespace Autodesk.Revit.DB
 		public virtual Location Location { get; internal set; }
 		public ElementId LevelId { get; internal set; } = ElementId.InvalidElementId;
 		public ElementId OwnerViewId { get; internal set; } = ElementId.InvalidElementId;
-		public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
 		internal ElementId m_typeId = ElementId.InvalidElementId;
 		public ElementId GetTypeId() => m_typeId;
 		public virtual void ChangeTypeId(ElementId typeId) { m_typeId = typeId; }
 
 		public ParameterSet Parameters { get { ParameterSet s = new ParameterSet(); foreach (Parameter p in m_params.Values) s.Insert(p); return s; } }
-		public IList<Parameter> GetOrderedParameters() => m_params.Values.ToList();
 		public virtual Parameter get_Parameter(BuiltInParameter id)
 		{
 			if (id == BuiltInParameter.ELEM_FAMILY_PARAM || id == BuiltInParameter.ELEM_TYPE_PARAM)
@@ -62,6 +60,7 @@ namespace Autodesk.Revit.DB
 			if (m_params.TryGetValue(name, out Parameter p)) return p;
 			return m_params.Values.FirstOrDefault(x => x.Definition.Name == name);
 		}
+
 		public IList<Parameter> GetParameters(string name) => m_params.Values.Where(x => x.Definition.Name == name).ToList();
 
 		/// <summary>Adds (or returns) a parameter of this element; used by the stand-in itself.</summary>
@@ -86,11 +85,8 @@ namespace Autodesk.Revit.DB
 			m_entities[entity.Schema.GUID] = new Entity(entity);
 		}
 		public bool DeleteEntity(Schema schema) => m_entities.Remove(schema.GUID);
-		public IList<Guid> GetEntitySchemaGuids() => m_entities.Keys.ToList();
 
-		public virtual BoundingBoxXYZ get_BoundingBox(View view) => null;
 		public virtual GeometryElement get_Geometry(Options options) => new GeometryElement();
-		public Element Clone() => (Element)MemberwiseClone();
 		public void Dispose() { }
 	}
 
@@ -160,12 +156,6 @@ namespace Autodesk.Revit.DB
 		public Category Parent { get; }
 		public CategoryType CategoryType { get; }
 		public CategoryNameMap SubCategories { get; } = new CategoryNameMap();
-		public bool AllowsBoundParameters => true;
-		public bool HasMaterialQuantities => false;
-		public Material Material { get; set; }
-		public Color LineColor { get; set; }
-		public void SetLineWeight(int w, GraphicsStyleType t) { }
-		public GraphicsStyle GetGraphicsStyle(GraphicsStyleType t) => null;
 		public static Category GetCategory(Document doc, BuiltInCategory bic) => doc.Settings.Categories.get_Item(bic);
 		public static Category GetCategory(Document doc, ElementId id) => doc.Settings.Categories.byId(id);
 		public override bool Equals(object o) => o is Category c && c.Id == Id;
@@ -230,14 +220,6 @@ namespace Autodesk.Revit.DB
 	}
 
 	public enum CategoryType { Invalid, Model, Annotation, Internal, AnalyticalModel }
-	public enum GraphicsStyleType { Projection, Cut }
-	public partial class GraphicsStyle : Element { }
-	public partial class Material : Element { }
-	public partial class Color
-	{
-		public Color(byte r, byte g, byte b) { Red = r; Green = g; Blue = b; }
-		public byte Red { get; } public byte Green { get; } public byte Blue { get; }
-	}
 
 	public partial class ElementSet : IEnumerable
 	{
@@ -245,7 +227,6 @@ namespace Autodesk.Revit.DB
 		public void Insert(Element e) { if (!m_items.Contains(e)) m_items.Add(e); }
 		public int Size => m_items.Count;
 		public bool IsEmpty => m_items.Count == 0;
-		public bool Contains(Element e) => m_items.Contains(e);
 		public IEnumerator GetEnumerator() => m_items.GetEnumerator();
 	}
 }

@@ -20,14 +20,10 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		public string Documentation { get; internal set; } = "";
 		public AccessLevel ReadAccessLevel { get; internal set; }
 		public AccessLevel WriteAccessLevel { get; internal set; }
-		public bool IsValidObject => true;
 		public static Schema Lookup(Guid guid) => s_schemas.TryGetValue(guid, out Schema s) ? s : null;
-		public static IList<Schema> ListSchemas() => s_schemas.Values.ToList();
 		internal static void register(Schema s) => s_schemas[s.GUID] = s;
 		public Field GetField(string name) => m_fields.FirstOrDefault(f => f.FieldName == name);
 		public IList<Field> ListFields() => m_fields.ToList();
-		public bool ReadAccessGranted() => true;
-		public bool WriteAccessGranted() => true;
 	}
 
 	public partial class Field
@@ -41,11 +37,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		public ContainerType ContainerType { get; }
 		public Type ValueType { get; }
 		public Type KeyType { get; }
-		public Guid SubSchemaGUID { get; internal set; }
-		public Schema SubSchema => Schema.Lookup(SubSchemaGUID);
 		public string Documentation { get; internal set; } = "";
-		public UnitType UnitType { get; internal set; } = UnitType.UT_Undefined;
-		public bool IsValidObject => true;
 	}
 
 	public partial class FieldBuilder
@@ -53,8 +45,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		internal readonly Field m_field;
 		internal FieldBuilder(Field f) { m_field = f; }
 		public FieldBuilder SetDocumentation(string d) { m_field.Documentation = d; return this; }
-		public FieldBuilder SetUnitType(UnitType u) { m_field.UnitType = u; return this; }
-		public FieldBuilder SetSubSchemaGUID(Guid g) { m_field.SubSchemaGUID = g; return this; }
 	}
 
 	public partial class SchemaBuilder
@@ -102,9 +92,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		public Entity(Guid schemaGuid) { Schema = Schema.Lookup(schemaGuid); }
 		public Entity(Entity other) { Schema = other.Schema; foreach (var kv in other.m_values) m_values[kv.Key] = kv.Value; }
 		public Schema Schema { get; }
-		public Guid SchemaGUID => Schema?.GUID ?? Guid.Empty;
 		public bool IsValid() => Schema != null;
-		public bool IsValidObject => true;
 
 		private Field field(string name)
 		{
@@ -127,7 +115,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 			if (f.ContainerType == ContainerType.Map) return (T)Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(f.KeyType, f.ValueType));
 			if (typeof(T) == typeof(string)) return (T)(object)"";
 			if (typeof(T) == typeof(ElementId)) return (T)(object)ElementId.InvalidElementId;
-			if (typeof(T) == typeof(Entity)) return (T)(object)new Entity(f.SubSchema);
 			return default(T);
 		}
 		public T Get<T>(string name) => Get<T>(field(name));
@@ -136,14 +123,12 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		public void Set<T>(Field f, T value)
 		{
 			check<T>(f);
-			if (f.UnitType != UnitType.UT_Undefined || typeof(T) == typeof(double) || typeof(T) == typeof(float) || typeof(T) == typeof(XYZ) || typeof(T) == typeof(UV))
+			if (typeof(T) == typeof(double) || typeof(T) == typeof(float) || typeof(T) == typeof(XYZ) || typeof(T) == typeof(UV))
 				throw new Autodesk.Revit.Exceptions.ArgumentException("A unit must be given for the field " + f.FieldName + ".");
 			m_values[f.FieldName] = value;
 		}
 		public void Set<T>(string name, T value) => Set<T>(field(name), value);
 		public void Set<T>(Field f, T value, DisplayUnitType unit) { check<T>(f); m_values[f.FieldName] = value; }
 		public void Set<T>(string name, T value, DisplayUnitType unit) => Set<T>(field(name), value, unit);
-		public void Clear(Field f) => m_values.Remove(f.FieldName);
-		public void Clear(string name) => m_values.Remove(name);
 	}
 }

@@ -12,12 +12,8 @@ namespace Autodesk.Revit.DB
 		/// <summary>The family document this family was loaded from (kept so EditFamily can give it back).</summary>
 		internal Document m_source;
 		public Category FamilyCategory { get => Category; set => Category = value; }
-		public bool IsInPlace => false;
-		public bool IsEditable => true;
-		public bool IsParametric => true;
 		public FamilyPlacementType FamilyPlacementType { get; internal set; } = FamilyPlacementType.OneLevelBased;
 		public ISet<ElementId> GetFamilySymbolIds() => new SortedSet<ElementId>(Document.elements.OfType<FamilySymbol>().Where(s => s.Family == this).Select(s => s.Id));
-		public FamilySymbolSet Symbols { get { FamilySymbolSet s = new FamilySymbolSet(); foreach (ElementId id in GetFamilySymbolIds()) s.Insert((FamilySymbol)Document.GetElement(id)); return s; } }
 	}
 
 	public partial class FamilySymbolSet : IEnumerable
@@ -57,15 +53,6 @@ namespace Autodesk.Revit.DB
 		public Element Host { get; internal set; }
 		public Reference HostFace { get; internal set; }
 		public Level Level => LevelId == ElementId.InvalidElementId ? null : Document.GetElement(LevelId) as Level;
-		public bool FacingFlipped { get; internal set; }
-		public bool HandFlipped { get; internal set; }
-		public bool Mirrored => false;
-		public XYZ FacingOrientation => GetTransform().BasisY;
-		public XYZ HandOrientation => GetTransform().BasisX;
-		public bool CanFlipFacing => true;
-		public bool CanFlipHand => true;
-		public void flipFacing() { FacingFlipped = !FacingFlipped; }
-		public void flipHand() { HandFlipped = !HandFlipped; }
 		/// <summary>Rotation of the instance; origin from the location point.</summary>
 		internal Transform m_rotation = Transform.Identity;
 		public Transform GetTransform()
@@ -73,9 +60,6 @@ namespace Autodesk.Revit.DB
 			Transform t = new Transform(m_rotation) { Origin = ((LocationPoint)Location).Point };
 			return t;
 		}
-		public Transform GetTotalTransform() => GetTransform();
-		public Element SuperComponent { get; internal set; }
-		public ICollection<ElementId> GetSubComponentIds() => new List<ElementId>();
 		public override Parameter get_Parameter(BuiltInParameter id) => base.get_Parameter(id) ?? Symbol?.get_Parameter(id);
 		public override Parameter LookupParameter(string name) => base.LookupParameter(name) ?? Symbol?.LookupParameter(name);
 		internal override bool dependsOn(Element other) => other == Symbol || other == Host;
@@ -116,12 +100,8 @@ namespace Autodesk.Revit.DB
 		public StorageType StorageType { get; internal set; }
 		public string Formula { get; internal set; }
 		public bool IsDeterminedByFormula => !string.IsNullOrEmpty(Formula);
-		public bool CanAssignFormula => true;
-		public bool IsReporting { get; internal set; }
-		public bool UserModifiable => true;
 		public bool IsReadOnly => false;
 		/// <summary>Element parameters driven by this one.</summary>
-		public ParameterSet AssociatedParameters { get { ParameterSet s = new ParameterSet(); foreach (Parameter p in m_associated) s.Insert(p); return s; } }
 		internal readonly List<Parameter> m_associated = new List<Parameter>();
 		public override string ToString() => Definition.Name;
 	}
@@ -145,7 +125,6 @@ namespace Autodesk.Revit.DB
 		public int? AsInteger(FamilyParameter p) => m_values.TryGetValue(p, out object v) && v is int i ? i : (int?)null;
 		public string AsString(FamilyParameter p) => m_values.TryGetValue(p, out object v) ? v as string : null;
 		public ElementId AsElementId(FamilyParameter p) => m_values.TryGetValue(p, out object v) ? v as ElementId : null;
-		public string AsValueString(FamilyParameter p) => m_values.TryGetValue(p, out object v) ? Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture) : null;
 		public override string ToString() => Name;
 	}
 
@@ -212,10 +191,6 @@ namespace Autodesk.Revit.DB
 		}
 		public FamilyParameter ReplaceParameter(FamilyParameter p, string name, BuiltInParameterGroup group, bool isInstance) { RenameParameter(p, name); p.IsInstance = isInstance; p.GUID = Guid.Empty; return p; }
 		public FamilyParameter ReplaceParameter(FamilyParameter p, ExternalDefinition def, BuiltInParameterGroup group, bool isInstance) { RenameParameter(p, def.Name); p.GUID = def.GUID; p.IsInstance = isInstance; return p; }
-		public void MakeInstance(FamilyParameter p) { p.IsInstance = true; }
-		public void MakeType(FamilyParameter p) { p.IsInstance = false; }
-		public void MakeReporting(FamilyParameter p) { p.IsReporting = true; }
-		public void MakeNonReporting(FamilyParameter p) { p.IsReporting = false; }
 
 		public FamilyType NewType(string name)
 		{
@@ -233,7 +208,6 @@ namespace Autodesk.Revit.DB
 			if (CurrentType == null) throw new Autodesk.Revit.Exceptions.InvalidOperationException("There is no current type.");
 			CurrentType.Name = name;
 		}
-		public void DeleteCurrentType() { m_types.Remove(CurrentType); CurrentType = m_types.FirstOrDefault(); }
 
 		private FamilyType current()
 		{
@@ -258,7 +232,6 @@ namespace Autodesk.Revit.DB
 			if (p == null) throw new Autodesk.Revit.Exceptions.ArgumentNullException("familyParameter");
 			p.Formula = formula;
 		}
-		public bool CanElementParameterBeAssociated(Parameter p) => p != null && !p.IsReadOnly;
 		public void AssociateElementParameterToFamilyParameter(Parameter elementParameter, FamilyParameter familyParameter)
 		{
 			m_doc.checkModifiable();
@@ -267,14 +240,11 @@ namespace Autodesk.Revit.DB
 			elementParameter.m_associated = familyParameter;
 			if (familyParameter != null) familyParameter.m_associated.Add(elementParameter);
 		}
-		public FamilyParameter GetAssociatedFamilyParameter(Parameter elementParameter) => elementParameter?.m_associated;
 	}
 
 	public partial class ExternalDefinition : Definition
 	{
 		internal ExternalDefinition(string name, ParameterType type, Guid guid) : base(name, type, BuiltInParameterGroup.INVALID) { GUID = guid; }
 		public Guid GUID { get; }
-		public bool Visible => true;
-		public string Description { get; internal set; } = "";
 	}
 }

@@ -26,12 +26,10 @@ namespace Autodesk.Revit.DB
 		public XYZ Negate() => new XYZ(-X, -Y, -Z);
 		public double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
 		public XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
-		public double TripleProduct(XYZ a, XYZ b) => DotProduct(a.CrossProduct(b));
 		public double DistanceTo(XYZ o) => Subtract(o).GetLength();
 		public bool IsAlmostEqualTo(XYZ o) => IsAlmostEqualTo(o, 1e-9);
 		public bool IsAlmostEqualTo(XYZ o, double tol) => DistanceTo(o) <= tol;
 		public bool IsZeroLength() => GetLength() < 1e-9;
-		public bool IsUnitLength() => Math.Abs(GetLength() - 1) < 1e-9;
 		public double AngleTo(XYZ o)
 		{
 			double d = GetLength() * o.GetLength();
@@ -71,7 +69,6 @@ namespace Autodesk.Revit.DB
 		public XYZ BasisX { get; set; } = XYZ.BasisX;
 		public XYZ BasisY { get; set; } = XYZ.BasisY;
 		public XYZ BasisZ { get; set; } = XYZ.BasisZ;
-		public bool IsIdentity => Origin.IsZeroLength() && BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
 		public XYZ OfVector(XYZ v) => BasisX.Multiply(v.X).Add(BasisY.Multiply(v.Y)).Add(BasisZ.Multiply(v.Z));
 		public XYZ OfPoint(XYZ p) => Origin.Add(OfVector(p));
 		public Transform Multiply(Transform right)
@@ -114,7 +111,6 @@ namespace Autodesk.Revit.DB
 		public Plane(XYZ normal, XYZ origin) { Normal = normal.Normalize(); Origin = origin; XVec = AnyPerpendicular(Normal); YVec = Normal.CrossProduct(XVec); }
 		public Plane(XYZ xVec, XYZ yVec, XYZ origin) { XVec = xVec.Normalize(); YVec = yVec.Normalize(); Origin = origin; Normal = XVec.CrossProduct(YVec).Normalize(); }
 		public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin) => new Plane(normal, origin);
-		public static Plane CreateByOriginAndBasis(XYZ origin, XYZ x, XYZ y) => new Plane(x, y, origin);
 		public static Plane CreateByThreePoints(XYZ a, XYZ b, XYZ c) => new Plane(b.Subtract(a).CrossProduct(c.Subtract(a)), a);
 		public XYZ Normal { get; }
 		public XYZ Origin { get; }
@@ -138,13 +134,10 @@ namespace Autodesk.Revit.DB
 		public abstract XYZ Evaluate(double parameter, bool normalized);
 		public XYZ GetEndPoint(int index) => index == 0 ? Evaluate(0, true) : Evaluate(1, true);
 		public abstract double Length { get; }
-		public bool IsBound => true;
 		public virtual bool IsCyclic => false;
 		public abstract Curve CreateTransformed(Transform t);
 		public abstract Curve CreateReversed();
-		public Curve Clone() => CreateTransformed(Transform.Identity);
 		public double ApproximateLength => Length;
-		public XYZ ComputeDerivatives(double p, bool n) => null;
 		public virtual IntersectionResult Project(XYZ point)
 		{
 			// sampled nearest point
@@ -164,7 +157,6 @@ namespace Autodesk.Revit.DB
 		public XYZ XYZPoint { get; set; }
 		public double Parameter { get; set; }
 		public double Distance { get; set; }
-		public UV UVPoint { get; set; }
 	}
 
 	public partial class Line : Curve
@@ -248,8 +240,6 @@ namespace Autodesk.Revit.DB
 		public static Ellipse Create(XYZ center, double xRadius, double yRadius, XYZ xAxis, XYZ yAxis, double startParameter, double endParameter) =>
 			new Ellipse { m_center = center, m_rx = xRadius, m_ry = yRadius, m_x = xAxis.Normalize(), m_y = yAxis.Normalize(), m_start = startParameter, m_end = endParameter };
 		public XYZ Center => m_center;
-		public double RadiusX => m_rx;
-		public double RadiusY => m_ry;
 		public override double Length => Math.PI * (3 * (m_rx + m_ry) - Math.Sqrt((3 * m_rx + m_ry) * (m_rx + 3 * m_ry))) * Math.Abs(m_end - m_start) / (2 * Math.PI);
 		public override XYZ Evaluate(double p, bool normalized)
 		{
@@ -291,9 +281,6 @@ namespace Autodesk.Revit.DB
 		internal readonly List<Curve> m_items = new List<Curve>();
 		public static CurveLoop Create(IList<Curve> curves) { CurveLoop l = new CurveLoop(); l.m_items.AddRange(curves); return l; }
 		public void Append(Curve c) => m_items.Add(c);
-		public int NumberOfCurves() => m_items.Count;
-		public bool IsOpen() => m_items.Count == 0 || !m_items[0].GetEndPoint(0).IsAlmostEqualTo(m_items[m_items.Count - 1].GetEndPoint(1), 1e-6);
-		public double GetExactLength() { double l = 0; foreach (Curve c in m_items) l += c.Length; return l; }
 		public static CurveLoop CreateViaOffset(CurveLoop loop, double offset, XYZ normal)
 		{
 			// straight segments moved sideways by offset in the plane of the normal
@@ -322,7 +309,6 @@ namespace Autodesk.Revit.DB
 		public Reference(Element element) { ElementId = element.Id; }
 		public ElementId ElementId { get; internal set; }
 		public XYZ GlobalPoint { get; internal set; }
-		public string ConvertToStableRepresentation(Document doc) => ElementId.IntegerValue.ToString();
 	}
 
 	public partial class ReferenceArray : IEnumerable

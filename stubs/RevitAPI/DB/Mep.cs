@@ -13,15 +13,8 @@ namespace Autodesk.Revit.DB
 	public enum ConnectorType { Invalid = 0, End = 1, Curve = 2, Physical = 19, Logical = 64, Reference = 128, NodeReference = 256, MasterSurface = 512, BlankEnd = 1024, Composite = 2048, AnyEnd = 4096 }
 	public enum ConnectorProfileType { Invalid = -1, Round = 0, Rectangular = 1, Oval = 2 }
 	public enum FlowDirectionType { Bidirectional, In, Out }
-	public enum FlowConfigurationType { Calculated, Preset, System }
-	public enum MEPSystemClassification
-	{
-		UndefinedSystemClassification, SupplyAir, ReturnAir, ExhaustAir, SupplyHydronic, ReturnHydronic, DomesticHotWater, DomesticColdWater,
-		Sanitary, Vent, Storm, OtherPipe, FireProtectWet, FireProtectDry, FireProtectPreaction, FireProtectOther, Gas, PowerCircuit, DataCircuit,
-		Fitting, Global, OtherAir
-	}
 
-	public partial class Connector : IConnector
+	public partial class Connector
 	{
 		internal Connector(Element owner, int id, Domain domain, ConnectorProfileType shape, XYZ origin, XYZ direction)
 		{
@@ -49,21 +42,15 @@ namespace Autodesk.Revit.DB
 		public double Radius { get; set; }
 		public double Width { get; set; }
 		public double Height { get; set; }
-		public double Angle { get; set; }
-		public double Flow { get; internal set; }
-		public double PressureDrop { get; internal set; }
-		public double Coefficient { get; internal set; }
 		public DuctSystemType DuctSystemType { get; internal set; } = DuctSystemType.UndefinedSystemType;
 		public PipeSystemType PipeSystemType { get; internal set; } = PipeSystemType.UndefinedSystemType;
 		public ElectricalSystemType ElectricalSystemType { get; internal set; } = ElectricalSystemType.UndefinedSystemType;
 		/// <summary>Flow direction as the connector was defined in the family.</summary>
 		public FlowDirectionType AssignedFlowDirection { get; internal set; } = FlowDirectionType.Bidirectional;
-		public FlowDirectionType FlowDirection => AssignedFlowDirection;
 		public MEPSystem MEPSystem { get; internal set; }
 		public ConnectorManager ConnectorManager => (Owner as MEPCurve)?.ConnectorManager ?? (Owner as FamilyInstance)?.MEPModel?.ConnectorManager;
 		public bool IsConnected => m_refs.Count > 0;
 		public ConnectorSet AllRefs { get { ConnectorSet s = new ConnectorSet(); foreach (Connector c in m_refs) s.Insert(c); return s; } }
-		public bool IsConnectedTo(Connector other) => m_refs.Contains(other);
 		public void ConnectTo(Connector other)
 		{
 			Owner.Document.checkModifiable();
@@ -89,21 +76,12 @@ namespace Autodesk.Revit.DB
 		}
 	}
 
-	public interface IConnector
-	{
-		Domain Domain { get; }
-		Transform CoordinateSystem { get; }
-		XYZ Origin { get; }
-	}
 
 	public partial class ConnectorSet : IEnumerable
 	{
 		internal readonly List<Connector> m_items = new List<Connector>();
 		public void Insert(Connector c) { if (!m_items.Contains(c)) m_items.Add(c); }
-		public void Erase(Connector c) => m_items.Remove(c);
-		public bool Contains(Connector c) => m_items.Contains(c);
 		public int Size => m_items.Count;
-		public bool IsEmpty => m_items.Count == 0;
 		public IEnumerator GetEnumerator() => m_items.GetEnumerator();
 	}
 
@@ -113,7 +91,6 @@ namespace Autodesk.Revit.DB
 		internal ConnectorManager(Element owner) { Owner = owner; }
 		public Element Owner { get; }
 		public ConnectorSet Connectors { get { ConnectorSet s = new ConnectorSet(); foreach (Connector c in m_connectors) s.Insert(c); return s; } }
-		public ConnectorSet UnusedConnectors { get { ConnectorSet s = new ConnectorSet(); foreach (Connector c in m_connectors.Where(c => !c.IsConnected)) s.Insert(c); return s; } }
 		public Connector Lookup(int index) => m_connectors.FirstOrDefault(c => c.Id == index);
 	}
 
@@ -121,7 +98,6 @@ namespace Autodesk.Revit.DB
 	{
 		internal MEPModel(FamilyInstance owner) { ConnectorManager = new ConnectorManager(owner); }
 		public ConnectorManager ConnectorManager { get; }
-		public ElementSet ElectricalSystems => new ElementSet();
 	}
 
 	public partial class FamilyInstance
@@ -211,11 +187,7 @@ namespace Autodesk.Revit.DB
 		public DuctSystemType DuctSystemType { get; set; } = DuctSystemType.UndefinedSystemType;
 		public PipeSystemType PipeSystemType { get; set; } = PipeSystemType.UndefinedSystemType;
 		public ElectricalSystemType ElectricalSystemType { get; set; } = ElectricalSystemType.UndefinedSystemType;
-		public MEPSystemClassification SystemClassification { get; set; }
 		public bool IsPrimary { get; internal set; }
-		public void SetPrimary() { foreach (ConnectorElement c in Document.elements.OfType<ConnectorElement>()) c.IsPrimary = false; IsPrimary = true; }
-		public void FlipDirection() { CoordinateSystem = Connector.frame(Origin, CoordinateSystem.BasisZ.Negate()); }
-		public Reference GetReference() => new Reference(this);
 
 		private static ConnectorElement make(Document doc, Domain d, ConnectorProfileType shape, Transform cs)
 		{
@@ -275,11 +247,8 @@ namespace Autodesk.Revit.DB
 		internal MEPSystem(Document doc) : base(doc) { }
 		internal readonly List<Connector> m_connectors = new List<Connector>();
 		public ElementSet Elements { get { ElementSet s = new ElementSet(); foreach (Connector c in m_connectors) s.Insert(c.Owner); return s; } }
-		public Element BaseEquipment => null;
-		public bool IsEmpty => m_connectors.Count == 0;
 		internal void join(Connector c) { if (!m_connectors.Contains(c)) m_connectors.Add(c); c.MEPSystem = this; }
 		public void Add(ConnectorSet set) { Document.checkModifiable(); foreach (Connector c in set) join(c); }
-		public void Remove(ConnectorSet set) { Document.checkModifiable(); foreach (Connector c in set) { m_connectors.Remove(c); c.MEPSystem = null; } }
 		public override string Name { get => base.Name; set { base.Name = value; get_Parameter(BuiltInParameter.RBS_SYSTEM_NAME_PARAM)?.init(value); } }
 	}
 }
@@ -287,7 +256,6 @@ namespace Autodesk.Revit.DB
 namespace Autodesk.Revit.DB.Mechanical
 {
 	public enum DuctSystemType { UndefinedSystemType = 0, SupplyAir = 1, ReturnAir = 2, ExhaustAir = 3, OtherAir = 4, Fitting = 5, Global = 6 }
-	public enum DuctFlowConfigurationType { Calculated, Preset, System }
 
 	public partial class Duct : MEPCurve
 	{
@@ -324,8 +292,6 @@ namespace Autodesk.Revit.DB.Mechanical
 			AddParameter(BuiltInParameter.RBS_SYSTEM_NAME_PARAM, StorageType.String);
 		}
 		public DuctSystemType SystemType { get; }
-		public ElementSet DuctNetwork => Elements;
-		public bool IsWellConnected => true;
 		public static MechanicalSystem Create(Document doc, ElementId systemTypeId, string name)
 		{
 			doc.checkModifiable();
@@ -381,7 +347,6 @@ namespace Autodesk.Revit.DB.Plumbing
 			AddParameter(BuiltInParameter.RBS_PIPE_FLUID_TEMPERATURE_PARAM, StorageType.Double);
 		}
 		public PipeSystemType SystemType { get; }
-		public ElementSet PipingNetwork => Elements;
 		public static PipingSystem Create(Document doc, ElementId systemTypeId, string name)
 		{
 			doc.checkModifiable();

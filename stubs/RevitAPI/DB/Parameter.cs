@@ -13,14 +13,12 @@ namespace Autodesk.Revit.DB
 		public string Name { get; internal set; }
 		public ParameterType ParameterType { get; internal set; }
 		public BuiltInParameterGroup ParameterGroup { get; internal set; }
-		public UnitType UnitType => UnitType.UT_Undefined;
 	}
 
 	public partial class InternalDefinition : Definition
 	{
 		internal InternalDefinition(string name, ParameterType type, BuiltInParameterGroup group, BuiltInParameter bip) : base(name, type, group) { BuiltInParameter = bip; }
 		public BuiltInParameter BuiltInParameter { get; }
-		public bool VariesAcrossGroups => false;
 	}
 
 	public partial class Parameter
@@ -73,7 +71,6 @@ namespace Autodesk.Revit.DB
 		public bool IsShared => GUID != Guid.Empty;
 		public Guid GUID { get; internal set; } = Guid.Empty;
 		public bool HasValue { get; private set; }
-		public bool UserModifiable => !IsReadOnly;
 		/// <summary>Family parameter that drives this one inside a family document (FamilyManager.AssociateElementParameterToFamilyParameter).</summary>
 		internal FamilyParameter m_associated;
 
@@ -123,7 +120,6 @@ namespace Autodesk.Revit.DB
 	}
 
 
-	public enum UnitType { UT_Undefined = -2, UT_Custom = -1, UT_Length = 0, UT_Area, UT_Volume, UT_Angle, UT_HVAC_Airflow, UT_Piping_Flow }
 
 	public enum DisplayUnitType
 	{
@@ -167,7 +163,6 @@ namespace Autodesk.Revit.DB
 		}
 		public static double ConvertToInternalUnits(double value, DisplayUnitType unit) { double f = factor(unit, out double o); return (value + o) * f; }
 		public static double ConvertFromInternalUnits(double value, DisplayUnitType unit) { double f = factor(unit, out double o); return value / f - o; }
-		public static double Convert(double value, DisplayUnitType from, DisplayUnitType to) => ConvertFromInternalUnits(ConvertToInternalUnits(value, from), to);
 	}
 
 	public enum ParameterType

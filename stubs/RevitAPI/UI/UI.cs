@@ -27,8 +27,6 @@ namespace Autodesk.Revit.UI
 	{
 		public ExternalCommandData(UIApplication app) { Application = app; }
 		public UIApplication Application { get; }
-		public View View => Application.ActiveUIDocument?.ActiveView;
-		public IDictionary<string, string> JournalData { get; } = new Dictionary<string, string>();
 	}
 
 	public partial class UIApplication
@@ -36,7 +34,6 @@ namespace Autodesk.Revit.UI
 		public UIApplication(Autodesk.Revit.ApplicationServices.Application app) { Application = app; }
 		public Autodesk.Revit.ApplicationServices.Application Application { get; }
 		public UIDocument ActiveUIDocument { get; set; }
-		public IntPtr MainWindowHandle => IntPtr.Zero;
 	}
 
 	public partial class UIControlledApplication
@@ -44,7 +41,6 @@ namespace Autodesk.Revit.UI
 		internal readonly List<RibbonPanel> m_panels = new List<RibbonPanel>();
 		public UIControlledApplication(Autodesk.Revit.ApplicationServices.ControlledApplication app) { ControlledApplication = app; }
 		public Autodesk.Revit.ApplicationServices.ControlledApplication ControlledApplication { get; }
-		public IntPtr MainWindowHandle => IntPtr.Zero;
 		/// <summary>Every panel made so far, for the host to print.</summary>
 		public IList<RibbonPanel> Panels => m_panels;
 		public RibbonPanel CreateRibbonPanel(string name) => CreateRibbonPanel(Tab.AddIns, name);
@@ -65,9 +61,6 @@ namespace Autodesk.Revit.UI
 		public Document Document { get; }
 		public View ActiveView { get => Document.ActiveView; set => Document.ActiveView = value; }
 		public Selection.Selection Selection { get; }
-		public void RefreshActiveView() { }
-		public void ShowElements(ElementId id) { }
-		public void ShowElements(ICollection<ElementId> ids) { }
 
 		/// <summary>Asks on the console for the insertion point (x y z in mm) and places one instance.</summary>
 		public void PromptForFamilyInstancePlacement(FamilySymbol symbol)
@@ -103,11 +96,6 @@ namespace Autodesk.Revit.UI
 		}
 	}
 
-	public partial class TaskDialog
-	{
-		public static TaskDialogResult Show(string title, string text) { Console.WriteLine("[" + title + "] " + text); return TaskDialogResult.Ok; }
-	}
-	public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8 }
 
 	// ---------------- ribbon ----------------
 
@@ -116,9 +104,6 @@ namespace Autodesk.Revit.UI
 		internal readonly List<RibbonItem> m_items = new List<RibbonItem>();
 		internal RibbonPanel(string name) { Name = name; }
 		public string Name { get; }
-		public string Title { get => Name; set { } }
-		public bool Visible { get; set; } = true;
-		public bool Enabled { get; set; } = true;
 		public IList<RibbonItem> GetItems() => m_items.ToList();
 		public RibbonItem AddItem(RibbonItemData data)
 		{
@@ -126,9 +111,6 @@ namespace Autodesk.Revit.UI
 			m_items.Add(item);
 			return item;
 		}
-		public void AddSeparator() { }
-		public IList<RibbonItem> AddStackedItems(RibbonItemData a, RibbonItemData b) => new List<RibbonItem> { AddItem(a), AddItem(b) };
-		public IList<RibbonItem> AddStackedItems(RibbonItemData a, RibbonItemData b, RibbonItemData c) => new List<RibbonItem> { AddItem(a), AddItem(b), AddItem(c) };
 	}
 
 	public abstract partial class RibbonItemData
@@ -156,7 +138,6 @@ namespace Autodesk.Revit.UI
 		public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text) { AssemblyName = assemblyName; ClassName = className; }
 		public string AssemblyName { get; set; }
 		public string ClassName { get; set; }
-		public string AvailabilityClassName { get; set; }
 		internal override RibbonItem create() => new PushButton(this);
 	}
 
@@ -173,8 +154,6 @@ namespace Autodesk.Revit.UI
 		public string ItemText { get; set; }
 		public string ToolTip { get; set; }
 		public string LongDescription { get; set; }
-		public bool Enabled { get; set; } = true;
-		public bool Visible { get; set; } = true;
 	}
 
 	public partial class RibbonButton : RibbonItem
@@ -199,7 +178,6 @@ namespace Autodesk.Revit.UI
 		internal PulldownButton(PulldownButtonData d) : base(d) { }
 		public PushButton AddPushButton(PushButtonData d) { PushButton b = new PushButton(d); m_buttons.Add(b); return b; }
 		public IList<PushButton> GetItems() => m_buttons.ToList();
-		public void AddSeparator() { }
 	}
 }
 
@@ -208,8 +186,6 @@ namespace Autodesk.Revit.ApplicationServices
 	public partial class ControlledApplication
 	{
 		public string VersionNumber => "2019";
-		public string VersionName => "Autodesk Revit 2019 (stand-in)";
-		public LanguageType Language => LanguageType.English_USA;
 	}
 }
 
@@ -228,8 +204,6 @@ namespace Autodesk.Revit.UI.Selection
 		private readonly UIDocument m_uiDoc;
 		private readonly List<ElementId> m_selected = new List<ElementId>();
 		internal Selection(UIDocument uiDoc) { m_uiDoc = uiDoc; }
-		public ICollection<ElementId> GetElementIds() => m_selected.ToList();
-		public void SetElementIds(ICollection<ElementId> ids) { m_selected.Clear(); m_selected.AddRange(ids); }
 		public void ClearSelection() => m_selected.Clear();
 		public void AddToSelection(Element e) { if (!m_selected.Contains(e.Id)) m_selected.Add(e.Id); }
 
@@ -268,7 +242,6 @@ namespace Autodesk.Revit.UI.Selection
 			catch (Autodesk.Revit.Exceptions.OperationCanceledException) { }
 			return refs;
 		}
-		public XYZ PickPoint() => PickPoint("Pick a point");
 		public XYZ PickPoint(string prompt)
 		{
 			XYZ p = ConsolePrompt.point(prompt);
