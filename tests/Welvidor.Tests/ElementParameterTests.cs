@@ -59,7 +59,7 @@ namespace Welvidor.Tests
 			Assert.True(shared.IsShared);
 
 			Document project = app.NewProjectDocument("Project");
-			FamilySymbol symbol = project.LoadFamily(family).Symbols().First();
+			FamilySymbol symbol = family.LoadFamily(project).Symbols().First();
 			using (Transaction t = new Transaction(project, "set"))
 			{
 				t.Start();
@@ -79,7 +79,7 @@ namespace Welvidor.Tests
 			Document family = familyDocument(app, BuiltInCategory.OST_PlumbingFixtures, "Floor drain",
 				doc => doc.FamilyManager.AddParameter("Flow_Sewer", BuiltInParameterGroup.PG_PLUMBING, ParameterType.PipingFlow, true));
 			Document project = app.NewProjectDocument("Project");
-			FamilyInstance drain = place(project, project.LoadFamily(family));
+			FamilyInstance drain = place(project, family.LoadFamily(project));
 
 			CElementParameters parameters = new CElementParameters(drain);
 			using (Transaction t = new Transaction(project, "set"))
@@ -122,8 +122,8 @@ namespace Welvidor.Tests
 		{
 			RevitApp app = new RevitApp();
 			Document project = app.NewProjectDocument("Project");
-			project.LoadFamily(familyDocument(app, BuiltInCategory.OST_DuctAccessory, "Silencer", doc => doc.FamilyManager.NewType("Silencer 200")));
-			project.LoadFamily(familyDocument(app, BuiltInCategory.OST_MechanicalEquipment, "Fan", doc => doc.FamilyManager.NewType("Fan 1")));
+			familyDocument(app, BuiltInCategory.OST_DuctAccessory, "Silencer", doc => doc.FamilyManager.NewType("Silencer 200")).LoadFamily(project);
+			familyDocument(app, BuiltInCategory.OST_MechanicalEquipment, "Fan", doc => doc.FamilyManager.NewType("Fan 1")).LoadFamily(project);
 
 			Family silencer = CElementIter.findFamily(project, BuiltInCategory.OST_DuctAccessory, "Silencer");
 			Assert.Equal("Silencer", silencer.Name);

@@ -21,9 +21,10 @@ namespace Autodesk.Revit.DB
 			IsModified = false;
 		}
 
-		/// <summary>Loads a family document into this project: a Family and one FamilySymbol per family type.</summary>
-		public Family LoadFamily(Document familyDocument) => LoadFamily(familyDocument, null);
-		public Family LoadFamily(Document familyDocument, IFamilyLoadOptions options)
+		/// <summary>Loads this family document into the target (a project or another family): a Family and one FamilySymbol per family type.</summary>
+		public Family LoadFamily(Document targetDocument) => LoadFamily(targetDocument, null);
+		public Family LoadFamily(Document targetDocument, IFamilyLoadOptions options) => targetDocument.loadFamily(this, options);
+		internal Family loadFamily(Document familyDocument, IFamilyLoadOptions options)
 		{
 			if (!familyDocument.IsFamilyDocument) throw new Autodesk.Revit.Exceptions.ArgumentException("The document is not a family document.");
 			if (m_activeTransaction != null) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The document is modifiable: a family cannot be loaded inside a transaction.");
@@ -67,7 +68,7 @@ namespace Autodesk.Revit.DB
 		{
 			if (!File.Exists(filename)) { family = null; return false; }
 			Document fd = DocumentFile.read(Application, filename);
-			family = LoadFamily(fd, options);
+			family = loadFamily(fd, options);
 			fd.Close(false);
 			return true;
 		}
@@ -122,7 +123,7 @@ namespace Autodesk.Revit.DB
 	}
 
 	/// <summary>The stand-in's file form of a document: plain XML of its elements and parameters.</summary>
-	public static class DocumentFile
+	public static partial class DocumentFile
 	{
 		private static string str(double d) => d.ToString("R", CultureInfo.InvariantCulture);
 		private static string str(XYZ p) => str(p.X) + " " + str(p.Y) + " " + str(p.Z);
@@ -147,7 +148,8 @@ namespace Autodesk.Revit.DB
 			p.m_associated != null ? new XAttribute("familyParameter", p.m_associated.Definition.Name) : null,
 			val(p.AsObject()) != null ? new XAttribute("value", val(p.AsObject())) : null);
 
-		public static void write(Document doc, string path)
+		public static void write(Document doc, string path) => new XDocument(toXml(doc)).Save(path);
+		internal static XElement toXml(Document doc)
 		{
 			XElement root = new XElement(doc.IsFamilyDocument ? "FamilyDocument" : "Document", new XAttribute("title", doc.Title));
 			if (doc.IsFamilyDocument)
@@ -184,11 +186,12 @@ namespace Autodesk.Revit.DB
 				}
 				if (e.Location is LocationPoint lp) x.Add(new XAttribute("point", str(lp.Point)));
 				if (e.Location is LocationCurve lc) x.Add(new XAttribute("curve", str(lc.Curve.GetEndPoint(0)) + ";" + str(lc.Curve.GetEndPoint(1))));
+				writeMore(e, x);
 				x.Add(e.m_params.Values.Select(param));
 				elems.Add(x);
 			}
-			root.Add(elems);
-			new XDocument(root).Save(path);
+			root.Add(elems, subcategories(doc));
+			return root;
 		}
 
 		public static Document read(Autodesk.Revit.ApplicationServices.Application app, string path)
@@ -196,6 +199,10 @@ namespace Autodesk.Revit.DB
 			XElement root;
 			try { root = XDocument.Load(path).Root; }
 			catch (Exception e) { throw new Autodesk.Revit.Exceptions.InvalidOperationException("The file " + path + " is not a document: " + e.Message); }
+			return fromXml(app, root, path);
+		}
+		internal static Document fromXml(Autodesk.Revit.ApplicationServices.Application app, XElement root, string path)
+		{
 			bool isFamily = root.Name == "FamilyDocument";
 			Document doc = new Document(app, isFamily, (string)root.Attribute("title") ?? Path.GetFileNameWithoutExtension(path)) { PathName = path };
 			Dictionary<string, FamilyParameter> fps = new Dictionary<string, FamilyParameter>();
@@ -204,13 +211,13 @@ namespace Autodesk.Revit.DB
 				XElement fx = root.Element("Family");
 				Family f = doc.OwnerFamily;
 				f.Name = (string)fx?.Attribute("name") ?? doc.Title;
-				if (fx?.Attribute("category") != null) f.Category = doc.Settings.Categories.byId(new ElementId((int)fx.Attribute("category")));
+				if (fx?.Attribute("category") != null) f.Category = doc.Settings.Categories.byId(new ElementId(num<BuiltInCategory>(fx.Attribute("category"))));
 				if (fx?.Attribute("placement") != null) f.FamilyPlacementType = (FamilyPlacementType)Enum.Parse(typeof(FamilyPlacementType), (string)fx.Attribute("placement"));
 				if (fx != null) readParams(f, fx, null);
 				foreach (XElement px in root.Element("FamilyParameters")?.Elements() ?? Enumerable.Empty<XElement>())
 				{
 					ParameterType type = (ParameterType)Enum.Parse(typeof(ParameterType), (string)px.Attribute("type"));
-					BuiltInParameter bip = px.Attribute("builtIn") != null ? (BuiltInParameter)(int)px.Attribute("builtIn") : BuiltInParameter.INVALID;
+					BuiltInParameter bip = px.Attribute("builtIn") != null ? (BuiltInParameter)num<BuiltInParameter>(px.Attribute("builtIn")) : BuiltInParameter.INVALID;
 					FamilyParameter p = new FamilyParameter((string)px.Attribute("name"), type, (BuiltInParameterGroup)Enum.Parse(typeof(BuiltInParameterGroup), (string)px.Attribute("group")), (bool)px.Attribute("instance"), bip)
 					{ StorageType = (StorageType)Enum.Parse(typeof(StorageType), (string)px.Attribute("storage")), Formula = (string)px.Attribute("formula") };
 					if (px.Attribute("guid") != null) p.GUID = (Guid)px.Attribute("guid");
@@ -227,12 +234,13 @@ namespace Autodesk.Revit.DB
 				}
 				doc.FamilyManager.CurrentType = doc.FamilyManager.m_types.FirstOrDefault(t => t.Name == (string)tx?.Attribute("current")) ?? doc.FamilyManager.m_types.FirstOrDefault();
 			}
+			readSubcategories(doc, root);
 			foreach (XElement x in root.Element("Elements")?.Elements() ?? Enumerable.Empty<XElement>())
 			{
 				Element e = make(doc, x);
 				e.Id = new ElementId((int)x.Attribute("id"));
 				e.Name = (string)x.Attribute("name");
-				if (x.Attribute("category") != null) e.Category = doc.Settings.Categories.byId(new ElementId((int)x.Attribute("category")));
+				if (x.Attribute("category") != null) e.Category = doc.Settings.Categories.byId(new ElementId(num<BuiltInCategory>(x.Attribute("category"))));
 				if (x.Attribute("point") != null) e.Location = new LocationPoint(xyz((string)x.Attribute("point")));
 				if (x.Attribute("curve") != null) { string[] c = ((string)x.Attribute("curve")).Split(';'); e.Location = new LocationCurve(Line.CreateBound(xyz(c[0]), xyz(c[1]))); }
 				readParams(e, x, fps);
@@ -248,7 +256,7 @@ namespace Autodesk.Revit.DB
 			{
 				StorageType st = (StorageType)Enum.Parse(typeof(StorageType), (string)px.Attribute("storage"));
 				Parameter p = px.Attribute("builtIn") != null
-					? e.AddParameter((BuiltInParameter)(int)px.Attribute("builtIn"), st)
+					? e.AddParameter((BuiltInParameter)num<BuiltInParameter>(px.Attribute("builtIn")), st)
 					: e.AddParameter((string)px.Attribute("name"), st);
 				if (px.Attribute("guid") != null) p.GUID = (Guid)px.Attribute("guid");
 				p.init(parse(st, (string)px.Attribute("value")));
@@ -276,7 +284,7 @@ namespace Autodesk.Revit.DB
 					return ce;
 				case "Level": return new Level(doc) { Elevation = double.Parse((string)x.Attribute("elevation"), CultureInfo.InvariantCulture) };
 				case "View": case "ViewPlan": return new View(doc, (ViewType)Enum.Parse(typeof(ViewType), (string)x.Attribute("viewType")), (string)x.Attribute("name"));
-				default: return new Element(doc);
+				default: return makeMore(doc, x) ?? new Element(doc);
 			}
 		}
 	}

@@ -85,6 +85,11 @@ namespace Welvidor.SymbolUtils.Creation
             }
         }
 
+        public TextAlignFlags textAlign
+        {
+            get { return m_textAlign; }
+        }
+
         public String text
         {
             get
@@ -175,6 +180,16 @@ namespace Welvidor.SymbolUtils.Creation
                 Int16 val = m_txtAlignFlag;
                 return val;
             }
+        }
+
+        public TextAlignFlags hAlign
+        {
+            get { return m_hAlign; }
+        }
+
+        public TextAlignFlags vAlign
+        {
+            get { return m_vAlign; }
         }
 
         public String text
