@@ -3,7 +3,6 @@ using System;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.Creation;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.UI.Events;
 
 namespace Welvidor.RevitCommonUtils
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.Creation;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.UI.Events;
 
 
 namespace Welvidor.RevitCommonUtils
