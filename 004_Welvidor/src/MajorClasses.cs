@@ -8,7 +8,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.UI.Selection;
-using System.Windows;
 using UnmanagedLib;
 using System.Runtime.InteropServices;
 using Welvidor.Revit;
@@ -516,7 +515,7 @@ namespace Welvidor
 
         #region CQmd2013ToRfa        
 
-        class CQmd2013ToRfa : IDisposable
+        partial class CQmd2013ToRfa : IDisposable
         {
             private Application m_revit;
             private Document m_familyDoc;
@@ -594,7 +593,7 @@ namespace Welvidor
 
         # region Revit Solids
 
-        internal class CRfaSolid 
+        internal partial class CRfaSolid 
         {
             private int m_qmdId;
             private bool m_isVoid;
@@ -742,7 +741,7 @@ namespace Welvidor
         /// <summary>
         /// Rfa Extrusion class
         /// </summary>
-        internal class CRfaExtrusions : CRfaSolid 
+        internal partial class CRfaExtrusions : CRfaSolid 
         {
             private CFamilyParamDef m_heightParam;
             private int m_rotating_CsId;
@@ -775,7 +774,7 @@ namespace Welvidor
 
         # region Rfa Revolution
 
-        internal class CRfaRevolution : CRfaSolid
+        internal partial class CRfaRevolution : CRfaSolid
         {
             private ModelLine m_axis;
             private CRfaLine m_axisRfaLine;
@@ -809,7 +808,7 @@ namespace Welvidor
         /// <summary>
         /// Rfa Sweep Solid
         /// </summary>
-        internal class CRfaSweep : CRfaSolid
+        internal partial class CRfaSweep : CRfaSolid
         {
             private CRfaSketch m_profilePath;
             private int m_rotating_CsId;
@@ -844,7 +843,7 @@ namespace Welvidor
         /// <summary>
         /// Rfa Blend Solid class.
         /// </summary>
-        internal class CRfaBlend : CRfaSolid
+        internal partial class CRfaBlend : CRfaSolid
         {
             private CRfaSketch m_topProfile;
             private CRfaSketch m_bottomProfile;
@@ -881,7 +880,7 @@ namespace Welvidor
         /// <summary>
         /// Rfa SweptBlend
         /// </summary>
-        internal class CRfaSweptBlend : CRfaSolid
+        internal partial class CRfaSweptBlend : CRfaSolid
         {
             private CRfaSketch m_topProfile;
             private CRfaSketch m_bottomProfile;
@@ -921,7 +920,7 @@ namespace Welvidor
         /// <summary>
         /// Standard views of the family document
         /// </summary>
-        internal class CRfaView 
+        internal partial class CRfaView 
         {
 
             private View m_refLevlVw = null;
@@ -999,7 +998,7 @@ namespace Welvidor
         /// <summary>
         /// QmdToRfaProfile
         /// </summary>
-        class CQmdToRfaProfile 
+        partial class CQmdToRfaProfile 
         {
             private Document m_familyDoc;
             unsafe private CQmodelRfa* m_qmdRfaMdl;

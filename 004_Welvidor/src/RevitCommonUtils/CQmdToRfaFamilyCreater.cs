@@ -8,7 +8,7 @@ using Autodesk.Revit.Creation;
 
 namespace Welvidor.RevitCommonUtils
 {
-    class CQmdToRfaFamilyCreater
+    partial class CQmdToRfaFamilyCreater
     {
 
         Autodesk.Revit.DB.Document m_familyDoc = null;

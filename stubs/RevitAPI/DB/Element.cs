@@ -98,6 +98,7 @@ namespace Autodesk.Revit.DB
 		public virtual ElementType Duplicate(string name)
 		{
 			ElementType t = (ElementType)MemberwiseClone();
+			t.Id = ElementId.InvalidElementId;
 			t.copyParamsFrom(this);
 			t.Name = name;
 			Document.addElement(t);
