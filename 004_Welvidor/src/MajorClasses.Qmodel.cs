@@ -246,6 +246,7 @@ namespace Welvidor
                         {
                             points.Add(CQmdToRfaUtils.MmToFeetXYZ(cv->p0[0], cv->p0[1], cv->p0[2]));
                             if (cv->kind != 3) points.Add(CQmdToRfaUtils.MmToFeetXYZ(cv->p1[0], cv->p1[1], cv->p1[2]));
+                            if (cv->kind == 2) points.Add(CQmdToRfaUtils.MmToFeetXYZ(cv->p2[0], cv->p2[1], cv->p2[2]));
                         }
 
                 foreach (XYZ b in points)
