@@ -110,6 +110,23 @@ namespace Welvidor.Tests
 		}
 
 		[Fact]
+		public void BallHasAMinimumRadius()
+		{
+			Document doc = build("<ball base='0,0,0' normal='0,0,1' r='5'/><ball base='0,0,100' normal='0,0,1' r='40'/>", out GmModelToRfa conv, out bool ok);
+			Assert.True(ok, conv.errInfo);
+			Assert.Equal(new[] { 15, 40.0 }, forms<Revolution>(doc, true).Select(r => mm(r.Sketch.Profile[0].Cast<Curve>().OfType<Arc>().Single().Radius)));
+		}
+
+		[Fact]
+		public void RectangularConnectionHasWidthAndHeight()
+		{
+			build("<connection type='231' pos='100,0,0' dir='1,0,0' w='400' h='200' normal='0,0,1'/>", out GmModelToRfa conv, out bool ok);
+			CMagiConnector con = conv.ConList.Single();
+			Assert.Equal(new[] { 1, 400, 200, 100, Math.PI / 2, 0 }, new[] { con.ConcTypeCode, con.Dim1, con.Dim2, con.ConLocR, con.ConcDirTheta, con.ConcDirPhi });
+			Assert.True(con.Normal.IsAlmostEqualTo(XYZ.BasisZ));
+		}
+
+		[Fact]
 		public void FailedPrimitiveIsReported()
 		{
 			Document doc = build("<face3 points='0,0,0;100,0,0;0,100,0' t='1'/><arcCornerFace points='0,0,0;100,0,0;50,50,0;0,100,0' t='1'/>", out GmModelToRfa conv, out bool ok);

@@ -223,6 +223,7 @@ namespace Autodesk.Revit.DB
 		}
 		public bool IsSolid { get; }
 		public bool Visible => Constraints.value(get_Parameter(BuiltInParameter.IS_VISIBLE_PARAM)) != 0;
+		public Category Subcategory { get; set; }
 	}
 
 	public partial class Extrusion : GenericForm
