@@ -41,12 +41,12 @@ namespace Autodesk.Revit.DB
 						new XAttribute("up", str(t.UpDirection)), new XAttribute("width", str(t.Width)));
 					break;
 				case CurveElement c:
+					// the curve itself (an arc, not its chord), as the element gives it
+					x.Attribute("curve")?.Remove();
 					if (c.GeometryCurve is Arc a)
-					{
-						// the arc itself, not its chord
-						x.Attribute("curve").Remove();
 						x.Add(new XAttribute("arc", str(a.m_center) + ";" + str(a.m_x) + ";" + str(a.m_y) + ";" + str(a.m_radius) + " " + str(a.m_start) + " " + str(a.m_end)));
-					}
+					else
+						x.Add(new XAttribute("curve", str(c.GeometryCurve.GetEndPoint(0)) + ";" + str(c.GeometryCurve.GetEndPoint(1))));
 					if (c.SketchPlane != null) x.Add(new XAttribute("sketchPlane", c.SketchPlane.Id.IntegerValue));
 					break;
 				case SketchPlane sp:
@@ -86,11 +86,12 @@ namespace Autodesk.Revit.DB
 				case "TextNoteType": e = new TextNoteType(doc); break;
 				case "FilledRegionType": e = new FilledRegionType(doc); break;
 				case "FilledRegion": e = new FilledRegion(doc); break;
-				case "Extrusion": e = new Extrusion(doc); break;
 				case "DetailCurve":
 				case "DetailLine":
 				case "DetailArc":
 				case "ModelCurve":
+				case "ModelLine":
+				case "ModelArc":
 					Curve c;
 					if (x.Attribute("arc") != null)
 					{
@@ -105,7 +106,8 @@ namespace Autodesk.Revit.DB
 						c = Line.CreateBound(xyz(p[0]), xyz(p[1]));
 						x.Attribute("curve").Remove();
 					}
-					e = (string)x.Attribute("class") == "ModelCurve" ? new ModelCurve(doc, c, doc.GetElement(id(x, "sketchPlane")) as SketchPlane) : DetailCurve.create(doc, c, id(x, "view"));
+					SketchPlane sp = doc.GetElement(id(x, "sketchPlane")) as SketchPlane;
+					e = ((string)x.Attribute("class")).StartsWith("Model") ? (c is Arc ? new ModelArc(doc, c, sp) : (Element)new ModelLine(doc, c, sp)) : DetailCurve.create(doc, c, id(x, "view"));
 					break;
 				case "SketchPlane":
 					e = new SketchPlane(doc, new Plane(xyz((string)x.Attribute("normal")), xyz((string)x.Attribute("origin"))));
