@@ -1,7 +1,7 @@
 using System;
 
 namespace TorviLix {
-public class CAHUCalculator : IDisposable {
+public partial class CAHUCalculator : IDisposable {
   protected unsafe CQpdAHUCalculator* m_ac = null;
 
   public unsafe CAHUCalculator()

@@ -1,7 +1,7 @@
 using System;
 
 namespace TorviLix {
-public class CProductSearchItem : IDisposable {
+public partial class CProductSearchItem : IDisposable {
   protected string m_id;
   protected string m_code;
   protected string m_desc;
@@ -187,7 +187,7 @@ public class CPropertyItem : IDisposable {
 
 // --------------------------------------------------------------------------------
 
-public class CProductSearch : IDisposable {
+public partial class CProductSearch : IDisposable {
   protected unsafe CQpdProductSearch* m_ps = null;
 
   public unsafe CProductSearch()

@@ -1,7 +1,7 @@
 using System;
 
 namespace TorviLix {
-public class CPumpCalculator : IDisposable {
+public partial class CPumpCalculator : IDisposable {
   protected unsafe CQpdPumpCalculator* m_pc = null;
 
   public unsafe CPumpCalculator()

@@ -1,7 +1,7 @@
 using System;
 
 namespace TorviLix {
-public class CRadiatorCalculator : IDisposable {
+public partial class CRadiatorCalculator : IDisposable {
   protected unsafe CQpdRadiatorCalculator* m_rc = null;
 
   public unsafe CRadiatorCalculator()

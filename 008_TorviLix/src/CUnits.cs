@@ -3,7 +3,7 @@ using System;
 
 namespace TorviLix {
 
-public class CUnits : IDisposable {
+public partial class CUnits : IDisposable {
 
   public CUnits()
   {

@@ -44,6 +44,34 @@ public enum systemTypeId : short {
   SUPPLY_AND_EXTRACT_SYSTEM = 3
 }
 
+// CQpd.processId; 006 names the processes in several schemes: the flow processes, the AHU systems,
+// the localized groups (Supply, Exhaust, Ventilation, General, Heating), the unit groups (airLookup,
+// ventilationPartFilter, airproduct) and the clickable diagrams (shell, tailpipe, element).
+public enum processId : short {
+  undefinedProcess = 0,
+  UNKNOWN = undefinedProcess,
+  AIR_SUPPLY_FLOW = 1,
+  SUPPLY_AIR = AIR_SUPPLY_FLOW,
+  Supply = AIR_SUPPLY_FLOW,
+  airLookup = AIR_SUPPLY_FLOW,
+  shell = AIR_SUPPLY_FLOW,
+  AIR_EXTRACT_FLOW = 2,
+  EXTRACT_AIR = AIR_EXTRACT_FLOW,
+  Exhaust = AIR_EXTRACT_FLOW,
+  ventilationPartFilter = AIR_EXTRACT_FLOW,
+  tailpipe = AIR_EXTRACT_FLOW,
+  AIR_SUPPLYEXTRACT_FLOW = 3,
+  Ventilation = AIR_SUPPLYEXTRACT_FLOW,
+  airproduct = AIR_SUPPLYEXTRACT_FLOW,
+  LIQUID_FLOW = 4,
+  General = LIQUID_FLOW,
+  PACKAGE_FLOW = 5,
+  HEATING = 6,
+  Heating = HEATING,
+  element = HEATING,
+  Cooling = 7
+}
+
 public enum partClassId : short {
   pcUndefined = 0,
   acs = 201,    // supply air terminal (FAM_DUSR)

@@ -26,7 +26,7 @@ namespace QpdCore
 
         public string folder;
         public List<Family> families = new List<Family>();
-        private static readonly Dictionary<string, Catalogue> s_cache = new Dictionary<string, Catalogue>();
+        internal static readonly Dictionary<string, Catalogue> s_cache = new Dictionary<string, Catalogue>();
 
         /// <summary>QPD_CATALOGUE, else the QpdCatalogue folder beside the core.</summary>
         public static string defaultFolder
@@ -316,7 +316,7 @@ public static class CQpdDataTable
     }
 }
 
-public unsafe struct CQpdProductSearch
+public unsafe partial struct CQpdProductSearch
 {
     private int m_reserved;
 

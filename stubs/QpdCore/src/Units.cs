@@ -96,6 +96,19 @@ public static unsafe class qpdUnit
 
 public static class CQpd
 {
+    /// <summary>The processes a product's diagrams and operating points belong to.</summary>
+    public enum processId : short
+    {
+        undefined = 0,
+        airSupply = 1,
+        airExtract = 2,
+        airSupplyExtract = 3,
+        liquid = 4,
+        package = 5,
+        heating = 6,
+        cooling = 7,
+    }
+
     public enum systemTypeId : short
     {
         undefined = 0,
