@@ -260,6 +260,23 @@ public partial class CProductSearch {
     return done;
   }
 
+  /// <summary>The 3D geometry of a family or size node's product (the first size's for a family).</summary>
+  public unsafe bool getProductGeometry(ref CProductSearchItem node, ref Qdraw.C3dGeometry geometry) {
+    CQpdProductSearch* pThis = m_ps;
+
+    if (pThis == null || node == null || geometry == null)
+      return false;
+
+    Welvidor.RevitCommonUtils.CGmModel* gm;
+    fixed (char* id = node.id)
+      gm = CQpdProductSearch.geometryOf(pThis, id);
+    if (gm == null)
+      return false;
+
+    geometry.setModel(gm);
+    return true;
+  }
+
   /// <summary>The product data file (QPD) of a family or size node and the product id in it (the first size's for a family).</summary>
   public unsafe bool getProductFileOf(ref CProductSearchItem node, ref string qpdFile, ref string productId) {
     CQpdProductSearch* pThis = m_ps;
