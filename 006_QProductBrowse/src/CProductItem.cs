@@ -5,6 +5,7 @@
  */
 using QProductBrowse.Common;
 using QProductBrowse.Interfaces;
+using TorviLix;
 
 namespace QProductBrowse
 {

@@ -185,7 +185,7 @@ namespace QProductBrowse.QProductBrowserForm
 
         // The random file name keeps images of different products, and files from earlier loads,
         // from overwriting each other.
-        validFilePath = Instance.ImgFolder + "\\" + Path.GetRandomFileName() + ".png";
+        validFilePath = Path.Combine(Instance.ImgFolder, Path.GetRandomFileName() + ".png");
         img.Save(validFilePath);
 
         Instance.AddImageToCache(pItem.Model.productItem.id, validFilePath);

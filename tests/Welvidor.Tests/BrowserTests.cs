@@ -1,0 +1,93 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using QProductBrowse;
+using QProductBrowse.Interfaces;
+using QProductBrowse.QProductBrowserForm;
+using QProductBrowse.QProductBrowserForm.QProductBrowseThreading;
+using TorviLix;
+using Xunit;
+
+namespace Welvidor.Tests
+{
+	/// <summary>The browser's tests open windows and use the browser's singletons: one at a time, apart from the other windows.</summary>
+	[CollectionDefinition("browser", DisableParallelization = true)]
+	public class BrowserCollection { }
+
+	/// <summary>The product browser (006): its worker operations over the catalogue and the WinForms browse dialog under Xvfb.</summary>
+	[Collection("browser")]
+	public class BrowserTests
+	{
+		/// <summary>Runs a fetch of the thread manager and waits for its callback.</summary>
+		private static CProductSearchItem[] fetch(Action<psItemsHandler> start)
+		{
+			CProductSearchItem[] result = null;
+			using (ManualResetEvent done = new ManualResetEvent(false))
+			{
+				start(items => { result = items; done.Set(); });
+				Assert.True(done.WaitOne(20000));
+			}
+			return result;
+		}
+
+		[Fact]
+		public void ThreadManagerFetchesTheManufacturersAndAProductList()
+		{
+			// the workers raise their messages without checking for handlers: the browser always has them
+			CThreadManager.instance.statusMessage += s => { };
+			CThreadManager.instance.errorMessage += s => { };
+			CThreadManager.instance.noticeMessage += s => { };
+			CThreadManager.instance.unhandledException += ex => { throw ex; };
+			CProductSearchItem[] manufacturers = fetch(cb => CThreadManager.instance.fetchTreeItems(cb));
+			CProductSearchItem mitator = manufacturers.First(m => m.isDatabase() && m.code == "Mitator" && m.pcId() == partClassId.acrd);
+			CProductSearchItem[] groups = fetch(cb => CThreadManager.instance.fetchListItems(mitator, cb));
+			CProductSearchItem dampers = groups.Single();
+			Assert.True(dampers.isProductGroup());
+			CProductSearchItem[] families = fetch(cb => CThreadManager.instance.fetchListSubItems(dampers, cb));
+			Assert.Equal("IRD", families.Single().code);
+		}
+
+		[Fact]
+		public void BrowseDialogOpensOnAClassAndReturnsTheChosenSize()
+		{
+			CBrowseSettings settings = new CBrowseSettings { partClassId = "201" };
+			settings.partClasses.Add(partClassId.acs);
+			IBrowserDialog dialog = CBrowserDialogFactory.createBrowserDialog();
+			CFormDirector director = (CFormDirector)dialog;
+			int step = 0;
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
+			timer.Tick += (s, e) =>
+			{
+				CProductBrowserForm form = director.form;
+				if (form == null || ++step > 150) { timer.Stop(); if (form != null) form.Close(); return; }
+				TreeView tree = (TreeView)form.Controls.Find("m_tree", true)[0];
+				ListView list = (ListView)form.Controls.Find("m_lstProducts", true)[0];
+				TreeView sizes = form.sizeTree;
+				if (tree.SelectedNode == null && tree.Nodes.Count > 0)
+					tree.SelectedNode = tree.Nodes.Cast<TreeNode>().First(n => n.Text == "PelleTix").Nodes[0];
+				else if (list.Items.Count > 0 && list.SelectedItems.Count == 0)
+					list.Items[0].Selected = true;
+				else if (sizes.Nodes.Count > 0 && sizes.SelectedNode == null)
+					sizes.SelectedNode = sizes.Nodes[0].Nodes.Count > 0 ? sizes.Nodes[0].Nodes[1] : sizes.Nodes[1];
+				else if (sizes.SelectedNode != null && list.LargeImageList.Images.Count > 0)
+				{
+					timer.Stop();
+					using (Bitmap shot = new Bitmap(form.Width, form.Height))
+					{
+						form.DrawToBitmap(shot, new Rectangle(0, 0, form.Width, form.Height));
+						shot.Save(Path.Combine(Path.GetTempPath(), "browse_dialog.png"));
+					}
+					((Button)form.Controls.Find("m_btnOk", true)[0]).PerformClick();
+				}
+			};
+			timer.Start();
+			Assert.True(dialog.showDialog(settings));
+			Assert.Equal("S;PelleTix;201;Ceiling diffusers;DSR;125", settings.selectedProduct.id);
+			Assert.Equal("DSR-125", settings.productId);
+			Assert.True(File.Exists(settings.qpdFile));
+		}
+	}
+}
