@@ -84,7 +84,17 @@ namespace Qdraw
             return new[] { x, p[2] * cp + y * sp, -y * cp + p[2] * sp };
         }
 
+        internal viewMode mode
+        {
+            get { return m_mode; }
+        }
+
         internal void draw(Graphics g, int width, int height)
+        {
+            draw(g, width, height, m_mode);
+        }
+
+        internal void draw(Graphics g, int width, int height, viewMode mode)
         {
             g.SmoothingMode = SmoothingMode.AntiAlias;
             g.Clear(m_bkg);
@@ -95,7 +105,7 @@ namespace Qdraw
             double scale = Math.Min(width / Math.Max(x1 - x0, 1e-6), height / Math.Max(y1 - y0, 1e-6)) * 0.8 * zoomFactor;
             double cx = (x0 + x1) / 2, cy = (y0 + y1) / 2;
             Func<double[], PointF> scr = p => new PointF((float)(width / 2.0 + (p[0] - cx) * scale), (float)(height / 2.0 - (p[1] - cy) * scale));
-            bool wire = m_mode == viewMode.GEOM_VIEWMODE_WIRE_FRAME;
+            bool wire = mode == viewMode.GEOM_VIEWMODE_WIRE_FRAME;
             using (Pen edge = new Pen(wire ? Color.Black : Color.FromArgb(60, 60, 60), 1f))
             {
                 foreach (Tuple<double[][], bool> t in wire ? (IEnumerable<Tuple<double[][], bool>>)vp : vp.OrderBy(t => t.Item1.Average(p => p[2])))
@@ -112,7 +122,7 @@ namespace Qdraw
                     else g.DrawLines(edge, pts);
                 }
             }
-            if (m_mode != viewMode.GEOM_VIEWMODE_DEFAULT) drawDimensions(g);
+            if (mode != viewMode.GEOM_VIEWMODE_DEFAULT) drawDimensions(g);
         }
 
         private static double normalZ(double[][] p)

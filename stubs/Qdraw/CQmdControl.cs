@@ -10,6 +10,7 @@ namespace Qdraw
     {
         private readonly UserControl m_host;
         private C3dGeometry m_geom;
+        private viewMode m_mode;
         private Point m_drag;
 
         public CQmdControl(UserControl host)
@@ -22,10 +23,11 @@ namespace Qdraw
             m_host.MouseWheel += (s, e) => zoom(e.Delta > 0 ? 1.2 : 1 / 1.2, true);
         }
 
-        /// <summary>Shows the geometry; resetView brings back the first direction and the fitting zoom.</summary>
+        /// <summary>Shows the geometry in its view mode of now; resetView brings back the first direction and the fitting zoom.</summary>
         public void viewModel(C3dGeometry geometry, bool resetView)
         {
             m_geom = geometry;
+            if (m_geom != null) m_mode = m_geom.mode;
             if (m_geom != null && resetView)
             {
                 m_geom.yaw = -35;
@@ -66,7 +68,7 @@ namespace Qdraw
         private void onPaint(object sender, PaintEventArgs e)
         {
             if (m_geom != null && !m_geom.isEmpty && m_host.ClientSize.Width > 0 && m_host.ClientSize.Height > 0)
-                m_geom.draw(e.Graphics, m_host.ClientSize.Width, m_host.ClientSize.Height);
+                m_geom.draw(e.Graphics, m_host.ClientSize.Width, m_host.ClientSize.Height, m_mode);
         }
     }
 }

@@ -426,11 +426,11 @@ namespace QProductBrowse.Common
     {
       // These values are both the starting units of each new instance and the default side of
       // every conversion.
-      airQvUnitId = unitId.uiCubicMeterPerSec;
+      airQvUnitId = unitId.uiLiterPerSec;
       airVeUnitId = unitId.uiCubicMeterPerSecSq;
       airDpUnitId = unitId.uiPascal;
       lengthUnitId = unitId.uiMm;
-      liqQvUnitId = unitId.uiCubicMeterPerSec;
+      liqQvUnitId = unitId.uiLiterPerSec;
       liqDpUnitId = unitId.uiKiloPascal;
       liqVeUnitId = unitId.uiCubicMeterPerSecSq;
       lpUnitId = unitId.uiLpA;

@@ -362,7 +362,7 @@ namespace QProductProperties
 			else if (CProductItemUtils.isPumpProductItem(productItem))
 			{
 				// Clicks at or near zero flow or pressure are ignored. The curve point found for
-				// the click is stored on the pump product, not in processInfo.
+				// the click is stored in processInfo, from which pumpProduct applies it.
 				if (qv > 0.0001f && dp > 0.0001f)
 				{
 					var pumpProd = processInfo.pumpProduct;
@@ -372,7 +372,7 @@ namespace QProductProperties
 					{
 						qvCurve = pumpProd.qvFromPresentationUnit(qvCurve);
 						dpCurve = pumpProd.dpFromPresentationUnit(dpCurve);
-						pumpProd.setOperationPoint(qvCurve, dpCurve);
+						processInfo.processInfo.addOperationPoint(process, qvCurve, dpCurve, 0, processInfo.connectionSize);
 					}
 				}
 			}
