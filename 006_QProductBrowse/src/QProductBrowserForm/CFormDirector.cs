@@ -64,6 +64,10 @@ namespace QProductBrowse.QProductBrowserForm
       CProductSearchFilter common = new CProductSearchFilter();
       foreach (partClassId pc in m_settings.partClasses)
         common.addPartClass(pc);
+      // the one class the tree opens on is browsed too
+      short oneClass;
+      if (short.TryParse(m_settings.partClassId, out oneClass) && m_settings.partClasses.Count == 0)
+        common.addPartClass((partClassId)oneClass);
       CProductSearchManager.instance.commonFilter = common;
       CProductSearchManager.instance.PartClassId = m_settings.partClassId;
     }
