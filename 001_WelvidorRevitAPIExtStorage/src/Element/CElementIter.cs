@@ -31,6 +31,36 @@ namespace Welvidor.RevitAPI.Element
 				.FirstOrDefault(s => s.Family != null && s.Family.Name == familyName && s.Name == symbolName);
 		}
 
+		/// <summary>
+		/// The type of the family that carries the product: its model (product id) or its type mark (product code)
+		/// is productCode. Null when none does.
+		/// </summary>
+		public static FamilySymbol productFamilySymbol(Autodesk.Revit.DB.Document doc, Family family, string productCode)
+		{
+			return family.Symbols().FirstOrDefault(s => carriesProduct(s, productCode));
+		}
+
+		/// <summary>
+		/// As productFamilySymbol, for a type whose connector size parameter (MC_R1, else MC_R: a radius) gives the
+		/// pipe size (diameter, internal units) too.
+		/// </summary>
+		public static FamilySymbol productFamilySymbol(Autodesk.Revit.DB.Document doc, Family family, string productCode, double pipeSize)
+		{
+			return family.Symbols().FirstOrDefault(s =>
+			{
+				Parameter radius = s.LookupParameter("MC_R1") ?? s.LookupParameter("MC_R");
+				return carriesProduct(s, productCode) && radius != null && Math.Abs(2 * radius.AsDouble() - pipeSize) < 1e-6;
+			});
+		}
+
+		private static bool carriesProduct(FamilySymbol symbol, string productCode)
+		{
+			Parameter model = symbol.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
+			Parameter typeMark = symbol.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_MARK);
+			return !string.IsNullOrEmpty(productCode) &&
+				((model != null && model.AsString() == productCode) || (typeMark != null && typeMark.AsString() == productCode));
+		}
+
 		public static List<Autodesk.Revit.DB.Element> findElements(Autodesk.Revit.DB.Document doc, Type type)
 		{
 			return new FilteredElementCollector(doc).OfClass(type).ToElements().ToList();

@@ -46,6 +46,14 @@ namespace Welvidor.RevitCommonUtils
 
         unsafe public CMcSymbolModel* airArrowSymbol { get { return m_airArrowSymbol; } }
 
+        unsafe override protected bool readProductQpdData(CQbase* qb)
+        {
+            if (!base.readProductQpdData(qb)) return false;
+            if (m_ductSize == null) m_ductSize = CQbase.ductSize(qb);
+            if (m_airArrowSymbol == null) m_airArrowSymbol = CQbase.airArrowSymbol(qb);
+            return true;
+        }
+
         unsafe override public void setRfaParams(CQbase* qb)
         {
             if (m_rfaParams == ("")) m_rfaParams = addMissingRfaParams(qb, m_rfaParams, 201, 259, 100, 100, 100);

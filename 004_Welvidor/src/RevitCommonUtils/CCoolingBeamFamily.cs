@@ -62,6 +62,8 @@ namespace Welvidor.RevitCommonUtils
             {
 
                 options.connectorsRotationCheck = true;
+                m_ductSize = ductSize;
+                m_airArrowSymbol = airArrowSymbol;
 
                 end = true;
             }

@@ -138,6 +138,17 @@ public class CElectricalFamily : CProductFamily
     }
 
 
+    protected override unsafe Boolean readProductQpdData(CQbase* qb)
+    {
+        if (!base.readProductQpdData(qb)) return false;
+        m_shapeSize = CQbase.shapeSize(qb);
+        m_oprType = CQbase.oprType(qb);
+        m_oprRadius_mm = CQbase.oprRadius_mm(qb);
+        m_oprAngle_deg = CQbase.oprAngle_deg(qb);
+        return true;
+    }
+
+
     /// <summary>
     /// Sets the Revit connector params.
     /// </summary>

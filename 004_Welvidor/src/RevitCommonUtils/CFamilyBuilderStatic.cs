@@ -35,6 +35,97 @@ namespace Welvidor.RevitCommonUtils
             m_gmModelToRfa.Dispose();         
       }
 
+      /// <summary>
+      /// Adds the product's type: its GM model becomes a generic model family of its own ("MagiCAD_" + type),
+      /// nested into the product family and chosen by the type parameter magiFamilyGeom; the first type also
+      /// gets the connectors (their size parameters with them); sizes and connector places are set per type.
+      /// </summary>
+      [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+      public override unsafe bool addType()
+      {
+         Autodesk.Revit.DB.Transaction t1 = null, t2 = null, t3 = null;
+         Autodesk.Revit.DB.Family createdFamily = null;
+         Autodesk.Revit.DB.FamilySymbol createdSymbol = null;
+         Autodesk.Revit.DB.FamilyInstance geomInstance = null;
+         Welvidor.TemplateUtils.CTemplate template = null;
+
+         template = Welvidor.TemplateUtils.TemplateXMLDB.getTemplate(Autodesk.Revit.DB.BuiltInCategory.OST_GenericModel.ToString(), 100, 1);
+         if (template == null) return false;
+         try
+         {
+            m_genericDocument = m_app.NewFamilyDocument(m_templateFolder + "\\" + template.Name);
+         }
+         catch (System.Exception e)
+         {
+            m_app.WriteJournalComment("CFamilyBuilderStatic/New geometry family: " + template.Name + "\n" + e.ToString(), false);
+            return false;
+         }
+         using (t1 = new Autodesk.Revit.DB.Transaction(m_genericDocument, "createGeom"))
+         {
+            t1.Start();
+            if (m_gmModelToRfa.createGeometry(m_app, m_genericDocument, m_productFamily.gmModel) == false)
+               return false;
+            t1.Commit();
+         }
+         createdFamily = loadFamily(ref m_genericDocument, m_familyDocument);
+         if (createdFamily == null) return false;
+         createdSymbol = createdFamily.LookupSymbol();
+
+         using (t2 = new Autodesk.Revit.DB.Transaction(m_familyDocument, "addType"))
+         {
+            t2.Start();
+            if (m_familyDocument.FamilyManager.get_Parameter("magiFamilyGeom") == null)
+               m_familyDocument.FamilyManager.AddParameter("magiFamilyGeom", Autodesk.Revit.DB.BuiltInParameterGroup.PG_GEOMETRY, createdFamily.FamilyCategory, false);
+            setFamilyParameters(ref createdFamily, ref createdSymbol);
+            if (m_isFirstType)
+            {
+               createdSymbol.Activate();
+               geomInstance = m_familyDocument.FamilyCreate.NewFamilyInstance(Autodesk.Revit.DB.XYZ.Zero, createdSymbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+               m_familyDocument.FamilyManager.AssociateElementParameterToFamilyParameter(geomInstance.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.ELEM_TYPE_PARAM),
+                  m_familyDocument.FamilyManager.get_Parameter("magiFamilyGeom"));
+            }
+            getProductConnectorInfo();
+            if (m_isFirstType)
+               addConnectorParameters();
+            t2.Commit();
+         }
+
+         if (m_isFirstType)
+         {
+            if (m_productFamily.options.connectorsOnDemandAdd)
+               createConnectors();
+            else
+            {
+               foreach (CRevFamilyConnector rfaConnector in m_productFamily.rfaConnectors)
+               {
+                  rfaConnector.revApplication = m_app;
+                  rfaConnector.familyDocument = m_familyDocument;
+                  rfaConnector.create();
+               }
+            }
+            m_productFamily.options.connectorsHasPositionParams = m_familyDocument.FamilyManager.get_Parameter("concLocR") != null ||
+               m_familyDocument.FamilyManager.get_Parameter("concLocR1") != null;
+         }
+
+         using (t3 = new Autodesk.Revit.DB.Transaction(m_familyDocument, "postHandlings"))
+         {
+            t3.Start();
+            setRfaParameters();
+            if (m_productFamily.options.connectorsHasPositionParams)
+               setConnectorParameters();
+            if (m_isFirstType)
+            {
+               addFormulasToConnectorParams();
+               linkConnectors();
+            }
+            if (m_productFamily.options.connectorsRotationCheck)
+               fixConnectorOrientation();
+            runPostHandlings();
+            t3.Commit();
+         }
+         return true;
+      }
+
       public static void fixDuctConnector(Autodesk.Revit.DB.FamilySymbol symbol, int partClassId)
       {
          CElementParameters rfaParams = null;

@@ -91,6 +91,13 @@ public class CGasDeviceFamily : CProductFamily
         }
     }
 
+    protected override unsafe Boolean readProductQpdData(CQbase* qb)
+    {
+        if (!base.readProductQpdData(qb)) return false;
+        m_pipeSize = qbValue(qb, "pipeSize");
+        return true;
+    }
+
     public override unsafe void setRfaParams(CQbase* qb)
     {
         Double cor;

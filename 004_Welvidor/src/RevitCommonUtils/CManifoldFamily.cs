@@ -291,6 +291,15 @@ namespace Welvidor.RevitCommonUtils
             }
         }
 
+        protected override unsafe bool readProductQpdData(CQbase* qb)
+        {
+            if (!base.readProductQpdData(qb)) return false;
+            m_subTypeCode = (short)qbValue(qb, "subTypeCode");
+            m_supplyMainConnections = (short)qbValue(qb, "supplyMainConnections");
+            m_returnMainConnections = (short)qbValue(qb, "returnMainConnections");
+            return true;
+        }
+
         public override void setBuiltInFamilyParams()
         {
 

@@ -30,6 +30,14 @@ namespace Welvidor.RevitCommonUtils
             get { return m_shapeSize; }
         }
 
+        public unsafe CPipeComponentFamily(int partClassId, int rfaCategory, string productId, string rfaParams, string familyName,
+            string symbolName, string twoDFilename, CMcSymbolModel* m_mcs2Dsymbol, double pipeSize, CQpdSize* shapeSize)
+            : base(partClassId, rfaCategory, productId, rfaParams, familyName, symbolName, twoDFilename, m_mcs2Dsymbol, 0)
+        {
+            m_pipeSize = pipeSize;
+            m_shapeSize = shapeSize;
+        }
+
         public override unsafe int geometryVisibility
         {
             get

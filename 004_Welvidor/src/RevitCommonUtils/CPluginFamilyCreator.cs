@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Welvidor.RevitQpdUtils.Attributes;
 namespace Welvidor.RevitCommonUtils
 {
     public class CPluginFamilyCreator : IDisposable
@@ -17,6 +18,92 @@ namespace Welvidor.RevitCommonUtils
             this.m_project = project;
             this.m_xmlStream = xmlStream;
             this.m_xmlParser = new CXmlParser();
+        }
+
+        /// <summary>
+        /// Creates the product family that the CreateFamily XML names (QPD and DDQ files, part class, product id,
+        /// template folder, optional RFA name and Q model parameters), builds its geometry, connectors and 2D
+        /// symbol from a family template, loads it into the project and stores the product data on its type.
+        /// A type of the product already in the project is reused. Returns the type, or null on failure.
+        /// </summary>
+        public unsafe Autodesk.Revit.DB.FamilySymbol createFamily()
+        {
+            Autodesk.Revit.DB.FamilySymbol symbol = null;
+            Autodesk.Revit.DB.Transaction projDocTr = null;
+            CProductFamily productFamily = null;
+            CFamilyBuilder familyBuilder = null;
+            CQbase* qb = null;
+            string templateFolder = null;
+
+            templateFolder = "";
+            if (!this.m_xmlParser.openXmlForRead(new System.IO.StreamReader(this.m_xmlStream)))
+            {
+                return null;
+            }
+            qb = CQbase.init((CQbase*)C.clnew((ulong)sizeof(CQbase)));
+            try
+            {
+                if (!this.openQb(ref templateFolder, qb))
+                {
+                    return null;
+                }
+                productFamily = this.createProductFamily(qb);
+                if (productFamily == null)
+                {
+                    return null;
+                }
+                if (!this.overrideQModelParams(qb, productFamily) || !productFamily.init(qb))
+                {
+                    return null;
+                }
+                productFamily.setRfaParams(qb);
+                productFamily.setBuiltInFamilyParams();
+                productFamily.addFamilyParams(qb);
+
+                familyBuilder = CFamilyBuilder.getFamilyBuilder(this.m_app, this.m_project, qb, templateFolder, productFamily);
+                projDocTr = new Autodesk.Revit.DB.Transaction(this.m_project, "Create product family");
+                projDocTr.Start();
+                if (!familyBuilder.checkSymbolFromProject(ref symbol, this.m_project, ref projDocTr))
+                {
+                    return null;
+                }
+                if (symbol == null)
+                {
+                    if (familyBuilder.isFirstType && familyBuilder.familyDocument == null && !familyBuilder.createFamilyDocument())
+                    {
+                        return null;
+                    }
+                    if (!familyBuilder.addType() || !familyBuilder.add2DSymbol())
+                    {
+                        return null;
+                    }
+                    symbol = familyBuilder.loadToProject(this.m_project, ref projDocTr);
+                    if (symbol == null)
+                    {
+                        return null;
+                    }
+                    familyBuilder.addMagiProductData(symbol);
+                }
+                projDocTr.Commit();
+                return symbol;
+            }
+            finally
+            {
+                if (projDocTr != null && projDocTr.HasStarted())
+                {
+                    projDocTr.RollBack();
+                }
+                if (familyBuilder != null)
+                {
+                    familyBuilder.Dispose();
+                }
+                if (productFamily != null)
+                {
+                    productFamily.Dispose();
+                }
+                CQbase.end(qb);
+                C.cldelete(qb);
+            }
         }
 
         private void DisposeUnmanagedResources()

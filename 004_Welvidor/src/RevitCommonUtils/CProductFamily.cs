@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using Welvidor.RevitQpdUtils.Attributes;
-using Welvidor.RevitQpd;
 using Welvidor.RevitAPI.Common;
 using Welvidor.RevitAPI.Document;
 using Welvidor.RevitAPI.Categories;

@@ -68,6 +68,36 @@ namespace Welvidor.RevitCommonUtils
         }
 
 
+        /// <summary>
+        /// Are the pump's connectors on one line (an inline pump)
+        /// </summary>
+        protected Boolean m_connectorsInLine;
+
+        public Boolean connectorsInLine
+        {
+            get
+            {
+                return m_connectorsInLine;
+            }
+        }
+
+        protected override unsafe Boolean readProductQpdData(CQbase* qb)
+        {
+            if (!base.readProductQpdData(qb)) return false;
+            m_pipeSize = qbValue(qb, "pipeSize");
+            m_connectorsInLine = false;
+            if (CQbase.connectorCount(qb) == 2)
+            {
+                CQpdConnector* c1 = CQbase.connector(qb, 0);
+                CQpdConnector* c2 = CQbase.connector(qb, 1);
+                XYZ d1 = new XYZ(c1->direction[0], c1->direction[1], c1->direction[2]);
+                XYZ d2 = new XYZ(c2->direction[0], c2->direction[1], c2->direction[2]);
+                XYZ p = new XYZ(c2->position[0] - c1->position[0], c2->position[1] - c1->position[1], c2->position[2] - c1->position[2]);
+                m_connectorsInLine = d1.Negate().IsAlmostEqualTo(d2, 1e-6) && d1.CrossProduct(p).IsZeroLength();
+            }
+            return true;
+        }
+
         public override unsafe void setRfaParams(CQbase* qb)
         {
             m_rfaParams = addMissingRfaParams(qb, m_rfaParams, 301, 319, m_pipeSize / 2);

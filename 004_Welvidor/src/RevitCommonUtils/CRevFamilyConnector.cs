@@ -332,6 +332,10 @@ namespace Welvidor.RevitCommonUtils
                 {
                     m_eSystemType = value;
                 }
+            get
+                {
+                    return m_eSystemType;
+                }
         }
 
         public PipeSystemType pSystemType

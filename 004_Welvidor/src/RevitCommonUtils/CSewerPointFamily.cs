@@ -22,7 +22,7 @@ namespace Welvidor.RevitCommonUtils
             string twoDFilename,
             CMcSymbolModel* m_mcs2Dsymbol)
             : base(partClassId, rfaCategory, productId, rfaParams, familyName, symbolName,
-            twoDFilename, m_mcs2Dsymbol, hostType)
+            twoDFilename, m_mcs2Dsymbol, 0)
         {
             try
             {
@@ -67,6 +67,13 @@ namespace Welvidor.RevitCommonUtils
                 }
                 return visibility;
             }
+        }
+
+        protected override unsafe bool readProductQpdData(CQbase* qb)
+        {
+            if (base.readProductQpdData(qb) != true) return false;
+            m_pipeSize = qbValue(qb, "pipeSize");
+            return true;
         }
 
         public override unsafe void setRfaParams(CQbase* qb)

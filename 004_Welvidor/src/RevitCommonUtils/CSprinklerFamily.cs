@@ -42,6 +42,15 @@ namespace Welvidor.RevitCommonUtils
             }
         }
 
+        protected override unsafe bool readProductQpdData(CQbase* qb)
+        {
+            if (base.readProductQpdData(qb) != true) return false;
+            m_kfactor = qbValue(qb, "kFactor");
+            m_releaseTemperature_C = qbValue(qb, "releaseTemperature");
+            m_responseTime = qbText(qb, "responseTime");
+            return true;
+        }
+
         public override unsafe void setRfaParams(CQbase* qb)
         {
             double extension = m_pipeSize / 2;

@@ -542,6 +542,20 @@ namespace Welvidor.RevitCommonUtils
         return stringWithNumber; // return string unchanged
         }
 
+        public static void RemoveIllegalRfaCharacters(ref string fileName)
+        {
+      // characters a file name cannot hold
+      foreach (char c in "\\/:*?\"<>|")
+        fileName = fileName.Replace(c.ToString(), "");
+        }
+
+        public static void RemoveIllegalRevitCharacters(ref string name)
+        {
+      // characters a family, type or parameter name cannot hold
+      foreach (char c in "\\:{}[]|;<>?`~")
+        name = name.Replace(c.ToString(), "");
+        }
+
         public static Family loadFamilyFromDisk(Document project, BuiltInCategory category, string filePath)
         {
       string familyName = null;

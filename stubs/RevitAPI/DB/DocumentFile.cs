@@ -21,12 +21,26 @@ namespace Autodesk.Revit.DB
 			IsModified = false;
 		}
 
-		/// <summary>Loads a family document into this project: a Family and one FamilySymbol per family type.</summary>
-		public Family LoadFamily(Document familyDocument) => LoadFamily(familyDocument, null);
-		public Family LoadFamily(Document familyDocument, IFamilyLoadOptions options)
+		/// <summary>
+		/// Loads this family document into the target document (a project or another family document). Called on
+		/// a project with a family document, it loads that one into the project.
+		/// </summary>
+		public Family LoadFamily(Document targetDocument) => LoadFamily(targetDocument, null);
+		public Family LoadFamily(Document targetDocument, IFamilyLoadOptions options)
+		{
+			if (IsFamilyDocument)
+			{
+				if (targetDocument.m_activeTransaction != null) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The document is modifiable: a family cannot be loaded inside a transaction.");
+				return targetDocument.loadFamilyFrom(this, options);
+			}
+			if (m_activeTransaction != null) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The document is modifiable: a family cannot be loaded inside a transaction.");
+			return loadFamilyFrom(targetDocument, options);
+		}
+
+		/// <summary>Puts a family document into this one: a Family and one FamilySymbol per family type.</summary>
+		private Family loadFamilyFrom(Document familyDocument, IFamilyLoadOptions options)
 		{
 			if (!familyDocument.IsFamilyDocument) throw new Autodesk.Revit.Exceptions.ArgumentException("The document is not a family document.");
-			if (m_activeTransaction != null) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The document is modifiable: a family cannot be loaded inside a transaction.");
 			string name = familyDocument.OwnerFamily.Name;
 			Family family = elements.OfType<Family>().FirstOrDefault(f => f.Name == name && f.m_source != null);
 			if (family != null)
@@ -54,7 +68,7 @@ namespace Autodesk.Revit.DB
 				s.Category = family.Category; s.FamilyName = family.Name;
 				foreach (FamilyParameter p in fm.m_params.Where(p => !p.IsInstance))
 				{
-					Parameter sp = s.addParam(p.Definition.Name, new Parameter(s, p.Definition.Name, p.StorageType, p.Definition.ParameterType, p.Definition.ParameterGroup) { GUID = p.GUID });
+					Parameter sp = p.elementParameter(s);
 					t.m_values.TryGetValue(p, out object v);
 					sp.init(v);
 				}
@@ -67,7 +81,7 @@ namespace Autodesk.Revit.DB
 		{
 			if (!File.Exists(filename)) { family = null; return false; }
 			Document fd = DocumentFile.read(Application, filename);
-			family = LoadFamily(fd, options);
+			family = loadFamilyFrom(fd, options);
 			fd.Close(false);
 			return true;
 		}
@@ -86,6 +100,7 @@ namespace Autodesk.Revit.DB
 			if (IsModifiable) throw new Autodesk.Revit.Exceptions.InvalidOperationException("EditFamily cannot be called inside a transaction.");
 			if (family?.m_source == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The family cannot be edited.");
 			Document d = family.m_source.copy();
+			d.OwnerFamily.Name = family.Name;
 			Application?.m_documents.Add(d);
 			return d;
 		}
@@ -113,7 +128,7 @@ namespace Autodesk.Revit.DB
 			foreach (FamilyParameter p in fm.m_params.Where(p => p.IsInstance))
 			{
 				if (LookupParameter(p.Definition.Name) != null && base.LookupParameter(p.Definition.Name) != null) continue;
-				Parameter ip = addParam(p.Definition.Name, new Parameter(this, p.Definition.Name, p.StorageType, p.Definition.ParameterType, p.Definition.ParameterGroup) { GUID = p.GUID });
+				Parameter ip = p.elementParameter(this);
 				object v = null;
 				t?.m_values.TryGetValue(p, out v);
 				ip.init(v);
@@ -177,7 +192,8 @@ namespace Autodesk.Revit.DB
 					case ReferencePlane rp: x.Add(new XAttribute("bubbleEnd", str(rp.BubbleEnd)), new XAttribute("freeEnd", str(rp.FreeEnd)), new XAttribute("normal", str(rp.Normal))); break;
 					case ConnectorElement ce:
 						x.Add(new XAttribute("domain", ce.Domain), new XAttribute("shape", ce.Shape), new XAttribute("origin", str(ce.Origin)), new XAttribute("direction", str(ce.CoordinateSystem.BasisZ)),
-							new XAttribute("flow", ce.Direction), new XAttribute("ductSystem", ce.DuctSystemType), new XAttribute("pipeSystem", ce.PipeSystemType), new XAttribute("primary", ce.IsPrimary));
+							new XAttribute("flow", ce.Direction), new XAttribute("ductSystem", ce.DuctSystemType), new XAttribute("pipeSystem", ce.PipeSystemType), new XAttribute("primary", ce.IsPrimary),
+							ce.m_hostId != null ? new XAttribute("host", ce.m_hostId.IntegerValue) : null);
 						break;
 					case Level l: x.Add(new XAttribute("elevation", str(l.Elevation))); break;
 					case View v: x.Add(new XAttribute("viewType", v.ViewType)); break;
@@ -272,6 +288,7 @@ namespace Autodesk.Revit.DB
 					ce.DuctSystemType = (Mechanical.DuctSystemType)Enum.Parse(typeof(Mechanical.DuctSystemType), (string)x.Attribute("ductSystem"));
 					ce.PipeSystemType = (Plumbing.PipeSystemType)Enum.Parse(typeof(Plumbing.PipeSystemType), (string)x.Attribute("pipeSystem"));
 					ce.IsPrimary = (bool)x.Attribute("primary");
+					if (x.Attribute("host") != null) { ce.m_hostId = new ElementId((int)x.Attribute("host")); ce.m_hostFace = Transform.Identity; }
 					ce.m_params.Clear();
 					return ce;
 				case "Level": return new Level(doc) { Elevation = double.Parse((string)x.Attribute("elevation"), CultureInfo.InvariantCulture) };

@@ -143,7 +143,7 @@ namespace Autodesk.Revit.DB
 				ConnectorElement ce = ces[i];
 				Connector c = m_mepModel.ConnectorManager.m_connectors[i];
 				if (c.fixedPlace) continue;
-				Transform cs = t.Multiply(ce.CoordinateSystem);
+				Transform cs = t.Multiply(ce.frameFor(this));
 				c.CoordinateSystem = cs;
 				c.Origin = cs.Origin;
 				c.Radius = sized(ce, BuiltInParameter.CONNECTOR_RADIUS, ce.Radius);
@@ -178,7 +178,7 @@ namespace Autodesk.Revit.DB
 		}
 		public Domain Domain { get; }
 		public ConnectorProfileType Shape { get; }
-		public Transform CoordinateSystem { get; internal set; }
+		public Transform CoordinateSystem { get => frame(); internal set => m_cs = value; }
 		public XYZ Origin => CoordinateSystem.Origin;
 		public double Radius { get => get_Parameter(BuiltInParameter.CONNECTOR_RADIUS).AsDouble(); set => get_Parameter(BuiltInParameter.CONNECTOR_RADIUS).init(value); }
 		public double Width { get => get_Parameter(BuiltInParameter.CONNECTOR_WIDTH).AsDouble(); set => get_Parameter(BuiltInParameter.CONNECTOR_WIDTH).init(value); }
@@ -255,7 +255,7 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB.Mechanical
 {
-	public enum DuctSystemType { UndefinedSystemType = 0, SupplyAir = 1, ReturnAir = 2, ExhaustAir = 3, OtherAir = 4, Fitting = 5, Global = 6 }
+	public enum DuctSystemType { UndefinedSystemType = 0, SupplyAir = 1, ReturnAir = 2, ExhaustAir = 3, OtherAir = 4, Fitting = 5, Global = 6, Hvac = 7 }
 
 	public partial class Duct : MEPCurve
 	{
@@ -309,7 +309,7 @@ namespace Autodesk.Revit.DB.Plumbing
 	{
 		UndefinedSystemType = 0, SupplyHydronic = 7, ReturnHydronic = 8, DomesticHotWater = 9, DomesticColdWater = 10, Sanitary = 11,
 		Vent = 12, Storm = 13, OtherPipe = 14, FireProtectWet = 15, FireProtectDry = 16, FireProtectPreaction = 17, FireProtectOther = 18,
-		Fitting = 19, Global = 20
+		Fitting = 19, Global = 20, Igas = 21
 	}
 
 	public partial class Pipe : MEPCurve
@@ -360,5 +360,5 @@ namespace Autodesk.Revit.DB.Plumbing
 
 namespace Autodesk.Revit.DB.Electrical
 {
-	public enum ElectricalSystemType { UndefinedSystemType = 0, Data = 21, PowerCircuit = 22, PowerBalanced = 23, PowerUnBalanced = 24, Telephone = 25, Security = 26, FireAlarm = 27, NurseCall = 28, Controls = 29, Communication = 30 }
+	public enum ElectricalSystemType { UndefinedSystemType = 0, Data = 21, PowerCircuit = 22, PowerBalanced = 23, PowerUnBalanced = 24, Telephone = 25, Security = 26, FireAlarm = 27, NurseCall = 28, Controls = 29, Communication = 30, Lighting = 31, PowerSwitchboard = 32 }
 }
