@@ -92,16 +92,13 @@ namespace Welvidor.RevitCommonUtils
 
          if (m_isFirstType)
          {
-            if (m_productFamily.options.connectorsOnDemandAdd)
-               createConnectors();
-            else
+            // every product family's connectors come with the first type (createConnectors makes the on-demand ones only);
+            // a connector with no creation method is the template's
+            foreach (CRevFamilyConnector rfaConnector in m_productFamily.rfaConnectors)
             {
-               foreach (CRevFamilyConnector rfaConnector in m_productFamily.rfaConnectors)
-               {
-                  rfaConnector.revApplication = m_app;
-                  rfaConnector.familyDocument = m_familyDocument;
-                  rfaConnector.create();
-               }
+               rfaConnector.revApplication = m_app;
+               rfaConnector.familyDocument = m_familyDocument;
+               rfaConnector.create();
             }
             m_productFamily.options.connectorsHasPositionParams = m_familyDocument.FamilyManager.get_Parameter("concLocR") != null ||
                m_familyDocument.FamilyManager.get_Parameter("concLocR1") != null;

@@ -73,6 +73,8 @@ namespace Welvidor.RevitCommonUtils
             pipeSize = qbValue(qb, "pipeSize");
             length = qbValue(qb, "length");
             height = qbValue(qb, "height");
+            mcs2Dsymbol = CQbase.symbol2D(qb);
+            rfaConnectors = qbConnectors(qb);
 
             switch (familyClass)
             {
@@ -95,87 +97,71 @@ namespace Welvidor.RevitCommonUtils
                     productFamily = new CElectricalFamily();
                     break;
                 case "CCoolingBeamFamily":
-                    rfaConnectors = qbConnectors(qb);
-                    mcs2Dsymbol = CQbase.symbol2D(qb);
                     productFamily = new CCoolingBeamFamily(partClassId, rfaCategory, productId, rfaParams, familyName, partNumber, twoDFilename,
                         mcs2Dsymbol, qbValue(qb, "heatingPipeSize") / 304.8, qbValue(qb, "coolingPipeSize") / 304.8,
                         CQbase.ductSize(qb), CQbase.airArrowSymbol(qb), rfaConnectors);
                     break;
                 case "CFanCoilFamily":
-                    rfaConnectors = qbConnectors(qb);
-                    mcs2Dsymbol = CQbase.symbol2D(qb);
                     productFamily = new CFanCoilFamily(partClassId, rfaCategory, productId, rfaParams, familyName, partNumber, twoDFilename,
                         mcs2Dsymbol, qbValue(qb, "heatingPipeSize") / 304.8, qbValue(qb, "coolingPipeSize") / 304.8, rfaConnectors);
                     break;
                 case "CPipeDeviceFamily":
-                    rfaConnectors = qbConnectors(qb);
-                    mcs2Dsymbol = CQbase.symbol2D(qb);
                     productFamily = new CPipeDeviceFamily(partClassId, rfaCategory, productId, rfaParams, familyName, partNumber, twoDFilename,
                         mcs2Dsymbol, qbValue(qb, "heatingPipeSize") / 304.8, qbValue(qb, "coolingPipeSize") / 304.8, rfaConnectors);
                     break;
                 case "CRadiatorFamily":
-                    rfaConnectors = qbConnectors(qb);
-                    mcs2Dsymbol = CQbase.symbol2D(qb);
                     productFamily = new CRadiatorFamily(partClassId, rfaCategory, productId, rfaParams, familyName, partNumber, twoDFilename,
                         mcs2Dsymbol, pipeSize, (short)length, (short)height, rfaConnectors, hostType, new string(CQbase.productCode(qb)));
                     break;
                 case "CPumpFamily":
-                    mcs2Dsymbol = CQbase.symbol2D(qb);
                     productFamily = new CPumpFamily(partClassId, rfaCategory, productId, rfaParams, familyName, partNumber, twoDFilename, mcs2Dsymbol);
                     break;
                 case "CGasDeviceFamily":
-                    mcs2Dsymbol = CQbase.symbol2D(qb);
                     productFamily = new CGasDeviceFamily(partClassId, rfaCategory, productId, rfaParams, familyName, partNumber, twoDFilename, mcs2Dsymbol, hostType);
                     break;
                 case "CSewerPointFamily":
-                    mcs2Dsymbol = CQbase.symbol2D(qb);
                     productFamily = new CSewerPointFamily(partClassId, rfaCategory, productId, rfaParams, familyName, partNumber, twoDFilename, mcs2Dsymbol);
                     break;
                 case "CWaterPointFamily":
-                    mcs2Dsymbol = CQbase.symbol2D(qb);
                     productFamily = new CWaterPointFamily(partClassId, rfaCategory, productId, rfaParams, familyName, partNumber, twoDFilename, mcs2Dsymbol);
                     break;
                 case "COutdoorWellFamily":
-                    mcs2Dsymbol = CQbase.symbol2D(qb);
                     productFamily = new COutdoorWellFamily(partClassId, rfaCategory, productId, rfaParams, familyName, partNumber, twoDFilename, mcs2Dsymbol);
                     break;
                 case "CSprinklerFamily":
-                    mcs2Dsymbol = CQbase.symbol2D(qb);
                     productFamily = new CSprinklerFamily(partClassId, rfaCategory, productId, rfaParams, familyName, partNumber, twoDFilename, mcs2Dsymbol);
                     break;
                 case "CPipeComponentFamily":
-                    mcs2Dsymbol = CQbase.symbol2D(qb);
                     productFamily = new CPipeComponentFamily(partClassId, rfaCategory, productId, rfaParams, familyName, partNumber, twoDFilename,
                         mcs2Dsymbol, pipeSize, CQbase.shapeSize(qb));
                     break;
                 case "CManifoldFamily":
-                    mcs2Dsymbol = CQbase.symbol2D(qb);
                     productFamily = new CManifoldFamily(partClassId, rfaCategory, productId, rfaParams, familyName, partNumber, twoDFilename,
                         mcs2Dsymbol, pipeSize, CQbase.shapeSize(qb));
                     break;
                 case "CGasComponentFamily":
-                    mcs2Dsymbol = CQbase.symbol2D(qb);
                     productFamily = new CGasComponentFamily(partClassId, rfaCategory, productId, rfaParams, familyName, partNumber, twoDFilename,
                         mcs2Dsymbol, pipeSize, CQbase.shapeSize(qb));
                     break;
                 case "CSewerComponentFamily":
-                    mcs2Dsymbol = CQbase.symbol2D(qb);
                     productFamily = new CSewerComponentFamily(partClassId, rfaCategory, productId, rfaParams, familyName, partNumber, twoDFilename,
                         mcs2Dsymbol, pipeSize, CQbase.shapeSize(qb));
                     break;
                 default:
+                    if (mcs2Dsymbol != null)
+                    {
+                        Module1.ebj(mcs2Dsymbol, 1u);
+                    }
                     return (null);
             }
 
             if (productFamily.m_productId == null)
             {   // made by the default constructor
                 productFamily.setFamilyAttributes(partClassId, rfaCategory, productId, rfaParams, familyName, partNumber, twoDFilename,
-                    CQbase.symbol2D(qb), hostType);
+                    mcs2Dsymbol, hostType);
             }
-            if (rfaConnectors != null)
-            {
-                rfaConnectors.RemoveAll(c => productFamily.skipConnector(c.qmdTypeID));
-            }
+            // the product's connectors the family class takes (given to the pipe device and radiator classes)
+            productFamily.m_rfaConnectors.RemoveAll(c => productFamily.skipConnector(c.qmdTypeID));
             return (productFamily);
         }
 
