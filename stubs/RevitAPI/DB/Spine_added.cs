@@ -30,9 +30,6 @@ namespace Autodesk.Revit.DB
 	public partial class FaceArray : IEnumerable
 	{
 		internal readonly List<Face> m_items = new List<Face>();
-		public int Size => m_items.Count;
-		public bool IsEmpty => m_items.Count == 0;
-		public Face get_Item(int i) => m_items[i];
 		public IEnumerator GetEnumerator() => m_items.GetEnumerator();
 	}
 
@@ -46,20 +43,17 @@ namespace Autodesk.Revit.DB
 		/// <summary>A face of the element with the frame given (element coordinates).</summary>
 		internal PlanarFace(Element owner, Transform frame)
 		{
-			Origin = frame.Origin; FaceNormal = frame.BasisZ; XVector = frame.BasisX; YVector = frame.BasisY;
+			Origin = frame.Origin; FaceNormal = frame.BasisZ;
 			Reference = new Reference(owner) { m_faceFrame = frame };
 		}
 		public XYZ Origin { get; }
 		public XYZ FaceNormal { get; }
-		public XYZ XVector { get; }
-		public XYZ YVector { get; }
 	}
 
 	public partial class GeometryInstance : GeometryObject
 	{
 		private readonly GeometryElement m_symbolGeometry;
-		internal GeometryInstance(GeometryElement symbolGeometry, Transform transform) { m_symbolGeometry = symbolGeometry; Transform = transform; }
-		public Transform Transform { get; }
+		internal GeometryInstance(GeometryElement symbolGeometry) { m_symbolGeometry = symbolGeometry; }
 		public GeometryElement GetSymbolGeometry() => m_symbolGeometry;
 	}
 
@@ -76,7 +70,7 @@ namespace Autodesk.Revit.DB
 			s.m_faces.m_items.Add(new PlanarFace(this, Transform.Identity));
 			GeometryElement symbolGeometry = new GeometryElement();
 			symbolGeometry.m_items.Add(s);
-			g.m_items.Add(new GeometryInstance(symbolGeometry, ConnectorElement.holderFrame(this, name => LookupParameter(name)?.AsDouble() ?? 0.0)));
+			g.m_items.Add(new GeometryInstance(symbolGeometry));
 			return g;
 		}
 	}
@@ -152,7 +146,7 @@ namespace Autodesk.Revit.DB
 		{
 			Element host = doc.GetElement(face);
 			if (host == null || face.m_faceFrame == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The reference is not a planar face of the document.");
-			Transform place = host is FamilyInstance fi ? (isHolder(fi) ? holderFrame(fi, n => fi.LookupParameter(n)?.AsDouble() ?? 0.0) : fi.GetTransform()) : Transform.Identity;
+			Transform place = isHolder(host) ? holderPlace(host) : host is FamilyInstance fi ? fi.GetTransform() : Transform.Identity;
 			ConnectorElement c = make(doc, d, shape, place.Multiply(face.m_faceFrame));
 			if (isHolder(host)) { c.m_hostId = host.Id; c.m_hostFace = face.m_faceFrame; }
 			foreach (BuiltInParameter bip in d == Domain.DomainHvac ? s_ductParameters : d == Domain.DomainPiping ? s_pipeParameters : s_electricalParameters)
@@ -184,7 +178,6 @@ namespace Autodesk.Revit.DB
 			if (other == null || other.Domain != Domain) throw new Autodesk.Revit.Exceptions.ArgumentException("The connectors cannot be linked.");
 			m_linkedId = other.Id; other.m_linkedId = Id;
 		}
-		public ConnectorElement GetLinkedConnectorElement() => Document.GetElement(m_linkedId) as ConnectorElement;
 
 		/// <summary>
 		/// Some decompiled families name connector parameters by number: the radius (with "MC_R" size parameters),
@@ -204,7 +197,7 @@ namespace Autodesk.Revit.DB
 		internal static bool isHolder(Element e) => e != null && FamilyInstance.HolderParameters.All(n => e.LookupParameter(n) != null);
 
 		/// <summary>The holder's placement from its parameter values (internal units: feet, radians).</summary>
-		internal static Transform holderFrame(Element holder, Func<string, double> value)
+		private static Transform holderFrame(Func<string, double> value)
 		{
 			double r = value("concLocR"), t = value("concLocTheta"), p = value("concLocPhi"), dt = value("concDirTheta"), dp = value("concDirPhi");
 			XYZ origin = new XYZ(r * Math.Sin(t) * Math.Cos(p), r * Math.Sin(t) * Math.Sin(p), r * Math.Cos(t));
@@ -212,12 +205,14 @@ namespace Autodesk.Revit.DB
 			return Connector.frame(origin, dir);
 		}
 
+		private static Transform holderPlace(Element holder) => holderFrame(n => holder.LookupParameter(n)?.AsDouble() ?? 0.0);
+
 		/// <summary>Current frame: a connector on a holder's face follows the holder's parameters.</summary>
 		private Transform frame()
 		{
 			Element host = m_hostId == null ? null : Document?.GetElement(m_hostId);
 			if (host == null) return m_cs;
-			return holderFrame(host, n => host.LookupParameter(n)?.AsDouble() ?? 0.0).Multiply(m_hostFace);
+			return holderPlace(host).Multiply(m_hostFace);
 		}
 
 		/// <summary>
@@ -228,7 +223,7 @@ namespace Autodesk.Revit.DB
 		{
 			Element host = m_hostId == null ? null : Document?.GetElement(m_hostId);
 			if (host == null) return CoordinateSystem;
-			return holderFrame(host, n =>
+			return holderFrame(n =>
 			{
 				Parameter hp = host.LookupParameter(n);
 				Parameter ip = hp?.m_associated == null ? null : instance.LookupParameter(hp.m_associated.Definition.Name);
