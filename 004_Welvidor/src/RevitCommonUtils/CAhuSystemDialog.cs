@@ -9,7 +9,6 @@ using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using Autodesk.Revit.Creation;
-using Autodesk.Revit.DB.Analysis;
 
 namespace Welvidor.RevitCommonUtils
 {

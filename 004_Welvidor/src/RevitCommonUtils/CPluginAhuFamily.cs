@@ -19,7 +19,7 @@ namespace Welvidor.RevitCommonUtils
 /// <summary>
 /// Class represents family of air handling unit
 /// </summary>
-public class CPluginAhuFamily : CProductFamily
+public partial class CPluginAhuFamily : CProductFamily
 {
     /// <summary>
     /// XML definition for dynamic planning block
@@ -82,7 +82,8 @@ public class CPluginAhuFamily : CProductFamily
     public override unsafe Boolean init(CQbase* qb)
     {
         Boolean rtVal = true;
-
+        // the product data and its block: what setConnectorParams and addFamilyParams read
+        rtVal = initQpdData(qb) && readBlock(qb);
         return rtVal;
     }
 

@@ -204,6 +204,8 @@ namespace Autodesk.Revit.DB
 
 	public partial class FailureMessageAccessor
 	{
+		internal readonly List<ElementId> m_failing = new List<ElementId>();
+		public ICollection<ElementId> GetFailingElementIds() => m_failing.ToList();
 	}
 
 	// ---------------- element filtering ----------------

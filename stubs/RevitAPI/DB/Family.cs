@@ -40,7 +40,14 @@ namespace Autodesk.Revit.DB
 		internal override bool dependsOn(Element other) => other == Family;
 	}
 
-	public partial class FamilyInstance : Element
+	public abstract partial class Instance : Element
+	{
+		protected Instance() { }
+		internal Instance(Document doc) : base(doc) { }
+		public abstract Transform GetTransform();
+	}
+
+	public partial class FamilyInstance : Instance
 	{
 		internal FamilyInstance(Document doc, FamilySymbol symbol, XYZ location) : base(doc)
 		{
@@ -55,7 +62,7 @@ namespace Autodesk.Revit.DB
 		public Level Level => LevelId == ElementId.InvalidElementId ? null : Document.GetElement(LevelId) as Level;
 		/// <summary>Rotation of the instance; origin from the location point.</summary>
 		internal Transform m_rotation = Transform.Identity;
-		public Transform GetTransform()
+		public override Transform GetTransform()
 		{
 			Transform t = new Transform(m_rotation) { Origin = ((LocationPoint)Location).Point };
 			return t;
