@@ -156,6 +156,11 @@ namespace Welvidor.RevitCommonUtils
             {
                tr.Start();
                setConnectorRadii(sizeParams);
+               setConnectorPlaces(m_productFamily.rfaConnectors, (name, value) =>
+               {
+                  Autodesk.Revit.DB.FamilyParameter p = m_familyDocument.FamilyManager.get_Parameter(name);
+                  if (p != null) m_familyDocument.FamilyManager.Set(p, value);
+               });
                tr.Commit();
             }
             retVal = true;
@@ -281,6 +286,11 @@ namespace Welvidor.RevitCommonUtils
                   }
                }
             }
+            if (qm != null) setConnectorPlaces(modelConnectors(qmr), (name, value) =>
+            {
+               Autodesk.Revit.DB.Parameter p = newSymbol.LookupParameter(name);
+               if (p != null) p.Set(value);
+            });
             setParamsFamilySymbol(m_productFamily, ref newSymbol);
             m_currentType = newSymbol;
             return true;
@@ -294,6 +304,48 @@ namespace Welvidor.RevitCommonUtils
          {
             if (qm != null) NativeModule.delete(qm);
          }
+      }
+
+      /// <summary>
+      /// The connectors' places (a type's values of their holders' parameters concLocR, concLocTheta, concLocPhi, concDirTheta
+      /// and concDirPhi, numbered when there are more) as the static builder sets them from its connection points.
+      /// </summary>
+      private void setConnectorPlaces(System.Collections.Generic.List<CRevFamilyConnector> connectors, System.Action<string, double> setValue)
+      {
+         for (int i = 0; i < connectors.Count; i++)
+         {
+            CMagiConnector place = connectors[i].convertToMagiConnector();
+            string suffix = (connectors.Count > 1) ? System.Convert.ToString(i + 1) : "";
+            setValue("concLocR" + suffix, place.ConLocR / 304.8);
+            setValue("concLocTheta" + suffix, place.ConcLocTheta);
+            setValue("concLocPhi" + suffix, place.ConcLocPhi);
+            setValue("concDirTheta" + suffix, place.ConcDirTheta);
+            setValue("concDirPhi" + suffix, place.ConcDirPhi);
+         }
+      }
+
+      /// <summary>
+      /// The model's connection points (of the size selected) that the family keeps, in type id order.
+      /// </summary>
+      private unsafe System.Collections.Generic.List<CRevFamilyConnector> modelConnectors(CQmodelRfa* qmr)
+      {
+         System.Collections.Generic.List<CRevFamilyConnector> connectors = new System.Collections.Generic.List<CRevFamilyConnector>();
+         CQmdToRfaConnectorManager connMgr = new CQmdToRfaConnectorManager();
+         double* xyz = stackalloc double[3];
+
+         for (Welvidor.Revit.CQmrConnectionPoint* c = Module1.gpp(qmr); c != null; c = Module1.gox(c))
+         {
+            if (!connMgr.connectorExist(qmr, c) || m_productFamily.skipConnector(Module1.gpb(c))) continue;
+            CRevFamilyConnector rfaCon = new CRevFamilyConnector();
+            rfaCon.qmdTypeID = Module1.gpb(c);
+            Welvidor.Revit.CQmrConnectionPoint.position(c, xyz);
+            rfaCon.origin = new Autodesk.Revit.DB.XYZ(xyz[0] / 304.8, xyz[1] / 304.8, xyz[2] / 304.8);
+            Welvidor.Revit.CQmrConnectionPoint.direction(c, xyz);
+            rfaCon.direction = new Autodesk.Revit.DB.XYZ(xyz[0], xyz[1], xyz[2]).Normalize();
+            connectors.Add(rfaCon);
+         }
+         connectors.Sort(CRevFamilyConnector.sortByTypeId);
+         return connectors;
       }
 
       private unsafe double variableValue(CQmodelRfa* qmr, string name)

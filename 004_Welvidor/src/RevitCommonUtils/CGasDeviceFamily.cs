@@ -148,9 +148,10 @@ public class CGasDeviceFamily : CProductFamily
                 {
                     conn.connectorParamsAdd(BuiltInParameter.CONNECTOR_RADIUS, "MC_R" + orderNum, ParameterType.PipeSize, BuiltInParameterGroup.PG_GENERAL, false);
                 }
-                conn.connectorParamsAdd(doc, BuiltInParameter.RBS_PIPE_FLOW_CONFIGURATION_PARAM, CSharedParamId.piping_qv);
-                conn.connectorParamsAdd(BuiltInParameter.RBS_PIPE_FLOW_PARAM, new CRevParamValue(1));
-                conn.connectorParamsAdd(BuiltInParameter.RBS_CALCULATED_SIZE, new CRevParamValue(1));
+                // mended: the names were one step off (the flow on the configuration, the direction on the flow, the configuration on a size the connector has not)
+                conn.connectorParamsAdd(doc, BuiltInParameter.RBS_PIPE_FLOW_PARAM, CSharedParamId.piping_qv);
+                conn.connectorParamsAdd(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM, new CRevParamValue(1));
+                conn.connectorParamsAdd(BuiltInParameter.RBS_PIPE_FLOW_CONFIGURATION_PARAM, new CRevParamValue(1));
                 conn.holderFamilyName = "XYZconnectorHolder";
                 conn.holderSymbolName = "XYZconnectorHolder";
             }

@@ -140,7 +140,7 @@ namespace Welvidor.RevitCommonUtils
                     conn.creationMethod = CConnectorCreationMethod.CreateConnectorOnDemand;
                     conn.mepDiscipline = CMepDiscipline.Piping;
                     conn.pSystemType = Autodesk.Revit.DB.Plumbing.PipeSystemType.OtherPipe;
-                    conn.connectorParamsAdd(BuiltInParameter.RBS_CALCULATED_SIZE, new CRevParamValue(2));
+                    conn.connectorParamsAdd(BuiltInParameter.RBS_PIPE_FLOW_CONFIGURATION_PARAM, new CRevParamValue(2));
                     
                     if (!isParametric)
                     {
@@ -157,12 +157,13 @@ namespace Welvidor.RevitCommonUtils
                     conn.holderFamilyName = "XYZconnectorHolder";
                     conn.holderSymbolName = "XYZconnectorHolder";
 
-                    conn.connectorParamsAdd(doc, BuiltInParameter.RBS_PIPE_FLOW_CONFIGURATION_PARAM, CSharedParamId.piping_qv);
+                    // mended: the names were one step off (the flow on the configuration, the direction on the flow, the configuration on a size the connector has not)
+                    conn.connectorParamsAdd(doc, BuiltInParameter.RBS_PIPE_FLOW_PARAM, CSharedParamId.piping_qv);
 
                     if (conn.qmdTypeID == 301)
-                        conn.connectorParamsAdd(BuiltInParameter.RBS_PIPE_FLOW_PARAM, new CRevParamValue(1));
+                        conn.connectorParamsAdd(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM, new CRevParamValue(1));
                     else
-                        conn.connectorParamsAdd(BuiltInParameter.RBS_PIPE_FLOW_PARAM, new CRevParamValue(2));
+                        conn.connectorParamsAdd(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM, new CRevParamValue(2));
                 }
                 orderNum2++;
             }

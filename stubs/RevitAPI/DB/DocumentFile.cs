@@ -64,7 +64,8 @@ namespace Autodesk.Revit.DB
 			foreach (FamilyType t in types)
 			{
 				FamilySymbol s = elements.OfType<FamilySymbol>().FirstOrDefault(x => x.Family == family && x.Name == t.Name);
-				if (s == null) { s = new FamilySymbol(this, family) { Name = t.Name }; addElementOutsideTransaction(s); }
+				// the types of a generic annotation family are annotation symbol types
+				if (s == null) { s = family.Category?.Id.IntegerValue == (int)BuiltInCategory.OST_GenericAnnotation ? new AnnotationSymbolType(this, family) : new FamilySymbol(this, family); s.Name = t.Name; addElementOutsideTransaction(s); }
 				s.Category = family.Category; s.FamilyName = family.Name;
 				foreach (FamilyParameter p in fm.m_params.Where(p => !p.IsInstance))
 				{

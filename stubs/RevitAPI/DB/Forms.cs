@@ -237,6 +237,25 @@ namespace Autodesk.Revit.DB
 		public Sketch Sketch { get; }
 		public double StartOffset { get => Constraints.value(get_Parameter(BuiltInParameter.EXTRUSION_START_PARAM)); set => get_Parameter(BuiltInParameter.EXTRUSION_START_PARAM).Set(value); }
 		public double EndOffset { get => Constraints.value(get_Parameter(BuiltInParameter.EXTRUSION_END_PARAM)); set => get_Parameter(BuiltInParameter.EXTRUSION_END_PARAM).Set(value); }
+		/// <summary>A solid of its planar faces, facing out: the two ends (at the start and end offsets from the sketch plane) and a side per straight edge.</summary>
+		public override GeometryElement get_Geometry(Options options)
+		{
+			XYZ n = Sketch.SketchPlane.GetPlane().Normal;
+			double lo = Math.Min(StartOffset, EndOffset), hi = Math.Max(StartOffset, EndOffset);
+			List<Curve> edges = Sketch.m_loops.SelectMany(l => l).Select(c => c.GeometryCurve).ToList();
+			XYZ centre = edges.Aggregate(XYZ.Zero, (a, c) => a.Add(c.GetEndPoint(0))).Divide(edges.Count);
+			Solid solid = new Solid();
+			solid.m_faces.m_items.Add(new PlanarFace(this, Connector.frame(centre.Add(n.Multiply(hi)), n)));
+			solid.m_faces.m_items.Add(new PlanarFace(this, Connector.frame(centre.Add(n.Multiply(lo)), n.Negate())));
+			foreach (Line edge in edges.OfType<Line>())
+			{
+				XYZ mid = edge.Evaluate(0.5, true).Add(n.Multiply((lo + hi) / 2)), side = edge.Direction.CrossProduct(n).Normalize();
+				solid.m_faces.m_items.Add(new PlanarFace(this, Connector.frame(mid, side.DotProduct(mid.Subtract(centre)) < 0 ? side.Negate() : side)));
+			}
+			GeometryElement g = new GeometryElement();
+			g.m_items.Add(solid);
+			return g;
+		}
 	}
 
 	/// <summary>A blend between its bottom and top sketches (both on its sketch plane), each at its offset along the plane's normal.</summary>

@@ -183,7 +183,13 @@ namespace Autodesk.Revit.DB
 		public double Radius { get => get_Parameter(BuiltInParameter.CONNECTOR_RADIUS).AsDouble(); set => get_Parameter(BuiltInParameter.CONNECTOR_RADIUS).init(value); }
 		public double Width { get => get_Parameter(BuiltInParameter.CONNECTOR_WIDTH).AsDouble(); set => get_Parameter(BuiltInParameter.CONNECTOR_WIDTH).init(value); }
 		public double Height { get => get_Parameter(BuiltInParameter.CONNECTOR_HEIGHT).AsDouble(); set => get_Parameter(BuiltInParameter.CONNECTOR_HEIGHT).init(value); }
-		public FlowDirectionType Direction { get; set; } = FlowDirectionType.Bidirectional;
+		private FlowDirectionType m_flow = FlowDirectionType.Bidirectional;
+		/// <summary>The flow direction its parameter gives (when set), else the one it was made with.</summary>
+		public FlowDirectionType Direction
+		{
+			get { Parameter p = get_Parameter(Domain == Domain.DomainHvac ? BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM : BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM); return p != null && p.HasValue ? (FlowDirectionType)p.AsInteger() : m_flow; }
+			set { m_flow = value; }
+		}
 		public DuctSystemType DuctSystemType { get; set; } = DuctSystemType.UndefinedSystemType;
 		public PipeSystemType PipeSystemType { get; set; } = PipeSystemType.UndefinedSystemType;
 		public ElectricalSystemType ElectricalSystemType { get; set; } = ElectricalSystemType.UndefinedSystemType;

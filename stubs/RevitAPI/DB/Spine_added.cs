@@ -181,7 +181,8 @@ namespace Autodesk.Revit.DB
 
 		/// <summary>
 		/// Some decompiled families name connector parameters by number: the radius (with "MC_R" size parameters),
-		/// the description (with texts) and the pipe flow (with flow parameters) are the same parameters here.
+		/// the description (with texts), the pipe flow (with flow parameters), the pipe flow direction (with 1 in,
+		/// 2 out, 0 both) and configuration (0 calculated, 1 preset) are the same parameters here.
 		/// </summary>
 		public override Parameter get_Parameter(BuiltInParameter id)
 		{
@@ -190,6 +191,8 @@ namespace Autodesk.Revit.DB
 				case -1133401: return base.get_Parameter(BuiltInParameter.CONNECTOR_RADIUS);
 				case -1140000: return base.get_Parameter(BuiltInParameter.RBS_CONNECTOR_DESCRIPTION);
 				case -1140213: return base.get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_PARAM);
+				case -1140248: return base.get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM);
+				case -1140249: return base.get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_CONFIGURATION_PARAM);
 				default: return base.get_Parameter(id);
 			}
 		}
