@@ -1,7 +1,10 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
 using Welvidor.RevitAPI.Element;
 using Welvidor.RevitCommonUtils;
 using Welvidor.RevitQpdUtils.Attributes;
@@ -11,7 +14,8 @@ using RevitApp = Autodesk.Revit.ApplicationServices.Application;
 namespace Welvidor.Tests
 {
 	/// <summary>
-	/// The product family of a part class, and the family creator's handling of a family already in the project.
+	/// Job 14, family from product data: the chain through CPluginFamilyCreator.createFamily (static and parametric), the
+	/// product family of a part class, and the family creator's handling of a family already in the project.
 	/// </summary>
 	[Collection("template database")] // TemplateXMLDB reads its one resource reader once: not from two threads
 	public class FamilyCreationTests
@@ -36,12 +40,101 @@ namespace Welvidor.Tests
 			return xml;
 		}
 
-		private static FamilySymbol createFamily(RevitApp app, Document project, string productId)
+		private static FamilySymbol createFamily(RevitApp app, Document project, string productId, string partClass = "FAM_DUSR", string qpdFile = "dusr_pelletix_dsr.qpd")
 		{
-			using (CPluginFamilyCreator creator = new CPluginFamilyCreator(app, project, createFamilyXml("FAM_DUSR", productId, "dusr_pelletix_dsr.qpd")))
+			using (CPluginFamilyCreator creator = new CPluginFamilyCreator(app, project, createFamilyXml(partClass, productId, qpdFile)))
 			{
 				return creator.createFamily();
 			}
+		}
+
+		private static string mm(double feet) => Math.Round(feet * 304.8).ToString(CultureInfo.InvariantCulture);
+		private static string vec(XYZ v) => Math.Round(v.X, 3) + "," + Math.Round(v.Y, 3) + "," + Math.Round(v.Z, 3);
+
+		/// <summary>The connectors of an instance of the type (placed at 1000,2000,0 mm) relative to its place: "x,y,z dir size" in mm.</summary>
+		private static string[] placedConnectors(Document project, FamilySymbol symbol)
+		{
+			XYZ at = new XYZ(1000 / 304.8, 2000 / 304.8, 0);
+			FamilyInstance instance;
+			using (Transaction t = new Transaction(project, "place"))
+			{
+				t.Start();
+				symbol.Activate();
+				instance = project.Create.NewFamilyInstance(at, symbol, StructuralType.NonStructural);
+				t.Commit();
+			}
+			return instance.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Select(c => mm(c.Origin.X - at.X) + "," + mm(c.Origin.Y - at.Y) + "," + mm(c.Origin.Z)
+				+ " " + vec(c.CoordinateSystem.BasisZ) + (c.Domain == Domain.DomainElectrical ? "" : c.Shape == ConnectorProfileType.Round ? " D" + mm(c.Radius * 2) : " " + mm(c.Width) + "x" + mm(c.Height)))
+				.OrderBy(c => c).ToArray();
+		}
+
+		/// <summary>The connectors the product data gives the size, in the same form.</summary>
+		private static string[] productConnectors(string qpdFile, string productId)
+		{
+			XElement size = XDocument.Load(Path.Combine(Dir, "QpdCatalogue", qpdFile)).Root.Elements("size").Single(s => (string)s.Attribute("productId") == productId);
+			Func<XElement, string, string> v = (c, a) => (string)c.Attribute(a);
+			Func<string, double[]> nums = t => t.Split(',').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+			return size.Elements("connector").Select(c => v(c, "pos") + " " + vec(new XYZ(nums(v(c, "dir"))[0], nums(v(c, "dir"))[1], nums(v(c, "dir"))[2]))
+				+ (v(c, "d") != null ? " D" + v(c, "d") : v(c, "w") != null ? " " + v(c, "w") + "x" + v(c, "h") : "")).OrderBy(c => c).ToArray();
+		}
+
+		[Theory]
+		[InlineData("DSR-125", "dusr_pelletix_dsr.qpd", "PelleTix_DSR", "DSR", "3-SU-007", "AA-SU-1")]   // static: GM model
+		[InlineData("SPV-125", "dusr_mitator_spv.qpd", "Mitator_SPV", "SPV", "3-SU-011", "AA-SU-2")]      // parametric: Q model
+		public void ProductBecomesAFamilyInTheProjectWithItsDataAndConnectors(string productId, string qpdFile, string familyName, string familyId, string symbolId, string airArrow)
+		{
+			RevitApp app = new RevitApp();
+			Document project = RevitHost.DemoProject.create(app);
+			FamilySymbol symbol = createFamily(app, project, productId, "FAM_DUSR", qpdFile);
+
+			Assert.NotNull(symbol);
+			Assert.Equal(productId, symbol.Name);
+			Assert.Equal(familyName, symbol.Family.Name);
+			Assert.Equal((int)BuiltInCategory.OST_DuctTerminal, symbol.Family.FamilyCategory.Id.IntegerValue);
+			Assert.Equal(productId, symbol.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL).AsString());
+			CMagiProductData data = new CMagiProductData(symbol);
+			Assert.Equal(familyId, data.productFamilyId);
+			Assert.Equal(airArrow, data.additionalSymbolId);
+			Assert.Equal(File.ReadAllBytes(Path.Combine(Dir, "QpdCatalogue", qpdFile)), new CQbDataConverter(data.qpdHex).bytes);
+			// the 2D symbol and the air arrows are families nested in it
+			Document family = project.EditFamily(symbol.Family);
+			string[] nested = new FilteredElementCollector(family).OfClass(typeof(Family)).Select(f => f.Name).ToArray();
+			Assert.Contains(symbolId, nested);
+			Assert.Contains(airArrow, nested);
+
+			Assert.Equal(productConnectors(qpdFile, productId), placedConnectors(project, symbol));
+		}
+
+		/// <summary>Connectors made by other means: on a cube (electrical), the template's holders (radiator), a block (plugin AHU), ducts and pipes.</summary>
+		[Theory]
+		[InlineData("FAM_LGHT", "DL-18", "lght_acme_dl.qpd")]
+		[InlineData("FAM_RADI", "RAD-22-500-1000", "radi_acme_rad.qpd")]
+		[InlineData("FAM_AHUB", "BLK-1", "ahub_acme_blk.qpd")]
+		[InlineData("FAM_CHBM", "CB-1200", "chbm_pelletix_cb.qpd")]
+		public void ConnectorsArePlacedAsTheProductDataSays(string partClass, string productId, string qpdFile)
+		{
+			RevitApp app = new RevitApp();
+			Document project = RevitHost.DemoProject.create(app);
+			FamilySymbol symbol = createFamily(app, project, productId, partClass, qpdFile);
+
+			Assert.Equal(productConnectors(qpdFile, productId), placedConnectors(project, symbol));
+		}
+
+		/// <summary>A second size of a product becomes a second type of its family, with its own connector sizes and places.</summary>
+		[Theory]
+		[InlineData("FAM_DUSR", "dusr_pelletix_dsr.qpd", "DSR-100", "DSR-160")]   // static: the family is edited and gets a type
+		[InlineData("FAM_DUFL", "dufl_mitator_ird.qpd", "IRD-125", "IRD-200")]    // parametric: the first type is duplicated (IRD-200 is longer)
+		public void NextSizeIsANewTypeOfTheFamily(string partClass, string qpdFile, string firstSize, string nextSize)
+		{
+			RevitApp app = new RevitApp();
+			Document project = RevitHost.DemoProject.create(app);
+			FamilySymbol first = createFamily(app, project, firstSize, partClass, qpdFile);
+			FamilySymbol next = createFamily(app, project, nextSize, partClass, qpdFile);
+
+			Assert.Equal(first.Family.Id, next.Family.Id);
+			Assert.Equal(new[] { firstSize, nextSize }, first.Family.Symbols().Select(s => s.Name).OrderBy(n => n));
+			Assert.Equal(productConnectors(qpdFile, nextSize), placedConnectors(project, next));
+			Assert.Equal(productConnectors(qpdFile, firstSize), placedConnectors(project, first));
 		}
 
 		[Fact]

@@ -244,9 +244,3 @@ namespace Autodesk.Revit.DB.Architecture
 		internal Room(Document doc) : base(doc) { }
 	}
 }
-
-namespace Autodesk.Revit.DB
-{
-
-
-}
