@@ -78,7 +78,7 @@ public class CExtLindQST : IExternalCommand {
 	        // plugin version as query parameters.
 	        string urlParameters = "?mcsid=" + mcc.sessionID()
                         + "&platform=" + "Revit" + "&pluginVer=" + "20160501";
-            dlg.setUrl( "https://www.configurator.example/default.aspx" + urlParameters );
+            dlg.setUrl( CMcConn.lindQstUrl() + "default.aspx" + urlParameters );
 		    // execute LindQST dialog
 		    dlg.ShowDialog();
 
@@ -87,7 +87,7 @@ public class CExtLindQST : IExternalCommand {
 			    return false;
 
 		    // read XML-data from url-given btn
-		    if  ( !mcc.getResultsFromConfigurator( "https://www.configurator.example/result/" ) )
+		    if  ( !mcc.getResultsFromConfigurator( CMcConn.lindQstUrl() + "result/" ) )
 			    return false;
 
 		    // create family and install it to project

@@ -470,7 +470,8 @@ namespace Welvidor.Privoza
 
             if (conList[0].CoordinateSystem.BasisZ.CrossProduct(conList[1].CoordinateSystem.BasisZ).GetLength() < 0.0001)
             {
-                // straight
+                // straight (the temp fitting was left in the model: deleted here too)
+                familySymbol.Document.Delete(instance.Id);
                 return false;
             }
 

@@ -136,6 +136,28 @@ namespace Configurators
 			xml.Save(Path.Combine(dir, sid + ".xml"));
 		}
 
+		/// <summary>
+		/// LINDQST_CHOOSE (product[:airflow_ls[:cooling_power_W[:heating_power_W[:cooling_flow_ls[:heating_flow_ls[:cooling_pdrop_pa[:heating_pdrop_pa]]]]]]],
+		/// values empty = from the product data; "cancel" = nothing): the automatic answer of the LindQST page, for
+		/// a browser that shows nothing (Mono's). A session asked for its result with no choice made gets this one
+		/// first, with CONFIGURATOR_WARNING / CONFIGURATOR_ERROR as its warning / error.
+		/// </summary>
+		private void chooseLindQst(string sid)
+		{
+			string auto = Environment.GetEnvironmentVariable("LINDQST_CHOOSE");
+			if (string.IsNullOrEmpty(auto) || auto == "cancel" || sid == "") return;
+			string[] parts = auto.Split(':');
+			Product p = Catalogue.Find(Catalogue.All(), parts[0]);
+			if (p == null) return;
+			string[] names = { "airflow_ls", "cooling_power_W", "heating_power_W", "cooling_flow_ls", "heating_flow_ls", "cooling_pdrop_pa", "heating_pdrop_pa" };
+			Dictionary<string, double> given = new Dictionary<string, double>();
+			double v;
+			for (int i = 1; i < parts.Length && i <= names.Length; i++)
+				if (Catalogue.TryNum(parts[i], out v)) given[names[i - 1]] = v;
+			store("lindqst", sid, Catalogue.PrivozaResult(p, given, Environment.GetEnvironmentVariable("CONFIGURATOR_WARNING"),
+				Environment.GetEnvironmentVariable("CONFIGURATOR_ERROR")), File.ReadAllBytes(p.File));
+		}
+
 		private void handle(HttpListenerContext c)
 		{
 			NameValueCollection q = c.Request.QueryString;
@@ -146,6 +168,8 @@ namespace Configurators
 			if ((head == "lindqst" || head == "caldalix") && seg.Length == 3 && seg[1].ToLowerInvariant() == "result")
 			{
 				string file = Path.Combine(m_data, head, "result", safe(Path.GetFileNameWithoutExtension(tail)) + Path.GetExtension(tail).ToLowerInvariant());
+				if (head == "lindqst" && !File.Exists(file))
+					chooseLindQst(safe(Path.GetFileNameWithoutExtension(tail)));
 				if (File.Exists(file))
 					reply(c, 200, tail.EndsWith(".xml", StringComparison.OrdinalIgnoreCase) ? "text/xml" : "application/octet-stream", File.ReadAllBytes(file));
 				else

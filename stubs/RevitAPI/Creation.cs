@@ -63,7 +63,13 @@ namespace Autodesk.Revit.Creation
 			return i;
 		}
 		public FamilyInstance NewTransitionFitting(Connector a, Connector b) => fitting("Transition", fittingCategory(a), a, b);
-		public FamilyInstance NewElbowFitting(Connector a, Connector b) => fitting("Elbow", fittingCategory(a), a, b);
+		public FamilyInstance NewElbowFitting(Connector a, Connector b)
+		{
+			XYZ corner = cutBackForElbow(a, b);
+			FamilyInstance i = fitting("Elbow", fittingCategory(a), a, b);
+			if (corner != null) ((LocationPoint)i.Location).Point = corner;
+			return i;
+		}
 		private static BuiltInCategory fittingCategory(Connector c) => c.Domain == Domain.DomainPiping ? BuiltInCategory.OST_PipeFitting : BuiltInCategory.OST_DuctFitting;
 
 		public Autodesk.Revit.DB.Mechanical.Duct NewDuct(XYZ a, XYZ b, Autodesk.Revit.DB.Mechanical.DuctType type)

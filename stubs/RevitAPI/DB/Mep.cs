@@ -37,7 +37,7 @@ namespace Autodesk.Revit.DB
 		public ConnectorProfileType Shape { get; }
 		public ConnectorType ConnectorType { get; internal set; } = ConnectorType.End;
 		public Transform CoordinateSystem { get; internal set; }
-		public XYZ Origin { get => m_origin; set { m_origin = value; CoordinateSystem = new Transform(CoordinateSystem) { Origin = value }; } }
+		public XYZ Origin { get => m_origin; set { m_origin = value; CoordinateSystem = new Transform(CoordinateSystem) { Origin = value }; (Owner as MEPCurve)?.moveEnd(this, value); } }
 		public XYZ Direction => CoordinateSystem.BasisZ;
 		public double Radius { get; set; }
 		public double Width { get; set; }
