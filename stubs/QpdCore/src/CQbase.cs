@@ -82,6 +82,8 @@ namespace Welvidor.RevitCommonUtils
         internal class Impl : NativeObject
         {
             public Ddq ddq;
+            /// <summary>The opened file; doc is the family of the selected product (the file itself, or one it wraps).</summary>
+            public QpdDoc file;
             public QpdDoc doc;
             public QpdProduct product;
             public string error = "";
@@ -92,6 +94,14 @@ namespace Welvidor.RevitCommonUtils
             public void select(QpdProduct pr)
             {
                 product = pr;
+                if (doc != pr.doc)
+                {
+                    // the raw bytes (stored on the type) are those of the selected product's family
+                    doc = pr.doc;
+                    if (data != null) disown(data);
+                    data = (byte*)ownNew((ulong)doc.bytes.Length, null);
+                    for (int i = 0; i < doc.bytes.Length; i++) data[i] = doc.bytes[i];
+                }
                 if (connectors != null) disown(connectors);
                 connectors = null;
                 List<XElement> cs = pr.elems("connector");
@@ -103,6 +113,7 @@ namespace Welvidor.RevitCommonUtils
 
             protected override void end()
             {
+                file = null;
                 doc = null;
                 product = null;
             }
@@ -160,7 +171,7 @@ namespace Welvidor.RevitCommonUtils
             try
             {
                 q.ddq = Ddq.load(new string(ddqPath));
-                q.doc = QpdDoc.load(new string(qpdPath));
+                q.file = QpdDoc.load(new string(qpdPath));
             }
             catch (Exception ex)
             {
@@ -179,7 +190,7 @@ namespace Welvidor.RevitCommonUtils
                 byte[] b = new byte[size];
                 for (int i = 0; i < size; i++) b[i] = data[i];
                 q.ddq = Ddq.load(new string(ddqPath));
-                q.doc = QpdDoc.parse(b, null);
+                q.file = QpdDoc.parse(b, null);
             }
             catch (Exception ex)
             {
@@ -191,10 +202,8 @@ namespace Welvidor.RevitCommonUtils
 
         private static bool selectFirst(Impl q)
         {
-            if (q.data != null) q.disown(q.data);
-            q.data = (byte*)q.ownNew((ulong)q.doc.bytes.Length, null);
-            for (int i = 0; i < q.doc.bytes.Length; i++) q.data[i] = q.doc.bytes[i];
-            q.select(q.doc.product(null));
+            q.doc = null;
+            q.select(q.file.product(null));
             return true;
         }
 
@@ -202,10 +211,10 @@ namespace Welvidor.RevitCommonUtils
         public static bool selectProduct(CQbase* p, char* productId)
         {
             Impl q = impl(p);
-            QpdProduct pr = q.doc == null ? null : q.doc.product(new string(productId));
+            QpdProduct pr = q.file == null ? null : q.file.product(new string(productId));
             if (pr == null)
             {
-                q.error = "product " + new string(productId) + " is not in " + q.doc?.path;
+                q.error = "product " + new string(productId) + " is not in " + q.file?.path;
                 return false;
             }
             q.select(pr);

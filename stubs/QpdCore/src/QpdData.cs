@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Xml.Linq;
 
 namespace QpdCore
@@ -146,13 +147,15 @@ namespace QpdCore
         }
     }
 
-    /// <summary>One QPD file: a product family and its sizes.</summary>
+    /// <summary>One QPD file: a product family and its sizes, or a qpd element wrapping several files' qpd elements.</summary>
     internal class QpdDoc
     {
         public string path;
         public byte[] bytes;
         public XElement root, family;
         public List<XElement> sizes;
+        /// <summary>The wrapped families (each a QpdDoc of its own); empty for a file of one family.</summary>
+        public List<QpdDoc> parts = new List<QpdDoc>();
 
         public static QpdDoc load(string path)
         {
@@ -169,6 +172,8 @@ namespace QpdCore
             if (d.root == null || d.root.Name.LocalName != "qpd") throw new InvalidDataException("not a QPD file: " + path);
             d.family = d.root.Element("family") ?? new XElement("family");
             d.sizes = d.root.Elements("size").ToList();
+            foreach (XElement inner in d.root.Elements("qpd"))
+                d.parts.Add(parse(Encoding.UTF8.GetBytes(inner.ToString()), path));
             return d;
         }
 
@@ -187,9 +192,11 @@ namespace QpdCore
             get { return (string)family.Attribute("id") ?? Path.GetFileNameWithoutExtension(path ?? ""); }
         }
 
-        /// <summary>The product of one size; null or "" gives the first size. Matched by product id, code or size id.</summary>
+        /// <summary>The product of one size; null or "" gives the first size. Matched by product id, code or size id
+        /// (in a wrapping file: in the first wrapped family that has it).</summary>
         public QpdProduct product(string productId)
         {
+            if (parts.Count > 0) return parts.Select(f => f.product(productId)).FirstOrDefault(pr => pr != null);
             XElement size = null;
             if (!string.IsNullOrEmpty(productId))
             {
