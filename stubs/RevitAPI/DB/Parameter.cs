@@ -93,6 +93,7 @@ namespace Autodesk.Revit.DB
 			Element?.Document?.checkModifiable();
 			m_value = StorageType == StorageType.Double && v is int n ? (object)(double)n : v;
 			HasValue = true;
+			Element?.parameterSet(this);
 			return true;
 		}
 		public bool Set(double v) => put(v, StorageType.Double);

@@ -70,6 +70,7 @@ namespace Autodesk.Revit.UI
 			using (Transaction t = new Transaction(Document, "Place " + symbol.Name))
 			{
 				t.Start();
+				if (!symbol.IsActive) symbol.Activate(); // placing in the UI activates the type
 				Document.Create.NewFamilyInstance(p, symbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
 				t.Commit();
 			}

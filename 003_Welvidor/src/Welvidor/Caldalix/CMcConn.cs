@@ -321,8 +321,9 @@ namespace Welvidor.Caldalix
                 
 				using (CElementParameters parameters = new CElementParameters(e)) {
 					// convert to l/s and mm for revit
-					parameters.setValue(CParamId.FLOW, flow, DisplayUnitType.DUT_LITERS_PER_SECOND);
+					// (the height first: sewer components have no flow parameter, and its exception skipped their height)
 					parameters.setValue(BuiltInParameter.INSTANCE_ELEVATION_PARAM, innerHeight, DisplayUnitType.DUT_MILLIMETERS);
+					parameters.setValue(CParamId.FLOW, flow, DisplayUnitType.DUT_LITERS_PER_SECOND);
 				}
 
 			} catch (Autodesk.Revit.Exceptions.InvalidOperationException) {
