@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Security.Cryptography;
 
-using MitatorQpdBrowserControls;
+using QProductBrowse;
 using MagiCADPluginStatistics;
 
 using Autodesk.Revit.UI;

@@ -39,6 +39,13 @@ namespace RevitHost
 				FullClassName = ((string)x.Element("FullClassName")).Trim()
 			}).ToList();
 
+			// as the CAD program does, an assembly asked for by name (e.g. a resource reader) is looked for beside the add-ins
+			AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+			{
+				string file = new AssemblyName(e.Name).Name + ".dll";
+				string dir = addIns.Select(a => Path.GetDirectoryName(a.Assembly)).FirstOrDefault(d => File.Exists(Path.Combine(d, file)));
+				return dir != null ? Assembly.LoadFrom(Path.Combine(dir, file)) : null;
+			};
 			RevitApp app = new RevitApp();
 			UIControlledApplication uiControlled = new UIControlledApplication(new Autodesk.Revit.ApplicationServices.ControlledApplication());
 			List<IExternalApplication> started = new List<IExternalApplication>();

@@ -38,7 +38,8 @@ namespace Autodesk.Revit.DB
 		public ConnectorType ConnectorType { get; internal set; } = ConnectorType.End;
 		public Transform CoordinateSystem { get; internal set; }
 		public XYZ Origin { get => m_origin; set { m_origin = value; CoordinateSystem = new Transform(CoordinateSystem) { Origin = value }; } }
-		public XYZ Direction => CoordinateSystem.BasisZ;
+		/// <summary>The direction of flow in the connector (the host API's Connector.Direction; the placement is CoordinateSystem).</summary>
+		public FlowDirectionType Direction => AssignedFlowDirection;
 		public double Radius { get; set; }
 		public double Width { get; set; }
 		public double Height { get; set; }
@@ -69,7 +70,7 @@ namespace Autodesk.Revit.DB
 		public override string ToString()
 		{
 			Func<double, string> mm = v => Math.Round(v * 304.8, 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
-			XYZ d = Direction;
+			XYZ d = CoordinateSystem.BasisZ;
 			return Domain + " " + Shape + " " + (Shape == ConnectorProfileType.Round ? "D=" + mm(Radius * 2) : mm(Width) + "x" + mm(Height)) + " mm"
 				+ " at (" + mm(Origin.X) + ", " + mm(Origin.Y) + ", " + mm(Origin.Z) + ") mm, direction (" + Math.Round(d.X, 3) + ", " + Math.Round(d.Y, 3) + ", " + Math.Round(d.Z, 3) + ")"
 				+ (IsConnected ? ", connected to " + string.Join(",", m_refs.Select(r => r.Owner.Id.IntegerValue)) : "");
