@@ -30,10 +30,46 @@ namespace Welvidor.Pelletix
 		/// <summary>
 		/// Must run before anything reads m_uiDoc or m_app, since both stay null until it does.
 		/// </summary>
+		public Autodesk.Revit.UI.Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+		{
+			try
+			{
+				initCommand(commandData);
+				if (!runCommand())
+					return Autodesk.Revit.UI.Result.Failed;
+			}
+			catch (System.Exception ex)
+			{
+				message = "An unexpected error occurred during the command execution.\nPlease contact the provider for assistance.";
+				string sNew = "\n\r";
+				commandData.Application.Application.WriteJournalComment(sNew + "PelleTix Revit Plugin" + " exception:" + sNew +
+					ex.GetType().Namespace + "::" + ex.GetType().Name + sNew + ex.Message + sNew + ex.StackTrace, true);
+				return Autodesk.Revit.UI.Result.Failed;
+			}
+			return Autodesk.Revit.UI.Result.Succeeded;
+		}
+
 		void initCommand(ExternalCommandData commandData)
 		{
 			m_uiDoc = commandData.Application.ActiveUIDocument;
 			m_app = commandData.Application.Application;
+		}
+		bool runCommand()
+		{
+			using (CMcConnAcon conn = new CMcConnAcon())
+			{
+				if (!conn.initialize("QUAVEVEL_ACON_URL"))
+					return false;
+				if (!conn.checkValidView(m_uiDoc))
+					return false;
+				if (!conn.promptForUrl())
+					return false;
+				if (!conn.downloadFile())
+					return false;
+				if (!conn.createAndInstallFamily(m_uiDoc, m_app))
+					return false;
+			}
+			return true;
 		}
 	}
 	#endregion

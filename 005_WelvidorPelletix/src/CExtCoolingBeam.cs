@@ -18,6 +18,25 @@ namespace Welvidor.Pelletix
         private UIDocument      m_uiDoc;
         private Autodesk.Revit.ApplicationServices.Application m_app;
 
+        public Autodesk.Revit.UI.Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            try
+            {
+                initCommand(commandData);
+                if (!runCommand())
+                    return Autodesk.Revit.UI.Result.Failed;
+            }
+            catch (System.Exception ex)
+            {
+                message = "An unexpected error occurred during the command execution.\nPlease contact the provider for assistance.";
+                string sNew = "\n\r";
+                commandData.Application.Application.WriteJournalComment(sNew + "PelleTix Revit Plugin" + " exception:" + sNew +
+                    ex.GetType().Namespace + "::" + ex.GetType().Name + sNew + ex.Message + sNew + ex.StackTrace, true);
+                return Autodesk.Revit.UI.Result.Failed;
+            }
+            return Autodesk.Revit.UI.Result.Succeeded;
+        }
+
         private void initCommand(ExternalCommandData commandData)
         {
             m_uiDoc = commandData.Application.ActiveUIDocument;

@@ -16,7 +16,7 @@ using Welvidor.RevitCommonUtils;
 
 namespace Welvidor.Pelletix
 {
-    public class CMcConn : IDisposable
+    public partial class CMcConn : IDisposable
     {
         private string m_sessionID;
         private string m_productCategory;

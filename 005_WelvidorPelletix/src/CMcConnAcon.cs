@@ -9,6 +9,7 @@
  */
 using System;
 using System.Windows.Forms;
+using OpenFileDialog = System.Windows.Forms.OpenFileDialog;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
@@ -27,7 +28,7 @@ using Welvidor.RevitCommonUtils;
 namespace Welvidor.Pelletix
 {
 	#region CMcConnAcon class
-	public class CMcConnAcon : IDisposable
+	public partial class CMcConnAcon : IDisposable
 	{
 		string m_templatePath;
 		string m_DxfFilePath;

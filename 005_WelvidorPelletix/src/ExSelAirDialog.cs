@@ -147,6 +147,8 @@ namespace Welvidor.Pelletix
 					// GetProcessById throws ArgumentException once no process has this id, which
 					// is taken to mean ExSelAir has exited, so the dialog closes with OK.
 					process = Process.GetProcessById(m_exSelAirProcessId);
+					// disposed at once: under Mono an undisposed Process keeps an ended process findable by its id
+					process.Dispose();
 				}
 				catch(ArgumentException)
 				{
@@ -173,6 +175,8 @@ namespace Welvidor.Pelletix
 			newer = false;
 			foreach (System.Diagnostics.Process process2 in pArr)
 			{
+				// a process that ends between GetProcesses and here has no name any more: skipped
+				try { process2.ProcessName.ToString(); } catch (InvalidOperationException) { continue; }
 				if (!m_accessDenied && (process2.ProcessName.Contains("ExSelAir")))
 				{
 					try
@@ -201,6 +205,8 @@ namespace Welvidor.Pelletix
 					m_exSelAirProcessId = selection.Id;
 				}
 			}
+			foreach (System.Diagnostics.Process p in pArr)
+				p.Dispose();
 		}
 		private void buttonCancel_Click(Object sender, EventArgs e)
 		{

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Xml.Linq;
@@ -38,6 +39,7 @@ namespace Welvidor.Tests
 					m_saved.Add(Tuple.Create(e.Item1, e.Item2, Registry.GetValue(e.Item1, e.Item2, null)));
 					Registry.SetValue(e.Item1, e.Item2, e.Item3);
 				}
+				flush();
 				// IExplore.exe is found on PATH
 				Environment.SetEnvironmentVariable("PATH", dir + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
 			}
@@ -56,9 +58,21 @@ namespace Welvidor.Tests
 							key?.DeleteValue(s.Item2, false);
 					}
 				}
+				flush();
 				Server.Dispose();
 				Environment.SetEnvironmentVariable("CONFIGURATOR_DATA", null);
 				if (Directory.Exists(m_data)) Directory.Delete(m_data, true);
+			}
+
+			/// <summary>Mono writes registry changes to disk a moment later (or not at all if the process ends first); programs started by the tests read them there.</summary>
+			private void flush()
+			{
+				foreach (string name in m_saved.Select(s => s.Item1).Distinct())
+				{
+					RegistryKey hive = name.StartsWith("HKEY_LOCAL_MACHINE") ? Registry.LocalMachine : Registry.CurrentUser;
+					using (RegistryKey key = hive.OpenSubKey(name.Substring(name.IndexOf('\\') + 1)))
+						key?.Flush();
+				}
 			}
 		}
 
@@ -201,15 +215,13 @@ namespace Welvidor.Tests
 		/// <summary>
 		/// PelleTix's own connection: IExplore.exe, the ExSelAir client it starts, the session zip and the
 		/// values read from it. Under Mono, Process.GetProcessById keeps finding a process that has ended
-		/// while Process objects of it (the wait dialog's, never disposed) are not yet collected, so the
-		/// dialog sees the client end only after a collection: the test lets collections happen.
+		/// while Process objects of it are not disposed: the wait dialog disposes its own, so it sees the
+		/// client end without waiting for a garbage collection.
 		/// </summary>
 		[Fact]
 		public void ExSelAir()
 		{
 			Environment.SetEnvironmentVariable("EXSELAIR_CHOOSE", "CB-2400:42");
-			bool waiting = true;
-			new System.Threading.Thread(() => { while (waiting) { System.Threading.Thread.Sleep(1000); GC.Collect(); } }) { IsBackground = true }.Start();
 			try
 			{
 				using (Welvidor.Pelletix.CMcConn conn = new Welvidor.Pelletix.CMcConn())
@@ -231,7 +243,6 @@ namespace Welvidor.Tests
 			}
 			finally
 			{
-				waiting = false;
 				Environment.SetEnvironmentVariable("EXSELAIR_CHOOSE", null);
 			}
 		}
