@@ -110,7 +110,6 @@ namespace Welvidor.Mitator
             
             if ((m_selSupplyCoolingSystem != "Undefined" && m_selSupplyHeatingSystem != "Undefined") || (m_selReturnCoolingSystem != "Undefined" && m_selReturnHeatingSystem != "Undefined"))
             {
-                // mended: two returns left "Undefined" were reported as the same system
                 if ((m_selSupplyCoolingSystem != "Undefined" && m_selSupplyCoolingSystem == m_selSupplyHeatingSystem) || (m_selReturnCoolingSystem != "Undefined" && m_selReturnCoolingSystem == m_selReturnHeatingSystem))
                 {
                     MessageBox.Show("Selected cooling and heating system are the same.", "Mitator Revit Plugin", MessageBoxButtons.OK);

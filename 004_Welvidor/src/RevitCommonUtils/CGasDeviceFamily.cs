@@ -148,7 +148,6 @@ public class CGasDeviceFamily : CProductFamily
                 {
                     conn.connectorParamsAdd(BuiltInParameter.CONNECTOR_RADIUS, "MC_R" + orderNum, ParameterType.PipeSize, BuiltInParameterGroup.PG_GENERAL, false);
                 }
-                // mended: the names were one step off (the flow on the configuration, the direction on the flow, the configuration on a size the connector has not)
                 conn.connectorParamsAdd(doc, BuiltInParameter.RBS_PIPE_FLOW_PARAM, CSharedParamId.piping_qv);
                 conn.connectorParamsAdd(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM, new CRevParamValue(1));
                 conn.connectorParamsAdd(BuiltInParameter.RBS_PIPE_FLOW_CONFIGURATION_PARAM, new CRevParamValue(1));

@@ -157,7 +157,6 @@ namespace Welvidor.RevitCommonUtils
                     conn.holderFamilyName = "XYZconnectorHolder";
                     conn.holderSymbolName = "XYZconnectorHolder";
 
-                    // mended: the names were one step off (the flow on the configuration, the direction on the flow, the configuration on a size the connector has not)
                     conn.connectorParamsAdd(doc, BuiltInParameter.RBS_PIPE_FLOW_PARAM, CSharedParamId.piping_qv);
 
                     if (conn.qmdTypeID == 301)
