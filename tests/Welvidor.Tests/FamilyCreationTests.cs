@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.DB.Structure;
 using Welvidor.RevitAPI.Element;
 using Welvidor.RevitCommonUtils;
@@ -23,7 +24,7 @@ namespace Welvidor.Tests
 		private static readonly string Dir = Path.GetDirectoryName(typeof(FamilyCreationTests).Assembly.Location);
 
 		/// <summary>The CreateFamily XML the add-ins write for a product of the catalogue.</summary>
-		private static Stream createFamilyXml(string partClass, string productId, string qpdFile)
+		private static Stream createFamilyXml(string partClass, string productId, string qpdFile, string qModelParams)
 		{
 			Stream xml = new MemoryStream();
 			using (CXmlParser parser = new CXmlParser())
@@ -35,14 +36,15 @@ namespace Welvidor.Tests
 				parser.insertStringValue("DDQ/Filename", Path.Combine(Dir, "MagiQpd.ddq"));
 				parser.insertStringValue("TemplateFolder", Path.Combine(Dir, "FamilyTemplates"));
 				parser.insertStringValue("Application/Name", "Tests");
+				if (qModelParams != null) parser.insertStringValue("QModelParams", qModelParams);
 				parser.saveXmlStream(xml);
 			}
 			return xml;
 		}
 
-		private static FamilySymbol createFamily(RevitApp app, Document project, string productId, string partClass = "FAM_DUSR", string qpdFile = "dusr_pelletix_dsr.qpd")
+		private static FamilySymbol createFamily(RevitApp app, Document project, string productId, string partClass = "FAM_DUSR", string qpdFile = "dusr_pelletix_dsr.qpd", string qModelParams = null)
 		{
-			using (CPluginFamilyCreator creator = new CPluginFamilyCreator(app, project, createFamilyXml(partClass, productId, qpdFile)))
+			using (CPluginFamilyCreator creator = new CPluginFamilyCreator(app, project, createFamilyXml(partClass, productId, qpdFile, qModelParams)))
 			{
 				return creator.createFamily();
 			}
@@ -118,6 +120,39 @@ namespace Welvidor.Tests
 			FamilySymbol symbol = createFamily(app, project, productId, partClass, qpdFile);
 
 			Assert.Equal(productConnectors(qpdFile, productId), placedConnectors(project, symbol));
+		}
+
+		/// <summary>
+		/// Pipe connectors of sewer families: a sewer point's (floor drain, inspection chamber) are sanitary with a fixture unit each,
+		/// a sewer component's and a manifold's global.
+		/// </summary>
+		[Theory]
+		[InlineData("FAM_OUWE", "MH-1000", "ouwe_caldalix_mh.qpd", PipeSystemType.Sanitary, 1)]
+		[InlineData("FAM_SECO", "GT-2", "seco_caldalix_gt.qpd", PipeSystemType.Global, 0)]
+		[InlineData("FAM_MANI", "MF-4", "mani_acme_mf.qpd", PipeSystemType.Global, 0)]
+		public void SewerConnectorsHaveTheirSystemTypeAndParameters(string partClass, string productId, string qpdFile, PipeSystemType systemType, double fixtureUnits)
+		{
+			RevitApp app = new RevitApp();
+			Document project = RevitHost.DemoProject.create(app);
+			FamilySymbol symbol = createFamily(app, project, productId, partClass, qpdFile);
+
+			ConnectorElement[] connectors = new FilteredElementCollector(project.EditFamily(symbol.Family)).OfClass(typeof(ConnectorElement)).Cast<ConnectorElement>().ToArray();
+			Assert.NotEmpty(connectors);
+			Assert.All(connectors, c => Assert.Equal(systemType, c.PipeSystemType));
+			Assert.All(connectors, c => Assert.Equal(fixtureUnits, c.get_Parameter(BuiltInParameter.RBS_PIPE_FIXTURE_UNITS_PARAM).AsDouble()));
+			Assert.Empty(app.Journal);
+		}
+
+		/// <summary>QModelParams of the CreateFamily XML override the catalogue's values of the parametric model (SPV-125: D=125, L=60).</summary>
+		[Fact]
+		public void QModelParamsShapeTheFamily()
+		{
+			RevitApp app = new RevitApp();
+			Document project = RevitHost.DemoProject.create(app);
+			FamilySymbol symbol = createFamily(app, project, "SPV-125", "FAM_DUSR", "dusr_mitator_spv.qpd", "D=150;L=75");
+
+			Assert.Equal(new[] { "0,0,75 0,0,1 D150" }, placedConnectors(project, symbol));
+			Assert.Equal(new[] { "150", "75" }, new[] { "D", "L" }.Select(n => mm(symbol.LookupParameter(n).AsDouble())));
 		}
 
 		/// <summary>A second size of a product becomes a second type of its family, with its own connector sizes and places.</summary>

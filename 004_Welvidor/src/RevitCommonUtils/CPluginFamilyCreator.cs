@@ -52,7 +52,7 @@ namespace Welvidor.RevitCommonUtils
                 {
                     return null;
                 }
-                if (!this.overrideQModelParams(qb, productFamily) || !productFamily.init(qb))
+                if (!productFamily.init(qb) || !this.overrideQModelParams(qb, productFamily))
                 {
                     return null;
                 }

@@ -314,9 +314,9 @@ namespace Autodesk.Revit.DB.Plumbing
 {
 	public enum PipeSystemType
 	{
-		UndefinedSystemType = 0, SupplyHydronic = 7, ReturnHydronic = 8, DomesticHotWater = 9, DomesticColdWater = 10, Sanitary = 11,
-		Vent = 12, Storm = 13, OtherPipe = 14, FireProtectWet = 15, FireProtectDry = 16, FireProtectPreaction = 17, FireProtectOther = 18,
-		Fitting = 19, Global = 20, Igas = 21
+		UndefinedSystemType = 0, SupplyHydronic = 7, ReturnHydronic = 8, Sanitary = 16, DomesticHotWater = 17, DomesticColdWater = 18,
+		OtherPipe = 19, FireProtectWet = 20, FireProtectDry = 21, FireProtectPreaction = 22, FireProtectOther = 23,
+		Fitting = 28, Global = 29, Vent = 30, Storm = 31, Igas = 32
 	}
 
 	public partial class Pipe : MEPCurve

@@ -131,11 +131,11 @@ namespace Autodesk.Revit.DB
 		private Transform m_cs;
 		private ElementId m_linkedId = ElementId.InvalidElementId;
 
-		// the parameters of a connector of the domain: flows, flow configuration and direction, electrical data
+		// the parameters of a connector of the domain: flows, fixture units, flow configuration and direction, electrical data
 		private static readonly BuiltInParameter[] s_ductParameters = { BuiltInParameter.RBS_DUCT_FLOW_PARAM, BuiltInParameter.RBS_ELEM_AIR_FLOW_PARAM,
 			BuiltInParameter.RBS_DUCT_FLOW_CONFIGURATION_PARAM, BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM };
 		private static readonly BuiltInParameter[] s_pipeParameters = { BuiltInParameter.RBS_PIPE_FLOW_PARAM,
-			BuiltInParameter.RBS_PIPE_FLOW_CONFIGURATION_PARAM, BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM };
+			BuiltInParameter.RBS_PIPE_FLOW_CONFIGURATION_PARAM, BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM, BuiltInParameter.RBS_PIPE_FIXTURE_UNITS_PARAM };
 		private static readonly BuiltInParameter[] s_electricalParameters = { BuiltInParameter.RBS_ELEC_APPARENT_LOAD, BuiltInParameter.RBS_ELEC_POWER_FACTOR,
 			BuiltInParameter.RBS_ELEC_VOLTAGE, BuiltInParameter.RBS_ELEC_NUMBER_OF_POLES, BuiltInParameter.RBS_ELEC_LOADCLASSIFICATION };
 		private static StorageType storageOf(BuiltInParameter bip) =>
@@ -181,8 +181,8 @@ namespace Autodesk.Revit.DB
 
 		/// <summary>
 		/// Some decompiled families name connector parameters by number: the radius (with "MC_R" size parameters),
-		/// the description (with texts), the pipe flow (with flow parameters), the pipe flow direction (with 1 in,
-		/// 2 out, 0 both) and configuration (0 calculated, 1 preset) are the same parameters here.
+		/// the description (with texts), the pipe flow (with flow parameters), the fixture units, the pipe flow direction
+		/// (with 1 in, 2 out, 0 both) and configuration (0 calculated, 1 preset) are the same parameters here.
 		/// </summary>
 		public override Parameter get_Parameter(BuiltInParameter id)
 		{
@@ -191,6 +191,7 @@ namespace Autodesk.Revit.DB
 				case -1133401: return base.get_Parameter(BuiltInParameter.CONNECTOR_RADIUS);
 				case -1140000: return base.get_Parameter(BuiltInParameter.RBS_CONNECTOR_DESCRIPTION);
 				case -1140213: return base.get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_PARAM);
+				case -1140223: return base.get_Parameter(BuiltInParameter.RBS_PIPE_FIXTURE_UNITS_PARAM);
 				case -1140248: return base.get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM);
 				case -1140249: return base.get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_CONFIGURATION_PARAM);
 				default: return base.get_Parameter(id);
