@@ -180,7 +180,7 @@ namespace Autodesk.Revit.DB
 		}
 
 		/// <summary>
-		/// Some decompiled families name connector parameters by number: the radius (with "MC_R" size parameters),
+		/// Some family builders of 004 name connector parameters by number: the radius (with "MC_R" size parameters),
 		/// the description (with texts), the pipe flow (with flow parameters), the fixture units, the pipe flow direction
 		/// (with 1 in, 2 out, 0 both) and configuration (0 calculated, 1 preset) are the same parameters here.
 		/// </summary>
