@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using BrowserControlLib;
 using QProductBrowse;
 using QProductBrowse.Interfaces;
 using QProductBrowse.QProductBrowserForm;
@@ -88,6 +89,59 @@ namespace Welvidor.Tests
 			Assert.Equal("S;PelleTix;201;Ceiling diffusers;DSR;125", settings.selectedProduct.id);
 			Assert.Equal("DSR-125", settings.productId);
 			Assert.True(File.Exists(settings.qpdFile));
+		}
+
+		[Fact]
+		public void DiagramPagesShowTheirProductAfterAnotherKind()
+		{
+			CBrowseSettings settings = new CBrowseSettings { partClassId = "203" };
+			settings.partClasses.AddRange(new[] { partClassId.acrd, partClassId.ahu });
+			IBrowserDialog dialog = CBrowserDialogFactory.createBrowserDialog();
+			CFormDirector director = (CFormDirector)dialog;
+			// each step acts once what it waits for is there: a tree node, a list item, a size, a diagram page (which then shows one info field with its product's diagram)
+			TreeView tree = null, sizes = null;
+			ListView list = null;
+			TabControl tabs = null;
+			Func<string, Func<bool>> node = path => () =>
+			{
+				TreeNode tn = tree.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Text == path.Split('/')[0]);
+				if (tn == null) return false;
+				tree.SelectedNode = path.Contains("/") ? tn.Nodes.Cast<TreeNode>().First(n => n.Text == path.Split('/')[1]) : tn;
+				return true;
+			};
+			Func<string, Func<bool>> item = code => () => list.Items.Cast<ListViewItem>().Where(i => i.Text == code).Select(i => i.Selected = true).Any();
+			Func<string, Func<bool>> size = name => () => sizes.Nodes.Count > 0 && (sizes.SelectedNode = sizes.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == name)) != null;
+			Func<string, Func<bool>> page = text => () =>
+			{
+				TabPage tp = tabs.TabPages.Cast<TabPage>().FirstOrDefault(p => p.Text == text);
+				if (tp == null) return false;
+				tabs.SelectedTab = tp;
+				Assert.NotNull(tp.Controls.OfType<CDiagramInfoField>().Single().diagramPicture);
+				return true;
+			};
+			Func<bool>[] steps =
+			{
+				node("Mitator/Dampers"), item("IRD"), size("160"), page("Ventilation"),
+				node("Acme Air"), item("AHU"), page("Extract air"), page("Supply air"), page("Extract air"), page("Supply air"),
+				node("Mitator/Dampers"), item("IRD"), size("160"), page("Ventilation"),
+				() => { ((Button)director.form.Controls.Find("m_btnOk", true)[0]).PerformClick(); return true; }
+			};
+			int step = 0, ticks = 0;
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
+			timer.Tick += (s, e) =>
+			{
+				CProductBrowserForm form = director.form;
+				if (form == null || step == steps.Length || ++ticks > 150) { timer.Stop(); if (form != null) form.Close(); return; }
+				tree = (TreeView)form.Controls.Find("m_tree", true)[0];
+				list = (ListView)form.Controls.Find("m_lstProducts", true)[0];
+				sizes = form.sizeTree;
+				tabs = (TabControl)form.Controls.Find("m_tabDetails", true)[0];
+				if (steps[step]())
+					++step;
+			};
+			timer.Start();
+			Assert.True(dialog.showDialog(settings));
+			Assert.Equal("IRD-160", settings.productId);
 		}
 	}
 }

@@ -3,7 +3,8 @@
  * the product view's tab control, named TAB_NAME_PREFIX + index and tagged with what they show, and
  * move one shared info field (diagram and sound pictures) onto the selected page. A click on the
  * diagram picture goes to processDiagramClick. The user's choice of a diagram page is remembered
- * (m_diagramTabSelected) so that the next product opens on its diagram again.
+ * (m_diagramTabSelected) so that the next product opens on its diagram again. Page selections reach
+ * the control only while it shows a product: reset leaves m_selfChange set until its next display.
  */
 using System.Windows.Forms;
 using BrowserControlLib;
@@ -36,13 +37,12 @@ namespace QProductBrowse.Common
 
     public abstract bool supportsItem(IProductItem pi);
 
-    /// <summary>Removes the diagram pages and empties the pictures.</summary>
+    /// <summary>Removes the diagram pages and empties the pictures; page selections are ignored until the next display.</summary>
     public virtual void reset()
     {
       m_selfChange = true;
       m_infoField.reset();
       clearTabs(true);
-      m_selfChange = false;
     }
 
     protected abstract void updateDiagram();
