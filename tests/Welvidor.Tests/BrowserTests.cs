@@ -92,10 +92,11 @@ namespace Welvidor.Tests
 		}
 
 		[Fact]
-		public void DiagramPagesShowTheirProductAfterAnotherKind()
+		public void ProductsOfSeveralClassesAreListedAndShowTheirDiagrams()
 		{
+			// opened as the flow damper command opens it, with three more classes checked
 			CBrowseSettings settings = new CBrowseSettings { partClassId = "203" };
-			settings.partClasses.AddRange(new[] { partClassId.acrd, partClassId.ahu });
+			settings.partClasses.AddRange(new[] { partClassId.acrd, partClassId.ahu, partClassId.rad, partClassId.pmp });
 			IBrowserDialog dialog = CBrowserDialogFactory.createBrowserDialog();
 			CFormDirector director = (CFormDirector)dialog;
 			// each step acts once what it waits for is there: a tree node, a list item, a size, a diagram page (which then shows one info field with its product's diagram)
@@ -121,6 +122,15 @@ namespace Welvidor.Tests
 			};
 			Func<bool>[] steps =
 			{
+				// a manufacturer of two checked classes lists its families of both
+				node("Acme Hydronics"), () =>
+				{
+					if (list.Items.Count == 0) return false;
+					Assert.Equal(new[] { "CP", "RAD22" }, list.Items.Cast<ListViewItem>().Select(i => i.Text).OrderBy(t => t));
+					return true;
+				},
+				// diagram pages after a product of another kind: radiator, pump, flow damper, AHU, flow damper again
+				item("RAD22"), page("Heating"), item("CP"), page("Heating"),
 				node("Mitator/Dampers"), item("IRD"), size("160"), page("Ventilation"),
 				node("Acme Air"), item("AHU"), page("Extract air"), page("Supply air"), page("Extract air"), page("Supply air"),
 				node("Mitator/Dampers"), item("IRD"), size("160"), page("Ventilation"),

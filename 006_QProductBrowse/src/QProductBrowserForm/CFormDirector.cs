@@ -10,6 +10,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using TorviLix;
 using QProductBrowse.Common;
@@ -202,13 +204,23 @@ namespace QProductBrowse.QProductBrowserForm
 
     #region user actions
 
+    /// <summary>The products of the selected node with those of the nodes joined into it (the manufacturer in other classes).</summary>
     void onTreeNodeSelected()
     {
       IProductBrowseItem bi = m_form.browseControl.selectedItem;
       if (bi == null)
         return;
-      CThreadManager.instance.fetchListItems(bi.productItem, onListItems);
+      List<CProductSearchItem> combined = ((CProductTreeNode)bi).combinedItems;
+      CThreadManager.instance.fetchListItems(bi.productItem, psItems => onListItems(psItems.Concat(combined.SelectMany(subNodesOf)).ToArray()));
       updateCriteria(bi.productItem);
+    }
+
+    /// <summary>The sub-nodes of an item, read with the searcher of the worker thread calling.</summary>
+    static CProductSearchItem[] subNodesOf(CProductSearchItem psi)
+    {
+      CProductSearchItem[] items = new CProductSearchItem[0];
+      CThreadManager.instance.productSearcherByThread(Thread.CurrentThread).getSubNodesOf(ref psi, ref items);
+      return items;
     }
 
     /// <summary>The search criteria of the selected node's class.</summary>

@@ -3,6 +3,7 @@
  * holds one placeholder child until it is opened) and a product of the product list (its preview
  * image loaded from the file CImageManager made), plus the list entry's view model.
  */
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using BrowserControlLib.WPF.ViewModels;
@@ -16,6 +17,7 @@ namespace QProductBrowse.QProductBrowserForm
   {
     CProductSearchItem m_psi;
     CProductProcessInfo m_processInfo;
+    List<CProductSearchItem> m_combined = new List<CProductSearchItem>();
 
     public CProductTreeNode()
     {
@@ -49,6 +51,12 @@ namespace QProductBrowse.QProductBrowserForm
           m_processInfo = new CProductProcessInfo(this, CProcessInfo.empty);
         return m_processInfo;
       }
+    }
+
+    /// <summary>The items of the nodes joined into this one (the manufacturer in other classes).</summary>
+    public List<CProductSearchItem> combinedItems
+    {
+      get { return m_combined; }
     }
 
     public IProductItem owner { get; set; }
@@ -97,6 +105,7 @@ namespace QProductBrowse.QProductBrowserForm
       if (node.draft)
         CProductTreeControl.createNextBrowseNode(node, false);
       CProductTreeNode other = (CProductTreeNode)node;
+      m_combined.Add(other.productItem);
       while (other.Nodes.Count > 0)
       {
         CProductTreeNode sub = (CProductTreeNode)other.Nodes[0];
