@@ -213,8 +213,10 @@ namespace Welvidor.Pelletix
 			Process process = null;
 			DialogResult = DialogResult.Cancel;
 			Close();
-			// The kill is tried only once a window handle was found; an ArgumentException from a
-			// process that has already exited is ignored.
+			// The window is looked for as an activation does (under Mono only a window manager
+			// raises Activated); the kill is tried only once a window handle was found; an
+			// ArgumentException from a process that has already exited is ignored.
+			FindExSelAirAppMainWindow();
 			if (m_exSelAirHandle != IntPtr.Zero)
 			{
 				try 

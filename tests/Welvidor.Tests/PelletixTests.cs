@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -190,23 +192,36 @@ namespace Welvidor.Tests
 
 		/// <summary>
 		/// Refusals and cancellations end the command before anything is added: the view check (a family document, an
-		/// elevation), a cancelled file dialog, a URL that cannot be downloaded (which is not kept as the last URL).
+		/// elevation), a cancelled file dialog, a URL that cannot be downloaded (which is not kept as the last URL), Cancel
+		/// in the wait dialog while the ExSelAir client's window is open (which ends the client).
 		/// </summary>
 		[Theory]
 		[InlineData("CExtAirTerminal", null, true, null, "Command not allowed in family document")]
 		[InlineData("CExtAconOpenUrl", "South", false, null, "This type of component cannot be placed in elevation or section view")]
 		[InlineData("CExtAconOpenLocal", null, false, "Cancel", "DialogForm")]
 		[InlineData("CExtAconOpenUrl", null, false, "dxf/missing.dxf", "CAconOpenUrlDlg", "File download failed. Please check that the URL is valid.")]
+		[InlineData("CExtAirTerminal", null, false, null, "ExSelAirDialog")]
 		public void RefusedOrCancelledCommandAddsNothing(string command, string view, bool familyDocument, string answer, params string[] shown)
 		{
 			string lastUrl = (string)Microsoft.Win32.Registry.GetValue(Settings, "DXF_FileURL", null);
 			Document doc;
+			int client = 0;
 			Result result = run(command, "", form =>
 			{
+				// the ExSelAir wait dialog: Cancel once the client's window is open
+				for (; form is Welvidor.Pelletix.ExSelAirDialog && client == 0; Application.DoEvents(), System.Threading.Thread.Sleep(100))
+					NativeMethods.EnumWindows((hWnd, lParam) =>
+					{
+						StringBuilder text = new StringBuilder(256);
+						NativeMethods.GetWindowText(hWnd, text, text.Capacity);
+						if (text.ToString().StartsWith("ExSelAir - "))
+							NativeMethods.GetWindowThreadProcessId(hWnd, out client);
+						return client == 0;
+					}, 0);
 				TextBox url = form.Controls.OfType<TextBox>().FirstOrDefault();
 				if (url != null)
 					url.Text = m_site + answer;
-				press(form, url != null ? "OK" : form.Controls.OfType<Button>().Any(b => b.Text == "OK") ? "OK" : "Cancel");
+				press(form, url != null ? "OK" : form.Controls.OfType<Button>().Any(b => b.Text == "OK" && b.Enabled) ? "OK" : "Cancel");
 			}, out doc, view, familyDocument);
 
 			Assert.Equal(Result.Failed, result);
@@ -214,6 +229,7 @@ namespace Welvidor.Tests
 			Assert.DoesNotContain(new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>(), i => i.Symbol.FamilyName != "Stand-in Elbow");
 			Assert.Equal(lastUrl, (string)Microsoft.Win32.Registry.GetValue(Settings, "DXF_FileURL", null));
 			Assert.Equal("", stats);
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => Process.GetProcesses().All(p => p.Id != client), 10000));
 		}
 	}
 }
