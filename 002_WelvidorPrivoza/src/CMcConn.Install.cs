@@ -301,6 +301,14 @@ namespace Welvidor.Privoza
             CInstanceCreator.moveTo(silencer, ((LocationPoint)silencer.Location).Point.Add(m_ductPoint.Subtract(middle)));
             doc.Regenerate();
 
+            // both its ends short of the duct's ends, or the duct's parts cannot be cut back to them
+            double halfLength = silencerConnectors[0].Origin.DistanceTo(silencerConnectors[1].Origin) / 2;
+            if (getEndConnectors(m_duct).Exists(c => c.Origin.DistanceTo(m_ductPoint) <= halfLength))
+            {
+                MessageBox.Show("The selected silencer does not fit into the duct there", "Privoza Revit Plugin", MessageBoxButtons.OK);
+                return null;
+            }
+
             // the duct's two parts at the point
             MEPCurve otherPart = doc.GetElement(MechanicalUtils.BreakCurve(doc, m_duct.Id, m_ductPoint)) as MEPCurve;
             List<Connector> partEnds = new List<Connector>();
@@ -395,14 +403,14 @@ namespace Welvidor.Privoza
         /// </summary>
         private void setFlowValues(Element instance, double flow, double coolingFlow, double heatingFlow)
         {
-            setFlow(instance, CSharedParamId.ducting_qv, flow);
-            setFlow(instance, CSharedParamId.cooling_qv, coolingFlow);
-            setFlow(instance, CSharedParamId.piping_qv, heatingFlow);
+            setFlow(instance.LookupParameter("Flow"), flow);
+            setFlow(instance.get_Parameter(CParamTable.definition(CSharedParamId.ducting_qv).guid), flow);
+            setFlow(instance.get_Parameter(CParamTable.definition(CSharedParamId.cooling_qv).guid), coolingFlow);
+            setFlow(instance.get_Parameter(CParamTable.definition(CSharedParamId.piping_qv).guid), heatingFlow);
         }
 
-        private static void setFlow(Element instance, CSharedParamId id, double flow)
+        private static void setFlow(Parameter param, double flow)
         {
-            Parameter param = instance.get_Parameter(CParamTable.definition(id).guid);
             if (0 != flow && null != param)
             {
                 param.Set(UnitUtils.ConvertToInternalUnits(flow, DisplayUnitType.DUT_LITERS_PER_SECOND));

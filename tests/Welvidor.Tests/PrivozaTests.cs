@@ -11,7 +11,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using RevitHost;
 using Welvidor.Privoza;
-using Welvidor.RevitAPI.Utils;
 using Xunit;
 
 namespace Welvidor.Tests
@@ -82,12 +81,13 @@ namespace Welvidor.Tests
 			TextReader console = Console.In;
 			Console.SetIn(new StringReader(input));
 			System.Windows.Forms.Timer person = new System.Windows.Forms.Timer { Interval = 200 };
+			Form dialog = null;
 			person.Tick += (s, e) =>
 			{
 				foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Visible).ToList())
 				{
 					if (f is CLindQSTDlg)
-						((Button)f.Controls.Find(dialogButton, true)[0]).PerformClick();
+						((Button)(dialog = f).Controls.Find(dialogButton, true)[0]).PerformClick();
 					else if (f.GetType().Name == "MessageBoxForm")
 					{
 						messages.Add((string)f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(f));
@@ -96,6 +96,12 @@ namespace Welvidor.Tests
 				}
 			};
 			person.Start();
+			// Mono's WebBrowser engine here (its NullBrowser) keeps one flag for all WebBrowsers and clears it when any one
+			// is disposed: a dialog left earlier, disposed by the finalizer thread while the command's new dialog opens its
+			// first page, leaves that page without navigation (NullReferenceException in the dialog's constructor). So the
+			// earlier ones are finalized now, and this one is disposed below.
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 			try
 			{
 				string message = "";
@@ -105,6 +111,8 @@ namespace Welvidor.Tests
 			{
 				person.Stop();
 				person.Dispose();
+				if (dialog != null)
+					dialog.Dispose();
 				Console.SetIn(console);
 			}
 		}
@@ -114,9 +122,9 @@ namespace Welvidor.Tests
 			return new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Where(i => i.Symbol.FamilyName == familyName).ToList();
 		}
 
-		private static double litresPerSecond(FamilyInstance instance, CSharedParamId id)
+		private static double litresPerSecond(FamilyInstance instance, string parameter)
 		{
-			return Math.Round(UnitUtils.ConvertFromInternalUnits(instance.get_Parameter(CParamTable.definition(id).guid).AsDouble(), DisplayUnitType.DUT_LITERS_PER_SECOND), 4);
+			return Math.Round(UnitUtils.ConvertFromInternalUnits(instance.LookupParameter(parameter).AsDouble(), DisplayUnitType.DUT_LITERS_PER_SECOND), 4);
 		}
 
 		[Fact]
@@ -162,22 +170,26 @@ namespace Welvidor.Tests
 			Assert.Contains("\tSRB-250-600x400\t", File.ReadAllText(m_stats));
 		}
 
-		[Fact]
-		public void LindQSTPlacesTheChosenProductWithItsFlows()
+		[Theory]
+		// a chilled beam: 42 l/s of air, the cooling water for its 810 W at 3 K (0.0644 l/s)
+		[InlineData("CB-1800:42", "PelleTix_CB", new[] { "magi_ducting_qv", "magi_cooling_qv" }, new[] { 42, 0.0644 })]
+		// a fan coil: the air flow on its Flow, the cooling and heating water flows as chosen
+		[InlineData("FC-900:120:1500:800:0.12:0.05", "Acme Air_FC", new[] { "Flow", "magi_cooling_qv", "magi_piping_qv" }, new[] { 120, 0.12, 0.05 })]
+		public void LindQSTPlacesTheChosenProductWithItsFlows(string choice, string family, string[] parameters, double[] flows)
 		{
-			Environment.SetEnvironmentVariable("LINDQST_CHOOSE", "CB-1800:42");
+			Environment.SetEnvironmentVariable("LINDQST_CHOOSE", choice);
 			Document doc = DemoProject.create(new Autodesk.Revit.ApplicationServices.Application());
 			List<string> messages = new List<string>();
 
 			Assert.Equal(Result.Succeeded, execute<CExtLindQST>(doc, "3000 1500 2700\n", "m_buttonOK", "OK", messages));
 
 			Assert.Empty(messages);
-			FamilyInstance beam = instancesOf(doc, "PelleTix_CB").Single();
-			Assert.Equal("CB-1800", beam.Symbol.Name);
-			Assert.True(((LocationPoint)beam.Location).Point.IsAlmostEqualTo(new XYZ(3000 / 304.8, 1500 / 304.8, 2700 / 304.8), 1e-9));
-			Assert.Equal(42.0, litresPerSecond(beam, CSharedParamId.ducting_qv));
-			Assert.Equal(Math.Round(810.0 / (4190 * 3), 4), litresPerSecond(beam, CSharedParamId.cooling_qv));
-			Assert.Contains("\tCB-1800\tCB-1800\t", File.ReadAllText(m_stats));
+			FamilyInstance placed = instancesOf(doc, family).Single();
+			string product = choice.Split(':')[0];
+			Assert.Equal(product, placed.Symbol.Name);
+			Assert.True(((LocationPoint)placed.Location).Point.IsAlmostEqualTo(new XYZ(3000 / 304.8, 1500 / 304.8, 2700 / 304.8), 1e-9));
+			Assert.Equal(flows, parameters.Select(p => litresPerSecond(placed, p)));
+			Assert.Contains("\t" + product + "\t" + product + "\t", File.ReadAllText(m_stats));
 		}
 
 		[Theory]
@@ -203,8 +215,8 @@ namespace Welvidor.Tests
 
 		/// <summary>
 		/// What stops a command before anything is inserted: DIMsilencer cancelled, a result with an error, one with a
-		/// warning not accepted, LindQST with no product exported (HTTP 404) and its dialog cancelled, and a straight
-		/// silencer for a bend.
+		/// warning not accepted, LindQST with no product exported (HTTP 404) and its dialog cancelled, a straight
+		/// silencer for a bend and one that would reach past the picked duct's start.
 		/// </summary>
 		[Fact]
 		public void StoppedSelectionsInsertNothing()
@@ -220,6 +232,9 @@ namespace Welvidor.Tests
 					expected = new[] { "Sound level above the target\n\nContinue?" } },
 				new { command = "DIMsilencer", choose = "SRC-250-900", warning = (string)null, error = (string)null, pick = elbow,
 					expected = new[] { "The selected silencer cannot be inserted into a bend" } },
+				// 900 mm long about a point 200 mm from the duct's start
+				new { command = "DIMsilencer", choose = "SRC-200-900", warning = (string)null, error = (string)null, pick = (Func<Document, string>)(d => duct(d).Trim() + "\n200 0 2700\n"),
+					expected = new[] { "The selected silencer does not fit into the duct there" } },
 				new { command = "LindQST", choose = (string)null, warning = (string)null, error = (string)null, pick = (Func<Document, string>)(d => ""),
 					expected = new[] { "No products were exported" } },
 				new { command = "LindQST", choose = "CB-1800", warning = (string)null, error = (string)null, pick = (Func<Document, string>)(d => ""),
