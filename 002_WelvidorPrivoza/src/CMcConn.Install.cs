@@ -404,9 +404,14 @@ namespace Welvidor.Privoza
         private void setFlowValues(Element instance, double flow, double coolingFlow, double heatingFlow)
         {
             setFlow(instance.LookupParameter("Flow"), flow);
-            setFlow(instance.get_Parameter(CParamTable.definition(CSharedParamId.ducting_qv).guid), flow);
-            setFlow(instance.get_Parameter(CParamTable.definition(CSharedParamId.cooling_qv).guid), coolingFlow);
-            setFlow(instance.get_Parameter(CParamTable.definition(CSharedParamId.piping_qv).guid), heatingFlow);
+            setFlow(instance, CSharedParamId.ducting_qv, flow);
+            setFlow(instance, CSharedParamId.cooling_qv, coolingFlow);
+            setFlow(instance, CSharedParamId.piping_qv, heatingFlow);
+        }
+
+        private static void setFlow(Element instance, CSharedParamId id, double flow)
+        {
+            setFlow(instance.get_Parameter(CParamTable.definition(id).guid), flow);
         }
 
         private static void setFlow(Parameter param, double flow)
