@@ -208,8 +208,9 @@ namespace Welvidor.Tests
 			int client = 0;
 			Result result = run(command, "", form =>
 			{
-				// the ExSelAir wait dialog: Cancel once the client's window is open
-				for (; form is Welvidor.Pelletix.ExSelAirDialog && client == 0; Application.DoEvents(), System.Threading.Thread.Sleep(100))
+				// the ExSelAir wait dialog: Cancel once the client's window is open and the dialog's timer has found its process
+				for (; form is Welvidor.Pelletix.ExSelAirDialog && (client == 0 || (int)form.GetType().GetField("m_exSelAirProcessId", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == 0);
+					Application.DoEvents(), System.Threading.Thread.Sleep(100))
 					NativeMethods.EnumWindows((hWnd, lParam) =>
 					{
 						StringBuilder text = new StringBuilder(256);
