@@ -285,10 +285,10 @@ namespace Welvidor
 
             public override CRfaCurve getTranslatedCurve(XYZ moveVector)
             {
-                // update profile center
-                m_centerPoint = m_centerPoint.getTranslatedPoint(moveVector);
-                Plane plane = new Plane(((Arc)(m_curve)).Normal, m_centerPoint.rfaPoint);
-                CRfaCurve rfaTranslatedCurve = new CRfaCircle(plane, m_centerPoint, m_radius, m_byDiameter, m_profileType);
+                // translated profile center
+                CRfaProfilePoint centerPoint_Transed = m_centerPoint.getTranslatedPoint(moveVector);
+                Plane plane = new Plane(((Arc)(m_curve)).Normal, centerPoint_Transed.rfaPoint);
+                CRfaCurve rfaTranslatedCurve = new CRfaCircle(plane, centerPoint_Transed, m_radius, m_byDiameter, m_profileType);
                 
                 return rfaTranslatedCurve;
             }

@@ -59,5 +59,14 @@ namespace Welvidor.Tests
 			Assert.Equal(new[] { new[] { 140.0, 0, 5 }, new[] { 100.0, 5, 100 } }, solids.Select(shape));
 			Assert.Equal(new[] { false, true }, solids.Select(e => e.Visible));
 		}
+
+		[Fact]
+		public void TranslatedCircleLeavesTheOriginalInPlace()
+		{
+			CRfaCircle circle = new CRfaCircle(new Plane(XYZ.BasisZ, XYZ.Zero), new CRfaProfilePoint(new CRfaReference[0], XYZ.Zero, 3, null), 1, false, 0);
+			CRfaCircle moved = (CRfaCircle)circle.getTranslatedCurve(new XYZ(2, 0, 0));
+			Assert.True(moved.center.rfaPoint.IsAlmostEqualTo(new XYZ(2, 0, 0)) && moved.isEqual(moved.rfaCurve));
+			Assert.True(circle.center.rfaPoint.IsAlmostEqualTo(XYZ.Zero) && circle.isEqual(circle.rfaCurve));
+		}
 	}
 }

@@ -65,6 +65,12 @@ namespace Welvidor.Tests
 		}
 
 		[Fact]
+		public void TemplateBoundToBothTheClassAndTheCategoryIsFound()
+		{
+			Assert.Equal("Metric Air Terminal.rfa", TemplateXMLDB.getTemplate("OST_DuctTerminal", 201, 100, 1)?.Name);
+		}
+
+		[Fact]
 		public void ProductDataStoredOnATypeIsReadBack()
 		{
 			RevitApp app = new RevitApp();

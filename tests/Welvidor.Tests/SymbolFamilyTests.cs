@@ -6,6 +6,7 @@ using Welvidor.RevitCommonUtils;
 using Welvidor.SymbolUtils;
 using Welvidor.SymbolUtils.Creation;
 using Welvidor.SymbolUtils.Geometry;
+using Welvidor.SymbolUtils.Utility;
 using Xunit;
 using RevitApp = Autodesk.Revit.ApplicationServices.Application;
 
@@ -124,6 +125,40 @@ namespace Welvidor.Tests
 			Assert.Equal((int)BuiltInCategory.OST_DetailComponents, arrow.OwnerFamily.FamilyCategory.Id.IntegerValue);
 			// drawn 2 ft out from the terminal's centre
 			Assert.Contains(all<DetailLine>(arrow), l => l.GeometryCurve.GetEndPoint(0).IsAlmostEqualTo(new XYZ(2 - 200 * MM, 0, 0), 1e-9));
+		}
+
+		[Fact]
+		public void ArcEndingPastAFullTurnKeepsItsSweep()
+		{
+			CBase2D base2D = new CBase2D();
+			Assert.True(base2D.newArc(XYZ.Zero, 100, 1, 2 * Math.PI + 0.1, XYZ.BasisX, XYZ.BasisY));
+			Assert.Equal(100 * MM * (2 * Math.PI - 0.9), base2D.curves.Cast<Curve>().Single().Length, 9);
+		}
+
+		[Fact]
+		public void ObtuseTriangleIsNotAcute()
+		{
+			Assert.False(new CTriangle().isAcuteTriangle(XYZ.Zero, new XYZ(4, 0, 0), new XYZ(-1, 1, 0)));
+			Assert.True(new CTriangle().isAcuteTriangle(XYZ.Zero, new XYZ(4, 0, 0), new XYZ(2, 3, 0)));
+		}
+
+		[Fact]
+		public void StaticSymbolTakesTheIdOfAFullSymbolName()
+		{
+			CCreate2D create2D = new CCreate2D(new RevitApp(), s_templates);
+			Document symbol = create2D.newStatic2D(create2D.newGeneric2D(), "3-SU-007;existing_installation;basic;Symbol_3/6,7");
+			FamilySymbol type = all<FamilyInstance>(symbol).Single().Symbol;
+			Assert.Equal(new[] { "3-SU-007_0", "3-SU-007_0" }, new[] { type.Family.Name, type.Name });
+		}
+
+		[Fact]
+		public void LabelIsTurnedToItsBaseDirection()
+		{
+			Document labels = new CCreate2D(new RevitApp(), s_templates).newSymbolWithLabels2D();
+			CTextAttribute2D attributes = new CTextAttribute2D();
+			attributes.newTextAttribute("DSR-125", "Product", 2.5, XYZ.Zero, XYZ.BasisY.Negate(), XYZ.BasisX, 0);
+			Assert.True(new CAnnotation2D(labels, false, 1).createLabels(attributes.textAttributeList));
+			Assert.True(all<TextElement>(labels).Single(t => t.Text == "Product").BaseDirection.IsAlmostEqualTo(XYZ.BasisY.Negate()));
 		}
 	}
 }

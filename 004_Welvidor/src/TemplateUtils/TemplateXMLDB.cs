@@ -176,7 +176,7 @@ namespace Welvidor.TemplateUtils
 
                     foreach (CBuiltInCategoryBinding cate in tp.CateList)
                     {
-                        if (cate.BuiltInCategory == category)
+                        if (cate.BuiltInCategory == category && !templateList.Contains(tp))
                         {
                             tp.ConnectorHolder = cate.ConnectorHolder;
                             templateList.Add(tp);

@@ -367,15 +367,15 @@ namespace Welvidor.SymbolUtils.Creation
               textElem = null ;
 
               foreach(Element elem1 in teList) {
-                textElem = (TextElement) elem1;
-                te       = textElem ;
+                te       = (TextElement) elem1;
                 if(te.Text == param_texts) {
+                  textElem = te ;
                   te.Text = txtAttribute.tag ;
                   break;
                 }
               }
 
-              double alpha = txtAttribute.baseVec.AngleTo(XYZ.BasisX);
+              double alpha = XYZ.BasisX.AngleOnPlaneTo(txtAttribute.baseVec, XYZ.BasisZ);
               XYZ   origin = txtAttribute.origin ;
               Line  axis = Line.CreateUnbound(XYZ.Zero, XYZ.BasisZ);
 

@@ -81,6 +81,7 @@ namespace Welvidor.SymbolUtils.Creation
                 {
                     genericDoc.Close(false);
                     retDoc.Application.WriteJournalComment("CFamilyCreator/Load generic to family doc\n" + ex.ToString(), false);
+                    retDoc.Close(false);
                     return null;
                 }
                 genericDoc.Close(false);
@@ -102,8 +103,8 @@ namespace Welvidor.SymbolUtils.Creation
                         newType = fSymb;
                 }
 
-                newFamily.Name = syName + "_0";
-                newType.Name = syName + "_0";
+                newFamily.Name = syName.Split(';')[0] + "_0";
+                newType.Name = syName.Split(';')[0] + "_0";
 
                 insPos = new XYZ(0, 0, 0);
                 host = null;
@@ -123,6 +124,7 @@ namespace Welvidor.SymbolUtils.Creation
                 else
                 {
                     transaction.rollBack();
+                    retDoc.Close(false);
                     return null;
                 }
             }//Using End

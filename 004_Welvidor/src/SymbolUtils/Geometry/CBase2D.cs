@@ -74,11 +74,6 @@ namespace Welvidor.SymbolUtils.Geometry
 
                 newCurve = null;
 
-                if (startAngle >= endAngle)
-                {
-                    startAngle = startAngle - 2 * System.Math.PI;
-                }
-
                 if (startAngle < -2 * System.Math.PI)
                 {
                     startAngle = startAngle + 2 * System.Math.PI;
@@ -95,6 +90,11 @@ namespace Welvidor.SymbolUtils.Geometry
                 else if (endAngle > 2 * System.Math.PI)
                 {
                     endAngle = endAngle - 2 * System.Math.PI;
+                }
+
+                if (startAngle >= endAngle)
+                {
+                    startAngle = startAngle - 2 * System.Math.PI;
                 }
 
                 xAxis = xAxis.Normalize();

@@ -177,7 +177,7 @@ namespace Welvidor.SymbolUtils.Utility
                 double point1Angle = point2.Subtract(point1).AngleTo(point3.Subtract(point1));
                 double point2Angle = point1.Subtract(point2).AngleTo(point3.Subtract(point2));
                 double point3Angle = point1.Subtract(point3).AngleTo(point2.Subtract(point3));
-                if (point1Angle <= Math.PI / 2 || point2Angle <= Math.PI / 2 || point3Angle <= Math.PI / 2)
+                if (point1Angle <= Math.PI / 2 && point2Angle <= Math.PI / 2 && point3Angle <= Math.PI / 2)
                 {
                     return true;
                 }
