@@ -29,6 +29,7 @@ namespace BrowserControlLib
 			this.temporary3DImage = Properties.images.no_preview_available;
             this.temporary3DImageVisible = true;
 			this.wireFrameImage = Properties.images.no_dimensions_img_available;
+			this.dimImgNotAvailable.Visible = true;
 			this.m_tabGeom.Selected += onTabChanged;
 		}
 		
@@ -79,8 +80,11 @@ namespace BrowserControlLib
 			set
 			{
 				Image tempBitmap = new Bitmap(value);
-				tempBitmap = Utils.ImageUtils.CreateResizedBitmap(tempBitmap, 600, 600, Color.Transparent);
-                m_tempPic.Image = tempBitmap;
+				Image shown = m_tempPic.Image;
+                m_tempPic.Image = Utils.ImageUtils.CreateResizedBitmap(tempBitmap, 600, 600, Color.Transparent);
+				tempBitmap.Dispose();
+				if (shown != null)
+					shown.Dispose();
 			} 
 		}
 		public Image wireFrameImage
@@ -92,8 +96,11 @@ namespace BrowserControlLib
 			set
 			{
 				Image tempBitmap = new Bitmap(value);
-				tempBitmap = Utils.ImageUtils.CreateResizedBitmap(tempBitmap, 600, 600, Color.Transparent);
-				m_staticWirePic.Image = tempBitmap;
+				Image shown = m_staticWirePic.Image;
+				m_staticWirePic.Image = Utils.ImageUtils.CreateResizedBitmap(tempBitmap, 600, 600, Color.Transparent);
+				tempBitmap.Dispose();
+				if (shown != null)
+					shown.Dispose();
 				this.dimImgNotAvailable.Visible = false;
 			} 
 		}

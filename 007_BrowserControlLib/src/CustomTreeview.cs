@@ -52,7 +52,7 @@ namespace BrowserControlLib
       // style bits are kept when it is written back.
       Int32 exStyle = (Int32)SendMessage(this.Handle, TVM_GETEXTENDEDSTYLE, IntPtr.Zero, IntPtr.Zero);
       exStyle |= TVS_EX_DOUBLEBUFFER;
-      SendMessage(this.Handle, TVM_SETEXTENDEDSTYLE, this.Handle, (IntPtr)exStyle);
+      SendMessage(this.Handle, TVM_SETEXTENDEDSTYLE, (IntPtr)TVS_EX_DOUBLEBUFFER, (IntPtr)exStyle);
       base.OnHandleCreated(e);
     }
 
@@ -125,6 +125,8 @@ namespace BrowserControlLib
 
       g.FillRectangle(vacbrush, textBnds);
       eArgs.Graphics.DrawString(node.Text, font, pbrush, textBnds);
+      pbrush.Dispose();
+      vacbrush.Dispose();
     }
 
     protected override void Dispose(bool disposing)

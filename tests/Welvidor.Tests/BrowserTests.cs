@@ -153,5 +153,26 @@ namespace Welvidor.Tests
 			Assert.True(dialog.showDialog(settings));
 			Assert.Equal("IRD-160", settings.productId);
 		}
+
+		// ---- the browser's controls (007 BrowserControlLib) ----
+
+		[Fact]
+		public void ResizedImageFitsABoxWiderInProportionThanItself()
+		{
+			using (Bitmap source = new Bitmap(200, 100))
+			{
+				using (Graphics g = Graphics.FromImage(source))
+					g.Clear(Color.Red);
+				using (Bitmap fitted = BrowserControlLib.Utils.ImageUtils.CreateResizedBitmap(source, 400, 100))
+					Assert.Equal(new Size(200, 100), fitted.Size);
+				// on the full canvas the image stands centred between white bands, none of it cut off
+				using (Bitmap padded = BrowserControlLib.Utils.ImageUtils.CreateResizedBitmap(source, 400, 100, true, Color.White))
+				{
+					Assert.Equal(Color.White.ToArgb(), padded.GetPixel(50, 50).ToArgb());
+					Assert.Equal(Color.Red.ToArgb(), padded.GetPixel(200, 50).ToArgb());
+					Assert.Equal(Color.White.ToArgb(), padded.GetPixel(350, 50).ToArgb());
+				}
+			}
+		}
 	}
 }

@@ -54,9 +54,15 @@ namespace BrowserControlLib.Utils
 
             // Saving with the source's RawFormat keeps the thumbnail in the same image format as
             // the original, which is why the source image is disposed only after this call.
-            bitmap.Save(newFilename, img.RawFormat);
-            bitmap.Dispose();
-            img.Dispose();
+            try
+            {
+                bitmap.Save(newFilename, img.RawFormat);
+            }
+            finally
+            {
+                bitmap.Dispose();
+                img.Dispose();
+            }
             return newFilename;
         }
 
@@ -65,11 +71,11 @@ namespace BrowserControlLib.Utils
         {
             double height = img.Height;
             double width = img.Width;
-            // Width drives the scale for landscape or square images, or when only maxWidth is
-            // given; otherwise height does. For example, 800x600 into 200x200 gives usingWidth
-            // true and dBlah = 600/800*200 = 150, so the result is 200x150, while a 600x800 source
-            // gives 150x200.
-            bool usingWidth = (maxWidth > 0 && maxHeight == 0) || (width >= height); // scaling according to it's width
+            // Width drives the scale when the image is at least as wide in proportion as the box,
+            // or when only maxWidth is given; otherwise height does. For example, 800x600 into
+            // 200x200 gives usingWidth true and dBlah = 600/800*200 = 150, so the result is
+            // 200x150, while a 600x800 source gives 150x200 and 800x600 into 400x100 gives 133x100.
+            bool usingWidth = maxWidth > 0 && (maxHeight == 0 || width * maxHeight >= height * maxWidth); // scaling according to it's width
             int newWidth = maxWidth;
             int newHeight = maxHeight;
             double dBlah;
@@ -110,6 +116,7 @@ namespace BrowserControlLib.Utils
 
             Rectangle destRect = new Rectangle(destX, destY, newWidth, newHeight);
             graphic.DrawImage(img, destRect, 0, 0, img.Width, img.Height, GraphicsUnit.Pixel);
+            graphic.Dispose();
             return bitmap;
         }
 
@@ -133,6 +140,8 @@ namespace BrowserControlLib.Utils
             // lower-right corner; the bitmap is changed in place and the same instance is
             // returned.
             graphics.DrawImage(overlayIcon, new Point(bitmap.Size.Width - overlayIcon.Width, bitmap.Size.Height - overlayIcon.Height));
+            overlayIcon.Dispose();
+            graphics.Dispose();
 
             return bitmap;
         }

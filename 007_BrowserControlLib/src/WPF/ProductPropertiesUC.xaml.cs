@@ -180,7 +180,10 @@ namespace BrowserControlLib.WPF
 
                 // The single ProductDiagramsUC resource is moved into the selected tab and given
                 // that tab's process as its DataContext, so only one diagram view exists at a
-                // time.
+                // time. The tab that held it before, shown or removed, lets it go first.
+                var previousTab = diagramUc.Parent as TabItem;
+                if (previousTab != null && previousTab != tab)
+                    previousTab.Content = null;
                 tab.Content = diagramUc;
                 ((FrameworkElement)tab.Content).DataContext = tab.DataContext;
 
