@@ -66,43 +66,39 @@ namespace BrowserControlLib.WPF
             DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var txtbox = (TextBox)d;
-            // One handler per box: a later change of the allowed characters does not add another.
-            txtbox.TextChanged -= OnRestrictedTextChanged;
-            txtbox.TextChanged += OnRestrictedTextChanged;
-        }
-
-        private static void OnRestrictedTextChanged(object obj2, TextChangedEventArgs changeEvent)
-        {
-            var tbx = (TextBox)obj2;
-            var unrestrictedText = GetUnrestrictedText(tbx);
-            var allowedChars = GetRestrictValidChars(tbx);
-
-            // Do only apply restriction if a new unrestricted text has been set
-            if (((tbx.Text == unrestrictedText) || (allowedChars == null)))
+            txtbox.TextChanged += (obj2, changeEvent) =>
             {
-                return;
-            }
+                var tbx = (TextBox)obj2;
+                var unrestrictedText = GetUnrestrictedText(tbx);
+                var allowedChars = GetRestrictValidChars(tbx);
 
-            foreach (var change in changeEvent.Changes)
-            {
-                // The length check keeps Substring's start inside the current text.
-                if (change.AddedLength > 0 && tbx.Text.Length > change.Offset)
+                // Do only apply restriction if a new unrestricted text has been set
+                if (((tbx.Text == unrestrictedText) || (allowedChars == null)))
                 {
-                    var addedSubstring = tbx.Text.Substring(change.Offset, change.AddedLength);
-                    if (addedSubstring.Any(ch => !allowedChars.Contains(ch)))
+                    return;
+                }
+
+                foreach (var change in changeEvent.Changes)
+                {
+                    // The length check keeps Substring's start inside the current text.
+                    if (change.AddedLength > 0 && tbx.Text.Length > change.Offset)
                     {
-                        // For example, with allowed chars "0123456789" and text "12", typing
-                        // "a" at offset 2 adds "a", which is not allowed, so Text goes back to
-                        // "12" and the caret returns to offset 2.
-                        tbx.Text = unrestrictedText;
-                        tbx.CaretIndex = change.Offset;
+                        var addedSubstring = tbx.Text.Substring(change.Offset, change.AddedLength);
+                        if (addedSubstring.Any(ch => !allowedChars.Contains(ch)))
+                        {
+                            // For example, with allowed chars "0123456789" and text "12", typing
+                            // "a" at offset 2 adds "a", which is not allowed, so Text goes back to
+                            // "12" and the caret returns to offset 2.
+                            tbx.Text = unrestrictedText;
+                            tbx.CaretIndex = change.Offset;
+                        }
                     }
                 }
-            }
 
-            // Records the current text, new or reverted, as accepted, so the next change is
-            // compared against it.
-            SetUnrestrictedText(tbx, tbx.Text);
+                // Records the current text, new or reverted, as accepted, so the next change is
+                // compared against it.
+                SetUnrestrictedText(tbx, tbx.Text);
+            };
         }
     }
 }
