@@ -127,5 +127,38 @@ namespace Welvidor.Tests
 			Assert.Equal(new[] { "Supply Air 1", "Supply Air 2", "Return Air 2", "Exhaust Air 2" },
 				new[] { systems.selectedSupplySystem, systems.selectedOutdoorSystem, systems.selectedExtractSystem, systems.selectedExhaustSystem }.Select(m => m.Name));
 		}
+
+		/// <summary>Connections without air flow and pressure drop of their own, in a block without supply and extract air
+		/// flows: their data is read with no flow.</summary>
+		[Fact]
+		public void ConnectionWithoutAirFlowInABlockWithoutOneHasNoFlow()
+		{
+			System.Xml.Linq.XDocument xml = System.Xml.Linq.XDocument.Load(Path.Combine(Dir, "ahu_unit.xml"));
+			xml.Descendants("Connection").SelectMany(c => c.Elements("prop")).Where(p => (string)p.Attribute("id") == "AirFlow" || (string)p.Attribute("id") == "PressureDrop")
+				.ToList().ForEach(p => p.Remove());
+			string path = Path.Combine(Path.GetTempPath(), "ahu_unit_" + Guid.NewGuid().ToString("N") + ".xml");
+			xml.Save(path);
+			try
+			{
+				RevitApp app = new RevitApp();
+				Document project = RevitHost.DemoProject.create(app);
+				List<FamilySymbol> families;
+				using (CAhuFamilyCreator creator = new CAhuFamilyCreator(app, project, Path.Combine(Dir, "FamilyTemplates"), path))
+				{
+					families = creator.CreateFamilies();
+				}
+				List<Connector> connectors = place(project, families[0]).MEPModel.ConnectorManager.Connectors.Cast<Connector>().ToList();
+				foreach (int i in new[] { 0, 2 })   // supply, extract
+				{
+					string sound = ""; double flow = -1, pressure = -1; int system = 0;
+					Assert.True(CAhuFamilyCreator.getConnectorData(connectors[i], ref sound, ref flow, ref pressure, ref system));
+					Assert.Equal(new object[] { 0.0, 0.0, i == 0 ? 51 : 52 }, new object[] { flow, pressure, system });
+				}
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
 	}
 }

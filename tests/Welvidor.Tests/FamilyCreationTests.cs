@@ -231,5 +231,74 @@ namespace Welvidor.Tests
 			Assert.Same(first.Family, second.Family);
 			Assert.Equal("DSR-125", second.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL).AsString());
 		}
+
+		/// <summary>A chilled beam's family holds the air arrows of its product data, as an air terminal's does.</summary>
+		[Fact]
+		public void ChilledBeamFamilyHoldsItsAirArrows()
+		{
+			RevitApp app = new RevitApp();
+			Document project = RevitHost.DemoProject.create(app);
+			FamilySymbol symbol = createFamily(app, project, "CB-1200", "FAM_CHBM", "chbm_pelletix_cb.qpd");
+
+			Assert.Contains("AA-CB-1", new FilteredElementCollector(project.EditFamily(symbol.Family)).OfClass(typeof(Family)).Select(f => f.Name));
+		}
+
+		/// <summary>A gas device's connector takes the gas in: its flow preset (the piping flow of the instance), its direction in.</summary>
+		[Fact]
+		public void GasDeviceConnectorTakesItsPresetFlowIn()
+		{
+			RevitApp app = new RevitApp();
+			Document project = RevitHost.DemoProject.create(app);
+			FamilySymbol symbol = createFamily(app, project, "GB-24", "FAM_GADV", "gadv_acme_gb.qpd");
+
+			ConnectorElement connector = Assert.Single(new FilteredElementCollector(project.EditFamily(symbol.Family)).OfClass(typeof(ConnectorElement)).Cast<ConnectorElement>());
+			Assert.Equal(PipeSystemType.Igas, connector.PipeSystemType);
+			Assert.Equal(1, connector.get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_CONFIGURATION_PARAM).AsInteger());   // preset
+			Assert.Equal(FlowDirectionType.In, connector.Direction);
+		}
+
+		/// <summary>A sprinkler type gets the K-factor, temperature rating and response time of its product data (SPK-K80-68).</summary>
+		[Fact]
+		public unsafe void SprinklerTypeGetsItsKFactorAndTemperatureRating()
+		{
+			RevitApp app = new RevitApp();
+			Document doc = RevitHost.DemoProject.familyDocument(app);
+			doc.OwnerFamily.Name = "SPK";
+			doc.OwnerFamily.FamilyCategory = Category.GetCategory(doc, BuiltInCategory.OST_Sprinklers);
+			new WelvidorRevitAPI151.CRevFamilyParam(doc, Welvidor.RevitAPI.Utils.CSharedParamId.response_time);
+			BuiltInParameter kFactor = (BuiltInParameter)(-1140264), temperature = BuiltInParameter.RBS_FP_SPRINKLER_TEMPERATURE_RATING_PARAM;
+			using (Transaction t = new Transaction(doc, "type"))
+			{
+				t.Start();
+				doc.FamilyManager.addBuiltIn(kFactor, ParameterType.Number, false);
+				doc.FamilyManager.addBuiltIn(temperature, ParameterType.PipingTemperature, false);
+				doc.FamilyManager.NewType("SPK-K80-68");
+				t.Commit();
+			}
+			Document project = app.NewProjectDocument("Project");
+			FamilySymbol symbol = doc.LoadFamily(project).Symbols().Single();
+
+			CQbase* qb = CQbase.init((CQbase*)C.clnew((ulong)sizeof(CQbase)));
+			try
+			{
+				Assert.True(QpdUtils.openQb(qb, Path.Combine(Dir, "MagiQpd.ddq"), Path.Combine(Dir, "QpdCatalogue", "spri_acme_spk.qpd"), false));
+				using (CProductFamily family = CProductFamily.createProductFamily(qb, QpdUtils.partClassNameToId("FAM_SPRI"), "SPK-K80-68", "", "SPK-K80-68"))
+				using (Transaction t = new Transaction(project, "type"))
+				{
+					Assert.True(family.init(qb));
+					t.Start();
+					Assert.True(family.setSymbolParameters(symbol));
+					t.Commit();
+				}
+			}
+			finally
+			{
+				CQbase.end(qb);
+				C.cldelete(qb);
+			}
+			Assert.Equal(80, symbol.get_Parameter(kFactor).AsDouble());
+			Assert.Equal(68 + 273.15, symbol.get_Parameter(temperature).AsDouble(), 6);   // °C in internal units
+			Assert.Equal("Standard", symbol.LookupParameter("magi_response_time").AsString());
+		}
 	}
 }

@@ -111,5 +111,18 @@ namespace Welvidor.Tests
 			Assert.Same(types[1], CElementIter.productFamilySymbol(project, family, "RAD220306", 20 / 304.8));
 			Assert.Null(CElementIter.productFamilySymbol(project, family, "RAD-22-500-600"));
 		}
+
+		/// <summary>A type that holds no product data gives no qpd data, as it gives no other value.</summary>
+		[Fact]
+		public void TypeWithoutProductDataGivesNoQpdData()
+		{
+			RevitApp app = new RevitApp();
+			Document project = app.NewProjectDocument("Project");
+			FamilySymbol symbol = loadedFamily(app, project, BuiltInCategory.OST_DuctTerminal, "DSR", "DSR-125").Symbols().Single();
+
+			CMagiElementData data = new CMagiElementData(symbol);
+			Assert.True(data.isEmpty);
+			Assert.Null(data.qbData);
+		}
 	}
 }

@@ -206,15 +206,15 @@ namespace Welvidor.RevitCommonUtils {
                     return false;
                 }
                 connectionType = "";
-                localAirFlow = 0;
-                localPressureRise = 0;
-                localSoundData = "";
                 xpathNav = currParser.navigatorToElement("//Block[@id='" + blockId + "']");
                 // Get first connection
                 if (xpathNav.MoveToChild("Connection", ""))
                 {
                     do
                     {
+                        localAirFlow = 0;
+                        localPressureRise = 0;
+                        localSoundData = "";
                         connectionType = xpathNav.GetAttribute("system", "").ToLower();
                         internalXPathNav = xpathNav.CreateNavigator();
                         double tempValue;
@@ -277,8 +277,8 @@ namespace Welvidor.RevitCommonUtils {
                     if (connectorSystem.Equals("supply") || connectorSystem.Equals("outdoor"))
                     {
                         dataXPathAirFlow = currParser.navigator.SelectSingleNode("//Block[@id='" + blockId + "']" + "/prop[@id='SupplyAirFlow']");
-                        airFlow = dataXPathAirFlow.ValueAsDouble;
-                        if (dataXPathAirFlow.GetAttribute("units", "").Equals("l/s"))
+                        airFlow = dataXPathAirFlow != null ? dataXPathAirFlow.ValueAsDouble : 0;
+                        if (dataXPathAirFlow != null && dataXPathAirFlow.GetAttribute("units", "").Equals("l/s"))
                         {
                             airFlow = airFlow / 1000;
                         }
@@ -291,8 +291,8 @@ namespace Welvidor.RevitCommonUtils {
                     else
                     {
                         dataXPathAirFlow = currParser.navigator.SelectSingleNode("//Block[@id='" + blockId + "']" + "/prop[@id='ExtractAirFlow']");
-                        airFlow = dataXPathAirFlow.ValueAsDouble;
-                        if (dataXPathAirFlow.GetAttribute("units", "").Equals("l/s"))
+                        airFlow = dataXPathAirFlow != null ? dataXPathAirFlow.ValueAsDouble : 0;
+                        if (dataXPathAirFlow != null && dataXPathAirFlow.GetAttribute("units", "").Equals("l/s"))
                         {
                             airFlow = airFlow / 1000;
                         }
@@ -615,7 +615,7 @@ namespace Welvidor.RevitCommonUtils {
                     connectionIdMax = 259;
                 }
 
-                for (currConnectionId = connectionIdMin; currConnectionId < connectionIdMax; currConnectionId = (short)(currConnectionId + 1))
+                for (currConnectionId = connectionIdMin; currConnectionId <= connectionIdMax; currConnectionId = (short)(currConnectionId + 1))
                 {
                     if (!usedConnectionIDs.Contains(currConnectionId))
                     {

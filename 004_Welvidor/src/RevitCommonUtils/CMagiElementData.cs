@@ -57,7 +57,7 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
-        /// Accessor to qpd binary data
+        /// Accessor to qpd binary data, null if element doesn't contain magics data
         /// </summary>
         public CQbDataConverter qbData
         {
@@ -68,6 +68,10 @@ namespace Welvidor.RevitCommonUtils
                 
                 qbdata = null;
                 loadElementData();
+                if (isEmpty)
+                {
+                    return null;
+                }
                 binaryData = m_entity.Get<IList<byte>>(fieldName(ElementDataField.qbd));
                 qbdata = new CQbDataConverter(binaryData);
                     

@@ -40,7 +40,7 @@ namespace Welvidor.RevitCommonUtils
                 throw new InvalidOperationException("Element type is not a valid.");
             }
 
-            if (eType.GetType().IsAssignableFrom(typeof(FamilySymbol)))
+            if (typeof(FamilySymbol).IsAssignableFrom(eType.GetType()))
             {
                 throw new ArgumentException("Invalid constructor overload for FamilySymbol.","eType");
             }
@@ -436,7 +436,7 @@ namespace Welvidor.RevitCommonUtils
             }
             else
             {
-                ret.AppendLine(string.Empty);
+                ret.AppendLine(qpdHex);
             }
 
             ret.Append("2d Symbol file: ");
@@ -446,13 +446,13 @@ namespace Welvidor.RevitCommonUtils
             ret.AppendLine(symbolId);
 
             ret.Append("XML: ");
-            if (XML.Length > 20)
+            if (XML != null && XML.Length > 20)
             {
                 ret.AppendLine(XML.Substring(0, 20) + "...");
             }
             else
             {
-                ret.AppendLine(string.Empty);
+                ret.AppendLine(XML);
             }
 
             string rets = ret.ToString();
@@ -575,7 +575,7 @@ namespace Welvidor.RevitCommonUtils
 
             if (m_dataCache.ContainsKey(prop))
             {
-                return m_dataCache[prop].ToString();
+                return m_dataCache[prop]?.ToString();
             }
 
             if (isPropertyParameterBased(prop) || dataInLegacyFormat)
@@ -694,15 +694,15 @@ namespace Welvidor.RevitCommonUtils
                     {
                         if (param.StorageType == StorageType.String)
                         {
-                            retVal = retVal | param.Set(string.Empty);
+                            retVal = retVal & param.Set(string.Empty);
                         }
                         else if (param.StorageType == StorageType.ElementId)
                         {
-                            retVal = retVal | param.Set(ElementId.InvalidElementId);
+                            retVal = retVal & param.Set(ElementId.InvalidElementId);
                         }
                         else
                         {
-                            retVal = retVal | param.Set(0);
+                            retVal = retVal & param.Set(0);
                         }
                     }
                 }

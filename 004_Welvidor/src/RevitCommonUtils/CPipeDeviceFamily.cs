@@ -168,7 +168,7 @@ namespace Welvidor.RevitCommonUtils
                     }
 
                     rfaConnector.connectorParamsAdd(BuiltInParameter.RBS_PIPE_FLOW_CONFIGURATION_PARAM, new CRevParamValue(1)); 
-                    if (!isParametric) rfaConnector.connectorParamsAdd(BuiltInParameter.CONNECTOR_RADIUS, "MC_R" + description, ParameterType.PipeSize, BuiltInParameterGroup.PG_ELECTRICAL, true);
+                    if (!isParametric) rfaConnector.connectorParamsAdd(BuiltInParameter.CONNECTOR_RADIUS, "MC_R" + description, ParameterType.PipeSize, BuiltInParameterGroup.PG_MECHANICAL_DUCTCALCULATEDSIZE, true);
 
                     rfaConnector.holderParamsAdd("concLocR", "concLocR" + description, ParameterType.Length, BuiltInParameterGroup.PG_GEOMETRY, true);
                     rfaConnector.holderParamsAdd("concLocTheta", "concLocTheta" + description, ParameterType.Angle, BuiltInParameterGroup.PG_GEOMETRY, true);

@@ -121,8 +121,8 @@ public partial class CPluginAhuFamily : CProductFamily
 
             paramName = "";
             // 221-229 Supply Air
-            // 231-239 Return Air
-            // 241-249 Outdoor Air
+            // 231-239 Outdoor Air
+            // 241-249 Extract Air
             // 251-259 Exhaust Air
             if (m_connectorParamNames.TryGetValue(conn.qmdTypeID, out paramName))
             {
@@ -139,12 +139,12 @@ public partial class CPluginAhuFamily : CProductFamily
                     conn.dSystemType = DuctSystemType.SupplyAir;
                     conn.connectorParamsAdd(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM, new CRevParamValue(2));
                 }
-                else if (conn.qmdTypeID >= 231 && conn.qmdTypeID <= 239) // // 231-239 Return Air
+                else if (conn.qmdTypeID >= 231 && conn.qmdTypeID <= 239) // // 231-239 Outdoor Air
                 {
                     conn.dSystemType = DuctSystemType.SupplyAir;
                     conn.connectorParamsAdd(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM, new CRevParamValue(1));
                 }
-                else if (conn.qmdTypeID >= 241 && conn.qmdTypeID <= 249) // // 241-249 Outdoor Air
+                else if (conn.qmdTypeID >= 241 && conn.qmdTypeID <= 249) // // 241-249 Extract Air
                 {
                     conn.dSystemType = DuctSystemType.ReturnAir;
                     conn.connectorParamsAdd(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM, new CRevParamValue(1));

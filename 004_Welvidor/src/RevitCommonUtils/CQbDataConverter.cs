@@ -93,7 +93,7 @@ namespace Welvidor.RevitCommonUtils
 		private static int getHexVal([MarshalAs(UnmanagedType.U2)] char hex)
 		{
 			int val = (int)hex;
-			return val - (val < 58 ? 48 : 55);
+			return val - (val < 58 ? 48 : (val < 97 ? 55 : 87));
 		}
 	}
 }

@@ -134,7 +134,7 @@ namespace Welvidor.RevitCommonUtils
                 symbolParams.setValue<double>(
                     (BuiltInParameter)(-1140264), m_kfactor);
                 symbolParams.setValue(
-                    (BuiltInParameter)(-1140264),
+                    BuiltInParameter.RBS_FP_SPRINKLER_TEMPERATURE_RATING_PARAM,
                     m_releaseTemperature_C,
                     DisplayUnitType.DUT_CELSIUS);
                 symbolParams.setValue<string>(

@@ -445,6 +445,11 @@ namespace Welvidor.RevitCommonUtils
         System.Windows.Forms.MessageBox.Show(e.Message, "File compression error", System.Windows.Forms.MessageBoxButtons.OK);
         return false;
       }
+      finally
+      {
+        if (gzipStream != null) gzipStream.Dispose();
+        if (fileStream != null) fileStream.Dispose();
+      }
 
       return retVal;
         }
@@ -490,9 +495,18 @@ namespace Welvidor.RevitCommonUtils
         System.Windows.Forms.MessageBox.Show(e.Message, "File decompression error", System.Windows.Forms.MessageBoxButtons.OK);
         return false;
       }
+      finally
+      {
+        if (gzipStream != null) gzipStream.Dispose();
+        if (inputFileStream != null) inputFileStream.Dispose();
+        if (outputFileStream != null) outputFileStream.Dispose();
+      }
 
       return retVal;
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         public static ImageSource GetEmbeddedImage(Assembly assembly, String imageName)
         {
@@ -507,7 +521,11 @@ namespace Welvidor.RevitCommonUtils
       {
         bitmap =  new System.Drawing.Bitmap(stream);
         System.Windows.Int32Rect rect = new System.Windows.Int32Rect();
-        imageSource =  System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, rect,  System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+        IntPtr hBitmap = bitmap.GetHbitmap();
+        imageSource =  System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, rect,  System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+        DeleteObject(hBitmap);
+        bitmap.Dispose();
+        stream.Dispose();
       }
       else
       {
