@@ -6,9 +6,11 @@ using System.Threading;
 using System.Windows.Forms;
 using BrowserControlLib;
 using QProductBrowse;
+using QProductBrowse.Common;
 using QProductBrowse.Interfaces;
 using QProductBrowse.QProductBrowserForm;
 using QProductBrowse.QProductBrowserForm.QProductBrowseThreading;
+using QProductProperties;
 using TorviLix;
 using Xunit;
 
@@ -49,6 +51,49 @@ namespace Welvidor.Tests
 			Assert.True(dampers.isProductGroup());
 			CProductSearchItem[] families = fetch(cb => CThreadManager.instance.fetchListSubItems(dampers, cb));
 			Assert.Equal("IRD", families.Single().code);
+		}
+
+		[Fact]
+		public void AhuDiagramOfASupplyOnlyUnitShowsItsSupplyPageAfterTheExtractPageWasChosen()
+		{
+			using (TabControl tabs = new TabControl { Size = new Size(600, 400) })
+			{
+				tabs.TabPages.Add(new TabPage("Properties"));
+				tabs.CreateControl();
+				CAHUProductDiagram diagram = new CAHUProductDiagram(tabs);
+				diagram.display(CProductPropertiesItemFactory.createItem(partClassId.ahu, "AHU", null, null, null));
+				tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(p => p.Text == "Extract air");
+				// the supply-only unit: its one page holds the info field with the supply diagram
+				diagram.display(CProductPropertiesItemFactory.createItem(partClassId.ahu, "AHS", null, null, null));
+				TabPage supply = tabs.TabPages.Cast<TabPage>().Single(p => p.Text != "Properties");
+				Assert.Equal("Supply air", supply.Text);
+				Assert.NotNull(supply.Controls.OfType<CDiagramInfoField>().Single().diagramPicture);
+				Assert.Equal(supply, tabs.SelectedTab);
+			}
+		}
+
+		[Fact]
+		public void GeometryViewKeepsItsViewModeWhenTheZoomIsReset()
+		{
+			using (CGeometryControl control = new CGeometryControl { Size = new Size(400, 300) })
+			{
+				UserControl view = control.view3DControl;
+				view.Size = new Size(200, 200);
+				CGeometryViewControl geometry = new CGeometryViewControl(control);
+				geometry.display(CProductPropertiesItemFactory.createItem(partClassId.acs, "DSR", "125", null, null));
+				Func<Bitmap> shot = () =>
+				{
+					Bitmap b = new Bitmap(view.Width, view.Height);
+					view.DrawToBitmap(b, new Rectangle(0, 0, view.Width, view.Height));
+					return b;
+				};
+				using (Bitmap shown = shot())
+				{
+					geometry.resetZoom(true);
+					using (Bitmap reset = shot())
+						Assert.True(Enumerable.Range(0, shown.Width * shown.Height).All(i => shown.GetPixel(i % shown.Width, i / shown.Width) == reset.GetPixel(i % shown.Width, i / shown.Width)));
+				}
+			}
 		}
 
 		[Fact]

@@ -66,6 +66,34 @@ namespace Welvidor.Tests
 		}
 
 		[Fact]
+		public void SwitchingProductsLeavesNoSectionOrProcessOfTheEarlierProduct()
+		{
+			ProductPropertiesVM vm = new ProductPropertiesVM();
+			// the supply-only AHU names a web link and a design program
+			vm.init(CProductPropertiesItemFactory.createItem(partClassId.ahu, "AHS", null, null, null));
+			Assert.True(vm.WebLinkVisible && vm.DesignSoftwareVisible);
+			Assert.Same(vm.Processes.Single(), vm.SelectedProcess);
+			// a light: no links and no processes, so nothing is selected
+			vm.init(CProductPropertiesItemFactory.createItem(partClassId.lgt, "DL", null, null, null));
+			Assert.False(vm.WebLinkVisible || vm.DesignSoftwareVisible);
+			Assert.Empty(vm.Processes);
+			Assert.Null(vm.SelectedProcess);
+			// a supply terminal takes up the supply process again
+			vm.init(CProductPropertiesItemFactory.createItem(partClassId.acs, "DSR", "125", null, null));
+			Assert.Same(vm.Processes.Single(), vm.SelectedProcess);
+		}
+
+		[Fact]
+		public void CopyFromASizeTakesItsSearchItemAndItsFamilysSizes()
+		{
+			CProductPropertiesItem size = CProductPropertiesItemFactory.createItem(partClassId.acs, "DSR", "125", null, null);
+			CProductPropertiesItem copy = CProductPropertiesItemFactory.createItem(partClassId.acs, "DSR", null, null, null);
+			copy.copyFrom(size);
+			Assert.Same(size.productItem, copy.productItem);
+			Assert.Equal(new[] { "DSR-100", "DSR-125", "DSR-160", "DSR-200" }, copy.sizes.Select(s => s.ToString()));
+		}
+
+		[Fact]
 		public void AdjustedOperatingPointGoesToTheMidpointInTheFlowRangeElseToTheMinimum()
 		{
 			CProductPropertiesItem item = CProductPropertiesItemFactory.createItem(partClassId.acs, "DSR", "125", null, null);

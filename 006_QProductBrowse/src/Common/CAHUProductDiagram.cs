@@ -123,7 +123,8 @@ namespace QProductBrowse.Common
                 (Int16)sizeDiag.Width, (Int16)sizeDiag.Height))
             {
                 // The picture is only replaced when drawing succeeds.
-                m_infoField.diagramPicture = Image.FromStream(stream);
+                using (Image png = Image.FromStream(stream))
+                    m_infoField.diagramPicture = new Bitmap(png);
                 stream.Close();
             }
             
@@ -134,7 +135,8 @@ namespace QProductBrowse.Common
             sizeDiag = m_infoField.soundGraphSize;
             if (m_apc.drawSoundSpectrumPng(ref stream, m_sysId, 255, 0, 0, (Int16)sizeDiag.Width, (Int16)sizeDiag.Height))
             {
-                m_infoField.soundGraphPicture = Image.FromStream(stream);
+                using (Image png = Image.FromStream(stream))
+                    m_infoField.soundGraphPicture = new Bitmap(png);
                 stream.Close();
             }           
         }
@@ -301,6 +303,7 @@ namespace QProductBrowse.Common
             // tabs are left as they are.
             if (systems.Count == 0)
             {
+                m_tab.ResumeLayout();
                 m_selfChange = false;
                 return;
             }
@@ -310,9 +313,8 @@ namespace QProductBrowse.Common
 
             // Clear pages keeping the needed ones
             int newPageIndex = clearTabs(insertPages);
-            // If m_sysId is not among this unit's systems, toSelIndex stays 0 and selSystem stays
-            // the zero value, and that value is passed to changeToSystem. This happens, for
-            // example, when extract is remembered from an earlier unit and the current one has
+            // If m_sysId is not among this unit's systems, its first system is taken. This happens,
+            // for example, when extract is remembered from an earlier unit and the current one has
             // supply air only.
             int toSelIndex = 0;
 
@@ -350,8 +352,8 @@ namespace QProductBrowse.Common
                 // This Tag is how onTabSelected and changeToSystem tell which system a page shows.
                 newTabPage.Tag = sysId;     // mark with the system
 
-                // Remember the page for the selected system
-                if (m_sysId == sysId)
+                // Remember the page for the selected system, or for the first one until it is found
+                if (m_sysId == sysId || selSystem == systemTypeId.SYSTEM_TYPE_UNDEFINED)
                 {
                     toSelIndex = newPageIndex;
                     selSystem = sysId;

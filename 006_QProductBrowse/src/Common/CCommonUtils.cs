@@ -89,31 +89,32 @@ namespace QProductBrowse.Common
 
             try
             {
-                StreamWriter sw = File.AppendText(fileName);
-                
-                sw.Write("\r\nLog Entry : ");
-                sw.WriteLine("{0} / {1}", DateTime.Now.ToLongTimeString(), DateTime.Now.ToLongDateString());
-                sw.WriteLine("  :");
-                sw.WriteLine("  : - Exception -");
-                sw.WriteLine("  : {0}", ex.GetType().Namespace + "." + ex.GetType().Name);
-                sw.WriteLine("  : {0}", ex.Message);
-                sw.WriteLine("  : {0}", ex.StackTrace);
-                if(ex.InnerException != null)
+                using (StreamWriter sw = File.AppendText(fileName))
                 {
-                    sw.WriteLine("    :");
-                    sw.WriteLine("    : - Inner exception -");
-                    sw.WriteLine("    : {0}", ex.InnerException.GetType().Namespace + "." + ex.InnerException.GetType().Name);
-                    sw.WriteLine("    : {0}", ex.InnerException.Message);
-                    sw.WriteLine("    : {0}", ex.InnerException.StackTrace);
-                }
-                sw.WriteLine("  :");
-                sw.WriteLine("  : - Call stack -");
-                // A new StackTrace records the path that led to this logging call, not the
-                // exception's own stack.
-                sw.WriteLine("  : {0}", new StackTrace().ToString());
-                sw.WriteLine("------------------------------------------------------------------------------------");
+                    sw.Write("\r\nLog Entry : ");
+                    sw.WriteLine("{0} / {1}", DateTime.Now.ToLongTimeString(), DateTime.Now.ToLongDateString());
+                    sw.WriteLine("  :");
+                    sw.WriteLine("  : - Exception -");
+                    sw.WriteLine("  : {0}", ex.GetType().Namespace + "." + ex.GetType().Name);
+                    sw.WriteLine("  : {0}", ex.Message);
+                    sw.WriteLine("  : {0}", ex.StackTrace);
+                    if(ex.InnerException != null)
+                    {
+                        sw.WriteLine("    :");
+                        sw.WriteLine("    : - Inner exception -");
+                        sw.WriteLine("    : {0}", ex.InnerException.GetType().Namespace + "." + ex.InnerException.GetType().Name);
+                        sw.WriteLine("    : {0}", ex.InnerException.Message);
+                        sw.WriteLine("    : {0}", ex.InnerException.StackTrace);
+                    }
+                    sw.WriteLine("  :");
+                    sw.WriteLine("  : - Call stack -");
+                    // A new StackTrace records the path that led to this logging call, not the
+                    // exception's own stack.
+                    sw.WriteLine("  : {0}", new StackTrace().ToString());
+                    sw.WriteLine("------------------------------------------------------------------------------------");
 
-                sw.Close();
+                    sw.Close();
+                }
 
                 return true;
             }
@@ -122,6 +123,10 @@ namespace QProductBrowse.Common
                 return false;
             }
             catch (DirectoryNotFoundException)
+            {
+                return false;
+            }
+            catch (IOException)
             {
                 return false;
             }

@@ -3,8 +3,8 @@
  * display fetches the geometry through the main product searcher after disposing any earlier one.
  * It then applies the solid or default view mode from the control's dim setting and hands the
  * geometry to viewModel. After that it switches the same geometry to wireframe to render an 800 by
- * 800 preview. When no geometry is found, the view is reset and an optional fallback image is
- * shown instead; toggling the dim setting re-applies the view mode.
+ * 800 preview, and back to its view mode. When no geometry is found, the view is reset and an
+ * optional fallback image is shown instead; toggling the dim setting re-applies the view mode.
  */
 using System;
 using TorviLix;
@@ -87,10 +87,12 @@ namespace QProductBrowse.Common
             System.IO.MemoryStream stream = new System.IO.MemoryStream();
             System.Drawing.Size previewSize = new System.Drawing.Size(800, 800);
             // The switch to wireframe happens after viewModel, so the 3D view gets the mode chosen
-            // above and the preview is drawn from the same geometry object.
+            // above and the preview is drawn from the same geometry object; the mode is set back
+            // afterwards, so a later viewModel (resetZoom) keeps it.
             m_pGeom.setViewMode(viewMode.GEOM_VIEWMODE_WIRE_FRAME);
             if (m_pGeom.drawPng(ref stream, (short)previewSize.Width, (short)previewSize.Height))
                 m_control.wireFrameImage = System.Drawing.Image.FromStream(stream);
+            m_pGeom.setViewMode(vm);
 
             return;
         }

@@ -187,6 +187,7 @@ namespace QProductBrowse.QProductBrowserForm
         // from overwriting each other.
         validFilePath = Path.Combine(Instance.ImgFolder, Path.GetRandomFileName() + ".png");
         img.Save(validFilePath);
+        img.Dispose();
 
         Instance.AddImageToCache(pItem.Model.productItem.id, validFilePath);
 

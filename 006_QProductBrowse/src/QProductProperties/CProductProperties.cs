@@ -159,7 +159,8 @@ namespace QProductProperties
 		#region IProductItem
 		/// <summary>
 		/// Shares the other item's owner and search item and copies its size list into a new list
-		/// whose entries are the same objects. Process info is not copied.
+		/// whose entries are the same objects; a size item has none, and its sizes come from the
+		/// shared owner. Process info is not copied.
 		/// </summary>
 		public void copyFrom(IProductItem pi)
 		{
@@ -168,8 +169,12 @@ namespace QProductProperties
 			if (pi is CProductPropertiesItem)
 			{
 				var propsPi = pi as CProductPropertiesItem;
-				m_sizeItems = new System.Collections.Generic.List<CPropertySizeListITem>();
-				m_sizeItems.AddRange(propsPi.sizeItems);
+				m_sizeItems = null;
+				if (propsPi.sizeItems != null)
+				{
+					m_sizeItems = new System.Collections.Generic.List<CPropertySizeListITem>();
+					m_sizeItems.AddRange(propsPi.sizeItems);
+				}
 			}
 		}
 
@@ -216,7 +221,8 @@ namespace QProductProperties
 				diagramPngStrm = new MemoryStream();
 				if (flProd.drawTechDiagramPng(ref diagram, ref diagramPngStrm, process, (short)diagramSize.Width, (short)diagramSize.Height))
 				{
-					diagramPng = Image.FromStream(diagramPngStrm);
+					using (Image png = Image.FromStream(diagramPngStrm))
+						diagramPng = new Bitmap(png);
 					diagramPngStrm.Close();
 					return true;
 				}
@@ -228,7 +234,8 @@ namespace QProductProperties
 				diagramPngStrm = new MemoryStream();
 				if (pumpProd.drawTechDiagramPng(ref diagram, ref diagramPngStrm, (short)diagramSize.Width, (short)diagramSize.Height))
 				{
-					diagramPng = Image.FromStream(diagramPngStrm);
+					using (Image png = Image.FromStream(diagramPngStrm))
+						diagramPng = new Bitmap(png);
 					diagramPngStrm.Close();
 					return true;
 				}
@@ -240,7 +247,8 @@ namespace QProductProperties
 				diagramPngStrm = new MemoryStream();
 				if (radProd.drawPowerDiagramPng(ref diagram, ref diagramPngStrm, 30f, 50f, (short)diagramSize.Width, (short)diagramSize.Height))
 				{
-					diagramPng = Image.FromStream(diagramPngStrm);
+					using (Image png = Image.FromStream(diagramPngStrm))
+						diagramPng = new Bitmap(png);
 					diagramPngStrm.Close();
 					return true;
 				}
@@ -263,7 +271,8 @@ namespace QProductProperties
 				var soundPngStrm = new MemoryStream();
 				if (flProd.drawSoundSpectrumPng(ref soundPngStrm, process, 0xff, 0, 0, (short)soundSize.Width, (short)soundSize.Height))
 				{
-					soundPng = Image.FromStream(soundPngStrm);
+					using (Image png = Image.FromStream(soundPngStrm))
+						soundPng = new Bitmap(png);
 					soundPngStrm.Close();
 					return true;
 				}
@@ -284,6 +293,7 @@ namespace QProductProperties
 			// image the user clicked; a different size would map the click to the wrong values.
 			if (!getTechDiagram(process, out diag, out diagPng, diagramSize))
 				return;
+			diagPng.Dispose();
 			if (!diag.isPixelInsideDiagram(x, y))
 			{
 				return;
@@ -674,7 +684,8 @@ namespace QProductProperties
 				var diagramPngStrm = new MemoryStream();
 				if (flAHU.drawTechDiagramPng(ref diagram, ref diagramPngStrm, systemType, (short)diagramSize.Width, (short)diagramSize.Height))
 				{
-					diagramPng = Image.FromStream(diagramPngStrm);
+					using (Image png = Image.FromStream(diagramPngStrm))
+						diagramPng = new Bitmap(png);
 					diagramPngStrm.Close();
 					return true;
 				}
@@ -699,7 +710,8 @@ namespace QProductProperties
 				var soundPngStrm = new MemoryStream();
 				if (flAHU.drawSoundSpectrumPng(ref soundPngStrm, systemType, 0xff, 0, 0, (short)soundSize.Width, (short)soundSize.Height))
 				{
-					soundPng = Image.FromStream(soundPngStrm);
+					using (Image png = Image.FromStream(soundPngStrm))
+						soundPng = new Bitmap(png);
 					soundPngStrm.Close();
 					return true;
 				}
@@ -720,6 +732,7 @@ namespace QProductProperties
 			Image diagPng;
 			if (!getTechDiagram(process, out diag, out diagPng, diagramSize))
 				return;
+			diagPng.Dispose();
 			if (!diag.isPixelInsideDiagram(x, y))
 			{
 				return;

@@ -111,7 +111,8 @@ namespace QProductBrowse.QProductBrowserForm.QProductBrowseThreading
         public void startOperation(System.Windows.Forms.MethodInvoker deleg)
         {
             // The invoker stays stored after the run. loadListPreviewImages calls it on the worker
-            // thread.
+            // thread. A running thread is stopped before the invoker is swapped.
+            checkThreadRunning();
             m_methodInvoker = deleg;
             this.startOperation();
         }
@@ -120,6 +121,7 @@ namespace QProductBrowse.QProductBrowserForm.QProductBrowseThreading
         public void startOperation(psItemsHandler deleg)
         {
             // If the thread is already running, abort it first.
+            checkThreadRunning();
             m_fetchCallback = deleg;
             // Used for searches: without obj the parameterless start is taken, and it reaches
             // fetchSearchResults, which delivers through this callback.
@@ -130,6 +132,7 @@ namespace QProductBrowse.QProductBrowserForm.QProductBrowseThreading
         public void startOperation(object obj, psItemsHandler deleg)
         {
             // If the thread is already running, abort it first.
+            checkThreadRunning();
             m_fetchCallback = deleg;
             // Used for list fetches, where obj is the search item whose subnodes are wanted.
             this.startOperation(obj);
@@ -139,6 +142,7 @@ namespace QProductBrowse.QProductBrowserForm.QProductBrowseThreading
         public void startOperation(object obj, EventHandler deleg)
         {
             // If the thread is already running, abort it first.
+            checkThreadRunning();
             m_callback = deleg;
             // Only contentIndexUpdate calls m_callback.
             this.startOperation(obj);

@@ -198,11 +198,13 @@ namespace QProductBrowse.SrcProperties.ViewModels
         // An image is drawn only for a non-empty size; both sizes start at 256x256.
         if (!m_diagramSz.IsEmpty)
         {
+          if (m_diagramImg != null) m_diagramImg.Dispose();
           m_processProduct.getTechDiagram(m_processId, out m_diagram, out m_diagramImg, m_diagramSz);
           OnPropertyChanged("DiagramImage");
         }
         if (!m_soundSz.IsEmpty)
         {
+          if (m_soundImg != null) m_soundImg.Dispose();
           m_processProduct.getSoundGraph(m_processId, out m_soundImg, m_soundSz);
           OnPropertyChanged("SoundSpectrumImage");
         }
@@ -254,6 +256,8 @@ namespace QProductBrowse.SrcProperties.ViewModels
       partClassId m_partClass;
       public virtual void Dispose()
       {
+        if (m_diagramImg != null) m_diagramImg.Dispose();
+        if (m_soundImg != null) m_soundImg.Dispose();
       }
 
       /// <summary>

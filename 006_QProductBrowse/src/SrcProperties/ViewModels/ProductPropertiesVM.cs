@@ -179,12 +179,17 @@ namespace QProductBrowse.SrcProperties.ViewModels
 
       private void applyActiveProcess()
       {
-         // FirstOrDefault gives null when no process has this id, such as 0, and the current
-         // selection is then left unchanged.
+         // FirstOrDefault gives null when no process has this id, such as 0; the selection, a
+         // process of the earlier list, is then cleared, and ActiveProcess is kept.
          ProductProcessVM activeProcessVm = Processes.Where(pr => (int)pr.ProcessId == ActiveProcess).FirstOrDefault();
          if (activeProcessVm != null)
          {
             SelectedProcess = activeProcessVm;
+         }
+         else
+         {
+            m_selectedProcess = null;
+            OnPropertyChanged("SelectedProcess");
          }
       }
 
@@ -308,10 +313,12 @@ namespace QProductBrowse.SrcProperties.ViewModels
       }
 
       /// <summary>
-      /// Only switches sections on; init() is what switches them off again.
+      /// Shows the sections the current product has and hides the others.
       /// </summary>
       private void initLinkVisibilities()
       {
+         WebLinkVisible = false;
+         DesignSoftwareVisible = false;
          if (m_model.hasWebLink)
          {
             WebLinkVisible = true;
