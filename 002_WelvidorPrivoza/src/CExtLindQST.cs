@@ -68,7 +68,7 @@ public class CExtLindQST : IExternalCommand {
 
         // The dialog is built before the connection opens. Its constructor shows a local waiting
         // page until setUrl replaces it.
-        CLindQSTDlg dlg = new CLindQSTDlg();
+        using( CLindQSTDlg dlg = new CLindQSTDlg() )
 	    using( CMcConn mcc = new CMcConn() ) {
 		    // Start connection with MagiCAD
 		    if  ( !mcc.initialize() )

@@ -333,13 +333,13 @@ namespace Welvidor.Privoza
                 {
                     Directory.Delete(m_tempFolder, true);
                 }
-
-                // submit list of statistics to server
-                closeStatsDB();
             }
             catch (IOException)
             {
             }
+
+            // submit list of statistics to server
+            closeStatsDB();
         }
 
         private List<Element> installBendSilencer(Autodesk.Revit.ApplicationServices.Application app, UIDocument uiDoc, FamilySymbol familySymbol)
@@ -465,6 +465,7 @@ namespace Welvidor.Privoza
             List<Connector> conList = getEndConnectors(instance);
             if (null == conList)
             {
+                familySymbol.Document.Delete(instance.Id);
                 return false;
             }
 
@@ -567,12 +568,12 @@ namespace Welvidor.Privoza
                             return false;
                         }
                         
-                        if (m_el.Id.IntegerValue == con0.Owner.Id.IntegerValue)
+                        if (null != con0 && m_el.Id.IntegerValue == con0.Owner.Id.IntegerValue)
                         {
                             conDuct = con0;
                         }
 
-                        if (m_el.Id.IntegerValue == con1.Owner.Id.IntegerValue)
+                        if (null != con1 && m_el.Id.IntegerValue == con1.Owner.Id.IntegerValue)
                         {
                             conDuct = con1;
                         }
@@ -808,7 +809,10 @@ namespace Welvidor.Privoza
 
         private void closeStatsDB()
         {
-            m_DBPluginStats.FlushQueue();
+            if (null != m_DBPluginStats)
+            {
+                m_DBPluginStats.FlushQueue();
+            }
         }
 
         // private data members 

@@ -152,6 +152,7 @@ namespace Welvidor.Pelletix
                 return false;
             
             dlg.ShowDialog();
+            dlg.Dispose();
 
             if (dlg.DialogResult == DialogResult.Cancel)
                 return false;
@@ -175,8 +176,8 @@ namespace Welvidor.Pelletix
 
             try
             {
-                Client = new WebClient();
-                Client.DownloadFile(downloadUrl, tempFilePath);
+                using (Client = new WebClient())
+                    Client.DownloadFile(downloadUrl, tempFilePath);
             }
             catch (WebException caughtex)
             {
@@ -196,9 +197,10 @@ namespace Welvidor.Pelletix
 
             if (downloadUrl.Contains("XMLZIP"))
             {
-                if (! UnzipFile(tempFilePath, "magicaddata.xml", m_resultXmlFilePath))
-                    return false;
+                bool unzipped = UnzipFile(tempFilePath, "magicaddata.xml", m_resultXmlFilePath);
                 StaticUtils.deleteDiskFile(tempFilePath);
+                if (! unzipped)
+                    return false;
             }
             else
                 m_resultXmlFilePath = tempFilePath;
@@ -338,7 +340,7 @@ namespace Welvidor.Pelletix
         public bool UnzipFile(string zipFileName, string fileNameToExtract, string fileNameToSave)
         {
             // Save data to zip file
-            FileStream fs = File.OpenWrite(fileNameToSave);
+            FileStream fs = File.Create(fileNameToSave);
 
             Package zip = null;
             try

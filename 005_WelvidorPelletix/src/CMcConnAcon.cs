@@ -124,6 +124,7 @@ namespace Welvidor.Pelletix
 			}
 			dlg = new CAconOpenUrlDlg(defaultUrl);
 			dlg.ShowDialog();
+			dlg.Dispose();
 
 			// Only Cancel is tested; closing the window with its title bar button also gives
 			// Cancel.
@@ -154,8 +155,8 @@ namespace Welvidor.Pelletix
 			WebClient client = null;
 			try
 			{
-				client = new WebClient();
-				client.DownloadFile(m_url, m_DxfFilePath);
+				using (client = new WebClient())
+					client.DownloadFile(m_url, m_DxfFilePath);
 			}
 			catch (Exception) 
 			{

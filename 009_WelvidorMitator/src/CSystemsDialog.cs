@@ -87,10 +87,10 @@ namespace Welvidor.Mitator
         private void buttonOK_Click(object sender, EventArgs e)
         {
             m_selSupplyAirSystem = m_comboSupplyAir.Text;
-            m_selSupplyCoolingSystem = m_comboSupplyCooling.Text;
-            m_selReturnCoolingSystem = m_comboReturnCooling.Text;
-            m_selSupplyHeatingSystem = m_comboSupplyHeating.Text;
-            m_selReturnHeatingSystem = m_comboReturnHeating.Text;
+            m_selSupplyCoolingSystem = m_comboSupplyCooling.Text == "" ? "Undefined" : m_comboSupplyCooling.Text;
+            m_selReturnCoolingSystem = m_comboReturnCooling.Text == "" ? "Undefined" : m_comboReturnCooling.Text;
+            m_selSupplyHeatingSystem = m_comboSupplyHeating.Text == "" ? "Undefined" : m_comboSupplyHeating.Text;
+            m_selReturnHeatingSystem = m_comboReturnHeating.Text == "" ? "Undefined" : m_comboReturnHeating.Text;
 
             bool coolingValid = CPluginUtils.ValidateSelectedPipingSystems(m_selSupplyCoolingSystem, m_selReturnCoolingSystem, m_supplyCoolingPipeSystems, m_returnCoolingPipeSystems, true);
             m_validation = coolingValid;
@@ -445,7 +445,7 @@ namespace Welvidor.Mitator
 
         private void CSystemsDialog_Closing(object sender, FormClosingEventArgs e)
         {
-            if (m_validation == false)
+            if (m_validation == false && DialogResult == DialogResult.OK)
                 e.Cancel = true;
         }
     }

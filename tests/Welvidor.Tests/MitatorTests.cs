@@ -204,6 +204,35 @@ namespace Welvidor.Tests
 			Assert.DoesNotContain(new FilteredElementCollector(project).OfClass(typeof(Family)).Cast<Family>(), f => f.Name.StartsWith("Mitator"));
 		}
 
+		/// <summary>In a project without pipe systems the systems dialog's OK takes them all as undefined.</summary>
+		[Fact]
+		public void SystemsDialogTakesOKWithoutPipeSystems()
+		{
+			List<PipeSystem> none = new List<PipeSystem>();
+			Exception error = null;
+			using (CSystemsDialog dialog = new CSystemsDialog("2", new List<AirSystem>(), none, none, none, none))
+			{
+				int step = 0;
+				Timer timer = new Timer { Interval = 100 };
+				timer.Tick += (s, e) =>
+				{
+					Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+					if (box != null) { m_messages.Add((string)MessageText.GetValue(box)); box.Close(); return; }
+					if (++step == 1)
+						dialog.BeginInvoke((Action)(() => { try { find<Button>(dialog, "m_buttonOK").PerformClick(); } catch (Exception x) { error = x; } }));
+					else { timer.Stop(); find<Button>(dialog, "m_buttonCancel").PerformClick(); }
+				};
+				timer.Start();
+				dialog.ShowDialog();
+				timer.Stop();
+				Assert.Null(error);
+				Assert.Empty(m_messages);
+				Assert.Equal(DialogResult.OK, dialog.DialogResult);
+				Assert.Equal(new[] { "Undefined", "Undefined", "Undefined", "Undefined" },
+					new[] { dialog.m_selSupplyCoolingSystem, dialog.m_selReturnCoolingSystem, dialog.m_selSupplyHeatingSystem, dialog.m_selReturnHeatingSystem });
+			}
+		}
+
 		/// <summary>The systems dialog refuses one system chosen for cooling and heating, and takes two supplies whose returns
 		/// are both left undefined.</summary>
 		[Fact]

@@ -135,6 +135,23 @@ namespace Welvidor.Tests
 			}
 		}
 
+		/// <summary>Results fetched again in the same session, shorter than the first (no warning now): read as they are.</summary>
+		[Fact]
+		public void ResultsFetchedAgainAreReadAnew()
+		{
+			using (Welvidor.Pelletix.CMcConn conn = new Welvidor.Pelletix.CMcConn())
+			{
+				Assert.True(conn.initialize("FAM_DUSR"));
+				foreach (string selection in new[] { "&Warning=Sound+level+too+high", "" })
+				{
+					using (WebClient client = new WebClient())
+						client.DownloadString(m_site + "ExSelAir/select?SessionID=" + conn.sessionID() + "&ProductID=DSR-125" + selection);
+					Assert.True(answering(f => press(f, selection == "" ? "OK" : "Yes"), () => conn.getResultsFromConfigurator()));
+				}
+				Assert.Equal(new[] { "Sound level too high\n\nContinue?" }, m_shown);
+			}
+		}
+
 		/// <summary>Jobs 8-10: the drawing, chosen or downloaded, becomes a family of its curves, placed; the user's file is kept, a download deleted.</summary>
 		[Theory]
 		[InlineData("CExtAconOpenLocal")]

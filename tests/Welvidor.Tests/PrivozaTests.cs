@@ -170,6 +170,32 @@ namespace Welvidor.Tests
 			Assert.Contains("\tSRB-250-600x400\t", File.ReadAllText(m_stats));
 		}
 
+		[Fact]
+		public void DIMsilencerReplacesABendWithAnOpenEndJoiningItsOneDuct()
+		{
+			Environment.SetEnvironmentVariable("DIMSILENCER_CHOOSE", "SRB-250-600x400");
+			Document doc = DemoProject.create(new Autodesk.Revit.ApplicationServices.Application());
+			FamilyInstance elbow = instancesOf(doc, "Stand-in Elbow").Single();
+			List<Element> ducts = new FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.Mechanical.Duct)).ToList();
+			// the second duct taken off the bend: that end of the bend is open
+			using (Transaction t = new Transaction(doc, "Open end"))
+			{
+				t.Start();
+				foreach (Connector end in elbow.MEPModel.ConnectorManager.Connectors)
+					foreach (Connector duct in end.AllRefs.Cast<Connector>().Where(c => c.Owner.Id == ducts[1].Id).ToList())
+						end.DisconnectFrom(duct);
+				t.Commit();
+			}
+			List<string> messages = new List<string>();
+
+			Assert.Equal(Result.Succeeded, execute<CExtDIMsilencer>(doc, elbow.Id + "\n\n" + ducts[0].Id + "\n", "m_buttonOK", "OK", messages));
+
+			Assert.Empty(messages);
+			Assert.Null(doc.GetElement(elbow.Id));
+			Connector[] joined = instancesOf(doc, "Privoza_SRB").Single().MEPModel.ConnectorManager.Connectors.Cast<Connector>().Where(c => c.IsConnected).ToArray();
+			Assert.Equal(new[] { ducts[0].Id }, joined.SelectMany(c => c.AllRefs.Cast<Connector>()).Select(c => c.Owner.Id).Distinct());
+		}
+
 		[Theory]
 		// a chilled beam: 42 l/s of air, the cooling water for its 810 W at 3 K (0.0644 l/s)
 		[InlineData("CB-1800:42", "PelleTix_CB", new[] { "magi_ducting_qv", "magi_cooling_qv" }, new[] { 42, 0.0644 })]
