@@ -199,6 +199,54 @@ namespace Welvidor.Tests
 			}
 		}
 
+		/// <summary>A connector made on a holder instance (the moving method) where the holder family has no end-cap parameter, as a family instance has none.</summary>
+		[Fact]
+		public void MovingConnectorIsMadeOnAHolderWithoutAnEndCapParameter()
+		{
+			string holder = Path.Combine(Path.GetTempPath(), "holder-" + Guid.NewGuid().ToString("N") + ".rfa");
+			File.WriteAllLines(holder, File.ReadAllLines(Path.Combine(Dir, "FamilyTemplates", "XYZconnectorHolder.rfa")).Where(l => !l.Contains("EXTRUSION_END_CAP")));
+			RevitApp app = new RevitApp();
+			Document doc = RevitHost.DemoProject.familyDocument(app);
+			using (Transaction t = new Transaction(doc, "holder"))
+			{
+				t.Start();
+				Assert.True(doc.LoadFamily(holder, out Family family));
+				t.Commit();
+			}
+			CRevFamilyConnector connector = new CRevFamilyConnector
+			{
+				revApplication = app, familyDocument = doc, creationMethod = CConnectorCreationMethod.MOVING, mepDiscipline = CMepDiscipline.MEP_DUCT,
+				dSystemType = Autodesk.Revit.DB.Mechanical.DuctSystemType.SupplyAir, holderFamilyName = "XYZconnectorHolder", holderSymbolName = "XYZconnectorHolder",
+			};
+			foreach (string name in new[] { "concLocR", "concLocTheta", "concLocPhi", "concDirTheta", "concDirPhi" })
+				connector.holderParamsAdd(name, name, name == "concLocR" ? ParameterType.Length : ParameterType.Angle, BuiltInParameterGroup.PG_GEOMETRY, false);
+
+			Assert.True(connector.create(), string.Join("\n", app.Journal));
+			Assert.NotNull(connector.connectorElement);
+			File.Delete(holder);
+		}
+
+		/// <summary>A product family disposed by a call and again by its using block frees its GM model and 2D symbol once.</summary>
+		[Fact]
+		public unsafe void ProductFamilyDisposedTwiceFreesItsModelsOnce()
+		{
+			CQbase* qb = CQbase.init((CQbase*)C.clnew((ulong)sizeof(CQbase)));
+			try
+			{
+				Assert.True(QpdUtils.openQb(qb, Path.Combine(Dir, "MagiQpd.ddq"), Path.Combine(Dir, "QpdCatalogue", "ahub_acme_blk.qpd"), false));
+				using (CProductFamily family = CProductFamily.createProductFamily(qb, 221, "BLK-1", "", "BLK-1"))
+				{
+					Assert.True(family.init(qb) && family.gmModel != null && family.mcs2Dsymbol != null);
+					family.Dispose();
+				}
+			}
+			finally
+			{
+				CQbase.end(qb);
+				C.cldelete(qb);
+			}
+		}
+
 		[Fact]
 		public void SameProductAgainReusesItsType()
 		{

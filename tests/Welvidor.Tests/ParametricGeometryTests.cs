@@ -59,5 +59,25 @@ namespace Welvidor.Tests
 			Assert.Equal(new[] { new[] { 140.0, 0, 5 }, new[] { 100.0, 5, 100 } }, solids.Select(shape));
 			Assert.Equal(new[] { false, true }, solids.Select(e => e.Visible));
 		}
+
+		/// <summary>
+		/// A profile loop of a line and a short arc (10 ft radius, 1 to 1.5 rad about the origin) offset 1 ft to its left: the arc stays
+		/// an arc, of radius 9, only the short way from where the offset line meets it to its end.
+		/// </summary>
+		[Fact]
+		public void OffsetProfileKeepsItsArcs()
+		{
+			Arc arc = Arc.Create(XYZ.Zero, 10, 1.0, 1.5, XYZ.BasisX, XYZ.BasisY);
+			CurveArray profile = new CurveArray();
+			profile.Append(Line.CreateBound(arc.GetEndPoint(0).Subtract(new XYZ(0, 5, 0)), arc.GetEndPoint(0)));
+			profile.Append(arc);
+
+			CurveArray offset = CQmdToRfaUtils.getOffsetedCurves(profile, XYZ.BasisZ, 1);
+			Arc offsetArc = Assert.IsType<Arc>(offset[0]);
+			Line offsetLine = Assert.IsType<Line>(offset[1]);
+			Assert.Equal(9, Math.Round(offsetArc.Radius, 6));
+			Assert.True(offsetArc.Length < 9 * 0.5, offsetArc.Length.ToString());
+			Assert.True(offsetArc.GetEndPoint(1).IsAlmostEqualTo(offsetLine.GetEndPoint(0)));
+		}
 	}
 }

@@ -126,6 +126,28 @@ namespace Welvidor.Tests
 			Assert.True(con.Normal.IsAlmostEqualTo(XYZ.BasisZ));
 		}
 
+		/// <summary>A converter that read its model from a file, disposed by a call and again by its using block, frees that model once.</summary>
+		[Fact]
+		public void ConverterDisposedTwiceFreesItsModelOnce()
+		{
+			string qmd = Path.Combine(Path.GetTempPath(), "gm-" + Guid.NewGuid().ToString("N") + ".qmd");
+			File.WriteAllText(qmd, "<gm><cylinder base='0,0,0' normal='0,0,1' d='100' h='50' t='2'/></gm>");
+			RevitApp app = new RevitApp();
+			Document doc = RevitHost.DemoProject.familyDocument(app);
+			using (GmModelToRfa conv = new GmModelToRfa())
+			{
+				using (Transaction t = new Transaction(doc, "geometry"))
+				{
+					t.Start();
+					Assert.True(conv.createGeometry(app, doc, qmd), conv.errInfo);
+					t.Commit();
+				}
+				conv.Dispose();
+			}
+			Assert.Single(forms<Extrusion>(doc, true));
+			File.Delete(qmd);
+		}
+
 		[Fact]
 		public void FailedPrimitiveIsReported()
 		{

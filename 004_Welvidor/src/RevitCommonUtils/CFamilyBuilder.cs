@@ -375,7 +375,7 @@ namespace Welvidor.RevitCommonUtils
                             {
                                 m_familyDocument.FamilyManager.Set(minLengthTypeParam2D, minLengthTypePar2D.AsDouble());
 
-                                if (mLengthTypeParam2D != null)
+                                if (mLengthTypeParam2D != null && mSymbolMinLenghtParam2D != null)
                                 {
                                     currentType = m_familyDocument.FamilyManager.CurrentType;
 
@@ -901,7 +901,16 @@ namespace Welvidor.RevitCommonUtils
                         {
                             Autodesk.Revit.DB.FamilyParameter familyParam = m_familyDocument.FamilyManager.get_Parameter(element.associatedFamilyParam.name);
                             if (familyParam  != null)
-                                m_familyDocument.FamilyManager.SetFormula(familyParam, element.associatedFamilyParam.formula);
+                            {
+                                try
+                                {
+                                    m_familyDocument.FamilyManager.SetFormula(familyParam, element.associatedFamilyParam.formula);
+                                }
+                                catch (System.Exception ex)
+                                {
+                                    m_familyDocument.Application.WriteJournalComment("CFamilyBuilder::addFormulasToConnectorParams exception:\n" + ex.ToString(), false);
+                                }
+                            }
                         }
                     }
                 }

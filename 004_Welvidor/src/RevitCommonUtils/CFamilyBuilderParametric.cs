@@ -461,9 +461,9 @@ namespace Welvidor.RevitCommonUtils
       {
          bool retVal = true;
 
-         retVal = retVal && renameParameters();
-         retVal = retVal && changeConnectorSettings();
-         retVal = retVal && removeParameters();
+         retVal = renameParameters() && retVal;
+         retVal = changeConnectorSettings() && retVal;
+         retVal = removeParameters() && retVal;
 
          return (bool)retVal;
       }

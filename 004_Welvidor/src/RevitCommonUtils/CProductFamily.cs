@@ -452,7 +452,7 @@ namespace Welvidor.RevitCommonUtils
             string paramString = null;
             double value = 0.0;
 
-            Int32 pos = m_rfaParams.LastIndexOf(paramName + "=");
+            Int32 pos = (";" + m_rfaParams).LastIndexOf(";" + paramName + "=");
             if (pos >= 0)
             {
                 paramString = m_rfaParams.Substring(pos);
@@ -488,10 +488,12 @@ namespace Welvidor.RevitCommonUtils
             if (m_gmModel != null)
             {
                 Module1.dub(m_gmModel, 1u);
+                m_gmModel = null;
             }
             if (m_mcs2Dsymbol != null)
             {
                 Module1.ebj(m_mcs2Dsymbol, 1u);
+                m_mcs2Dsymbol = null;
             }
         }
 

@@ -49,8 +49,8 @@ namespace Welvidor.RevitCommonUtils
             m_application                       = familyConnector.m_application;
             m_familyDocument                    = familyConnector.m_familyDocument;
             m_connectorElement                  = familyConnector.m_connectorElement;
-            m_connectorParams                   = familyConnector.m_connectorParams;
-            m_connectorHolderParams             = familyConnector.m_connectorHolderParams;
+            m_connectorParams                   = new List<CRevElementParam>(familyConnector.m_connectorParams);
+            m_connectorHolderParams             = new List<CRevElementParam>(familyConnector.m_connectorHolderParams);
             m_holderFamilyName                  = familyConnector.m_holderFamilyName;
             m_holderSymbolName                  = familyConnector.m_holderSymbolName;
             m_holderInstance                    = familyConnector.m_holderInstance;
@@ -796,7 +796,7 @@ namespace Welvidor.RevitCommonUtils
                 holderSymbol = findFamilySymbol(m_familyDocument, m_holderFamilyName, m_holderSymbolName);
 
                 holderInstance = m_familyDocument.NewFamilyInstance(XYZ.Zero, holderSymbol, StructuralType.NonStructural);
-                holderInstance.get_Parameter(BuiltInParameter.EXTRUSION_END_CAP).Set(0);
+                holderInstance.get_Parameter(BuiltInParameter.EXTRUSION_END_CAP)?.Set(0);
                 return holderInstance;
             }
             catch (Exception ex)

@@ -46,7 +46,7 @@ namespace Welvidor.RevitCommonUtils
 
             if (m_validCategories.Count != 0)
             {
-                int catId = element.Category.Id.IntegerValue;
+                int catId = element.Category == null ? (int)BuiltInCategory.INVALID : element.Category.Id.IntegerValue;
 
                 if (!m_validCategories.Contains((BuiltInCategory)catId))
                 {

@@ -509,7 +509,7 @@ namespace Welvidor.RevitCommonUtils
                 }
                 else
                 {
-                    Line lineTmp1 = Line.CreateBound(curve.GetEndPoint(0), curve.Evaluate(0.1, false));
+                    Line lineTmp1 = Line.CreateBound(curve.GetEndPoint(0), curve.Evaluate(0.1, true));
                     XYZ checkToIncrtOrDcrt = profileNormal.CrossProduct(lineTmp1.Direction);
                     Arc arcLine = (Arc) curve;
                     XYZ checkVect = ((Line)lineTmp1).Evaluate(0.5, false).Subtract(arcLine.Center).Normalize();
@@ -603,7 +603,7 @@ namespace Welvidor.RevitCommonUtils
 
                         curveLstTmp[i] = Line.CreateBound(curveLstTmp[i].GetEndPoint(0), finalPoint);
                         curveLstTmp[i + 1] = Arc.Create(finalPoint, curveLstTmp[i + 1].GetEndPoint(1),
-                            curveLstTmp[i + 1].Evaluate(0.8, false));
+                            curveLstTmp[i + 1].Evaluate(0.8, true));
                     }
  
                 }
@@ -643,7 +643,7 @@ namespace Welvidor.RevitCommonUtils
                         }
 
                         curveLstTmp[i] = Arc.Create(curveLstTmp[i].GetEndPoint(0), finalPoint,
-                            curveLstTmp[i].Evaluate(0.2, false));
+                            curveLstTmp[i].Evaluate(0.2, true));
                         curveLstTmp[i + 1] = Line.CreateBound(finalPoint, curveLstTmp[i + 1].GetEndPoint(1));
                     }
                 }
@@ -652,7 +652,7 @@ namespace Welvidor.RevitCommonUtils
             // Regenerate new single CurveArray
             for (int i = 0; i < curveLstTmp.Count; i++)
             {
-                curveLstTmp[i] = Line.CreateBound(curveLstTmp[i].GetEndPoint(1), curveLstTmp[i].GetEndPoint(0));
+                curveLstTmp[i] = curveLstTmp[i].CreateReversed();
             }
             curveLstTmp.Reverse();
 
@@ -665,7 +665,7 @@ namespace Welvidor.RevitCommonUtils
             return curveArrOut;
         }
 
-        public static void setDblValue(FamilyManager familyMng, FamilyParameter fParam, double dblVal, Boolean allowNegative)
+        public static bool setDblValue(FamilyManager familyMng, FamilyParameter fParam, double dblVal, Boolean allowNegative)
         {
             Exception ex = null;
             String message = null;
@@ -678,6 +678,7 @@ namespace Welvidor.RevitCommonUtils
                         dblVal = Math.Abs(dblVal);
                     }
                     familyMng.Set(fParam, dblVal);
+                    return true;
                 }
             }
             catch (Exception e1)
@@ -685,6 +686,7 @@ namespace Welvidor.RevitCommonUtils
                 ex = e1;
                 message = ex.ToString();
             }
+            return false;
         }
 
         public static int getCA_Plane_Data(Document familyDoc, String paramName)

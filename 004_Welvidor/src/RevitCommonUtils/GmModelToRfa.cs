@@ -31,6 +31,8 @@ namespace Welvidor.RevitCommonUtils
       {
          if (m_gmModel != null) delCGmModel(m_gmModel);
          if (m_qmd != null) delCReadQmd(m_qmd);
+         m_gmModel = null;
+         m_qmd = null;
       }
 
       /// <summary>

@@ -531,9 +531,9 @@ namespace Welvidor.RevitCommonUtils
         pt4 = new XYZ(pt2.X,pt2.Y,pt2.Z);
         pt12 = new XYZ(pt0.X,pt0.Y,pt0.Z);
         XYZ pt13 = m_basePoint.Add(m_dirVector.Multiply(-rd1));
-        pt3 = pt3.Add((pt1.Subtract(pt13)).Normalize().Multiply(-0.0026246719160104987));
-        pt4 = pt4.Add((pt2.Subtract(pt13)).Normalize().Multiply(-0.0026246719160104987));
-        pt12 = pt12.Add((pt0.Subtract(pt13)).Normalize().Multiply(-0.0026246719160104987));
+        pt3 = pt3.Add((pt1.Subtract(pt13)).Normalize().Multiply(-m_faceThickness));
+        pt4 = pt4.Add((pt2.Subtract(pt13)).Normalize().Multiply(-m_faceThickness));
+        pt12 = pt12.Add((pt0.Subtract(pt13)).Normalize().Multiply(-m_faceThickness));
         arcSide = Arc.Create(pt1, pt2, pt0);
         arc2 = Arc.Create(pt4, pt3, pt12);
         line12 = Line.CreateBound(pt2, pt4);
