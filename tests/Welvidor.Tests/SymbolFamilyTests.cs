@@ -149,6 +149,7 @@ namespace Welvidor.Tests
 			Document symbol = create2D.newStatic2D(create2D.newGeneric2D(), "3-SU-007;existing_installation;basic;Symbol_3/6,7");
 			FamilySymbol type = all<FamilyInstance>(symbol).Single().Symbol;
 			Assert.Equal(new[] { "3-SU-007_0", "3-SU-007_0" }, new[] { type.Family.Name, type.Name });
+			Assert.Equal("3-SU-007", new CStatic2D(symbol).setSymbolName("3-SU-007;existing_installation;basic;Symbol_3/6,7").OwnerFamily.Name);
 		}
 
 		[Fact]

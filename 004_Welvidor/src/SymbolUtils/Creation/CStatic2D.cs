@@ -267,7 +267,7 @@ namespace Welvidor.SymbolUtils.Creation
                 if (m_familyDocument.OwnerFamily.FamilyCategory.Id.IntegerValue == (int)BuiltInCategory.OST_GenericModel)
                 {
                     transaction.start();
-                    m_familyDocument.OwnerFamily.Name = syName;
+                    m_familyDocument.OwnerFamily.Name = syName.Split(';')[0];
                     transaction.commit();
                     return m_familyDocument;
                 }
