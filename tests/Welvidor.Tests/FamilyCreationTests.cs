@@ -226,15 +226,18 @@ namespace Welvidor.Tests
 			File.Delete(holder);
 		}
 
-		/// <summary>A product family disposed by a call and again by its using block frees its GM model and 2D symbol once.</summary>
-		[Fact]
-		public unsafe void ProductFamilyDisposedTwiceFreesItsModelsOnce()
+		/// <summary>A product family disposed by a call and again by its using block frees its GM model and 2D symbol once
+		/// (a chilled beam its duct size and air arrow too).</summary>
+		[Theory]
+		[InlineData("ahub_acme_blk.qpd", 221, "BLK-1")]
+		[InlineData("chbm_pelletix_cb.qpd", 206, "CB-1200")]
+		public unsafe void ProductFamilyDisposedTwiceFreesItsModelsOnce(string qpdFile, int partClassId, string productId)
 		{
 			CQbase* qb = CQbase.init((CQbase*)C.clnew((ulong)sizeof(CQbase)));
 			try
 			{
-				Assert.True(QpdUtils.openQb(qb, Path.Combine(Dir, "MagiQpd.ddq"), Path.Combine(Dir, "QpdCatalogue", "ahub_acme_blk.qpd"), false));
-				using (CProductFamily family = CProductFamily.createProductFamily(qb, 221, "BLK-1", "", "BLK-1"))
+				Assert.True(QpdUtils.openQb(qb, Path.Combine(Dir, "MagiQpd.ddq"), Path.Combine(Dir, "QpdCatalogue", qpdFile), false));
+				using (CProductFamily family = CProductFamily.createProductFamily(qb, partClassId, productId, "", productId))
 				{
 					Assert.True(family.init(qb) && family.gmModel != null && family.mcs2Dsymbol != null);
 					family.Dispose();

@@ -356,12 +356,14 @@ namespace Welvidor.RevitCommonUtils
             if (m_ductSize != null)
             {
                 delete(m_ductSize);
+                m_ductSize = null;
             }
 
             if (m_airArrowSymbol != null)
             {
                 var tmp1 = m_airArrowSymbol;
                 var ptr1 = (tmp1 != null) ? deleteMcSymbolModel(tmp1, 1) : null;
+                m_airArrowSymbol = null;
             }
 
         }
