@@ -104,7 +104,7 @@ namespace Welvidor.SymbolUtils.Creation
                 }
 
                 newFamily.Name = syName.Split(';')[0] + "_0";
-                newType.Name = syName.Split(';')[0] + "_0";
+                newType.Name = newFamily.Name;
 
                 insPos = new XYZ(0, 0, 0);
                 host = null;
