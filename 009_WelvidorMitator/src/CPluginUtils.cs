@@ -18,7 +18,6 @@ namespace Welvidor.Mitator
             try
             {
                 string someRandomWord = System.IO.Path.GetFileNameWithoutExtension(StaticUtils.getTempFileName());
-                file = someRandomWord;
                 file = StaticUtils.getTempPath() + @"\hlt" + someRandomWord + ".qpd";
                 return true;
             }
@@ -53,14 +52,14 @@ namespace Welvidor.Mitator
 
             if (supplySystem != "Undefined")
             {
-                using (CElementParameters supplyPipingSystem = new CElementParameters(supplyPipeSystem))
-                    supplyPipingSystem.tryGetValue(BuiltInParameter.RBS_PIPE_FLUID_TEMPERATURE_PARAM, ref startValue, DisplayUnitType.DUT_CELSIUS);
+                using (CElementParameters supplyParams = new CElementParameters(supplyPipeSystem))
+                    supplyParams.tryGetValue(BuiltInParameter.RBS_PIPE_FLUID_TEMPERATURE_PARAM, ref startValue, DisplayUnitType.DUT_CELSIUS);
             }
 
             if (returnSystem != "Undefined")
             {
-                using (CElementParameters returnPipingSystem = new CElementParameters(returnPipeSystem))
-                    returnPipingSystem.tryGetValue(BuiltInParameter.RBS_PIPE_FLUID_TEMPERATURE_PARAM, ref endValue, DisplayUnitType.DUT_CELSIUS);
+                using (CElementParameters returnParams = new CElementParameters(returnPipeSystem))
+                    returnParams.tryGetValue(BuiltInParameter.RBS_PIPE_FLUID_TEMPERATURE_PARAM, ref endValue, DisplayUnitType.DUT_CELSIUS);
             }
 
             if (supplySystem != "Undefined" && returnSystem != "Undefined")
