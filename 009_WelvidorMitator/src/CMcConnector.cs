@@ -115,17 +115,17 @@ namespace Welvidor.Mitator
 			collector.WherePasses(new ElementClassFilter(typeof(Autodesk.Revit.DB.Plumbing.PipingSystem)));
 			for (int k = 0; k < collector.ToElements().Count; k++)
 			{
-				Autodesk.Revit.DB.Plumbing.PipingSystem mechanicalSystem = (Autodesk.Revit.DB.Plumbing.PipingSystem)collector.ToElements()[k];
-				if (mechanicalSystem != null)
+				Autodesk.Revit.DB.Plumbing.PipingSystem pipingSystem = (Autodesk.Revit.DB.Plumbing.PipingSystem)collector.ToElements()[k];
+				if (pipingSystem != null)
 				{
-					if (mechanicalSystem.SystemType == pipeType && isPipingSystemValid(mechanicalSystem, isCooling) == true)
+					if (pipingSystem.SystemType == pipeType && isPipingSystemValid(pipingSystem, isCooling) == true)
 					{
-						string sName = getPipingSystemName(uiDoc, mechanicalSystem);
+						string sName = getPipingSystemName(uiDoc, pipingSystem);
 						if (sName.Length > 0)
 						{
 							PipeSystem pipeSystem = new PipeSystem();
 							pipeSystem.SystemName = sName;
-							pipeSystem.System = mechanicalSystem;
+							pipeSystem.System = pipingSystem;
 							systems.Add(pipeSystem);
 						}
 					}
@@ -141,7 +141,7 @@ namespace Welvidor.Mitator
 			string sName;
 			string sPrefix = "";
 			string sPrefixSuffix = "";
-		    double forceValue = 0.0;
+		    double temperature = 0.0;
 			using (CElementParameters eParams = new CElementParameters(pipingSystem))
 			{
 			    eParams.tryGetValue((CSharedParamId)SharedParamId.SYSTEM_PREFIX_SUFFIX, ref sPrefix);
@@ -153,13 +153,13 @@ namespace Welvidor.Mitator
 
 			using (CElementParameters eParams = new CElementParameters(pipingSystem))
 			{
-			    eParams.tryGetValue(BuiltInParameter.RBS_PIPE_FLUID_TEMPERATURE_PARAM, ref forceValue, DisplayUnitType.DUT_CELSIUS);
+			    eParams.tryGetValue(BuiltInParameter.RBS_PIPE_FLUID_TEMPERATURE_PARAM, ref temperature, DisplayUnitType.DUT_CELSIUS);
 			}
-			if (forceValue != 0.0)
+			if (temperature != 0.0)
 			{
-				int iFlowInteger = Convert.ToInt32(forceValue);
+				int iTemperature = Convert.ToInt32(temperature);
 
-				sName = String.Format("{0} / {1}", sName, iFlowInteger.ToString());
+				sName = String.Format("{0} / {1}", sName, iTemperature.ToString());
 			}
 			return sName;
 		}
@@ -239,26 +239,26 @@ namespace Welvidor.Mitator
 					}
 					if (supplyValid == true && returnValid == true)
 					{
-						double flowRemove = 0.0;
-						double flowInstance = 0.0;
+						double outputTemperature = 0.0;
+						double inputTemperature = 0.0;
 					    foreach (Parameter parameter in element.Parameters)
 						{
 							using (CElementParameters eParams = new CElementParameters(parameter.Element))
 							{
-								eParams.tryGetValue(CParamId.WATER_OUTPUT_TEMPERATURE, ref flowRemove);
+								eParams.tryGetValue(CParamId.WATER_OUTPUT_TEMPERATURE, ref outputTemperature);
 							}
 							using (CElementParameters eParams = new CElementParameters(parameter.Element))
 							{
-								eParams.tryGetValue(CParamId.WATER_INPUT_TEMPERATURE, ref flowInstance);
+								eParams.tryGetValue(CParamId.WATER_INPUT_TEMPERATURE, ref inputTemperature);
 							}
 						}
 						if (isCooling == true)
 						{
-							if (flowRemove < flowInstance)
+							if (outputTemperature < inputTemperature)
 								systemValid = true;
 							else
 							{
-								if (flowInstance != 0.0 && flowRemove != 0.0)
+								if (inputTemperature != 0.0 && outputTemperature != 0.0)
 									return false;
 
 								return true;
@@ -266,11 +266,11 @@ namespace Welvidor.Mitator
 						}
 						else
 						{
-							if (flowRemove > flowInstance)
+							if (outputTemperature > inputTemperature)
 								systemValid = true;
 							else
 							{
-								if (flowInstance != 0.0 && flowRemove != 0.0)
+								if (inputTemperature != 0.0 && outputTemperature != 0.0)
 									return false;
 
 								return true;
