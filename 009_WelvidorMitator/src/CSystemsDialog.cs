@@ -39,7 +39,7 @@ namespace Welvidor.Mitator
 
         public CSystemsDialog(string coilType, List<AirSystem> supplyAirSystems, List<PipeSystem> supplyCoolingPipeSystems, List<PipeSystem> returnCoolingPipeSystems, List<PipeSystem> supplyHeatingPipeSystems, List<PipeSystem> returnHeatingPipeSystems)
         {
-            bool f = false;
+            bool constructed = false;
             try
             {
                 InitializeComponent();
@@ -52,11 +52,11 @@ namespace Welvidor.Mitator
                 m_returnCoolingPipeSystems = returnCoolingPipeSystems;
                 m_supplyHeatingPipeSystems = supplyHeatingPipeSystems;
                 m_returnHeatingPipeSystems = returnHeatingPipeSystems;
-                f = true;
+                constructed = true;
             }
             finally
             { 
-                if (!f)
+                if (!constructed)
                     base.Dispose(true);
             }
         }
