@@ -22,7 +22,6 @@ namespace Welvidor.Privoza
     {
         public Result OnStartup(UIControlledApplication app)
         {
-            Assembly assembly1 = GetType().Module.Assembly;
             Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
             RibbonPanel ribbonPanel = null;
             try
