@@ -105,13 +105,12 @@ public class CExtDIMsilencer : IExternalCommand {
     private bool executeDIMsilencer( CMcConn mcc ) {
 	
 	    string regPath = null;
-	    string regPath2 = null;
-	    string subDirName = null;
+	    string mainDir = null;
 
 	    // The native key is tried first and the Wow6432Node key second. The second key is where a
 	    // 32-bit installer's entries appear on 64-bit Windows.
 	    const string regPath1 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Privoza\DIMsilencer";
-	    regPath2 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Privoza\DIMsilencer";
+	    const string regPath2 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Privoza\DIMsilencer";
 
 	    string curVer = null;
 	    bool bS1 = StaticUtils.readStringFromRegistry( regPath1, "CurVer", ref curVer );
@@ -135,12 +134,12 @@ public class CExtDIMsilencer : IExternalCommand {
 	    }
 
 	    // get installation directory of the current version
-	    if ( !StaticUtils.readStringFromRegistry( regPath + @"\" + curVer,    "MainDir", ref subDirName ) )
+	    if ( !StaticUtils.readStringFromRegistry( regPath + @"\" + curVer,    "MainDir", ref mainDir ) )
 		    return false;
 
 	    // MainDir comes from the subkey named by the CurVer value under the chosen key. If that
 	    // read fails, the method returns false without a message box.
-	    string execName = subDirName + @"\DIMsilencer_NE.exe";
+	    string execName = mainDir + @"\DIMsilencer_NE.exe";
 
         // The process name and window title are passed on so the connection can wait for, and
         // find, the configurator's window.
