@@ -28,8 +28,8 @@ namespace Welvidor.Privoza
         public bool initialize()
         {
             // create template folder
-            String templateFoler = Path.GetDirectoryName(this.GetType().Assembly.Location);
-            m_templateFolder = templateFoler + @"\FamilyTemplates";
+            String templateFolder = Path.GetDirectoryName(this.GetType().Assembly.Location);
+            m_templateFolder = templateFolder + @"\FamilyTemplates";
 
             m_ddqFilePath  = Path.GetDirectoryName(this.GetType().Assembly.Location) + @"\MagiQpd.ddq";
 
@@ -73,7 +73,6 @@ namespace Welvidor.Privoza
 
                 string hash       = BitConverter.ToString(randomBytes);
 
-                m_sessionID = hash;
                 m_sessionID = hash.Replace("-", null);
 
                 // intialize DB with statistics
