@@ -123,8 +123,6 @@ namespace Welvidor.Privoza
             {
                 string urlWithID = null;
                 WebClient client = null;
-                WebException webE = null;
-                Exception e = null;
 
                 try
                 {
@@ -136,9 +134,8 @@ namespace Welvidor.Privoza
                     Thread.Sleep(500);
                     client.DownloadFile(urlWithID + ".qpd", m_qpdFilePath);
                 }
-                catch (WebException we)
+                catch (WebException webE)
                 {
-                    webE = we;
                     if (webE.Message.Contains("Not Found"))
                     {
                         MessageBox.Show("No products were exported", "Privoza Revit Plugin", MessageBoxButtons.OK);
@@ -149,9 +146,8 @@ namespace Welvidor.Privoza
                     }
                     return false;
                 }
-                catch (Exception ex)
+                catch (Exception e)
                 {
-                    e = ex;
                     MessageBox.Show("Exception in CMcConn::getResultsFromConfigurator:" + "\n" + e.Message, "Privoza Revit Plugin", 
                                     MessageBoxButtons.OK);
                     return false;
