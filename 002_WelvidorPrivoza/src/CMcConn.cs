@@ -289,26 +289,26 @@ namespace Welvidor.Privoza
 
        unsafe public int BinTableAppend(void** Item, Int32* ni, int ItemSize, void* NewItem)
         {
-            ulong size;
+            ulong address;
 
             if (null == Item || null == ni || 0 >= ItemSize || null == NewItem)
             {
                 return -1;
             }
 
-            if (0 != (size = (ulong)(*Item)))
+            if (0 != (address = (ulong)(*Item)))
             {
-                (*Item) = (void*)Module1.realloc(size, (ulong)(ItemSize * (*ni + 1)));
+                (*Item) = (void*)Module1.realloc(address, (ulong)(ItemSize * (*ni + 1)));
             }
             else
             {
                 (*Item) = (void*)Module1.malloc((ulong)ItemSize);
             }
-            if (0 == (size = (ulong)(*Item)))
+            if (0 == (address = (ulong)(*Item)))
             {
                 return -2;
             }
-            Module1.memmove((long)size + (*ni * ItemSize), NewItem, (ulong)ItemSize);
+            Module1.memmove((long)address + (*ni * ItemSize), NewItem, (ulong)ItemSize);
 
             *ni += 1;
                 
