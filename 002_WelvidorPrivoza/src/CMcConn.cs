@@ -491,14 +491,14 @@ namespace Welvidor.Privoza
                 return false;
             }
 
-            double cumulDist = lp.Point.DistanceTo(endConnectors[0].Origin);
-            double cumulDist1 = lp.Point.DistanceTo(endConnectors[1].Origin);
+            double distance0 = lp.Point.DistanceTo(endConnectors[0].Origin);
+            double distance1 = lp.Point.DistanceTo(endConnectors[1].Origin);
 
-            if (Math.Abs(Math.Abs(cumulDist) - Math.Abs(cumulDist1)) > 0.00328084)
+            if (Math.Abs(Math.Abs(distance0) - Math.Abs(distance1)) > 0.00328084)
             {
                 int index = 0;
 
-                if (cumulDist < cumulDist1)
+                if (distance0 < distance1)
                 {
                     index = 1;
                 }
@@ -538,37 +538,37 @@ namespace Welvidor.Privoza
 
             List<Connector> endConnectors;
 
-            Connector btCon = null;
+            Connector longerEndConnector = null;
 
-            Element m_el;
-            if (getLongerEndConnector(silencer, ref btCon))
+            Element el;
+            if (getLongerEndConnector(silencer, ref longerEndConnector))
             {
                 endConnectors = getEndConnectors(m_elbow);
 
                 Connector con0 = getNeighbourDuctConnector(endConnectors[0]);
                 Connector con1 = getNeighbourDuctConnector(endConnectors[1]);
 
-                using (CSelection m_mcSel = new CSelection(uiDoc))
+                using (CSelection mcSel = new CSelection(uiDoc))
                 {
-                    m_mcSel.addFilter(BuiltInCategory.OST_DuctCurves);
+                    mcSel.addFilter(BuiltInCategory.OST_DuctCurves);
 
                     do
                     {
-                        m_el = m_mcSel.selectElement("Select an adjacent duct to show flow direction");
+                        el = mcSel.selectElement("Select an adjacent duct to show flow direction");
 
-                        if (null == m_el)
+                        if (null == el)
                         {
                             // esc
                             silencer.Document.Delete(silencer.Id);
                             return false;
                         }
                         
-                        if (null != con0 && m_el.Id.IntegerValue == con0.Owner.Id.IntegerValue)
+                        if (null != con0 && el.Id.IntegerValue == con0.Owner.Id.IntegerValue)
                         {
                             conDuct = con0;
                         }
 
-                        if (null != con1 && m_el.Id.IntegerValue == con1.Owner.Id.IntegerValue)
+                        if (null != con1 && el.Id.IntegerValue == con1.Owner.Id.IntegerValue)
                         {
                             conDuct = con1;
                         }
@@ -605,20 +605,20 @@ namespace Welvidor.Privoza
                     else if (conRef.Owner.Category.Id.IntegerValue == (int)BuiltInCategory.OST_DuctFitting)
                     {
                         // duct fitting connector
-                        FamilyInstance factoryFitting = conRef.Owner as FamilyInstance;
-                        if (null != factoryFitting)
+                        FamilyInstance fitting = conRef.Owner as FamilyInstance;
+                        if (null != fitting)
                         {
-                            foreach (Connector elbowCon in factoryFitting.MEPModel.ConnectorManager.Connectors)
+                            foreach (Connector fittingCon in fitting.MEPModel.ConnectorManager.Connectors)
                             {
-                                if (elbowCon.ConnectorType == ConnectorType.End)
+                                if (fittingCon.ConnectorType == ConnectorType.End)
                                 {
-                                    foreach (Connector neigbourFittingCon in elbowCon.AllRefs)
+                                    foreach (Connector neighbourFittingCon in fittingCon.AllRefs)
                                     {
-                                        if (neigbourFittingCon.ConnectorType == ConnectorType.End &&
-                                            neigbourFittingCon.Owner.Id.IntegerValue != con.Owner.Id.IntegerValue &&
-                                            neigbourFittingCon.Owner.Category.Id.IntegerValue == (int)BuiltInCategory.OST_DuctCurves)
+                                        if (neighbourFittingCon.ConnectorType == ConnectorType.End &&
+                                            neighbourFittingCon.Owner.Id.IntegerValue != con.Owner.Id.IntegerValue &&
+                                            neighbourFittingCon.Owner.Category.Id.IntegerValue == (int)BuiltInCategory.OST_DuctCurves)
                                         {
-                                            return neigbourFittingCon;
+                                            return neighbourFittingCon;
                                         }
                                     }
                                 }
@@ -640,7 +640,7 @@ namespace Welvidor.Privoza
             Connector silencerCon;
             Connector ductCon1;
 
-            Connector ductCon2;
+            Connector silencerCon1;
 
             // delete the bend elbow
             List<Connector> endConnectors = getEndConnectors(m_elbow);
@@ -730,37 +730,37 @@ namespace Welvidor.Privoza
                 // connect the silencer to the second end of the bend
                 if (null != ductCon1)
                 {
-                    ductCon2 = null;
+                    silencerCon1 = null;
 
                     if (silencerEndConnectors[0].Origin.DistanceTo(ductCon1.Origin) <
                         silencerEndConnectors[1].Origin.DistanceTo(ductCon1.Origin))
                     {
-                        ductCon2 = silencerEndConnectors[0];
+                        silencerCon1 = silencerEndConnectors[0];
                     }
                     else
                     {
-                        ductCon2 = silencerEndConnectors[1];
+                        silencerCon1 = silencerEndConnectors[1];
                     }
 
-                    ductCon1.Origin = ductCon2.Origin;
+                    ductCon1.Origin = silencerCon1.Origin;
                     doc.Regenerate();
 
-                    ductCon2.ConnectTo(ductCon1);
+                    silencerCon1.ConnectTo(ductCon1);
 
                     // adjust vertices
                     bool transitionRequired = false;
 
-                    if (ductCon2.Shape == ConnectorProfileType.Round)
+                    if (silencerCon1.Shape == ConnectorProfileType.Round)
                     {
-                        if (Math.Round(ductCon2.Radius, 5) != Math.Round(ductCon1.Radius, 5))
+                        if (Math.Round(silencerCon1.Radius, 5) != Math.Round(ductCon1.Radius, 5))
                         {
                             transitionRequired = true;
                         }
                     }
-                    else if (ductCon2.Shape == ConnectorProfileType.Rectangular)
+                    else if (silencerCon1.Shape == ConnectorProfileType.Rectangular)
                     {
-                        if (Math.Round(ductCon2.Width, 5) != Math.Round(ductCon1.Width, 5) ||
-                            Math.Round(ductCon2.Height, 5) != Math.Round(ductCon1.Height, 5))
+                        if (Math.Round(silencerCon1.Width, 5) != Math.Round(ductCon1.Width, 5) ||
+                            Math.Round(silencerCon1.Height, 5) != Math.Round(ductCon1.Height, 5))
                         {
                             transitionRequired = true;
                         }
@@ -769,7 +769,7 @@ namespace Welvidor.Privoza
                     // create transition fitting
                     if (transitionRequired)
                     {
-                        doc.Create.NewTransitionFitting(ductCon1, ductCon2);
+                        doc.Create.NewTransitionFitting(ductCon1, silencerCon1);
                     }
                 }
             }
