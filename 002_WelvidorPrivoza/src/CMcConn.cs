@@ -466,7 +466,7 @@ namespace Welvidor.Privoza
 
             if (conList[0].CoordinateSystem.BasisZ.CrossProduct(conList[1].CoordinateSystem.BasisZ).GetLength() < 0.0001)
             {
-                // straight (the temp fitting was left in the model: deleted here too)
+                // straight
                 familySymbol.Document.Delete(instance.Id);
                 return false;
             }
