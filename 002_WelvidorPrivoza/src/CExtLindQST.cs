@@ -86,7 +86,7 @@ public class CExtLindQST : IExternalCommand {
 		    if ( dlg.DialogResult == DialogResult.Cancel )
 			    return false;
 
-		    // read XML-data from url-given btn
+		    // read XML-data from given url
 		    if  ( !mcc.getResultsFromConfigurator( CMcConn.lindQstUrl() + "result/" ) )
 			    return false;
 
