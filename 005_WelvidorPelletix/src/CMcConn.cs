@@ -25,7 +25,7 @@ namespace Welvidor.Pelletix
         private string m_qpdFilePath;
         private string m_resultXmlFilePath;
         private string m_configuratorUrl;
-        private string m_configuratorResponceUrl;
+        private string m_configuratorResponseUrl;
         private CPluginStats m_pluginStats;
 
         /***************************************************** construction/destruction ***************************/
@@ -39,7 +39,7 @@ namespace Welvidor.Pelletix
             m_qpdFilePath = null;
             m_resultXmlFilePath = null;
             m_configuratorUrl = "http://configurator.example/ClickOnce/Fle.ExSelAir.Client.application";
-            m_configuratorResponceUrl = "http://configurator.example/ExSelAir/IMagiCadExportService/IMagiCadExportService.svc/GetSessionProductXMLZIP";
+            m_configuratorResponseUrl = "http://configurator.example/ExSelAir/IMagiCadExportService/IMagiCadExportService.svc/GetSessionProductXMLZIP";
             m_pluginStats = new CPluginStats();
         }
 
@@ -61,7 +61,6 @@ namespace Welvidor.Pelletix
         public bool initialize(string category)
         {
             byte[] idBytes = null;
-            Exception ex = null;
             string fileDirectory = null;
 
             m_productCategory = category;
@@ -80,9 +79,8 @@ namespace Welvidor.Pelletix
                 // remove dashes between hexadecimal pairs
                 m_sessionID = m_sessionID.Replace("-", null);
             }
-            catch (Exception caughtex)
+            catch (Exception ex)
             {
-                ex = caughtex;
                 MessageBox.Show(ex.Message, "PelleTix Revit Plugin", MessageBoxButtons.OK);
                 return false;
             }
@@ -117,11 +115,11 @@ namespace Welvidor.Pelletix
             string key = "ExSelAirConfiguratorURL";
 
             if (! StaticUtils.readStringFromRegistry(regPath, key, ref m_configuratorUrl) ||
-                ! StaticUtils.readStringFromRegistry(regPath, "ExSelAirConfiguratorResponseURL", ref m_configuratorResponceUrl))
+                ! StaticUtils.readStringFromRegistry(regPath, "ExSelAirConfiguratorResponseURL", ref m_configuratorResponseUrl))
             {
                 regPath = "HKEY_LOCAL_MACHINE\\Software\\Quavevel Woods Group\\Quavevel Woods Revit plugin\\General\\Settings";
                 StaticUtils.readStringFromRegistry(regPath, key, ref m_configuratorUrl);
-                StaticUtils.readStringFromRegistry(regPath, "ExSelAirConfiguratorResponseURL", ref m_configuratorResponceUrl);
+                StaticUtils.readStringFromRegistry(regPath, "ExSelAirConfiguratorResponseURL", ref m_configuratorResponseUrl);
             }
             return true;
         }
@@ -166,31 +164,27 @@ namespace Welvidor.Pelletix
             string downloadUrl = null;
             string tempFilePath = null;
 
-            downloadUrl = m_configuratorResponceUrl + "?sessionID=" + m_sessionID;
+            downloadUrl = m_configuratorResponseUrl + "?sessionID=" + m_sessionID;
 
             tempFilePath = StaticUtils.getTempFileName();
 
-            WebClient Client = null;
-            WebException webEx = null;
-            Exception ex = null;
+            WebClient client = null;
 
             try
             {
-                using (Client = new WebClient())
-                    Client.DownloadFile(downloadUrl, tempFilePath);
+                using (client = new WebClient())
+                    client.DownloadFile(downloadUrl, tempFilePath);
             }
-            catch (WebException caughtex)
+            catch (WebException webEx)
             {
-                webEx = caughtex;
                 if (webEx.Message.Contains("(400) Bad Request"))
                     MessageBox.Show("Requested file not found from server", "PelleTix Revit Plugin", MessageBoxButtons.OK);
                 else
                     MessageBox.Show("Connection error:\n" + webEx.Message, "PelleTix Revit Plugin", MessageBoxButtons.OK);
                 return false;
             }
-            catch (Exception caughtex)
+            catch (Exception ex)
             {
-                ex = caughtex;
                 MessageBox.Show("File download failed:\n" + ex.Message, "PelleTix Revit Plugin", MessageBoxButtons.OK);
                 return false; 
             }
