@@ -129,22 +129,16 @@ namespace Welvidor.Pelletix
         {
             string targeturl = null;
             ExSelAirDialog dlg = null;
-            string buf;
 
             dlg = new ExSelAirDialog();
             
             targeturl = m_configuratorUrl;
             // add parameters
-            buf = "?SessionID=" + sessionID();
-            targeturl += buf;
-            buf = "&ProductCategory=" + productCategory();
-            targeturl += buf;
-            buf = "&UICulture=en-GB";
-            targeturl += buf;
-            buf = "&Action=add";
-            targeturl += buf;
-            buf = "&pluginVer=20140601";
-            targeturl += buf;
+            targeturl += "?SessionID=" + sessionID();
+            targeturl += "&ProductCategory=" + productCategory();
+            targeturl += "&UICulture=en-GB";
+            targeturl += "&Action=add";
+            targeturl += "&pluginVer=20140601";
 
             if (! dlg.setUrl(targeturl))
                 return false;
@@ -333,13 +327,13 @@ namespace Welvidor.Pelletix
         // odd file name)
         public bool UnzipFile(string zipFileName, string fileNameToExtract, string fileNameToSave)
         {
-            // Save data to zip file
+            // Create the file to save the extracted data to
             FileStream fs = File.Create(fileNameToSave);
 
             Package zip = null;
             try
             {
-                // Add the file
+                // Open the zip file
                 zip = ZipPackage.Open(zipFileName, FileMode.Open, FileAccess.Read);
                 bool hasMatch = false;
                 // Get the package parts
