@@ -51,7 +51,6 @@ namespace Welvidor.Pelletix
 				InitializeComponent();
 				m_url = "";
 				this.Text = "PelleTix Revit Plugin" + " " + StaticUtils.getPluginVersion(this);
-				System.Reflection.Assembly asm = this.GetType().Module.Assembly;
 				this.Icon = new System.Drawing.Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream("QuavevelLogo_B.ico"));
 				m_label.Text = "Enter DXF file URL";
 				m_textBox.Text = defaultUrl;

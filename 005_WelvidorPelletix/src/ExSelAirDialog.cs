@@ -51,14 +51,12 @@ namespace Welvidor.Pelletix
 			{
 				InitializeComponent();
 				this.Text = "PelleTix Revit Plugin" + " " + StaticUtils.getPluginVersion(this);
-				System.Reflection.Assembly asm = this.GetType().Module.Assembly;
 				this.Icon = new System.Drawing.Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream("QuavevelLogo_B.ico"));
 				m_exSelAirHandle = new IntPtr();
 				m_exSelAirProcessId = 0;
 				m_windowText = "ExSelAir";
 				m_callBackPtr = null;
-				DateTime dt = DateTime.Now;
-				m_startTimeTicks = dt.Ticks;
+				m_startTimeTicks = DateTime.Now.Ticks;
 				m_timer.Interval = 500;
 				m_timer.Start();
 				m_accessDenied = false;
@@ -161,8 +159,6 @@ namespace Welvidor.Pelletix
 		{
 			System.Diagnostics.Process[] pArr = null;
 			System.Diagnostics.Process selection;
-			selection = null;
-			System.Diagnostics.Process process = null;
 			bool newer;
 			pArr = Process.GetProcesses();
 			if (pArr.Length == 0)
@@ -173,23 +169,23 @@ namespace Welvidor.Pelletix
 			// started at ticks 90 and 150 leave the one at 150 selected.
 			selection = pArr[0];
 			newer = false;
-			foreach (System.Diagnostics.Process process2 in pArr)
+			foreach (System.Diagnostics.Process process in pArr)
 			{
 				// a process that ends between GetProcesses and here has no name any more: skipped
-				try { process2.ProcessName.ToString(); } catch (InvalidOperationException) { continue; }
-				if (!m_accessDenied && (process2.ProcessName.Contains("ExSelAir")))
+				try { process.ProcessName.ToString(); } catch (InvalidOperationException) { continue; }
+				if (!m_accessDenied && (process.ProcessName.Contains("ExSelAir")))
 				{
 					try
 					{
-						if (selection.StartTime.Ticks < process2.StartTime.Ticks)
+						if (selection.StartTime.Ticks < process.StartTime.Ticks)
 						{
-							selection = process2;
+							selection = process;
 							newer = true;
 						}
 					}
 					catch(Win32Exception)
 					{	// Access problems
-						selection = process2;
+						selection = process;
 						newer = true;
 					}
 				}
