@@ -89,8 +89,7 @@ namespace Welvidor.Pelletix
 		public bool openLocalFile()
 		{
 			OpenFileDialog openDlg = null;
-			string defaultFile = null;
-			defaultFile = @"c:\";
+			string defaultFile = @"c:\";
 			if (StaticUtils.readStringFromRegistry("HKEY_CURRENT_USER\\Software\\Quavevel Woods Group\\Quavevel Woods Revit plugin\\General\\Settings", "DXF_FileName", ref defaultFile))
 			{
 				// The registry holds the last chosen file, so only its folder is used;
@@ -115,8 +114,7 @@ namespace Welvidor.Pelletix
 		public bool promptForUrl()
 		{
 			CAconOpenUrlDlg dlg = null;
-			string defaultUrl = null;
-			defaultUrl = "http://";
+			string defaultUrl = "http://";
 			if (StaticUtils.readStringFromRegistry("HKEY_CURRENT_USER\\Software\\Quavevel Woods Group\\Quavevel Woods Revit plugin\\General\\Settings", "DXF_FileURL", ref defaultUrl))
 			{
 				if (defaultUrl == "")
