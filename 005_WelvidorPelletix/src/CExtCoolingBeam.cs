@@ -8,7 +8,7 @@ using Welvidor.RevitCommonUtils;
 namespace Welvidor.Pelletix
 {
     /// <summary>
-    /// ExSelAir calll command for cooling beam
+    /// ExSelAir call command for cooling beam
     /// </summary>
     [Autodesk.Revit.Attributes.Transaction(Autodesk.Revit.Attributes.TransactionMode.Manual)]
     [Autodesk.Revit.Attributes.Regeneration(Autodesk.Revit.Attributes.RegenerationOption.Manual)]
