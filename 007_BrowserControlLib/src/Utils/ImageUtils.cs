@@ -73,22 +73,22 @@ namespace BrowserControlLib.Utils
             double width = img.Width;
             // Width drives the scale when the image is at least as wide in proportion as the box,
             // or when only maxWidth is given; otherwise height does. For example, 800x600 into
-            // 200x200 gives usingWidth true and dBlah = 600/800*200 = 150, so the result is
+            // 200x200 gives usingWidth true and scaledLength = 600/800*200 = 150, so the result is
             // 200x150, while a 600x800 source gives 150x200 and 800x600 into 400x100 gives 133x100.
             bool usingWidth = maxWidth > 0 && (maxHeight == 0 || width * maxHeight >= height * maxWidth); // scaling according to it's width
             int newWidth = maxWidth;
             int newHeight = maxHeight;
-            double dBlah;
+            double scaledLength;
             if (usingWidth)
             {
-                dBlah = height / width * maxWidth;
+                scaledLength = height / width * maxWidth;
                 // Math.Round without a mode rounds halves to even, so 112.5 becomes 112.
-                newHeight = Convert.ToInt32(Math.Round(dBlah, 0));
+                newHeight = Convert.ToInt32(Math.Round(scaledLength, 0));
             }
             else
             {
-                dBlah = width / height * maxHeight;
-                newWidth = Convert.ToInt32(Math.Round(dBlah, 0));
+                scaledLength = width / height * maxHeight;
+                newWidth = Convert.ToInt32(Math.Round(scaledLength, 0));
             }
             int destX = 0, destY = 0;
             Bitmap bitmap;
@@ -98,8 +98,8 @@ namespace BrowserControlLib.Utils
                 // Integer division centers the scaled image on the full maxWidth by maxHeight
                 // canvas: 200x150 on 200x200 gives destX 0 and destY 25, leaving 25-pixel bands of
                 // bgColor above and below.
-                destX = Convert.ToInt32((maxWidth - newWidth) / 2);
-                destY = Convert.ToInt32((maxHeight - newHeight) / 2);
+                destX = (maxWidth - newWidth) / 2;
+                destY = (maxHeight - newHeight) / 2;
             }
             else
             {
