@@ -52,8 +52,7 @@ namespace BrowserControlLib.WPF.ViewModels
         /// </summary>
         protected virtual string OnValidate(string propertyName)
         {
-            string error = string.Empty;
-            return error;
+            return string.Empty;
         }
 
         #endregion // Validation methods
