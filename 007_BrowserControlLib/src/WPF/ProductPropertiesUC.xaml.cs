@@ -67,11 +67,11 @@ namespace BrowserControlLib.WPF
         private static void PropertiesSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var owner = d as ProductPropertiesUC;
-            var wfHost = owner.HostProperties.Child as System.Windows.Forms.PropertyGrid;
-            if (wfHost != null)
+            var propertyGrid = owner.HostProperties.Child as System.Windows.Forms.PropertyGrid;
+            if (propertyGrid != null)
             {
                 // The grid shows whatever object is bound, and a null value clears it.
-                wfHost.SelectedObject = e.NewValue;
+                propertyGrid.SelectedObject = e.NewValue;
             }
         }
 
