@@ -32,7 +32,7 @@ namespace BrowserControlLib.WPF
         }
 
         /// <summary> Gets or sets the IsPinned property.  This dependency property 
-        /// indicates Specifies if the the control is pinned or hidden. </summary>
+        /// indicates whether the control is pinned or hidden. </summary>
         public Boolean IsPinned
         {
             get { return (Boolean)GetValue(IsPinnedProperty); }
