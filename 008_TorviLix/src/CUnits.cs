@@ -19,7 +19,7 @@ public partial class CUnits : IDisposable {
   }
 
   // -----------------------------------------------------------------
-  public static int  defaultCountOfDesimal(unitId unitId) {
+  public static int  defaultCountOfDecimal(unitId unitId) {
     return qpdUnit.countOfDecimalPlaces(0.0, (qpdUnit.unitId)unitId);
   }
 

@@ -449,7 +449,7 @@ namespace QProductBrowse.Common
     {
       // If no decimal source is assigned, the library's default count for the unit is used.
       if (unitDecimals == null)
-        return TorviLix.CUnits.defaultCountOfDesimal(unit);
+        return TorviLix.CUnits.defaultCountOfDecimal(unit);
 
       int _count = 0;
       // Air processes map to disVentilation and all others to disWater, matching the callers' air
@@ -461,7 +461,7 @@ namespace QProductBrowse.Common
       {
         return _count;
       }
-      return TorviLix.CUnits.defaultCountOfDesimal(unit);
+      return TorviLix.CUnits.defaultCountOfDecimal(unit);
     }
 
     #endregion Protected and private functions
