@@ -53,7 +53,7 @@ public partial class CAHUCalculator : IDisposable {
     CQpdAHUCalculator* pThis = m_ac;
 
     if (pThis != null)
-      return (bool)CQpdAHUCalculator.hasSystem(pThis, (CQpd.systemTypeId)systemTypeId.supplyAir);
+      return CQpdAHUCalculator.hasSystem(pThis, (CQpd.systemTypeId)systemTypeId.supplyAir);
 
     return false;
   }
@@ -62,7 +62,7 @@ public partial class CAHUCalculator : IDisposable {
     CQpdAHUCalculator* pThis = m_ac;
 
     if (pThis != null)
-      return (bool)CQpdAHUCalculator.hasSystem(pThis, (CQpd.systemTypeId)systemTypeId.extractAir);
+      return CQpdAHUCalculator.hasSystem(pThis, (CQpd.systemTypeId)systemTypeId.extractAir);
 
     return false;
   }
@@ -71,7 +71,7 @@ public partial class CAHUCalculator : IDisposable {
     CQpdAHUCalculator* pThis = m_ac;
 
     if (pThis != null)
-      return (bool)CQpdAHUCalculator.hasSoundData(pThis, (CQpd.systemTypeId)systemTypeId.supplyAir);
+      return CQpdAHUCalculator.hasSoundData(pThis, (CQpd.systemTypeId)systemTypeId.supplyAir);
 
     return false;
   }
@@ -80,7 +80,7 @@ public partial class CAHUCalculator : IDisposable {
     CQpdAHUCalculator* pThis = m_ac;
 
     if (pThis != null)
-      return (bool)CQpdAHUCalculator.hasSoundData(pThis, (CQpd.systemTypeId)systemTypeId.extractAir);
+      return CQpdAHUCalculator.hasSoundData(pThis, (CQpd.systemTypeId)systemTypeId.extractAir);
 
     return false;
   }
@@ -105,7 +105,7 @@ public partial class CAHUCalculator : IDisposable {
     CQpdAHUCalculator* pThis = m_ac;
 
     if (pThis != null)
-      return (bool)CQpdAHUCalculator.setQvPresentationUnit(pThis, (short)unitId);
+      return CQpdAHUCalculator.setQvPresentationUnit(pThis, (short)unitId);
     
     return false;
   }
@@ -114,7 +114,7 @@ public partial class CAHUCalculator : IDisposable {
     CQpdAHUCalculator* pThis = m_ac;
 
     if (pThis != null)
-      return (bool)CQpdAHUCalculator.setDpPresentationUnit(pThis, (short)unitId);
+      return CQpdAHUCalculator.setDpPresentationUnit(pThis, (short)unitId);
 
     return false;
   }

@@ -156,8 +156,8 @@ public class CPropertyItem : IDisposable {
   // --------------------------------------
   protected internal unsafe void readNativeItem(CPropertyValue* pv)
   {
-    m_id      = (int)CPropertyValue.id(pv);
-    m_iv      = (int)CPropertyValue.iValue(pv);
+    m_id      = CPropertyValue.id(pv);
+    m_iv      = CPropertyValue.iValue(pv);
     m_rv      = CPropertyValue.rValue(pv);
     m_desc    = new string(CPropertyValue.desc(pv));
     m_tv      = new string(CPropertyValue.txtValue(pv));
@@ -251,7 +251,7 @@ public partial class CProductSearch : IDisposable {
     CQpdProductSearch* pThis = m_ps;
 
     if (pThis != null) 
-      return (int) CQpdProductSearch.descriptionLngId(pThis);
+      return CQpdProductSearch.descriptionLngId(pThis);
 
     return 1512;
   }

@@ -53,7 +53,7 @@ public partial class CPumpCalculator : IDisposable {
     CQpdPumpCalculator* pThis = m_pc;
 
     if (pThis != null)
-      return (bool)CQpdPumpCalculator.hasCurveData(pThis);
+      return CQpdPumpCalculator.hasCurveData(pThis);
 
     return false;
   }
@@ -94,7 +94,7 @@ public partial class CPumpCalculator : IDisposable {
     CQpdPumpCalculator* pThis = m_pc;
 
     if (pThis != null)
-      return (bool)CQpdPumpCalculator.setQvPresentationUnit(pThis, (short)unitId);
+      return CQpdPumpCalculator.setQvPresentationUnit(pThis, (short)unitId);
     
     return false;
   }
@@ -103,7 +103,7 @@ public partial class CPumpCalculator : IDisposable {
     CQpdPumpCalculator* pThis = m_pc;
 
     if (pThis != null)
-      return (bool)CQpdPumpCalculator.setDpPresentationUnit(pThis, (short)unitId);
+      return CQpdPumpCalculator.setDpPresentationUnit(pThis, (short)unitId);
 
     return false;
   }

@@ -53,7 +53,7 @@ public partial class CRadiatorCalculator : IDisposable {
     CQpdRadiatorCalculator* pThis = m_rc;
 
     if (pThis != null)
-      return (bool)CQpdRadiatorCalculator.setPowerPresentationUnit(pThis, (short)unitId);
+      return CQpdRadiatorCalculator.setPowerPresentationUnit(pThis, (short)unitId);
 
     return false;
   }
@@ -62,7 +62,7 @@ public partial class CRadiatorCalculator : IDisposable {
     CQpdRadiatorCalculator* pThis = m_rc;
 
     if (pThis != null)
-      return (bool)CQpdRadiatorCalculator.setTemperaturePresentationUnit(pThis, (short)unitId);
+      return CQpdRadiatorCalculator.setTemperaturePresentationUnit(pThis, (short)unitId);
 
     return false;
   }
@@ -71,7 +71,7 @@ public partial class CRadiatorCalculator : IDisposable {
     CQpdRadiatorCalculator* pThis = m_rc;
 
     if (pThis != null)
-      return (bool)CQpdRadiatorCalculator.setVolumePresentationUnit(pThis, (short)unitId);
+      return CQpdRadiatorCalculator.setVolumePresentationUnit(pThis, (short)unitId);
 
     return false;
   }
@@ -80,7 +80,7 @@ public partial class CRadiatorCalculator : IDisposable {
     CQpdRadiatorCalculator* pThis = m_rc;
 
     if (pThis != null)
-      return (bool)CQpdRadiatorCalculator.setMassFlowPresentationUnit(pThis, (short)unitId);
+      return CQpdRadiatorCalculator.setMassFlowPresentationUnit(pThis, (short)unitId);
 
     return false;
   }
