@@ -215,10 +215,9 @@ public partial class CProductSearch : IDisposable {
   }
 
   private unsafe void native_dtor() {
-    CQpdProductSearch* pThis = m_ps, pNative;
+    CQpdProductSearch* pNative = m_ps;
 
-    if(pThis != null) {
-      pNative = pThis;
+    if(pNative != null) {
       CQpdProductSearch.end(pNative);
       C.cldelete(pNative);
       m_ps = null;
@@ -342,10 +341,9 @@ public partial class CProductSearch : IDisposable {
   }
 
   private unsafe void native_pdtor() {
-    CQpdProductSearch* pThis = m_ps, pNative;
+    CQpdProductSearch* pNative = m_ps;
 
-    if(pThis != null) {
-      pNative = pThis;
+    if(pNative != null) {
       CQpdProductSearch.end(pNative);
       C.cldelete(pNative);
       m_ps = null;
