@@ -156,8 +156,8 @@ public class CPropertyItem : IDisposable {
   // --------------------------------------
   protected internal unsafe void readNativeItem(CPropertyValue* pv)
   {
-    m_id      = (int)CPropertyValue.id(pv);
-    m_iv      = (int)CPropertyValue.iValue(pv);
+    m_id      = CPropertyValue.id(pv);
+    m_iv      = CPropertyValue.iValue(pv);
     m_rv      = CPropertyValue.rValue(pv);
     m_desc    = new string(CPropertyValue.desc(pv));
     m_tv      = new string(CPropertyValue.txtValue(pv));
@@ -215,10 +215,9 @@ public partial class CProductSearch : IDisposable {
   }
 
   private unsafe void native_dtor() {
-    CQpdProductSearch* pThis = m_ps, pNative;
+    CQpdProductSearch* pNative = m_ps;
 
-    if(pThis != null) {
-      pNative = pThis;
+    if(pNative != null) {
       CQpdProductSearch.end(pNative);
       C.cldelete(pNative);
       m_ps = null;
@@ -251,7 +250,7 @@ public partial class CProductSearch : IDisposable {
     CQpdProductSearch* pThis = m_ps;
 
     if (pThis != null) 
-      return (int) CQpdProductSearch.descriptionLngId(pThis);
+      return CQpdProductSearch.descriptionLngId(pThis);
 
     return 1512;
   }
@@ -342,10 +341,9 @@ public partial class CProductSearch : IDisposable {
   }
 
   private unsafe void native_pdtor() {
-    CQpdProductSearch* pThis = m_ps, pNative;
+    CQpdProductSearch* pNative = m_ps;
 
-    if(pThis != null) {
-      pNative = pThis;
+    if(pNative != null) {
       CQpdProductSearch.end(pNative);
       C.cldelete(pNative);
       m_ps = null;
