@@ -22,8 +22,8 @@ namespace QProductBrowse.Common
       /// <summary>
       /// SI properties
       /// </summary>
-      private float m_qv_is;           // Quantity of volume (Q_i / Density)
-      private float m_v_im;            // Velocity (ms)
+      private float m_qv_ls;           // Quantity of volume (Q_i / Density)
+      private float m_v_ms;            // Velocity (ms)
       private float m_dpTot_pa;        // Total Pressure
       private processId m_processId;   // To what process the point belongs
       private float m_totalSound;
@@ -51,14 +51,14 @@ namespace QProductBrowse.Common
 
       public float qv_ls
       {
-         get { return m_qv_is; }
-         private set { m_qv_is = value; }
+         get { return m_qv_ls; }
+         private set { m_qv_ls = value; }
       }
 
       public float v_ms
       {
-         get { return m_v_im; }
-         private set { m_v_im = value; }
+         get { return m_v_ms; }
+         private set { m_v_ms = value; }
       }
 
       public float dpTot_pa
@@ -96,19 +96,19 @@ namespace QProductBrowse.Common
          dp = dpTot_pa;
          v = v_ms;
 
-         bool b1 = units.convertQvUnits(processId, false, ref newQv);
+         bool converted = units.convertQvUnits(processId, false, ref newQv);
          if (!units.convertDpUnits(processId, false, ref newDp))
-            b1 = false;
+            converted = false;
          if (!units.convertVeUnits(processId, false, ref newV))
-            b1 = false;
+            converted = false;
 
-         if (b1)
+         if (converted)
          {
             qv = (float)newQv;
             dp = (float)newDp;
             v = (float)newV;
          }
-         return b1;
+         return converted;
       }
 
       /// <summary>
