@@ -267,26 +267,26 @@ namespace QProductBrowse.Common
       // target of every conversion.
       CUnits _defaultUnits = new CUnits();
 
-      unitId _unitId1 = unitId.uiInvalid;
-      unitId _unitId2 = unitId.uiInvalid;
+      unitId _selectedUnitId = unitId.uiInvalid;
+      unitId _defaultUnitId = unitId.uiInvalid;
 
       // Only airLookup, ventilationPartFilter and airproduct use the air units; every other
       // process, including any newly added processId, uses the liquid units.
       if ((process == processId.airLookup) || (process == processId.ventilationPartFilter) || (process == processId.airproduct))
       {
-        _unitId2 = _defaultUnits.airQvUnitId;
-        _unitId1 = airQvUnitId;
+        _defaultUnitId = _defaultUnits.airQvUnitId;
+        _selectedUnitId = airQvUnitId;
       }
       else
       {
-        _unitId2 = _defaultUnits.liqQvUnitId;
-        _unitId1 = liqQvUnitId;
+        _defaultUnitId = _defaultUnits.liqQvUnitId;
+        _selectedUnitId = liqQvUnitId;
       }
       
       // If toDefault is true, the value goes from the selected unit to the default unit; if false,
       // it goes from the default to the selected unit. The value is changed in place, and the
       // result of convertValue is returned unchanged.
-      return TorviLix.CUnits.convertValue(ref value, toDefault ? _unitId1 : _unitId2, toDefault ? _unitId2 : _unitId1);
+      return TorviLix.CUnits.convertValue(ref value, toDefault ? _selectedUnitId : _defaultUnitId, toDefault ? _defaultUnitId : _selectedUnitId);
     }
 
     /// <summary>
@@ -298,21 +298,21 @@ namespace QProductBrowse.Common
       // same selected unit may therefore convert differently depending on the process.
       CUnits _defaultUnits = new CUnits();
 
-      unitId _unitId1 = unitId.uiInvalid;
-      unitId _unitId2 = unitId.uiInvalid;
+      unitId _selectedUnitId = unitId.uiInvalid;
+      unitId _defaultUnitId = unitId.uiInvalid;
 
       if ((process == processId.airLookup) || (process == processId.ventilationPartFilter) || (process == processId.airproduct))
       {
-        _unitId2 = _defaultUnits.airDpUnitId;
-        _unitId1 = airDpUnitId;
+        _defaultUnitId = _defaultUnits.airDpUnitId;
+        _selectedUnitId = airDpUnitId;
       }
       else
       {
-        _unitId2 = _defaultUnits.liqDpUnitId;
-        _unitId1 = liqDpUnitId;
+        _defaultUnitId = _defaultUnits.liqDpUnitId;
+        _selectedUnitId = liqDpUnitId;
       }
 
-      return TorviLix.CUnits.convertValue(ref value, toDefault ? _unitId1 : _unitId2, toDefault ? _unitId2 : _unitId1);
+      return TorviLix.CUnits.convertValue(ref value, toDefault ? _selectedUnitId : _defaultUnitId, toDefault ? _defaultUnitId : _selectedUnitId);
     }
 
     /// <summary>
@@ -324,21 +324,21 @@ namespace QProductBrowse.Common
       // the pair.
       CUnits _defaultUnits = new CUnits();
 
-      unitId _unitId1 = unitId.uiInvalid;
-      unitId _unitId2 = unitId.uiInvalid;
+      unitId _selectedUnitId = unitId.uiInvalid;
+      unitId _defaultUnitId = unitId.uiInvalid;
 
       if ((process == processId.airLookup) || (process == processId.ventilationPartFilter) || (process == processId.airproduct))
       {
-        _unitId2 = _defaultUnits.airVeUnitId;
-        _unitId1 = airVeUnitId;
+        _defaultUnitId = _defaultUnits.airVeUnitId;
+        _selectedUnitId = airVeUnitId;
       }
       else
       {
-        _unitId2 = _defaultUnits.liqVeUnitId;
-        _unitId1 = liqVeUnitId;
+        _defaultUnitId = _defaultUnits.liqVeUnitId;
+        _selectedUnitId = liqVeUnitId;
       }
 
-      return TorviLix.CUnits.convertValue(ref value, toDefault ? _unitId1 : _unitId2, toDefault ? _unitId2 : _unitId1);
+      return TorviLix.CUnits.convertValue(ref value, toDefault ? _selectedUnitId : _defaultUnitId, toDefault ? _defaultUnitId : _selectedUnitId);
     }
 
     /// <summary>
