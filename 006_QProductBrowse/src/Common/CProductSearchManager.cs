@@ -20,7 +20,7 @@ namespace QProductBrowse.Common
     protected static CProductSearchManager m_instance;
     private CProductSearch m_ps;
     private CProductSearchFilter m_psFilter; //different filter for Part view
-    private CProductSearchFilter m_commmonFilter;
+    private CProductSearchFilter m_commonFilter;
 
     string m_partClassId;
 
@@ -52,11 +52,11 @@ namespace QProductBrowse.Common
     {
       get
       {
-        return m_commmonFilter;
+        return m_commonFilter;
       }
       set
       {
-        m_commmonFilter = value;
+        m_commonFilter = value;
         applyFiltersTo(m_ps);
       }
     }
@@ -102,8 +102,8 @@ namespace QProductBrowse.Common
       ps.resetFilters();
       if (m_psFilter != null && !m_psFilter.empty)
         m_psFilter.applyTo(ps);
-      if (m_commmonFilter != null && !m_commmonFilter.empty)
-        m_commmonFilter.applyTo(ps);
+      if (m_commonFilter != null && !m_commonFilter.empty)
+        m_commonFilter.applyTo(ps);
     }
 
     public void Dispose()
