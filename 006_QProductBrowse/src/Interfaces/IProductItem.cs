@@ -26,6 +26,6 @@ namespace QProductBrowse.Interfaces
 
         bool hasSoundData(processId process);
 
-        List<QProductProperties.CPropertySizeListITem> sizes { get; }
+        List<QProductProperties.CPropertySizeListItem> sizes { get; }
     }
 }

@@ -25,7 +25,7 @@ namespace QProductProperties
 		/// Built lazily by sizeItems for family items only and replaced by copyFrom; it stays null
 		/// for a size item.
 		/// </summary>
-		private System.Collections.Generic.List<CPropertySizeListITem> m_sizeItems;
+		private System.Collections.Generic.List<CPropertySizeListItem> m_sizeItems;
 
 		private CProductProcessInfo m_prInfo;
 
@@ -125,17 +125,17 @@ namespace QProductProperties
 		/// gets a new empty list, so callers never receive null. The cast assumes the owner is a
 		/// CProductPropertiesItem.
 		/// </summary>
-		public System.Collections.Generic.List<CPropertySizeListITem> sizes
+		public System.Collections.Generic.List<CPropertySizeListItem> sizes
 		{
 			get
 			{
-				System.Collections.Generic.List<CPropertySizeListITem> cs = null;
+				System.Collections.Generic.List<CPropertySizeListItem> cs = null;
 				if (owner != null)
 					cs = ((CProductPropertiesItem)owner).sizeItems;
 				else if (productItem.isProductFamily())
 					cs = sizeItems;
 				if (cs == null)
-					cs = new System.Collections.Generic.List<CPropertySizeListITem>();
+					cs = new System.Collections.Generic.List<CPropertySizeListItem>();
 				return cs;
 			}
 		}
@@ -144,7 +144,7 @@ namespace QProductProperties
 		/// Builds the list once, on first access, and only for a family; a size item gets null
 		/// here, which sizes turns into an empty list.
 		/// </summary>
-		private System.Collections.Generic.List<CPropertySizeListITem> sizeItems
+		private System.Collections.Generic.List<CPropertySizeListItem> sizeItems
 		{
 			get
 			{
@@ -172,7 +172,7 @@ namespace QProductProperties
 				m_sizeItems = null;
 				if (propsPi.sizeItems != null)
 				{
-					m_sizeItems = new System.Collections.Generic.List<CPropertySizeListITem>();
+					m_sizeItems = new System.Collections.Generic.List<CPropertySizeListItem>();
 					m_sizeItems.AddRange(propsPi.sizeItems);
 				}
 			}
@@ -507,12 +507,12 @@ namespace QProductProperties
 		/// Wraps a size search item as a list entry and copies the owner's process values into it,
 		/// so each size starts with the same operating points as the item that created it.
 		/// </summary>
-		public static CPropertySizeListITem createProductPropertiesListItem(
+		public static CPropertySizeListItem createProductPropertiesListItem(
 			IProductPropertiesItem owner,
 			CProductSearchItem listPsi)
 		{
 			CSizeListItem si = new CSizeListItem(listPsi);
-			var spi = new CPropertySizeListITem(si);
+			var spi = new CPropertySizeListItem(si);
 			spi.processInfo.copyProcessFrom(owner.processInfo);
 			return spi;
 		}
@@ -610,15 +610,15 @@ namespace QProductProperties
 		/// Each size entry copies this item's process values at the moment the list is built; later
 		/// changes are not copied. The list is empty when the size lookup fails.
 		/// </summary>
-		private System.Collections.Generic.List<CPropertySizeListITem> createSizeListItems(CProductSearchItem psiFamily)
+		private System.Collections.Generic.List<CPropertySizeListItem> createSizeListItems(CProductSearchItem psiFamily)
 		{
-			var sl = new System.Collections.Generic.List<CPropertySizeListITem>();
+			var sl = new System.Collections.Generic.List<CPropertySizeListItem>();
 			var psis = new CProductSearchItem[]{};
 			if (CProductSearchManager.instance.productSearcher.getSizeNodesOf(ref psiFamily, ref psis))
 			{
 				foreach (CProductSearchItem psi in psis)
 				{
-					CPropertySizeListITem spi = createProductPropertiesListItem(this, psi);
+					CPropertySizeListItem spi = createProductPropertiesListItem(this, psi);
 					sl.Add(spi);
 				}
 			}

@@ -49,11 +49,11 @@ namespace QProductProperties
   }
 
   /// <summary>A size of a family's size list with its own process info.</summary>
-  internal class CPropertySizeListITem
+  internal class CPropertySizeListItem
   {
     CSizeListItem m_item;
 
-    public CPropertySizeListITem(CSizeListItem item)
+    public CPropertySizeListItem(CSizeListItem item)
     {
       m_item = item;
     }
