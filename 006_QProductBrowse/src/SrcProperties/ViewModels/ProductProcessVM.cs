@@ -3,7 +3,7 @@
  * point diagram and the sound graph through IProcessProduct. A click on the diagram, given as X
  * and then Y, sets a new operating point, and a typed flow sets an adjusted one. Either way,
  * refreshDiagrams reads the point back, writes the qv, dp and ve values, the adjustment and the
- * total sound into ProductData, and redraws both images at their sizes. The slefChange flag blocks
+ * total sound into ProductData, and redraws both images at their sizes. The selfChange flag blocks
  * refreshes while this class writes into ProductData, so its input events don't loop back.
  */
 using BrowserControlLib.Utils;
@@ -21,7 +21,7 @@ namespace QProductBrowse.SrcProperties.ViewModels
       QProductBrowse.Common.CUnits processUnits;
       private ProductProcessVM()
       {
-        slefChange = 0;
+        selfChange = 0;
         // Unit conversion and formatting in this class use this clone rather than CUnits.current.
         processUnits = (QProductBrowse.Common.CUnits)QProductBrowse.Common.CUnits.current.Clone();
         m_diagramClickable = true;
@@ -153,21 +153,21 @@ namespace QProductBrowse.SrcProperties.ViewModels
       IProcessProduct m_processProduct;
 
       /// <summary>
-      /// Does nothing while slefChange is non-zero. When both click coordinates are positive, it
+      /// Does nothing while selfChange is non-zero. When both click coordinates are positive, it
       /// sends them with the diagram size to setOperationPoint, together with the locked adjustment
       /// if there is one, and zeroes them. When only one coordinate is positive, it waits for the
       /// other.
       /// </summary>
       public void refreshDiagrams(bool internalChange)
       {
-        if (slefChange != 0) return;
+        if (selfChange != 0) return;
         if ((m_clickX > 0) && (m_clickY > 0))
         {
           float? aj = null;
           if (ProductData.isAdjustmentLocked((int)m_processId))
           {
-            float sjl;
-            if (ProductData.getAdjustment((int)m_processId, out sjl)) aj = sjl;
+            float lockedAdj;
+            if (ProductData.getAdjustment((int)m_processId, out lockedAdj)) aj = lockedAdj;
           }
           m_processProduct.setOperationPoint(m_processId, m_clickX, m_clickY, m_diagramSz, aj);
           m_clickX = m_clickY = 0;
@@ -179,7 +179,7 @@ namespace QProductBrowse.SrcProperties.ViewModels
         string sv;
         if (m_processProduct.getOperationPoint(m_processId, out op))
         {
-          slefChange = 1;
+          selfChange = 1;
           op.getPresentationValues(out qv, out dp, out ve, processUnits);
           sv = processUnits.qvToString(m_processId, qv);
           // On an internal change the flow text the user typed is kept, so it is not replaced by
@@ -192,7 +192,7 @@ namespace QProductBrowse.SrcProperties.ViewModels
           ProductData.setData((int)m_processId, sv,
             processUnits.dpToString(m_processId, dp), processUnits.veToString(m_processId, ve),
             op.adjustment.ToString("F1"), op.totalSound.ToString("F0"));
-          slefChange = 0;
+          selfChange = 0;
         }
 
         // An image is drawn only for a non-empty size; both sizes start at 256x256.
@@ -216,7 +216,7 @@ namespace QProductBrowse.SrcProperties.ViewModels
       /// </summary>
       public void refreshDiagramsAdjusted()
       {
-        if (slefChange != 0) return;
+        if (selfChange != 0) return;
         if ((m_clickX > 0) || (m_clickY > 0))
         {
           refreshDiagrams(false);
@@ -228,8 +228,8 @@ namespace QProductBrowse.SrcProperties.ViewModels
           float? aj = null;
           if (ProductData.isAdjustmentLocked((int)m_processId))
           {
-            float sjl;
-            if (ProductData.getAdjustment((int)m_processId, out sjl)) aj = sjl;
+            float lockedAdj;
+            if (ProductData.getAdjustment((int)m_processId, out lockedAdj)) aj = lockedAdj;
           }
           m_processProduct.setAdjustedOperationPoint(m_processId, op.qv_ls, aj);
           refreshDiagrams(false);
@@ -264,23 +264,23 @@ namespace QProductBrowse.SrcProperties.ViewModels
       /// Non-zero while this class writes into ProductData; both refresh methods return at once
       /// while it is set.
       /// </summary>
-      short slefChange = 0;
+      short selfChange = 0;
       /// <summary>
       /// Only processId.shell gets the AirTerminal template and input values; for any other process
       /// ProductData is an empty ProductDataInputVM. The flow field is editable only for the listed
-      /// part classes. The finally block resets slefChange even if setup throws.
+      /// part classes. The finally block resets selfChange even if setup throws.
       /// </summary>
       private void initProductData()
       {
         try
         {
-          slefChange = 1;
+          selfChange = 1;
           BrowserControlLib.WPF.ViewModels.ProductDataInputVM prData = new BrowserControlLib.WPF.ViewModels.ProductDataInputVM();
-          string ppapu = string.Empty, wlp = string.Empty, dpu = string.Empty, veu = string.Empty;
+          string qvu = string.Empty, wlp = string.Empty, dpu = string.Empty, veu = string.Empty;
           switch (m_processId)
           {
             case processId.shell:
-              TorviLix.CUnits.getUnitLabel(processUnits.airQvUnitId, ref ppapu, false);
+              TorviLix.CUnits.getUnitLabel(processUnits.airQvUnitId, ref qvu, false);
               TorviLix.CUnits.getUnitLabel(unitId.wLp, ref wlp, false);
               TorviLix.CUnits.getUnitLabel(processUnits.airDpUnitId, ref dpu, false);
               TorviLix.CUnits.getUnitLabel(processUnits.airVeUnitId, ref veu, false);
@@ -289,18 +289,18 @@ namespace QProductBrowse.SrcProperties.ViewModels
               isQV |= (m_partClass == partClassId.sc);
               prData.TemplateName = "AirTerminal";
               prData.InputValueChanged += new EventHandler(ProductProcessVM_InputValueChanged);
-              ProductDataInputValueVM inputVmPSt = new ProductDataInputValueVM() { UnitLabel = ppapu, IsEditable = isQV };
+              ProductDataInputValueVM inputVmQv = new ProductDataInputValueVM() { UnitLabel = qvu, IsEditable = isQV };
               ProductDataInputValueVM inputVmDp = new ProductDataInputValueVM() { UnitLabel = dpu };
               ProductDataInputValueVM inputVmV = new ProductDataInputValueVM() { UnitLabel = veu };
               ProductDataInputValueVM inputVmLwA = new ProductDataInputValueVM() { UnitLabel = "Lp10A" };
-              prData.initProcess((int)m_processId, inputVmPSt, wlp, inputVmDp, inputVmV, inputVmLwA);
+              prData.initProcess((int)m_processId, inputVmQv, wlp, inputVmDp, inputVmV, inputVmLwA);
               break;
           }
           ProductData = prData;
         }
         finally
         {
-          slefChange = 0;
+          selfChange = 0;
         }
 
       }
@@ -320,8 +320,8 @@ namespace QProductBrowse.SrcProperties.ViewModels
             float? aj = null;
             if (ProductData.isAdjustmentLocked((int)m_processId))
             {
-              float sjl;
-              if (ProductData.getAdjustment((int)m_processId, out sjl)) aj = sjl;
+              float lockedAdj;
+              if (ProductData.getAdjustment((int)m_processId, out lockedAdj)) aj = lockedAdj;
             }
 
             m_processProduct.setAdjustedOperationPoint(m_processId, (float)va, aj);
