@@ -75,9 +75,7 @@ namespace QProductProperties
 
          CProductPropertiesItem item = CProductPropertiesItemFactory.createItem(pcId, familyId, sizeId, conSize, null);
          currentProduct = item;
-         bool b1 = setProperties(item, staticImage); // sets properties to the VM and geometry control
-
-         return b1;
+         return setProperties(item, staticImage); // sets properties to the VM and geometry control
       }
 
       public static void showProperties(partClassId pcId, String familyId, String sizeId, CConnectionSize conSize, short qmdMaxVer)
@@ -91,12 +89,12 @@ namespace QProductProperties
          ph.ShowDialog();
       }
 
-      bool setProperties(CProductPropertiesItem ppi, System.Drawing.Image staticImag)
+      bool setProperties(CProductPropertiesItem ppi, System.Drawing.Image staticImage)
       {
          // preserveOp keeps its default here, so a product shown after another one inherits the
          // earlier operating point.
          m_propertiesVM.init(ppi);
-         m_geometryViewCtrl.display(ppi, staticImag);
+         m_geometryViewCtrl.display(ppi, staticImage);
          return true;
       }
 
@@ -129,8 +127,7 @@ namespace QProductProperties
 
       public String GetClassName()
       {
-         String className = TypeDescriptor.GetClassName(this, true);
-         return className;
+         return TypeDescriptor.GetClassName(this, true);
       }
 
 
