@@ -38,7 +38,7 @@ namespace QProductBrowse.Common {
       // processIds is evaluated once before the loop; every reported id gets zero values and no
       // connection size.
       foreach (processId pId in processIds) {
-        m_processInfo.addOperationPoint(pId, 0.0f, 0.0f, 0.0f, (CConnectionSize)null);
+        m_processInfo.addOperationPoint(pId, 0.0f, 0.0f, 0.0f, null);
       }
     }
 

@@ -172,7 +172,7 @@ namespace QProductBrowse.QProductBrowserForm
         else
         {
           img = QProductBrowse.Properties.images.no_preview_available;
-          img = ImageUtils.CreateResizedBitmap((System.Drawing.Image)img, size.Width, size.Height, System.Drawing.Color.Transparent);
+          img = ImageUtils.CreateResizedBitmap(img, size.Width, size.Height, System.Drawing.Color.Transparent);
         }
 
         return img;

@@ -227,7 +227,7 @@ namespace QProductBrowse.QProductBrowserForm
       CProductSearchItem[] pitems = new CProductSearchItem[0];
       CProductSearchItem psi = baseNode.productItem;
 
-      CProductSearch ps = (CProductSearch)CThreadManager.instance.productSearcherByThread(Thread.CurrentThread); ;
+      CProductSearch ps = CThreadManager.instance.productSearcherByThread(Thread.CurrentThread);
       ps.getSubNodesOf(ref psi, ref pitems);
 
       for (int i = 0; i < pitems.Length; i++)
@@ -265,7 +265,7 @@ namespace QProductBrowse.QProductBrowserForm
       CProductSearchItem prodItem = siblingNode.productItem;
       CProductSearchItem ownerProd = new CProductSearchItem();
       CProductSearchItem[] siblings = new CProductSearchItem[0];
-      CProductSearch ps = (CProductSearch)CThreadManager.instance.productSearcherByThread(Thread.CurrentThread); ;
+      CProductSearch ps = CThreadManager.instance.productSearcherByThread(Thread.CurrentThread);
 
       if (ps.getOwnerAndSiblingNodesOf(ref prodItem, ref ownerProd, ref siblings))
       {
