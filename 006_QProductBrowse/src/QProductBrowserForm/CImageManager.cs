@@ -166,7 +166,7 @@ namespace QProductBrowse.QProductBrowserForm
         }
         catch (AccessViolationException) { }
 
-        Image img = null;
+        Image img;
         if (draw)
           img = Image.FromStream(ms);
         else
@@ -180,7 +180,7 @@ namespace QProductBrowse.QProductBrowserForm
 
       static void LoadFromServer(CListItemVM pItem)
       {
-        string validFilePath = "";
+        string validFilePath;
         Image img = GetImageFromServer(pItem.Model.productItem);
 
         // The random file name keeps images of different products, and files from earlier loads,
@@ -199,7 +199,7 @@ namespace QProductBrowse.QProductBrowserForm
       /// </summary>
       bool SetFromCache(CListItemVM pItem)
       {
-        string img = "";
+        string img;
         if (!m_ImgCache.TryGetValue(pItem.Model.productItem.id, out img) || !File.Exists(img))
         {
           return false;
