@@ -319,7 +319,7 @@ namespace QProductBrowse.Common
             int toSelIndex = 0;
 
             // Create pages for available diagrams
-            systemTypeId selSystem = 0;
+            systemTypeId selSystem = systemTypeId.SYSTEM_TYPE_UNDEFINED;
             TabPage newTabPage;
             // Systems arrive in supply-then-extract order, so the tab order follows it.
             // newPageIndex starts at the value returned by clearTabs and is advanced once per
