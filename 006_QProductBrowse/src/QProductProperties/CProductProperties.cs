@@ -206,7 +206,6 @@ namespace QProductProperties
 		/// </summary>
 		public virtual bool getTechDiagram(processId process, out CDiagram diagram, out Image diagramPng, Size diagramSize)
 		{
-			diagram = null;
 			diagramPng = null;
 			diagram = new CDiagram();
 			var flProd = processInfo.flowProduct;
