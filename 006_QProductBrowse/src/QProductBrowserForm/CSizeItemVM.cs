@@ -225,13 +225,13 @@ namespace QProductBrowse.QProductBrowserForm
         if(item.Contains(CSizeItem.SEPARATOR))
         {
           int index = item.IndexOf(CSizeItem.SEPARATOR);
-          string charCodeEq = item.Substring(0, index);
+          string prefix = item.Substring(0, index);
           string number = item.Substring(index + 1);
           List<string> li;
-          if (myDic.TryGetValue(charCodeEq, out li))
+          if (myDic.TryGetValue(prefix, out li))
                          li.Add(number);
           else
-            myDic.Add(charCodeEq, new List<string>() { number });
+            myDic.Add(prefix, new List<string>() { number });
         }
         else
         {
@@ -285,12 +285,12 @@ namespace QProductBrowse.QProductBrowserForm
       TorviLix.CProductSearch ps = CThreadManager.instance.productSearcherByThread(Thread.CurrentThread);
       ps.getSubNodesOf(ref productItem, ref pitems);
 
-      CSizeItem myList = GetSizeTree(pitems, m_Model);
+      CSizeItem sizeTree = GetSizeTree(pitems, m_Model);
 
-      if (myList.Items.Count == 1 && myList.Items[0].Items.Count > 0)
-        return myList.Items[0].Items;
+      if (sizeTree.Items.Count == 1 && sizeTree.Items[0].Items.Count > 0)
+        return sizeTree.Items[0].Items;
       else
-        return myList.Items;
+        return sizeTree.Items;
     }
     #endregion
 
