@@ -59,9 +59,9 @@ namespace QProductBrowse.Common
             // With no underscore, FirstOrDefault gives 0, and the increment below then drops only
             // the first character. For example, "ab_Cd_Ef" gives index 2, then 3, then "Cd_Ef",
             // which returns as "Cd Ef".
-            int uppIndex = disStr.ToArray().Where(ch => ch == '_').Select(ch => disStr.IndexOf(ch)).FirstOrDefault();
-            uppIndex++;
-            string tmp = disStr.Substring(uppIndex);
+            int underscoreIndex = disStr.ToArray().Where(ch => ch == '_').Select(ch => disStr.IndexOf(ch)).FirstOrDefault();
+            underscoreIndex++;
+            string tmp = disStr.Substring(underscoreIndex);
             
             return tmp.Replace('_', ' ');
         }
