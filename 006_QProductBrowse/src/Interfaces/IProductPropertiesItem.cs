@@ -1,8 +1,0 @@
-using QProductBrowse.QProductBrowserForm;
-using QProductBrowse.Properties;
-using TorviLix;
-using QProductBrowse.Common;
-
-namespace QProductBrowse.Interfaces
-{    
-}
