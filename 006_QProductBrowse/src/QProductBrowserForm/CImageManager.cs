@@ -166,13 +166,13 @@ namespace QProductBrowse.QProductBrowserForm
         }
         catch (AccessViolationException) { }
 
-        Image img = null;
+        Image img;
         if (draw)
           img = Image.FromStream(ms);
         else
         {
           img = QProductBrowse.Properties.images.no_preview_available;
-          img = ImageUtils.CreateResizedBitmap((System.Drawing.Image)img, size.Width, size.Height, System.Drawing.Color.Transparent);
+          img = ImageUtils.CreateResizedBitmap(img, size.Width, size.Height, System.Drawing.Color.Transparent);
         }
 
         return img;
@@ -180,7 +180,7 @@ namespace QProductBrowse.QProductBrowserForm
 
       static void LoadFromServer(CListItemVM pItem)
       {
-        string validFilePath = "";
+        string validFilePath;
         Image img = GetImageFromServer(pItem.Model.productItem);
 
         // The random file name keeps images of different products, and files from earlier loads,
@@ -199,7 +199,7 @@ namespace QProductBrowse.QProductBrowserForm
       /// </summary>
       bool SetFromCache(CListItemVM pItem)
       {
-        string img = "";
+        string img;
         if (!m_ImgCache.TryGetValue(pItem.Model.productItem.id, out img) || !File.Exists(img))
         {
           return false;
