@@ -4,7 +4,6 @@ using System.Security;
 using System.Security.Policy;
 using System.Security.Permissions;
 using System.Runtime.InteropServices;
-using System.Runtime.ConstrainedExecution;
 
 using Microsoft.Win32.SafeHandles;
 using System.Runtime.CompilerServices;
