@@ -22,7 +22,7 @@ namespace Welvidor.Caldalix
 {
 	public partial class CMcConn : IDisposable
 	{
-		private string m_configuratorResponceUrl;
+		private string m_configuratorResponseUrl;
 		private string m_configuratorUrl;
 		private string m_sessionId;
 
@@ -41,7 +41,7 @@ namespace Welvidor.Caldalix
 		{
 			m_app = null;
 			m_project = null;
-			m_configuratorResponceUrl = null;
+			m_configuratorResponseUrl = null;
 			m_configuratorUrl = null;
 			m_sessionId = null;
 			m_tempFolder = null;
@@ -56,7 +56,7 @@ namespace Welvidor.Caldalix
 		{
 			m_app = app;
 			m_project = doc;
-			m_configuratorResponceUrl = null;
+			m_configuratorResponseUrl = null;
 			m_configuratorUrl = null;
 			m_sessionId = null;
 			m_tempFolder = null;
@@ -154,7 +154,7 @@ namespace Welvidor.Caldalix
 		{
 			try {
 				if (null == m_testTempFolder) {
-					string downloadUrl = m_configuratorResponceUrl + m_sessionId;
+					string downloadUrl = m_configuratorResponseUrl + m_sessionId;
 
 					WebClient webClient = new WebClient();
 					webClient.DownloadFile(downloadUrl + ".xml", m_xmlFilePath);
@@ -207,9 +207,9 @@ namespace Welvidor.Caldalix
 			}
 		}
 
-		public string configuratorResponceUrl
+		public string configuratorResponseUrl
 		{
-			get { return m_configuratorResponceUrl; }
+			get { return m_configuratorResponseUrl; }
 		}
 
 		public string configuratorUrl
@@ -269,7 +269,7 @@ namespace Welvidor.Caldalix
 
 		private bool readRegistry()
 		{
-			if (!StaticUtils.readStringFromRegistry(@"HKEY_LOCAL_MACHINE\SOFTWARE\Caldalix\Revit plugin\General", "ConfiguratorResponseUrl", ref m_configuratorResponceUrl) ||
+			if (!StaticUtils.readStringFromRegistry(@"HKEY_LOCAL_MACHINE\SOFTWARE\Caldalix\Revit plugin\General", "ConfiguratorResponseUrl", ref m_configuratorResponseUrl) ||
 				!StaticUtils.readStringFromRegistry(@"HKEY_LOCAL_MACHINE\SOFTWARE\Caldalix\Revit plugin\General", "ConfiguratorUrl", ref m_configuratorUrl)) {
 
 				MessageBox.Show("Can not find registry settings. Please, try to reinstall Caldalix Revit plugin.", "Caldalix Revit Plugin", MessageBoxButtons.OK);
