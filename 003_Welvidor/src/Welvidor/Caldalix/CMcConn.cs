@@ -82,10 +82,10 @@ namespace Welvidor.Caldalix
 
         public bool initialize()
         {
-            string AssemblyDirectoryTool = Path.GetDirectoryName(GetType().Assembly.Location);
+            string assemblyFolder = Path.GetDirectoryName(GetType().Assembly.Location);
 
-            m_templatePath = AssemblyDirectoryTool + "\\FamilyTemplates";
-            m_ddqFilePath = AssemblyDirectoryTool + "\\MagiQpd.ddq";
+            m_templatePath = assemblyFolder + "\\FamilyTemplates";
+            m_ddqFilePath = assemblyFolder + "\\MagiQpd.ddq";
 
             if (!readRegistry())
                 return false;
