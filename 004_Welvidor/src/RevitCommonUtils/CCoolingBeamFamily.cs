@@ -33,7 +33,7 @@ namespace Welvidor.RevitCommonUtils
             String familyName,
             String symbolName,
             String twoDFilename,
-            CMcSymbolModel* m_mcs2Dsymbol,
+            CMcSymbolModel* mcs2Dsymbol,
 
             double heatingPipeSize, //in feet!
             double coolingPipeSize, //in feet!
@@ -50,7 +50,7 @@ namespace Welvidor.RevitCommonUtils
             familyName,
             symbolName,
             twoDFilename,
-            m_mcs2Dsymbol,
+            mcs2Dsymbol,
             heatingPipeSize, //in feet!
             coolingPipeSize, //in feet!
             rfaConnectors)

@@ -26,7 +26,7 @@ namespace Welvidor.RevitCommonUtils
             String familyName,
             String symbolName,
             String twoDFilename,
-            CMcSymbolModel* m_mcs2Dsymbol,
+            CMcSymbolModel* mcs2Dsymbol,
 
             double heatingPipeSize, //in feet!
             double coolingPipeSize, //in feet!
@@ -40,7 +40,7 @@ namespace Welvidor.RevitCommonUtils
               familyName,
               symbolName,
               twoDFilename,
-              m_mcs2Dsymbol,
+              mcs2Dsymbol,
               heatingPipeSize,
               coolingPipeSize,
               rfaConnectors)

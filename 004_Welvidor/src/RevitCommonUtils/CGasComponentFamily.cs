@@ -16,11 +16,11 @@ namespace Welvidor.RevitCommonUtils
             string familyName,
             string symbolName,
             string twoDFilename,
-            CMcSymbolModel* m_mcs2Dsymbol,
+            CMcSymbolModel* mcs2Dsymbol,
             double pipeSize,
             CQpdSize* shapeSize)
             : base(partClassId, rfaCategory, productId, rfaParams, familyName, symbolName,
-            twoDFilename, m_mcs2Dsymbol, pipeSize, shapeSize)
+            twoDFilename, mcs2Dsymbol, pipeSize, shapeSize)
         {
 
         }

@@ -29,7 +29,7 @@ public class CGasDeviceFamily : CProductFamily
                                      String    familyName,
                                      String    symbolName,
                                      String    twoDFilename,
-                                     CMcSymbolModel* m_mcs2Dsymbol,
+                                     CMcSymbolModel* mcs2Dsymbol,
                                      Int16     hostType)
         : base(partClassId,
                           rfaCategory,
@@ -38,7 +38,7 @@ public class CGasDeviceFamily : CProductFamily
                           familyName,
                           symbolName,
                           twoDFilename,
-                          m_mcs2Dsymbol,
+                          mcs2Dsymbol,
                           hostType)
     {
         try

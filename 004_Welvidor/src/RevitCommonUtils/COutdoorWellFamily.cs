@@ -23,7 +23,7 @@ public class COutdoorWellFamily : CSewerPointFamily
                                        String    familyName,
                                        String    symbolName,
                                        String    twoDFilename,
-                                       CMcSymbolModel* m_mcs2Dsymbol)
+                                       CMcSymbolModel* mcs2Dsymbol)
         : base(partClassId,
                           rfaCategory,
                           productId,
@@ -31,7 +31,7 @@ public class COutdoorWellFamily : CSewerPointFamily
                           familyName,
                           symbolName,
                           twoDFilename,
-                          m_mcs2Dsymbol)
+                          mcs2Dsymbol)
     {
         try
         {

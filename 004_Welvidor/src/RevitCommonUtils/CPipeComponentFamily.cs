@@ -31,8 +31,8 @@ namespace Welvidor.RevitCommonUtils
         }
 
         public unsafe CPipeComponentFamily(int partClassId, int rfaCategory, string productId, string rfaParams, string familyName,
-            string symbolName, string twoDFilename, CMcSymbolModel* m_mcs2Dsymbol, double pipeSize, CQpdSize* shapeSize)
-            : base(partClassId, rfaCategory, productId, rfaParams, familyName, symbolName, twoDFilename, m_mcs2Dsymbol, 0)
+            string symbolName, string twoDFilename, CMcSymbolModel* mcs2Dsymbol, double pipeSize, CQpdSize* shapeSize)
+            : base(partClassId, rfaCategory, productId, rfaParams, familyName, symbolName, twoDFilename, mcs2Dsymbol, 0)
         {
             m_pipeSize = pipeSize;
             m_shapeSize = shapeSize;

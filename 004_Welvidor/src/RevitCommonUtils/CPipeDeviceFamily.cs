@@ -28,12 +28,12 @@ namespace Welvidor.RevitCommonUtils
         /// <param name="familyName"></param>
         /// <param name="symbolName"></param>
         /// <param name="twoDFilename"></param>
-        /// <param name="m_mcs2Dsymbol"></param>
+        /// <param name="mcs2Dsymbol"></param>
         /// <param name="heatingPipeSize"></param>
         /// <param name="coolingPipeSize"></param>
         /// <param name="rfaConnectors"></param>
-        unsafe public CPipeDeviceFamily(int partClassId, int rfaCategory, string productId, string rfaParams, string familyName, string symbolName, string twoDFilename, CMcSymbolModel* m_mcs2Dsymbol, double heatingPipeSize, double coolingPipeSize, List<CRevFamilyConnector> rfaConnectors)
-            : base(partClassId, rfaCategory, productId, rfaParams, familyName, symbolName, twoDFilename, m_mcs2Dsymbol, 0)
+        unsafe public CPipeDeviceFamily(int partClassId, int rfaCategory, string productId, string rfaParams, string familyName, string symbolName, string twoDFilename, CMcSymbolModel* mcs2Dsymbol, double heatingPipeSize, double coolingPipeSize, List<CRevFamilyConnector> rfaConnectors)
+            : base(partClassId, rfaCategory, productId, rfaParams, familyName, symbolName, twoDFilename, mcs2Dsymbol, 0)
         {
             this.m_heatingPipeSize = heatingPipeSize;
             this.m_coolingPipeSize = coolingPipeSize;

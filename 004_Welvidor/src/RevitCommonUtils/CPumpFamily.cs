@@ -32,7 +32,7 @@ namespace Welvidor.RevitCommonUtils
                                         String familyName,
                                         String symbolName,
                                         String twoDFilename,
-                                        CMcSymbolModel* m_mcs2Dsymbol)
+                                        CMcSymbolModel* mcs2Dsymbol)
             : base(partClassId,
                              rfaCategory,
                              productId,
@@ -40,7 +40,7 @@ namespace Welvidor.RevitCommonUtils
                              familyName,
                              symbolName,
                              twoDFilename,
-                             m_mcs2Dsymbol,
+                             mcs2Dsymbol,
                              0)
         {
             try

@@ -28,15 +28,15 @@ namespace Welvidor.RevitCommonUtils
         /// <param name="familyName"></param>
         /// <param name="symbolName"></param>
         /// <param name="twoDFilename"></param>
-        /// <param name="m_mcs2Dsymbol"></param>
+        /// <param name="mcs2Dsymbol"></param>
         /// <param name="pipeSize"></param>
         /// <param name="length_mm"></param>
         /// <param name="height_mm"></param>
         /// <param name="rfaConnectors"></param>
         /// <param name="hostType"></param>
         /// <param name="productCode"></param>
-        unsafe public CRadiatorFamily(int partClassId, int rfaCategory, string productId, string rfaParams, string familyName, string symbolName, string twoDFilename, CMcSymbolModel* m_mcs2Dsymbol, double pipeSize, short length_mm, short height_mm, List<CRevFamilyConnector> rfaConnectors, short hostType, string productCode)
-            : base(partClassId, rfaCategory, productId, rfaParams, familyName, symbolName, twoDFilename, m_mcs2Dsymbol, hostType)
+        unsafe public CRadiatorFamily(int partClassId, int rfaCategory, string productId, string rfaParams, string familyName, string symbolName, string twoDFilename, CMcSymbolModel* mcs2Dsymbol, double pipeSize, short length_mm, short height_mm, List<CRevFamilyConnector> rfaConnectors, short hostType, string productCode)
+            : base(partClassId, rfaCategory, productId, rfaParams, familyName, symbolName, twoDFilename, mcs2Dsymbol, hostType)
         
         {
             this.m_pipeSize = pipeSize;

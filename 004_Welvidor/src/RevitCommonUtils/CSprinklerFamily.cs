@@ -22,9 +22,9 @@ namespace Welvidor.RevitCommonUtils
             string familyName,
             string symbolName,
             string twoDFilename,
-            CMcSymbolModel* m_mcs2Dsymbol) :
+            CMcSymbolModel* mcs2Dsymbol) :
             base(partClassId, rfaCategory, productId, rfaParams, familyName, symbolName,
-            twoDFilename, m_mcs2Dsymbol)
+            twoDFilename, mcs2Dsymbol)
         {
             try
             {

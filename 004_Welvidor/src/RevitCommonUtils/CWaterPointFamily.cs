@@ -26,7 +26,7 @@ public class CWaterPointFamily : CSewerPointFamily
                                string    familyName,
                                string    symbolName,
                                string    twoDFilename,
-                               CMcSymbolModel* m_mcs2Dsymbol)
+                               CMcSymbolModel* mcs2Dsymbol)
         : base(partClassId,
                           rfaCategory,
                           productId,
@@ -34,7 +34,7 @@ public class CWaterPointFamily : CSewerPointFamily
                           familyName,
                           symbolName,
                           twoDFilename,
-                          m_mcs2Dsymbol)
+                          mcs2Dsymbol)
     {
         try
         {
