@@ -27,12 +27,10 @@ namespace Welvidor.RevitCommonUtils
 
         public override void setConnectorParams(Autodesk.Revit.DB.Document doc)
         {
-            CRevFamilyConnector conn = null;
-
             string countStr = null;
             int connCount = m_rfaConnectors.Count > 1 ? 1 : 0;
 
-            foreach (CRevFamilyConnector tmpConn in m_rfaConnectors)
+            foreach (CRevFamilyConnector conn in m_rfaConnectors)
             {
                 if (connCount == 0)
                 {
@@ -42,7 +40,6 @@ namespace Welvidor.RevitCommonUtils
                 {
                     countStr = Convert.ToString(connCount);
                 }
-                conn = tmpConn;
                 if (conn.qmdTypeID >= 521 && conn.qmdTypeID <= 599)
                 {
                     if (conn.qmdTypeID >= 541 && conn.qmdTypeID <= 550)

@@ -100,37 +100,35 @@ public class CGasDeviceFamily : CProductFamily
 
     public override unsafe void setRfaParams(CQbase* qb)
     {
-        Double cor;
-        cor = m_pipeSize / 2;
-        m_rfaParams = addMissingRfaParams(qb, m_rfaParams, 501, 520, cor);
+        Double radius;
+        radius = m_pipeSize / 2;
+        m_rfaParams = addMissingRfaParams(qb, m_rfaParams, 501, 520, radius);
     }
 
 
     public override void setConnectorParams(Autodesk.Revit.DB.Document doc)
     {
-        CRevFamilyConnector conn = null;
         String orderNum = null;
-        Int32 orderNum2;
+        Int32 orderIndex;
 
         if (m_rfaConnectors.Count > 1)
         {
-            orderNum2 = 1;
+            orderIndex = 1;
         }
         else
         {
-            orderNum2 = 0;
+            orderIndex = 0;
         }
 
-        foreach (CRevFamilyConnector conn2 in m_rfaConnectors)
+        foreach (CRevFamilyConnector conn in m_rfaConnectors)
         {
-            conn = conn2;
-            if (orderNum2 == 0)
+            if (orderIndex == 0)
             {
                 orderNum = "";
             }
             else
             {
-                orderNum = Convert.ToString(orderNum2);
+                orderNum = Convert.ToString(orderIndex);
             }
 
             if ((501 <= conn.qmdTypeID) && (conn.qmdTypeID <= 520))
@@ -154,7 +152,7 @@ public class CGasDeviceFamily : CProductFamily
                 conn.holderFamilyName = "XYZconnectorHolder";
                 conn.holderSymbolName = "XYZconnectorHolder";
             }
-            orderNum2++;
+            orderIndex++;
         }
     }
     

@@ -54,8 +54,6 @@ namespace Welvidor.RevitCommonUtils
 
         public override void setConnectorParams(Autodesk.Revit.DB.Document doc)
         {
-            CRevFamilyConnector conn = null;
-
             string countStr = null;
             int connCount = m_rfaConnectors.Count > 1 ? 1 : 0;
 
@@ -66,7 +64,7 @@ namespace Welvidor.RevitCommonUtils
             string supplyFormula = "";
             string returnFormula = "";
 
-            foreach (CRevFamilyConnector tmpConn in m_rfaConnectors)
+            foreach (CRevFamilyConnector conn in m_rfaConnectors)
             {
                 if (connCount == 0)
                 {
@@ -76,7 +74,6 @@ namespace Welvidor.RevitCommonUtils
                 {
                     countStr = Convert.ToString(connCount);
                 }
-                conn = tmpConn;
                 if (conn.qmdTypeID >= 301 && conn.qmdTypeID <= 379)
                 {
                     if (m_subTypeCode == 1)
@@ -272,9 +269,9 @@ namespace Welvidor.RevitCommonUtils
 
             if (m_subTypeCode == 2)
             {   // update paramaters with formula
-                foreach (CRevFamilyConnector connn in m_rfaConnectors)
+                foreach (CRevFamilyConnector connector in m_rfaConnectors)
                 {
-                    foreach (CRevElementParam cparm in connn.connectorParams)
+                    foreach (CRevElementParam cparm in connector.connectorParams)
                     {
                         if (cparm.associatedFamilyParam == null)
                             continue;

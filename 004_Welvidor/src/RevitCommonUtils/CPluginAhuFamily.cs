@@ -91,8 +91,6 @@ public partial class CPluginAhuFamily : CProductFamily
 
     public override void setConnectorParams(Autodesk.Revit.DB.Document doc)
     {
-        CRevFamilyConnector conn = null;
-
         String orderNum = null;
         Int32 indx;
         String paramName = null;
@@ -107,9 +105,8 @@ public partial class CPluginAhuFamily : CProductFamily
             indx = 0;
         }
 
-        foreach (CRevFamilyConnector conn2 in m_rfaConnectors)
+        foreach (CRevFamilyConnector conn in m_rfaConnectors)
         {
-            conn = conn2;
             if (indx == 0)
             {
                 orderNum = "";

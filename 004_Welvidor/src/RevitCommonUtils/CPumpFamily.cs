@@ -110,29 +110,27 @@ namespace Welvidor.RevitCommonUtils
         /// <param name="doc"></param>
         public override void setConnectorParams(Autodesk.Revit.DB.Document doc)
         {
-            CRevFamilyConnector conn = null;
             String orderNum = null;
-            Int32 orderNum2;
+            Int32 orderIndex;
 
             if (m_rfaConnectors.Count > 1)
             {
-                orderNum2 = 1;
+                orderIndex = 1;
             }
             else
             {
-                orderNum2 = 0;
+                orderIndex = 0;
             }
 
-            foreach (CRevFamilyConnector conn2 in m_rfaConnectors)
+            foreach (CRevFamilyConnector conn in m_rfaConnectors)
             {
-                conn = conn2;
-                if (orderNum2 == 0)
+                if (orderIndex == 0)
                 {
                     orderNum = "";
                 }
                 else
                 {
-                    orderNum = Convert.ToString(orderNum2);
+                    orderNum = Convert.ToString(orderIndex);
                 }
 
                 if ((301 <= conn.qmdTypeID) && (conn.qmdTypeID <= 319))
@@ -164,7 +162,7 @@ namespace Welvidor.RevitCommonUtils
                     else
                         conn.connectorParamsAdd(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM, new CRevParamValue(2));
                 }
-                orderNum2++;
+                orderIndex++;
             }
         }
 

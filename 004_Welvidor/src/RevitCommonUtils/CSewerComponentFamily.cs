@@ -38,12 +38,10 @@ namespace Welvidor.RevitCommonUtils
 
         public override void setConnectorParams(Autodesk.Revit.DB.Document doc)
         {
-            CRevFamilyConnector conn = null;
-
             string countStr = null;
             int connCount = m_rfaConnectors.Count > 1 ? 1 : 0;
 
-            foreach (CRevFamilyConnector tmpConn in m_rfaConnectors)
+            foreach (CRevFamilyConnector conn in m_rfaConnectors)
             {
                 if (connCount == 0)
                 {
@@ -53,7 +51,6 @@ namespace Welvidor.RevitCommonUtils
                 {
                     countStr = Convert.ToString(connCount);
                 }
-                conn = tmpConn;
                 if (conn.qmdTypeID >= 601 && conn.qmdTypeID <= 619)
                 {
                     conn.pSystemType = (PipeSystemType)29;

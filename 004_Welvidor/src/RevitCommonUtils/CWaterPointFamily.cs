@@ -88,9 +88,9 @@ public class CWaterPointFamily : CSewerPointFamily
 
     public override unsafe void setRfaParams(CQbase* qb)
     {
-        Double cor;
-        cor = m_pipeSize / 2;
-        m_rfaParams = addMissingRfaParams(m_rfaParams, "MC_R", cor.ToString());
+        Double radius;
+        radius = m_pipeSize / 2;
+        m_rfaParams = addMissingRfaParams(m_rfaParams, "MC_R", radius.ToString());
     }
 
 
