@@ -12,16 +12,16 @@ namespace Welvidor.RevitCommonUtils
 
         public CBuiltInParam(BuiltInParameter builtInParamDef):base()
         {
-            bool fail = false;
+            bool constructed = false;
 
             try
             {
                 this.m_builtInParamDef = builtInParamDef;
-                fail = true;
+                constructed = true;
             }
             finally
             {
-                if (!fail)
+                if (!constructed)
                 {
                     base.Dispose(true);
                 }

@@ -361,8 +361,7 @@ namespace Welvidor.RevitCommonUtils
 
             if (m_airArrowSymbol != null)
             {
-                var tmp1 = m_airArrowSymbol;
-                var ptr1 = (tmp1 != null) ? deleteMcSymbolModel(tmp1, 1) : null;
+                deleteMcSymbolModel(m_airArrowSymbol, 1);
                 m_airArrowSymbol = null;
             }
 

@@ -158,14 +158,14 @@ public class CElectricalFamily : CProductFamily
         CRevFamilyConnector conn = null;
         m_rfaConnectors.Sort(CRevFamilyConnector.sortByTypeId);
 
-        bool useParamtericVoltDrop = false;
+        bool useParametricVoltDrop = false;
         for (int i = m_rfaConnectors.Count - 1; i >= 0; i--) { // Revit connectors are stored in qmd-connector id order
             conn = m_rfaConnectors[i];
 
             // Power Requirement connectors
             if ((721 <= conn.qmdTypeID) && (conn.qmdTypeID <= 739))
             {
-                useParamtericVoltDrop = true;
+                useParametricVoltDrop = true;
 
                 if (m_rfaCategory == 301) // RFA_CAT_LOAD_EQUIPMENT
                 {
@@ -196,7 +196,7 @@ public class CElectricalFamily : CProductFamily
             // Power Supply connectors // RFA_CAT_CABINET
             if ((701 <= conn.qmdTypeID) && (conn.qmdTypeID <= 719))
             {
-                if (!useParamtericVoltDrop)
+                if (!useParametricVoltDrop)
                 {
                     if (m_rfaCategory == 301) // RFA_CAT_LOAD_EQUIPMENT
                     {
@@ -223,7 +223,7 @@ public class CElectricalFamily : CProductFamily
                         conn.eSystemType = ElectricalSystemType.PowerCircuit;
                     }
                 }
-                else // useParamtericVoltDrop == true 
+                else // useParametricVoltDrop == true 
                 {
                     conn.eSystemType = ElectricalSystemType.PowerCircuit;
                 }
@@ -321,14 +321,14 @@ public class CElectricalFamily : CProductFamily
 
 
     [HandleProcessCorruptedStateExceptions]
-    protected override unsafe void Dispose(Boolean A_0)
+    protected override unsafe void Dispose(Boolean disposing)
     {
-        if (A_0)
+        if (disposing)
         {
             try
             {
                 if(m_shapeSize != null){
-                    NativeMemory.delete((void*)m_shapeSize);
+                    NativeMemory.delete(m_shapeSize);
                 }
             }
             finally
@@ -341,7 +341,7 @@ public class CElectricalFamily : CProductFamily
             try
             {
                 if(m_shapeSize != null){
-                    NativeMemory.delete((void*)m_shapeSize);
+                    NativeMemory.delete(m_shapeSize);
                 }
             }
             finally

@@ -78,7 +78,7 @@ namespace Welvidor.RevitCommonUtils
                 {
                     if (m_subTypeCode == 1)
                     {
-                        conn.pSystemType = (PipeSystemType)29;
+                        conn.pSystemType = PipeSystemType.Global;
                         if (conn.qmdTypeID == 301)
                         {
                             conn.connectorParamsAdd((BuiltInParameter)(-1140000), new CRevParamValue("Main_1_1"));

@@ -154,27 +154,26 @@ namespace Welvidor.RevitCommonUtils
 
         public override void setBuiltInFamilyParams()
         {
-            String bfok = null;
-            CParamDef rpl = null;
+            String defaultValue = null;
+            CParamDef pDef = null;
 
-            bfok = null;
             var cat = builtInCategory;
 
-            rpl = new CParamDef();
-            rpl.paramId = (int)BuiltInParameter.HOST_OFFSET_PARAM;
-            bfok = "";
-            if (300 + 7 == m_partClassId)
+            pDef = new CParamDef();
+            pDef.paramId = (int)BuiltInParameter.HOST_OFFSET_PARAM;
+            defaultValue = "";
+            if (307 == m_partClassId)
             {
-                bfok = "4";
+                defaultValue = "4";
             }
             else
             {
-                bfok = "20";
+                defaultValue = "20";
             }
 
-            rpl.categoryBindings.Add(new CCategoryBinding(cat, false, false, bfok, ""));
+            pDef.categoryBindings.Add(new CCategoryBinding(cat, false, false, defaultValue, ""));
 
-            m_builtInFamilyParams.Add(rpl);
+            m_builtInFamilyParams.Add(pDef);
 
         }
 

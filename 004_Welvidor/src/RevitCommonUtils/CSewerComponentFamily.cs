@@ -53,7 +53,7 @@ namespace Welvidor.RevitCommonUtils
                 }
                 if (conn.qmdTypeID >= 601 && conn.qmdTypeID <= 619)
                 {
-                    conn.pSystemType = (PipeSystemType)29;
+                    conn.pSystemType = PipeSystemType.Global;
                     conn.mepDiscipline = CMepDiscipline.E_MEP_HI_SYSTEM;
                     conn.creationMethod = CConnectorCreationMethod.E_UNDERSIDE;
                     conn.holderParamsAdd(

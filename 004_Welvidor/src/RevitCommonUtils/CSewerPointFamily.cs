@@ -99,7 +99,7 @@ namespace Welvidor.RevitCommonUtils
                 }
                 if (conn.qmdTypeID >= m_qmdConnectorIdStart && conn.qmdTypeID <= m_qmdConnectorIdEnd)
                 {
-                    conn.pSystemType = (PipeSystemType)16;
+                    conn.pSystemType = PipeSystemType.Sanitary;
                     conn.mepDiscipline = CMepDiscipline.E_MEP_HI_SYSTEM;
                     conn.creationMethod = CConnectorCreationMethod.E_UNDERSIDE;
                     conn.holderParamsAdd(

@@ -12,7 +12,7 @@ namespace Welvidor.RevitCommonUtils
     {
         public CSharedParameter(CSharedParamDef definition, Element element):base()
         {
-            bool fail = false;
+            bool constructed = false;
 
             try
             {
@@ -20,11 +20,11 @@ namespace Welvidor.RevitCommonUtils
                 m_parameter = element.get_Parameter(guid);
                 m_element = element;
                 m_definition = definition;
-                fail = true;
+                constructed = true;
             }
             finally
             {
-                if (!fail)
+                if (!constructed)
                 {
                     base.Dispose(true);
                 }
