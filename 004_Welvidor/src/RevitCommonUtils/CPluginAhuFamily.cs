@@ -81,10 +81,8 @@ public partial class CPluginAhuFamily : CProductFamily
 
     public override unsafe Boolean init(CQbase* qb)
     {
-        Boolean rtVal = true;
         // the product data and its block: what setConnectorParams and addFamilyParams read
-        rtVal = initQpdData(qb) && readBlock(qb);
-        return rtVal;
+        return initQpdData(qb) && readBlock(qb);
     }
 
 
@@ -136,17 +134,17 @@ public partial class CPluginAhuFamily : CProductFamily
                     conn.dSystemType = DuctSystemType.SupplyAir;
                     conn.connectorParamsAdd(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM, new CRevParamValue(2));
                 }
-                else if (conn.qmdTypeID >= 231 && conn.qmdTypeID <= 239) // // 231-239 Outdoor Air
+                else if (conn.qmdTypeID >= 231 && conn.qmdTypeID <= 239) // 231-239 Outdoor Air
                 {
                     conn.dSystemType = DuctSystemType.SupplyAir;
                     conn.connectorParamsAdd(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM, new CRevParamValue(1));
                 }
-                else if (conn.qmdTypeID >= 241 && conn.qmdTypeID <= 249) // // 241-249 Extract Air
+                else if (conn.qmdTypeID >= 241 && conn.qmdTypeID <= 249) // 241-249 Extract Air
                 {
                     conn.dSystemType = DuctSystemType.ReturnAir;
                     conn.connectorParamsAdd(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM, new CRevParamValue(1));
                 }
-                else if (conn.qmdTypeID >= 251 && conn.qmdTypeID <= 259) // // 251-259 Exhaust Air
+                else if (conn.qmdTypeID >= 251 && conn.qmdTypeID <= 259) // 251-259 Exhaust Air
                 {
                     conn.dSystemType = DuctSystemType.ExhaustAir;
                     conn.connectorParamsAdd(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM, new CRevParamValue(2));
@@ -214,10 +212,10 @@ public partial class CPluginAhuFamily : CProductFamily
         numOfOutdoorConnections = 1;
 
         Int32 numOfExhaustConnections;
-        numOfOutdoorConnections = 1;
+        numOfExhaustConnections = 1;
 
         Int32 numOfExtractConnections;
-        numOfOutdoorConnections = 1;
+        numOfExtractConnections = 1;
 
         Boolean isPreludio = false;
 
@@ -226,7 +224,6 @@ public partial class CPluginAhuFamily : CProductFamily
         String id = null;
         value = null;
         unit = null;
-        value = null;
         name = null;
 
         rtPar = null;
