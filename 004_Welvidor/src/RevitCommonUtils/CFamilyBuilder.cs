@@ -60,8 +60,6 @@ namespace Welvidor.RevitCommonUtils
             CFamilyBuilder familyBuilder = null;
             Family familyInProject = null;
 
-            familyBuilder = null;
-
             familyInProject = CElementIter.findFamily(projectDocument, productFamily.builtInCategory, productFamily.familyName);
 
             if (familyInProject != null)
@@ -102,22 +100,20 @@ namespace Welvidor.RevitCommonUtils
         public bool checkSymbolFromProject(ref FamilySymbol symbol, Autodesk.Revit.DB.Document project, ref Transaction projDocTr)
         {
             Family tmpFamily = null;
-            List<Family> familyInstances = null;
+            List<Family> families = null;
 
-            tmpFamily = null;
+            families = CElementIter.findFamilies(project, m_productFamily.familyName);
 
-            familyInstances = CElementIter.findFamilies(project, m_productFamily.familyName);
-
-            if (familyInstances.Count != 0)
+            if (families.Count != 0)
             {
-                if ((familyInstances.Count == 1 && familyInstances[0].FamilyCategory.Id.IntegerValue !=
-                    (int)m_productFamily.builtInCategory) || familyInstances.Count > 1)
+                if ((families.Count == 1 && families[0].FamilyCategory.Id.IntegerValue !=
+                    (int)m_productFamily.builtInCategory) || families.Count > 1)
                 {
                     MessageBox.Show("Incompatible family with the same family name already exists in project", "MagiCAD", MessageBoxButtons.OK);
 
                     return false;
                 }
-                tmpFamily = familyInstances[0];
+                tmpFamily = families[0];
 
             }
 
@@ -321,7 +317,7 @@ namespace Welvidor.RevitCommonUtils
                         {
                             AutomaticFamilyLoadOptions opts = new AutomaticFamilyLoadOptions();
                             m_familyDocument.LoadFamily(m_productFamily.twoDFilename, opts, out familyIn2D);
-                            IDisposable disposableOpts = (object)opts as IDisposable;
+                            IDisposable disposableOpts = opts as IDisposable;
                             if (disposableOpts != null)
                             {
                                 disposableOpts.Dispose();
@@ -495,11 +491,9 @@ namespace Welvidor.RevitCommonUtils
                                 }
 
 
-                                AnnotationSymbolType star = (AnnotationSymbolType)familySymbol;
+                                AnnotationSymbolType annotationSymbolType = (AnnotationSymbolType)familySymbol;
 
-                                List<Element> viewList = new List<Element>();
-
-                                viewList = CElementIter.findElementInstances(m_familyDocument, BuiltInCategory.OST_Views);
+                                List<Element> viewList = CElementIter.findElementInstances(m_familyDocument, BuiltInCategory.OST_Views);
 
                                 Autodesk.Revit.DB.View tempView = null;
                                 int position = 0;
@@ -560,11 +554,7 @@ namespace Welvidor.RevitCommonUtils
 
         public unsafe bool addMagiProductData(FamilySymbol symbol)
         {
-            bool status;
- 
-            status = m_productFamily.addMagiProductData(m_qb, symbol);
-
-            return status;
+            return m_productFamily.addMagiProductData(m_qb, symbol);
         }
 
         /// <summary>
@@ -573,7 +563,6 @@ namespace Welvidor.RevitCommonUtils
         public virtual FamilySymbol loadToProject(Autodesk.Revit.DB.Document project, ref Transaction projDocTr)
         {
             Autodesk.Revit.DB.Family tmpFamily = null;
-            FamilySymbol tmpSymbol = null;
 
             /* end current document and reopen project document */
             if (projDocTr.HasStarted())
@@ -625,8 +614,7 @@ namespace Welvidor.RevitCommonUtils
             Autodesk.Revit.DB.FamilyParameter minLengthTypeParam2D;
             Autodesk.Revit.DB.FamilyParameter symbolMinLenghtParam2D;
             Autodesk.Revit.DB.FamilyParameter lengthTypeParam2D;
-            Unit unit = null;
-            unit = new Unit();
+            Unit unit = new Unit();
 
             rfaParArr1 = m_productFamily.rfaParams.Split(';');
 
@@ -686,8 +674,7 @@ namespace Welvidor.RevitCommonUtils
             Autodesk.Revit.DB.Parameter minLengthTypeParam2D;
             Autodesk.Revit.DB.Parameter symbolMinLenghtParam2D;
             Autodesk.Revit.DB.Parameter lengthTypeParam2D;
-            Unit unit = null;
-            unit = new Unit();
+            Unit unit = new Unit();
 
             rfaParArr1 = productFamily.rfaParams.Split(';');
 
@@ -812,7 +799,7 @@ namespace Welvidor.RevitCommonUtils
             {
                 AutomaticFamilyLoadOptions loadOptions = new AutomaticFamilyLoadOptions();
                 Autodesk.Revit.DB.Family family = loadedDoc.LoadFamily(destDoc, loadOptions);
-                IDisposable disposableOptions = (object)loadOptions as IDisposable;
+                IDisposable disposableOptions = loadOptions as IDisposable;
                 if (disposableOptions != null)
                 {
                     disposableOptions.Dispose();
