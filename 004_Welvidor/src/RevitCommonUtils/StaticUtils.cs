@@ -25,20 +25,19 @@ namespace Welvidor.RevitCommonUtils
         {
       Thread currentThread = null;
       double retVal = 0;
-      string systemString2 = null;
+      string decimalPointString = null;
       System.Globalization.CultureInfo currentCulture = null;
 
-      systemString2 = null;
       currentThread = System.Threading.Thread.CurrentThread;
       currentCulture = currentThread.CurrentCulture;
       currentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
-      systemString2 = systemString.Replace(",", ".");
+      decimalPointString = systemString.Replace(",", ".");
       retVal = 0.0;
       try
       {
         try
         {
-          retVal = Convert.ToDouble(systemString2);
+          retVal = Convert.ToDouble(decimalPointString);
         }
         catch (FormatException)
         {
@@ -64,7 +63,6 @@ namespace Welvidor.RevitCommonUtils
       string systemString = null;
       System.Globalization.CultureInfo currentCulture = null;
 
-      systemString = null;
       currentThread = System.Threading.Thread.CurrentThread;
       currentCulture = currentThread.CurrentCulture;
       currentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
@@ -268,9 +266,7 @@ namespace Welvidor.RevitCommonUtils
         [Obsolete("StaticUtils::parameterExists is obsolete in MCREV 2015.4, please use CElementParameter instead.")]
         public static Boolean parameterExists(Element element, string paramName)
         {  
-          Boolean retVal = element.LookupParameter(paramName) != null;
-
-          return retVal;
+          return element.LookupParameter(paramName) != null;
         }
 
         public static String getTempPath()
@@ -278,7 +274,6 @@ namespace Welvidor.RevitCommonUtils
       string tempPath = null;
       Exception e = null;
 
-      tempPath = null;
       try
       {
         tempPath = Path.GetTempPath();
@@ -298,7 +293,6 @@ namespace Welvidor.RevitCommonUtils
       string tempFileName = null;
       Exception e = null;
 
-      tempFileName = null;
       try
       {
         tempFileName = Path.GetTempFileName();
@@ -360,7 +354,6 @@ namespace Welvidor.RevitCommonUtils
 
       try
       {
-        regValue = null;
         regValue = (string)(Microsoft.Win32.Registry.GetValue(keyName, valueName, null));
         if (regValue != null)
           value = regValue; // write output value
@@ -426,9 +419,6 @@ namespace Welvidor.RevitCommonUtils
       FileStream fileStream = null;
       Exception e = null;
 
-      gzipStream = null;
-      data = null;
-
       try
       {
         fileStream = new FileStream(outputFilePath, FileMode.Create, FileAccess.Write);
@@ -463,10 +453,6 @@ namespace Welvidor.RevitCommonUtils
       Boolean retVal = true;
       Exception e = null;
       int totalRead = 0;
-
-      gzipStream = null;
-      outputFileStream = null;
-      buffer = null;
 
       try
       {
@@ -514,7 +500,6 @@ namespace Welvidor.RevitCommonUtils
       ImageSource imageSource = null;
       PngBitmapDecoder pngDecoder = null;
       System.Drawing.Bitmap bitmap= null;
-      pngDecoder = null;
 
       stream = assembly.GetManifestResourceStream(imageName);
       if (imageName.ToLower().Contains(".bmp"))
@@ -543,8 +528,6 @@ namespace Welvidor.RevitCommonUtils
       int number = 0;
       string outputStr = null;
 
-      match = null;
-      outputStr = null;
       regexPattern = @"\d+$";
       match = Regex.Match(stringWithNumber, regexPattern);
       if (match.Success)
@@ -581,9 +564,6 @@ namespace Welvidor.RevitCommonUtils
       Exception e = null;
       AutomaticFamilyLoadOptions loadOptions = null;
 
-      loadedFamily = null;
-      loadOptions = null;
-      e = null;
       familyName = System.IO.Path.GetFileNameWithoutExtension(filePath);
       loadedFamily = CElementIter.findFamily(project, category, familyName);
       if (loadedFamily != null) // previously loaded
@@ -593,7 +573,7 @@ namespace Welvidor.RevitCommonUtils
       {
         loadOptions = new AutomaticFamilyLoadOptions();
         project.LoadFamily(filePath, loadOptions, out loadedFamily);
-        ((object)loadOptions as IDisposable)?.Dispose();
+        (loadOptions as IDisposable)?.Dispose();
       }
       catch (Exception ee)
       {
@@ -630,8 +610,7 @@ namespace Welvidor.RevitCommonUtils
       element = CElementIter.firstElementType(document, category);
 
       if (element == null)
-        if (element == null)
-          return null; // failed to create element
+        return null; // failed to create element
 
       if (isType)
         return element;
