@@ -98,17 +98,17 @@ namespace Welvidor.RevitCommonUtils {
 
         public static bool severalConnectionsOfSameType(XPathNavigator connection, string systemType)
         {
-            XPathNavigator currPrintElement = null;
+            XPathNavigator currElement = null;
             int systemTypeCounter = 0;
             string strSystemType = null;
 
-            currPrintElement = connection.CreateNavigator();
-            currPrintElement.MoveToFirst();
+            currElement = connection.CreateNavigator();
+            currElement.MoveToFirst();
             do
             {
-                if (currPrintElement.LocalName == "Connection")
+                if (currElement.LocalName == "Connection")
                 {
-                    strSystemType = currPrintElement.GetAttribute("system", "");
+                    strSystemType = currElement.GetAttribute("system", "");
         
                     if (strSystemType.ToLower().Equals(systemType))
                     {
@@ -116,7 +116,7 @@ namespace Welvidor.RevitCommonUtils {
                     }
                 }
             }
-            while (currPrintElement.MoveToNext());
+            while (currElement.MoveToNext());
             if (systemTypeCounter > 1)
             {
                 return true;
@@ -130,14 +130,13 @@ namespace Welvidor.RevitCommonUtils {
             IEnumerator currConnectorEnumerator = null;
             Connector currConnector = null;
 
-            currConnectorLocation = null;
             currConnectorEnumerator = familyInstance.MEPModel.ConnectorManager.Connectors.GetEnumerator();
             try
             {
                 while (currConnectorEnumerator.MoveNext())
                 {
                     currConnector = (Connector)currConnectorEnumerator.Current;
-                    Transform instanceTransform = ((Instance)familyInstance).GetTransform().Inverse;
+                    Transform instanceTransform = familyInstance.GetTransform().Inverse;
                     currConnectorLocation = instanceTransform.OfPoint(currConnector.Origin);
                     XYZ connectorLocation = new XYZ(
                         currConnectorLocation.X*304.8,
@@ -178,7 +177,7 @@ namespace Welvidor.RevitCommonUtils {
             XPathNavigator dataXPathAirFlow;
 
             familyInstance = (FamilyInstance)(connector.Owner);
-            Transform instanceTransform = ((Instance)familyInstance).GetTransform().Inverse;
+            Transform instanceTransform = familyInstance.GetTransform().Inverse;
             newLocation = instanceTransform.OfPoint(connector.Origin);
             XYZ locationMm = new XYZ(
                 newLocation.X*304.8,
@@ -556,23 +555,14 @@ namespace Welvidor.RevitCommonUtils {
             
             if (blockIndex > 1)
             {
-                int currBlockIndex;
-                int currFamilyIndex;
-                currBlockIndex = blockIndex;
-                currFamilyIndex = familyIndex;
-                familyName = productCode + "_" + currFamilyIndex.ToString("00") + "-" + currBlockIndex.ToString("00");
+                familyName = productCode + "_" + familyIndex.ToString("00") + "-" + blockIndex.ToString("00");
                 StaticUtils.RemoveIllegalRfaCharacters(ref familyName);
             }
             else
             {
-                existingFamily = null;
                 do
                 {
-                    int currBlockIndex;
-                    int currFamilyIndex;
-                    currBlockIndex = blockIndex;
-                    currFamilyIndex = familyIndex;
-                    familyName = productCode + "_" + currFamilyIndex.ToString("00") + "-" + currBlockIndex.ToString("00");
+                    familyName = productCode + "_" + familyIndex.ToString("00") + "-" + blockIndex.ToString("00");
                     StaticUtils.RemoveIllegalRfaCharacters(ref familyName);
                     existingFamily = CElementIter.findFamily(m_project, familyName);
                     if (existingFamily != null)
