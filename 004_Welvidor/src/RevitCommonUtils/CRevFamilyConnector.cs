@@ -111,7 +111,7 @@ namespace Welvidor.RevitCommonUtils
                 }
                 else if (m_mepDiscipline == CMepDiscipline.MEP_PIPE)
                 {
-                    ((Element)m_familyDocument.OwnerFamily).get_Parameter(BuiltInParameter.SYSTEM_CLASSIFICATION_PARAM).Set(1);
+                    m_familyDocument.OwnerFamily.get_Parameter(BuiltInParameter.SYSTEM_CLASSIFICATION_PARAM).Set(1);
                     m_connectorElement = ConnectorElement.CreatePipeConnector(m_familyDocument,
                                                                                      m_pSystemType,
                                                                                      planarFace.Reference);
@@ -553,7 +553,7 @@ namespace Welvidor.RevitCommonUtils
         private bool createMovingConnector()
         {
             Transaction trans = null;
-            FamilyParameter agayn = null;
+            FamilyParameter familyParameter = null;
             PlanarFace planarFace = null;
             CRevFamilyParam famParam = null;
             Random random = null;
@@ -603,15 +603,15 @@ namespace Welvidor.RevitCommonUtils
                         foreach(CRevElementParam connHolderParam in m_connectorHolderParams)
                         {
                             famParam = connHolderParam.associatedFamilyParam;
-                            agayn = m_familyDocument.FamilyManager.get_Parameter(famParam.name);
-                            if (agayn != null)
+                            familyParameter = m_familyDocument.FamilyManager.get_Parameter(famParam.name);
+                            if (familyParameter != null)
                             {
-                                if (agayn.Definition.Name.IndexOf("concLocR") != -1)
+                                if (familyParameter.Definition.Name.IndexOf("concLocR") != -1)
                                 {
                                     random = new Random();
                                     randomNumber = random.Next(200) + random.Next(201, 1000);
                                     randomNumber = randomNumber / 100.0;
-                                    m_familyDocument.FamilyManager.Set(agayn, randomNumber);
+                                    m_familyDocument.FamilyManager.Set(familyParameter, randomNumber);
                                 }
                             }
                         }
@@ -637,7 +637,7 @@ namespace Welvidor.RevitCommonUtils
             XYZ p1 = null;
             XYZ p2 = null;
             XYZ p3 = null;
-            Line lineBounde1 = null;
+            Line lineBound1 = null;
             Line lineBound2 = null;
             Line lineBound3 = null;
             Line lineBound4 = null;
@@ -655,13 +655,13 @@ namespace Welvidor.RevitCommonUtils
                 p1 = p0.Subtract(faceDirection.Multiply(edgeLength));
                 p2 = p1.Subtract(vec1.Multiply(edgeLength));
                 p3 = p2.Add(faceDirection.Multiply(edgeLength));
-                lineBounde1 = Line.CreateBound(p0, p1);
+                lineBound1 = Line.CreateBound(p0, p1);
                 lineBound2 = Line.CreateBound(p1, p2);
                 lineBound3 = Line.CreateBound(p2, p3);
                 lineBound4 = Line.CreateBound(p3, p0);
                 array1 = new CurveArrArray();
                 array = new CurveArray();
-                array.Append(lineBounde1);
+                array.Append(lineBound1);
                 array.Append(lineBound2);
                 array.Append(lineBound3);
                 array.Append(lineBound4);
@@ -869,7 +869,6 @@ namespace Welvidor.RevitCommonUtils
             IEnumerator<Element> etor = null;
             Element elem = null;
             FamilySymbol familyTypeElement = null;
-            FamilySymbol foundFamilyTypeElement = null;
 
             elemClFilter = new ElementClassFilter(typeof(FamilySymbol));
             collector = new FilteredElementCollector(document);
@@ -884,8 +883,7 @@ namespace Welvidor.RevitCommonUtils
                     familyTypeElement = (FamilySymbol)elem;
                     if ((familyTypeElement.Name.Equals(symbolName, StringComparison.OrdinalIgnoreCase)) && (familyTypeElement.Family.Name.Equals(familyName, StringComparison.OrdinalIgnoreCase)) == true)
                     {
-                        foundFamilyTypeElement = familyTypeElement;
-                        return foundFamilyTypeElement;
+                        return familyTypeElement;
                     }
                 }
                 return null;
