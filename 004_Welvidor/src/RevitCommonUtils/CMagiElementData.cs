@@ -66,7 +66,6 @@ namespace Welvidor.RevitCommonUtils
                 CQbDataConverter qbdata = null;
                 IList<byte> binaryData = null;
                 
-                qbdata = null;
                 loadElementData();
                 if (isEmpty)
                 {

@@ -12,9 +12,7 @@ namespace Welvidor.RevitCommonUtils
         /// </summary>
         private void collectFamilyQData()
         {
-            string qpdStr = null;
-
-            qpdStr = readParameterValue(m_fSymbol, parameterByProperty(MagiProductProperty.Qpd));
+            string qpdStr = readParameterValue(m_fSymbol, parameterByProperty(MagiProductProperty.Qpd));
             if (string.IsNullOrEmpty(qpdStr))
             {
                 foreach (FamilySymbol fs in family.Symbols())

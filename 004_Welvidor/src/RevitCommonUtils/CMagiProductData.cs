@@ -13,7 +13,7 @@ namespace Welvidor.RevitCommonUtils
     /// </summary>
     public partial class CMagiProductData
     {
-        private bool hdu;
+        private bool m_commitOnChange;
         private Element m_elem;
         private FamilySymbol m_fSymbol;
         private CMagiElementData m_extsData;
@@ -194,10 +194,7 @@ namespace Welvidor.RevitCommonUtils
             {
                 readQData();
 
-                string retVal = null;
-                retVal = (m_qData != null) ? m_qData.ToString() : string.Empty;
-
-                return retVal;
+                return (m_qData != null) ? m_qData.ToString() : string.Empty;
             }
             set
             {
@@ -214,10 +211,7 @@ namespace Welvidor.RevitCommonUtils
             {
                 readQData();
 
-                CQbDataConverter retVal = null;
-
-                retVal = m_qData;
-                return retVal;
+                return m_qData;
             }
         }
 
@@ -280,13 +274,12 @@ namespace Welvidor.RevitCommonUtils
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                bool retVal = hdu;
-                return retVal;
+                return m_commitOnChange;
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                hdu = value;
+                m_commitOnChange = value;
             }
         }
 
@@ -411,8 +404,7 @@ namespace Welvidor.RevitCommonUtils
         /// <returns>Internal state as string</returns>
         public override string ToString()
         {
-            StringBuilder ret = null;
-            ret = new StringBuilder();
+            StringBuilder ret = new StringBuilder();
 
             ret.Append("Data in legacy format: ");
             ret.AppendLine(dataInLegacyFormat ? "Yes" : "No");
@@ -455,8 +447,7 @@ namespace Welvidor.RevitCommonUtils
                 ret.AppendLine(XML);
             }
 
-            string rets = ret.ToString();
-            return rets;
+            return ret.ToString();
         }
 
         /// <summary>
@@ -631,10 +622,8 @@ namespace Welvidor.RevitCommonUtils
 
         private string readExtStorageValue(MagiProductProperty prop)
         {
-            string retVal = null;
             ElementDataField field = extFieldByProperty(prop);
-            retVal = m_extsData.valueStr(field);
-            return retVal;
+            return m_extsData.valueStr(field);
         }
 
         private void readQData()
@@ -732,8 +721,7 @@ namespace Welvidor.RevitCommonUtils
                 m_extsData.save();
             }
 
-            bool retVal = true;
-            return retVal;
+            return true;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]

@@ -56,9 +56,7 @@ namespace Welvidor.RevitCommonUtils
 		/// <returns>Byte array as hex string</returns>
 		public override string ToString()
 		{
-			StringBuilder hex = null;
-
-			hex = new StringBuilder(m_bytes.Count << 1);
+			StringBuilder hex = new StringBuilder(m_bytes.Count << 1);
 
 			for (int i = 0; i < m_bytes.Count; i++)
 			{
