@@ -33,9 +33,8 @@ namespace Welvidor.RevitCommonUtils
             CProductFamily productFamily = null;
             CFamilyBuilder familyBuilder = null;
             CQbase* qb = null;
-            string templateFolder = null;
+            string templateFolder = "";
 
-            templateFolder = "";
             if (!this.m_xmlParser.openXmlForRead(new System.IO.StreamReader(this.m_xmlStream)))
             {
                 return null;
@@ -117,8 +116,7 @@ namespace Welvidor.RevitCommonUtils
         [return: MarshalAs(UnmanagedType.U1)]
         private unsafe bool overrideQModelParams(CQbase* qb, CProductFamily productFamily)
         {
-            string paramsString = null;
-            paramsString = "";
+            string paramsString = "";
             if (!this.m_xmlParser.queryStringValue("//QModelParams", ref paramsString))
             {
                 return true;
@@ -133,15 +131,13 @@ namespace Welvidor.RevitCommonUtils
         [return: MarshalAs(UnmanagedType.U1)]
         private unsafe bool openQb(ref string templateFolder, CQbase* qb)
         {
-            string qbFilepath = null;
-            string qpdFilepath = null;
-            qpdFilepath = "";
-            qbFilepath = "";
+            string ddqFilepath = "";
+            string qpdFilepath = "";
             if (!this.m_xmlParser.queryStringValue("//QPD/Filename", ref qpdFilepath))
             {
                 return false;
             }
-            if (!this.m_xmlParser.queryStringValue("//DDQ/Filename", ref qbFilepath))
+            if (!this.m_xmlParser.queryStringValue("//DDQ/Filename", ref ddqFilepath))
             {
                 return false;
             }
@@ -149,7 +145,7 @@ namespace Welvidor.RevitCommonUtils
             {
                 return false;
             }
-            if (!QpdUtils.openQb(qb, qbFilepath, qpdFilepath, true))
+            if (!QpdUtils.openQb(qb, ddqFilepath, qpdFilepath, true))
             {
                 return false;
             }
@@ -158,15 +154,11 @@ namespace Welvidor.RevitCommonUtils
 
         private unsafe CProductFamily createProductFamily(CQbase* qb)
         {
-            string productID = null;
-            string rfaFilename = null;
-            string classString = null;
-            string PartNumber = null;
+            string productID = "";
+            string rfaFilename = "";
+            string classString = "";
+            string partNumber = "";
             int classID = 0;
-            rfaFilename = "";
-            productID = "";
-            PartNumber = "";
-            classString = "";
             if (this.m_xmlParser.queryStringValue("//QPDClass/Name", ref classString))
             {
                 classID = QpdUtils.partClassNameToId(classString);
@@ -183,9 +175,9 @@ namespace Welvidor.RevitCommonUtils
             {
                 StaticUtils.RemoveIllegalRfaCharacters(ref rfaFilename);
             }
-            PartNumber = productID;
-            StaticUtils.RemoveIllegalRevitCharacters(ref PartNumber);
-            return CProductFamily.createProductFamily(qb, classID, productID, rfaFilename, PartNumber);
+            partNumber = productID;
+            StaticUtils.RemoveIllegalRevitCharacters(ref partNumber);
+            return CProductFamily.createProductFamily(qb, classID, productID, rfaFilename, partNumber);
         }
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
