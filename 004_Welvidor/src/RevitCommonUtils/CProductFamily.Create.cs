@@ -411,9 +411,6 @@ namespace Welvidor.RevitCommonUtils
         }
 
         /// <summary>
-        /// The product's connectors as family connectors: place and direction in feet, pipe size in feet.
-        /// </summary>
-        /// <summary>
         /// A named text of the selected product ("" when it has none).
         /// </summary>
         protected static string qbText(CQbase* qb, string name)
@@ -426,6 +423,9 @@ namespace Welvidor.RevitCommonUtils
             return (text == null ? "" : new string(text));
         }
 
+        /// <summary>
+        /// The product's connectors as family connectors: place and direction in feet, pipe size in feet.
+        /// </summary>
         private static List<CRevFamilyConnector> qbConnectors(CQbase* qb)
         {
             List<CRevFamilyConnector> connectors = new List<CRevFamilyConnector>();
