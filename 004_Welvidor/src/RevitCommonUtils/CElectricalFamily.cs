@@ -110,9 +110,7 @@ public class CElectricalFamily : CProductFamily
     {
         get
         {
-            Boolean rtVal = true;
-                
-            return rtVal;
+            return true;
         }
     }
 

@@ -160,9 +160,7 @@ public class CGasDeviceFamily : CProductFamily
     // skips a conector
     public override Boolean skipConnector(Int32 qmdConnectorTypeId)
     {
-        Boolean rtVal = false;
-
-        return rtVal;
+        return false;
     }
 }
 

@@ -47,8 +47,7 @@ namespace Welvidor.RevitCommonUtils
         {
             get
             {
-                int visibility = base.geometryVisibility;
-                return visibility;
+                return base.geometryVisibility;
             }
         }
 

@@ -92,8 +92,7 @@ namespace Welvidor.RevitCommonUtils
         {
             get
             {
-                BuiltInCategory cat = QpdUtils.getBuiltInCategory(m_rfaCategory);
-                return (cat);
+                return (QpdUtils.getBuiltInCategory(m_rfaCategory));
             }
         }
 

@@ -98,9 +98,7 @@ namespace Welvidor.RevitCommonUtils
 
         public override bool skipConnector(int qmdConnectorTypeId)
         {
-            bool skip = false;
-
-            return skip;
+            return false;
         }
 
         public override void setBuiltInFamilyParams()

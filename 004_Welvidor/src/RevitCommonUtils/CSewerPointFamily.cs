@@ -160,9 +160,7 @@ namespace Welvidor.RevitCommonUtils
 
         public override bool skipConnector(int qmdConnectorTypeId)
         {
-            bool skip = false;
-
-            return skip;
+            return false;
         }
     }
 }

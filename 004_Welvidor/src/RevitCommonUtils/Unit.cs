@@ -6,8 +6,7 @@ namespace Welvidor.RevitCommonUtils
 
       public double mmTofeet(double mm)
       {
-         double ft = mm * 0.00328083989501312;
-         return ft;
+         return mm * 0.00328083989501312;
       }
 
       public double PI
