@@ -111,15 +111,14 @@ namespace Welvidor.RevitCommonUtils
         override public void setBuiltInFamilyParams()
         {
             CParamDef builtInPar = null;
-            string catBuiltInCat = "";
+            string defaultValue = "";
 
             BuiltInCategory builtInCat = builtInCategory;
             builtInPar = new CParamDef();
             builtInPar.paramId = -1114206;
-            catBuiltInCat = "";
-            if (m_partClassId == 203 || m_partClassId == 204) catBuiltInCat = "23";
-            else catBuiltInCat = "4";
-            builtInPar.categoryBindings.Add(new CCategoryBinding(builtInCat, false, false, catBuiltInCat, ""));
+            if (m_partClassId == 203 || m_partClassId == 204) defaultValue = "23";
+            else defaultValue = "4";
+            builtInPar.categoryBindings.Add(new CCategoryBinding(builtInCat, false, false, defaultValue, ""));
             m_builtInFamilyParams.Add(builtInPar);
         }
 

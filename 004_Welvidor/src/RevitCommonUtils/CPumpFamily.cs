@@ -175,13 +175,11 @@ namespace Welvidor.RevitCommonUtils
             String fam_param_val = "";
 
             CParamDef pDef = null;
-            fam_param_val = "";
 
             BuiltInCategory builtInCat = builtInCategory;
 
             pDef = new CParamDef();
             pDef.paramId = -1114206;
-            fam_param_val = "";
 
             if (connectorsInLine)
                 fam_param_val = "4";
