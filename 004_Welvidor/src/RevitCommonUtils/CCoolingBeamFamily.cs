@@ -33,7 +33,7 @@ namespace Welvidor.RevitCommonUtils
             String familyName,
             String symbolName,
             String twoDFilename,
-            CMcSymbolModel* m_mcs2Dsymbol,
+            CMcSymbolModel* mcs2Dsymbol,
 
             double heatingPipeSize, //in feet!
             double coolingPipeSize, //in feet!
@@ -50,7 +50,7 @@ namespace Welvidor.RevitCommonUtils
             familyName,
             symbolName,
             twoDFilename,
-            m_mcs2Dsymbol,
+            mcs2Dsymbol,
             heatingPipeSize, //in feet!
             coolingPipeSize, //in feet!
             rfaConnectors)
@@ -361,8 +361,7 @@ namespace Welvidor.RevitCommonUtils
 
             if (m_airArrowSymbol != null)
             {
-                var tmp1 = m_airArrowSymbol;
-                var ptr1 = (tmp1 != null) ? deleteMcSymbolModel(tmp1, 1) : null;
+                deleteMcSymbolModel(m_airArrowSymbol, 1);
                 m_airArrowSymbol = null;
             }
 

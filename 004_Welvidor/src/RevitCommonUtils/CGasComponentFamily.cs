@@ -16,23 +16,21 @@ namespace Welvidor.RevitCommonUtils
             string familyName,
             string symbolName,
             string twoDFilename,
-            CMcSymbolModel* m_mcs2Dsymbol,
+            CMcSymbolModel* mcs2Dsymbol,
             double pipeSize,
             CQpdSize* shapeSize)
             : base(partClassId, rfaCategory, productId, rfaParams, familyName, symbolName,
-            twoDFilename, m_mcs2Dsymbol, pipeSize, shapeSize)
+            twoDFilename, mcs2Dsymbol, pipeSize, shapeSize)
         {
 
         }
 
         public override void setConnectorParams(Autodesk.Revit.DB.Document doc)
         {
-            CRevFamilyConnector conn = null;
-
             string countStr = null;
             int connCount = m_rfaConnectors.Count > 1 ? 1 : 0;
 
-            foreach (CRevFamilyConnector tmpConn in m_rfaConnectors)
+            foreach (CRevFamilyConnector conn in m_rfaConnectors)
             {
                 if (connCount == 0)
                 {
@@ -42,7 +40,6 @@ namespace Welvidor.RevitCommonUtils
                 {
                     countStr = Convert.ToString(connCount);
                 }
-                conn = tmpConn;
                 if (conn.qmdTypeID >= 521 && conn.qmdTypeID <= 599)
                 {
                     if (conn.qmdTypeID >= 541 && conn.qmdTypeID <= 550)

@@ -20,11 +20,11 @@ namespace Welvidor.RevitCommonUtils
             string familyName,
             string symbolName,
             string twoDFilename,
-            CMcSymbolModel* m_mcs2Dsymbol,
+            CMcSymbolModel* mcs2Dsymbol,
             double pipeSize,
             CQpdSize* shapeSize)
             : base(partClassId, rfaCategory, productId, rfaParams, familyName, symbolName,
-            twoDFilename, m_mcs2Dsymbol, pipeSize, shapeSize)
+            twoDFilename, mcs2Dsymbol, pipeSize, shapeSize)
         {
             try
             {
@@ -47,15 +47,12 @@ namespace Welvidor.RevitCommonUtils
         {
             get
             {
-                int visibility = base.geometryVisibility;
-                return visibility;
+                return base.geometryVisibility;
             }
         }
 
         public override void setConnectorParams(Autodesk.Revit.DB.Document doc)
         {
-            CRevFamilyConnector conn = null;
-
             string countStr = null;
             int connCount = m_rfaConnectors.Count > 1 ? 1 : 0;
 
@@ -66,7 +63,7 @@ namespace Welvidor.RevitCommonUtils
             string supplyFormula = "";
             string returnFormula = "";
 
-            foreach (CRevFamilyConnector tmpConn in m_rfaConnectors)
+            foreach (CRevFamilyConnector conn in m_rfaConnectors)
             {
                 if (connCount == 0)
                 {
@@ -76,12 +73,11 @@ namespace Welvidor.RevitCommonUtils
                 {
                     countStr = Convert.ToString(connCount);
                 }
-                conn = tmpConn;
                 if (conn.qmdTypeID >= 301 && conn.qmdTypeID <= 379)
                 {
                     if (m_subTypeCode == 1)
                     {
-                        conn.pSystemType = (PipeSystemType)29;
+                        conn.pSystemType = PipeSystemType.Global;
                         if (conn.qmdTypeID == 301)
                         {
                             conn.connectorParamsAdd((BuiltInParameter)(-1140000), new CRevParamValue("Main_1_1"));
@@ -272,9 +268,9 @@ namespace Welvidor.RevitCommonUtils
 
             if (m_subTypeCode == 2)
             {   // update paramaters with formula
-                foreach (CRevFamilyConnector connn in m_rfaConnectors)
+                foreach (CRevFamilyConnector connector in m_rfaConnectors)
                 {
-                    foreach (CRevElementParam cparm in connn.connectorParams)
+                    foreach (CRevElementParam cparm in connector.connectorParams)
                     {
                         if (cparm.associatedFamilyParam == null)
                             continue;

@@ -16,11 +16,11 @@ namespace Welvidor.RevitCommonUtils
             string familyName,
             string symbolName,
             string twoDFilename,
-            CMcSymbolModel* m_mcs2Dsymbol,
+            CMcSymbolModel* mcs2Dsymbol,
             double pipeSize,
             CQpdSize* shapeSize)
             : base(partClassId, rfaCategory, productId, rfaParams, familyName, symbolName,
-            twoDFilename, m_mcs2Dsymbol, pipeSize, shapeSize)
+            twoDFilename, mcs2Dsymbol, pipeSize, shapeSize)
         {
             try
             {
@@ -38,12 +38,10 @@ namespace Welvidor.RevitCommonUtils
 
         public override void setConnectorParams(Autodesk.Revit.DB.Document doc)
         {
-            CRevFamilyConnector conn = null;
-
             string countStr = null;
             int connCount = m_rfaConnectors.Count > 1 ? 1 : 0;
 
-            foreach (CRevFamilyConnector tmpConn in m_rfaConnectors)
+            foreach (CRevFamilyConnector conn in m_rfaConnectors)
             {
                 if (connCount == 0)
                 {
@@ -53,10 +51,9 @@ namespace Welvidor.RevitCommonUtils
                 {
                     countStr = Convert.ToString(connCount);
                 }
-                conn = tmpConn;
                 if (conn.qmdTypeID >= 601 && conn.qmdTypeID <= 619)
                 {
-                    conn.pSystemType = (PipeSystemType)29;
+                    conn.pSystemType = PipeSystemType.Global;
                     conn.mepDiscipline = CMepDiscipline.E_MEP_HI_SYSTEM;
                     conn.creationMethod = CConnectorCreationMethod.E_UNDERSIDE;
                     conn.holderParamsAdd(
@@ -101,9 +98,7 @@ namespace Welvidor.RevitCommonUtils
 
         public override bool skipConnector(int qmdConnectorTypeId)
         {
-            bool skip = false;
-
-            return skip;
+            return false;
         }
 
         public override void setBuiltInFamilyParams()

@@ -20,9 +20,9 @@ namespace Welvidor.RevitCommonUtils
             string familyName,
             string symbolName,
             string twoDFilename,
-            CMcSymbolModel* m_mcs2Dsymbol)
+            CMcSymbolModel* mcs2Dsymbol)
             : base(partClassId, rfaCategory, productId, rfaParams, familyName, symbolName,
-            twoDFilename, m_mcs2Dsymbol, 0)
+            twoDFilename, mcs2Dsymbol, 0)
         {
             try
             {
@@ -84,12 +84,10 @@ namespace Welvidor.RevitCommonUtils
 
         public override void setConnectorParams(Autodesk.Revit.DB.Document doc)
         {
-            CRevFamilyConnector conn = null;
-
             string countStr = null;
             int connCount = m_rfaConnectors.Count > 1 ? 1 : 0;
 
-            foreach (CRevFamilyConnector tmpConn in m_rfaConnectors)
+            foreach (CRevFamilyConnector conn in m_rfaConnectors)
             {
                 if (connCount == 0)
                 {
@@ -99,10 +97,9 @@ namespace Welvidor.RevitCommonUtils
                 {
                     countStr = Convert.ToString(connCount);
                 }
-                conn = tmpConn;
                 if (conn.qmdTypeID >= m_qmdConnectorIdStart && conn.qmdTypeID <= m_qmdConnectorIdEnd)
                 {
-                    conn.pSystemType = (PipeSystemType)16;
+                    conn.pSystemType = PipeSystemType.Sanitary;
                     conn.mepDiscipline = CMepDiscipline.E_MEP_HI_SYSTEM;
                     conn.creationMethod = CConnectorCreationMethod.E_UNDERSIDE;
                     conn.holderParamsAdd(
@@ -163,9 +160,7 @@ namespace Welvidor.RevitCommonUtils
 
         public override bool skipConnector(int qmdConnectorTypeId)
         {
-            bool skip = false;
-
-            return skip;
+            return false;
         }
     }
 }

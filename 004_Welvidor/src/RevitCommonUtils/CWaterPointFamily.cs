@@ -26,7 +26,7 @@ public class CWaterPointFamily : CSewerPointFamily
                                string    familyName,
                                string    symbolName,
                                string    twoDFilename,
-                               CMcSymbolModel* m_mcs2Dsymbol)
+                               CMcSymbolModel* mcs2Dsymbol)
         : base(partClassId,
                           rfaCategory,
                           productId,
@@ -34,7 +34,7 @@ public class CWaterPointFamily : CSewerPointFamily
                           familyName,
                           symbolName,
                           twoDFilename,
-                          m_mcs2Dsymbol)
+                          mcs2Dsymbol)
     {
         try
         {
@@ -88,9 +88,9 @@ public class CWaterPointFamily : CSewerPointFamily
 
     public override unsafe void setRfaParams(CQbase* qb)
     {
-        Double cor;
-        cor = m_pipeSize / 2;
-        m_rfaParams = addMissingRfaParams(m_rfaParams, "MC_R", cor.ToString());
+        Double radius;
+        radius = m_pipeSize / 2;
+        m_rfaParams = addMissingRfaParams(m_rfaParams, "MC_R", radius.ToString());
     }
 
 
