@@ -555,8 +555,8 @@ namespace Welvidor
                         tr.Start();
                         m_rfaViews = new CRfaView(m_familyDoc);
                         m_rfaRefrencePlances = new CRfaRefrencePlane(m_familyDoc);
-                        m_qmdRfaCreater = new CQmdToRfaFamilyCreater(m_familyDoc, m_qm, m_qmr, m_productFamily, m_rotating_CsId);
-                        if (!m_qmdRfaCreater.createSolids())
+                        m_qmdRfaCreator = new CQmdToRfaFamilyCreator(m_familyDoc, m_qm, m_qmr, m_productFamily, m_rotating_CsId);
+                        if (!m_qmdRfaCreator.createSolids())
                         {
                             return false;
                         }

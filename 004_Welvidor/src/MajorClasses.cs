@@ -533,7 +533,7 @@ namespace Welvidor
             private unsafe CQmodel* m_qm;
             private unsafe CQmodelRfa* m_qmr;
             private CProductFamily m_productFamily;
-            private CQmdToRfaFamilyCreater m_qmdRfaCreater;
+            private CQmdToRfaFamilyCreator m_qmdRfaCreator;
             private CQmdToRfaConstrainsManager m_qmdRfaConstMgr;
             private CQmdToRfaConnectorManager m_qmdRfaConnMgr;
             private CRfaRefrencePlane m_rfaRefrencePlances;

@@ -6,9 +6,9 @@ using Welvidor.Revit.Qmodel;
 
 namespace Welvidor.RevitCommonUtils
 {
-    partial class CQmdToRfaFamilyCreater
+    partial class CQmdToRfaFamilyCreator
     {
-        unsafe public CQmdToRfaFamilyCreater(Autodesk.Revit.DB.Document familyDoc, CQmodel* qm, CQmodelRfa* qmr, CProductFamily productFamily, int rotating_CsId)
+        unsafe public CQmdToRfaFamilyCreator(Autodesk.Revit.DB.Document familyDoc, CQmodel* qm, CQmodelRfa* qmr, CProductFamily productFamily, int rotating_CsId)
         {
             m_familyDoc = familyDoc;
             m_familyCreator = familyDoc.FamilyCreate;
@@ -51,7 +51,7 @@ namespace Welvidor.RevitCommonUtils
                 }
                 catch (Exception ex)
                 {
-                    m_familyDoc.Application.WriteJournalComment("CQmdToRfaFamilyCreater: solid " + solid.qmdId + " not created:\n" + ex.ToString(), false);
+                    m_familyDoc.Application.WriteJournalComment("CQmdToRfaFamilyCreator: solid " + solid.qmdId + " not created:\n" + ex.ToString(), false);
                     return false;
                 }
                 try
@@ -60,7 +60,7 @@ namespace Welvidor.RevitCommonUtils
                 }
                 catch (Exception ex)
                 {
-                    m_familyDoc.Application.WriteJournalComment("CQmdToRfaFamilyCreater: constraints of solid " + solid.qmdId + ":\n" + ex.ToString(), false);
+                    m_familyDoc.Application.WriteJournalComment("CQmdToRfaFamilyCreator: constraints of solid " + solid.qmdId + ":\n" + ex.ToString(), false);
                 }
                 solid.mappedVisibleParam();
                 if (m_productFamily != null) solid.setVisibility(m_productFamily.geometryVisibility);

@@ -8,7 +8,7 @@ using Autodesk.Revit.Creation;
 
 namespace Welvidor.RevitCommonUtils
 {
-    partial class CQmdToRfaFamilyCreater
+    partial class CQmdToRfaFamilyCreator
     {
 
         Autodesk.Revit.DB.Document m_familyDoc = null;
