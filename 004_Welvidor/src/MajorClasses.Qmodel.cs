@@ -370,11 +370,11 @@ namespace Welvidor
             }
 
             [return: MarshalAs(UnmanagedType.U1)]
-            unsafe public override bool addConstrains()
+            unsafe public override bool addConstraints()
             {
                 associateOffset(m_solidElement.get_Parameter(BuiltInParameter.EXTRUSION_START_PARAM), CQmrSolid.planeId(m_sd));
                 associateOffset(m_solidElement.get_Parameter(BuiltInParameter.EXTRUSION_END_PARAM), CQmrSolid.endPlaneId(m_sd));
-                m_ConsMgr.addConstrainsToSketch(m_profile, m_profile.isRotatable);
+                m_ConsMgr.addConstraintsToSketch(m_profile, m_profile.isRotatable);
                 return true;
             }
         }
@@ -401,10 +401,10 @@ namespace Welvidor
             }
 
             [return: MarshalAs(UnmanagedType.U1)]
-            public override bool addConstrains()
+            public override bool addConstraints()
             {
-                m_ConsMgr.addConstrainsToSketch(m_profile, false);
-                m_ConsMgr.addConstrainsToProfileCurves_Lines(m_axis, m_axisRfaLine, m_ConsMgr.profileView(m_profile.normal), false);
+                m_ConsMgr.addConstraintsToSketch(m_profile, false);
+                m_ConsMgr.addConstraintsToProfileCurves_Lines(m_axis, m_axisRfaLine, m_ConsMgr.profileView(m_profile.normal), false);
                 return true;
             }
         }
@@ -432,10 +432,10 @@ namespace Welvidor
             }
 
             [return: MarshalAs(UnmanagedType.U1)]
-            public override bool addConstrains()
+            public override bool addConstraints()
             {
-                m_ConsMgr.addConstrainsToSketch(m_profilePath, false);
-                m_ConsMgr.addConstrainsToSketch(m_profile, m_profile.isRotatable);
+                m_ConsMgr.addConstraintsToSketch(m_profilePath, false);
+                m_ConsMgr.addConstraintsToSketch(m_profile, m_profile.isRotatable);
                 return true;
             }
         }
@@ -465,12 +465,12 @@ namespace Welvidor
             }
 
             [return: MarshalAs(UnmanagedType.U1)]
-            unsafe public override bool addConstrains()
+            unsafe public override bool addConstraints()
             {
                 associateOffset(m_solidElement.LookupParameter("First End"), CQmrSolid.planeId(m_sd));
                 associateOffset(m_solidElement.LookupParameter("Second End"), CQmrSolid.endPlaneId(m_sd));
-                m_ConsMgr.addConstrainsToSketch(m_bottomProfile, m_bottomProfile.isRotatable);
-                m_ConsMgr.addConstrainsToSketch(m_topProfile, m_topProfile.isRotatable);
+                m_ConsMgr.addConstraintsToSketch(m_bottomProfile, m_bottomProfile.isRotatable);
+                m_ConsMgr.addConstraintsToSketch(m_topProfile, m_topProfile.isRotatable);
                 return true;
             }
         }
@@ -500,11 +500,11 @@ namespace Welvidor
             }
 
             [return: MarshalAs(UnmanagedType.U1)]
-            public override bool addConstrains()
+            public override bool addConstraints()
             {
-                m_ConsMgr.addConstrainsToSketch(m_profilePath, false);
-                m_ConsMgr.addConstrainsToSketch(m_bottomProfile, m_bottomProfile.isRotatable);
-                m_ConsMgr.addConstrainsToSketch(m_topProfile, m_topProfile.isRotatable);
+                m_ConsMgr.addConstraintsToSketch(m_profilePath, false);
+                m_ConsMgr.addConstraintsToSketch(m_bottomProfile, m_bottomProfile.isRotatable);
+                m_ConsMgr.addConstraintsToSketch(m_topProfile, m_topProfile.isRotatable);
                 return true;
             }
         }

@@ -534,7 +534,7 @@ namespace Welvidor
             private unsafe CQmodelRfa* m_qmr;
             private CProductFamily m_productFamily;
             private CQmdToRfaFamilyCreator m_qmdRfaCreator;
-            private CQmdToRfaConstrainsManager m_qmdRfaConstMgr;
+            private CQmdToRfaConstraintsManager m_qmdRfaConstMgr;
             private CQmdToRfaConnectorManager m_qmdRfaConnMgr;
             private CRfaRefrencePlane m_rfaRefrencePlances;
             private CRfaView m_rfaViews;
@@ -606,7 +606,7 @@ namespace Welvidor
             unsafe protected CQmodelRfa* m_qmdRfaMdl;
             unsafe protected CQmrSolid* m_sd;
             protected CQmdToRfaProfile m_qmdToRfaProfile;
-            protected CQmdToRfaConstrainsManager m_ConsMgr;
+            protected CQmdToRfaConstraintsManager m_ConsMgr;
             protected Element m_solidElement;
             protected String m_visibleParam;
 
@@ -629,7 +629,7 @@ namespace Welvidor
                 m_qmdToRfaProfile = new CQmdToRfaProfile(familyDoc, qmdRfaMdl);
                 view = new CRfaView(familyDoc);
                 refPlane = new CRfaRefrencePlane(familyDoc);
-                m_ConsMgr = new CQmdToRfaConstrainsManager(familyDoc, view, refPlane, rotating_CsId);
+                m_ConsMgr = new CQmdToRfaConstraintsManager(familyDoc, view, refPlane, rotating_CsId);
 
 
                 if (Module1.gov(m_sd))
@@ -651,11 +651,11 @@ namespace Welvidor
             }
 
             /// <summary>
-            /// Add constrains for Revit object in Family Document
+            /// Add constraints for Revit object in Family Document
             /// </summary>
             /// <returns></returns>
             [return: MarshalAs(UnmanagedType.U1)]
-            public virtual bool addConstrains()
+            public virtual bool addConstraints()
             {
                 return false;
             }           

@@ -56,7 +56,7 @@ namespace Welvidor.RevitCommonUtils
                 }
                 try
                 {
-                    solid.addConstrains();
+                    solid.addConstraints();
                 }
                 catch (Exception ex)
                 {

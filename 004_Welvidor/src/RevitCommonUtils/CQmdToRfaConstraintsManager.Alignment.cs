@@ -4,9 +4,9 @@ using Autodesk.Revit.DB;
 
 namespace Welvidor.RevitCommonUtils
 {
-    partial class CQmdToRfaConstrainsManager
+    partial class CQmdToRfaConstraintsManager
     {
-        public CQmdToRfaConstrainsManager(Autodesk.Revit.DB.Document familyDoc, CRfaView rfaViews, CRfaRefrencePlane rfaRefPlanes, int rotating_CsId)
+        public CQmdToRfaConstraintsManager(Autodesk.Revit.DB.Document familyDoc, CRfaView rfaViews, CRfaRefrencePlane rfaRefPlanes, int rotating_CsId)
         {
             m_familyDoc = familyDoc;
             m_rfaViews = rfaViews;
@@ -22,15 +22,15 @@ namespace Welvidor.RevitCommonUtils
         /// <summary>
         /// Locks a point of a profile to the reference planes it lies on.
         /// </summary>
-        public void addAligmentToPoint(View vW_Profile, CRfaProfilePoint rfaPoint, Reference pointRef)
+        public void addAlignmentToPoint(View vW_Profile, CRfaProfilePoint rfaPoint, Reference pointRef)
         {
-            addAligmentToPoint(vW_Profile, rfaPoint, pointRef, 0);
+            addAlignmentToPoint(vW_Profile, rfaPoint, pointRef, 0);
         }
 
         /// <summary>
         /// Locks a point of a profile to the reference planes it lies on, but the one its curve is locked to (refId).
         /// </summary>
-        public void addAligmentToPoint(View vW_Profile, CRfaProfilePoint rfaPoint, Reference pointRef, int refId)
+        public void addAlignmentToPoint(View vW_Profile, CRfaProfilePoint rfaPoint, Reference pointRef, int refId)
         {
             ReferencePlane refPlane = null;
 
@@ -64,7 +64,7 @@ namespace Welvidor.RevitCommonUtils
         /// <summary>
         /// Locks a profile line to the reference plane it lies on and its end points to the others (not in a rotating profile).
         /// </summary>
-        public void addConstrainsToProfileCurves_Lines(ModelCurve modelCurve, CRfaLine rfaLine, View vW_Profile, bool isCAProfile)
+        public void addConstraintsToProfileCurves_Lines(ModelCurve modelCurve, CRfaLine rfaLine, View vW_Profile, bool isCAProfile)
         {
             ReferencePlane refPlane = null;
 
@@ -73,14 +73,14 @@ namespace Welvidor.RevitCommonUtils
             refPlane = m_rfaRefPlanes.refrencePlane(rfaLine.getReferenceId());
             if (refPlane != null)
                 m_familyDoc.FamilyCreate.NewAlignment(vW_Profile, refPlane.GetReference(), modelCurve.GeometryCurve.Reference);
-            addAligmentToEndPoints(vW_Profile, modelCurve.GeometryCurve, rfaLine);
+            addAlignmentToEndPoints(vW_Profile, modelCurve.GeometryCurve, rfaLine);
         }
 
         /// <summary>
         /// The constraints of a profile sketch: circles and arcs get their centres locked and their radii labelled
         /// with their variables, lines are locked to the reference planes.
         /// </summary>
-        public void addConstrainsToSketch(CRfaSketch rfaSketch, bool isCAProfile)
+        public void addConstraintsToSketch(CRfaSketch rfaSketch, bool isCAProfile)
         {
             View vW_Profile = profileView(rfaSketch.normal);
             FamilyParameter param = null;
@@ -98,7 +98,7 @@ namespace Welvidor.RevitCommonUtils
                         param = string.IsNullOrEmpty(circle.center.variableName) ? null : m_familyDoc.FamilyManager.get_Parameter(circle.center.variableName);
                         foreach (ModelCurve mc in CQmdToRfaUtils.getRfaSketchCurves(m_familyDoc, circle, rfaSketch.profile))
                         {
-                            if (!isCAProfile) addAligmentToPoint(vW_Profile, circle.center, ((ModelArc)mc).CenterPointReference);
+                            if (!isCAProfile) addAlignmentToPoint(vW_Profile, circle.center, ((ModelArc)mc).CenterPointReference);
                             if (param == null) continue;
 
                             revitArc = (Arc)mc.GeometryCurve;
@@ -115,13 +115,13 @@ namespace Welvidor.RevitCommonUtils
 
                     if (curve is CRfaArc)
                     {
-                        if (!isCAProfile) addAligmentToEndPoints(vW_Profile, modelCurve.GeometryCurve, curve);
+                        if (!isCAProfile) addAlignmentToEndPoints(vW_Profile, modelCurve.GeometryCurve, curve);
                         if (!string.IsNullOrEmpty(((CRfaArc)curve).pointOnArc.variableName))
                             addDimByRadiusArc(vW_Profile, modelCurve, (CRfaArc)curve);
                     }
                     else
                     {
-                        addConstrainsToProfileCurves_Lines(modelCurve, (CRfaLine)curve, vW_Profile, isCAProfile);
+                        addConstraintsToProfileCurves_Lines(modelCurve, (CRfaLine)curve, vW_Profile, isCAProfile);
                     }
                 }
             }

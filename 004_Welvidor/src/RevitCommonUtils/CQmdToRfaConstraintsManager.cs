@@ -9,9 +9,9 @@ using Welvidor.Revit;
 
 namespace Welvidor.RevitCommonUtils
 {
-    partial class CQmdToRfaConstrainsManager
+    partial class CQmdToRfaConstraintsManager
     {
-        #region Fieds
+        #region Fields
 
         CRfaView m_rfaViews = null;
         CRfaRefrencePlane m_rfaRefPlanes = null;
@@ -20,7 +20,7 @@ namespace Welvidor.RevitCommonUtils
         #endregion
 
         
-        public void addConstrainsToPolygonProfile(View vW_Profile, CRfaSketch rfaSketch, List<CRfaCurve> currentCurveLoop, FamilyParameter polygonRadParam, bool  isDimByDiameter)
+        public void addConstraintsToPolygonProfile(View vW_Profile, CRfaSketch rfaSketch, List<CRfaCurve> currentCurveLoop, FamilyParameter polygonRadParam, bool  isDimByDiameter)
         {
             ModelCurve CurrentModelArc = null;
             Line l = null;
@@ -84,7 +84,7 @@ namespace Welvidor.RevitCommonUtils
 
             arc_u1 = (ModelArc)mc1;
             Revit_arc = (Arc)arc_u1.GeometryCurve;
-            addAligmentToPoint(vW_Profile, arc.center, arc_u1.CenterPointReference);
+            addAlignmentToPoint(vW_Profile, arc.center, arc_u1.CenterPointReference);
 
             createdModelCurves = new List<ModelCurve>();
             foreach (CRfaCurve curve in currentCurveLoop)
@@ -162,7 +162,7 @@ namespace Welvidor.RevitCommonUtils
             if (param_norefer != null)
                 param_norefer.Set(0);
 
-            addConstrainsToProfileCurves_Lines(mc, rfaLine, vW_Profile, isCAProfile);
+            addConstraintsToProfileCurves_Lines(mc, rfaLine, vW_Profile, isCAProfile);
 
             if (string.IsNullOrEmpty(rfaArc.pointOnArc.variableName))
                 return true;
@@ -180,10 +180,10 @@ namespace Welvidor.RevitCommonUtils
 
         }
 
-        public bool addAligmentToEndPoints(View vW_Profile, Curve cuve, CRfaCurve rfaCurve)
+        public bool addAlignmentToEndPoints(View vW_Profile, Curve cuve, CRfaCurve rfaCurve)
         {
-            addAligmentToPoint(vW_Profile, rfaCurve.getEndPoint(0), cuve.GetEndPointReference(0), rfaCurve.getReferenceId());
-            addAligmentToPoint(vW_Profile, rfaCurve.getEndPoint(1), cuve.GetEndPointReference(1), rfaCurve.getReferenceId());
+            addAlignmentToPoint(vW_Profile, rfaCurve.getEndPoint(0), cuve.GetEndPointReference(0), rfaCurve.getReferenceId());
+            addAlignmentToPoint(vW_Profile, rfaCurve.getEndPoint(1), cuve.GetEndPointReference(1), rfaCurve.getReferenceId());
             return true;
         }
 
