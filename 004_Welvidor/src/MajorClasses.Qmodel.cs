@@ -27,7 +27,7 @@ namespace Welvidor
         }
 
         /// <summary>
-        /// A standard reference plane that a profile point lies on (CRfaRefrencePlane: 1 Left/Right, 2 Front/Back, 3 XY).
+        /// A standard reference plane that a profile point lies on (CRfaReferencePlane: 1 Left/Right, 2 Front/Back, 3 XY).
         /// </summary>
         internal class CRfaReference
         {
@@ -95,7 +95,7 @@ namespace Welvidor
         # endregion Rfa Profile Point
 
 
-        # region Rfa View and Refrence Plane
+        # region Rfa View and Reference Plane
 
         internal partial class CRfaView
         {
@@ -132,12 +132,12 @@ namespace Welvidor
             }
         }
 
-        partial class CRfaRefrencePlane
+        partial class CRfaReferencePlane
         {
             /// <summary>
             /// The template's center planes; the XY plane is added (in the open transaction) when there is none.
             /// </summary>
-            public void getRefrencePlanes()
+            public void getReferencePlanes()
             {
                 m_LR_refPlane = CQmdToRfaUtils.getRefPlane(leftRightNameString, m_familyDoc);
                 m_FB_refPlane = CQmdToRfaUtils.getRefPlane(frontBackNameString, m_familyDoc);
@@ -153,7 +153,7 @@ namespace Welvidor
             /// <summary>
             /// The plane of a CRfaReference id.
             /// </summary>
-            public ReferencePlane refrencePlane(int referenceId)
+            public ReferencePlane referencePlane(int referenceId)
             {
                 switch (referenceId)
                 {
@@ -165,7 +165,7 @@ namespace Welvidor
             }
         }
 
-        # endregion Rfa View and Refrence Plane
+        # endregion Rfa View and Reference Plane
 
 
         #region CQmdToRfaProfile
@@ -554,7 +554,7 @@ namespace Welvidor
                     {
                         tr.Start();
                         m_rfaViews = new CRfaView(m_familyDoc);
-                        m_rfaRefrencePlances = new CRfaRefrencePlane(m_familyDoc);
+                        m_rfaReferencePlanes = new CRfaReferencePlane(m_familyDoc);
                         m_qmdRfaCreator = new CQmdToRfaFamilyCreator(m_familyDoc, m_qm, m_qmr, m_productFamily, m_rotating_CsId);
                         if (!m_qmdRfaCreator.createSolids())
                         {

@@ -536,7 +536,7 @@ namespace Welvidor
             private CQmdToRfaFamilyCreator m_qmdRfaCreator;
             private CQmdToRfaConstraintsManager m_qmdRfaConstMgr;
             private CQmdToRfaConnectorManager m_qmdRfaConnMgr;
-            private CRfaRefrencePlane m_rfaRefrencePlances;
+            private CRfaReferencePlane m_rfaReferencePlanes;
             private CRfaView m_rfaViews;
 
             #endregion Qmd2013ToRfa unmanaged & managed class objects
@@ -618,7 +618,7 @@ namespace Welvidor
             {
                 
                 CRfaView view = null;
-                CRfaRefrencePlane refPlane = null;
+                CRfaReferencePlane refPlane = null;
 
 
                 m_familyDoc = familyDoc;
@@ -628,7 +628,7 @@ namespace Welvidor
                
                 m_qmdToRfaProfile = new CQmdToRfaProfile(familyDoc, qmdRfaMdl);
                 view = new CRfaView(familyDoc);
-                refPlane = new CRfaRefrencePlane(familyDoc);
+                refPlane = new CRfaReferencePlane(familyDoc);
                 m_ConsMgr = new CQmdToRfaConstraintsManager(familyDoc, view, refPlane, rotating_CsId);
 
 
@@ -949,11 +949,11 @@ namespace Welvidor
         # endregion Rfa View class
 
 
-        #region Rfa Refrence Plane
+        #region Rfa Reference Plane
         /// <summary>
         /// Standard reference planes of the family document
         /// </summary>
-        partial class CRfaRefrencePlane 
+        partial class CRfaReferencePlane 
         {
             private ReferencePlane m_LR_refPlane;
             private ReferencePlane m_FB_refPlane;
@@ -963,12 +963,12 @@ namespace Welvidor
             private static string xyPlaneNameString = "XYPLANE";
             private static string leftRightNameString = "Center (Left/Right)";
 
-            #region Conctructor 
+            #region Constructor 
 
-            public CRfaRefrencePlane(Document familyDoc) 
+            public CRfaReferencePlane(Document familyDoc) 
             {
                 m_familyDoc = familyDoc;
-                getRefrencePlanes();
+                getReferencePlanes();
             }
 
             #endregion Constructor
@@ -992,7 +992,7 @@ namespace Welvidor
 
             #endregion Getter and setter methods
         }
-        #endregion Rfa Refrence Plane
+        #endregion Rfa Reference Plane
 
         #region CQmdToRfaProfile
         /// <summary>

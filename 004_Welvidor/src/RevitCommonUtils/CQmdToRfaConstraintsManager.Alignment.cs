@@ -6,7 +6,7 @@ namespace Welvidor.RevitCommonUtils
 {
     partial class CQmdToRfaConstraintsManager
     {
-        public CQmdToRfaConstraintsManager(Autodesk.Revit.DB.Document familyDoc, CRfaView rfaViews, CRfaRefrencePlane rfaRefPlanes, int rotating_CsId)
+        public CQmdToRfaConstraintsManager(Autodesk.Revit.DB.Document familyDoc, CRfaView rfaViews, CRfaReferencePlane rfaRefPlanes, int rotating_CsId)
         {
             m_familyDoc = familyDoc;
             m_rfaViews = rfaViews;
@@ -38,7 +38,7 @@ namespace Welvidor.RevitCommonUtils
             {
                 if (rfaRef.referenceId == refId) continue;
 
-                refPlane = m_rfaRefPlanes.refrencePlane(rfaRef.referenceId);
+                refPlane = m_rfaRefPlanes.referencePlane(rfaRef.referenceId);
                 if (refPlane != null)
                     m_familyDoc.FamilyCreate.NewAlignment(vW_Profile, refPlane.GetReference(), pointRef);
             }
@@ -70,7 +70,7 @@ namespace Welvidor.RevitCommonUtils
 
             if (isCAProfile) return;
 
-            refPlane = m_rfaRefPlanes.refrencePlane(rfaLine.getReferenceId());
+            refPlane = m_rfaRefPlanes.referencePlane(rfaLine.getReferenceId());
             if (refPlane != null)
                 m_familyDoc.FamilyCreate.NewAlignment(vW_Profile, refPlane.GetReference(), modelCurve.GeometryCurve.Reference);
             addAlignmentToEndPoints(vW_Profile, modelCurve.GeometryCurve, rfaLine);

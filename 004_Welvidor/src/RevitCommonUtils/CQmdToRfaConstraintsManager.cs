@@ -14,7 +14,7 @@ namespace Welvidor.RevitCommonUtils
         #region Fields
 
         CRfaView m_rfaViews = null;
-        CRfaRefrencePlane m_rfaRefPlanes = null;
+        CRfaReferencePlane m_rfaRefPlanes = null;
         Autodesk.Revit.DB.Document m_familyDoc = null;
         int m_rotating_CsId = -1;
         #endregion
