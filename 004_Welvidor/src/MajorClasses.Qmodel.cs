@@ -51,14 +51,14 @@ namespace Welvidor
         {
             private List<CRfaReference> m_rfaDimensions;
             private XYZ m_rfaPoint;
-            private int m_cuveType;
+            private int m_curveType;
             private string m_variableName;
 
-            public CRfaProfilePoint(IEnumerable<CRfaReference> rfaDimensions, XYZ rfaPoint, int cuveType, string variableName)
+            public CRfaProfilePoint(IEnumerable<CRfaReference> rfaDimensions, XYZ rfaPoint, int curveType, string variableName)
             {
                 m_rfaDimensions = new List<CRfaReference>(rfaDimensions);
                 m_rfaPoint = rfaPoint;
-                m_cuveType = cuveType;
+                m_curveType = curveType;
                 m_variableName = variableName;
             }
 
@@ -72,9 +72,9 @@ namespace Welvidor
                 get { return m_rfaPoint; }
             }
 
-            public int cuveType
+            public int curveType
             {
-                get { return m_cuveType; }
+                get { return m_curveType; }
             }
 
             public string variableName
@@ -88,7 +88,7 @@ namespace Welvidor
             public CRfaProfilePoint getTranslatedPoint(XYZ moveVector)
             {
                 return new CRfaProfilePoint(m_rfaDimensions.Where(r => Math.Abs(moveVector[r.referenceId - 1]) < 1e-9),
-                    m_rfaPoint.Add(moveVector), m_cuveType, m_variableName);
+                    m_rfaPoint.Add(moveVector), m_curveType, m_variableName);
             }
         }
 
@@ -109,8 +109,8 @@ namespace Welvidor
 
                 foreach (View view in new FilteredElementCollector(familyDoc).OfClass(typeof(View)))
                 {
-                    if (view.ViewType == ViewType.FloorPlan && (m_refLevlVw == null || view.Name == "Ref. Level"))
-                        m_refLevlVw = view;
+                    if (view.ViewType == ViewType.FloorPlan && (m_refLevelVw == null || view.Name == "Ref. Level"))
+                        m_refLevelVw = view;
                     else if (view.ViewType == ViewType.Elevation && view.Name == "Front")
                         m_frontVw = view;
                     else if (view.ViewType == ViewType.Elevation && view.Name == "Left")
@@ -125,7 +125,7 @@ namespace Welvidor
             /// </summary>
             public View viewOf(XYZ normal)
             {
-                if (Math.Abs(normal.Z) > 1 - 1e-9) return m_refLevlVw;
+                if (Math.Abs(normal.Z) > 1 - 1e-9) return m_refLevelVw;
                 if (Math.Abs(normal.Y) > 1 - 1e-9) return m_frontVw;
                 if (Math.Abs(normal.X) > 1 - 1e-9) return m_leftVw;
                 return m_3dVw;

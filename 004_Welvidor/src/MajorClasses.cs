@@ -25,7 +25,7 @@ namespace Welvidor
         {
             protected List<CRfaProfilePoint> m_rfaEndPoints;
             protected Curve m_curve;
-            protected int m_cuveRefId;
+            protected int m_curveRefId;
 
             public abstract bool isCyclic { [return: MarshalAs(UnmanagedType.U1)] get; }            
             [return: MarshalAs(UnmanagedType.U1)] public abstract bool isEqual(Curve line);
@@ -45,7 +45,7 @@ namespace Welvidor
 
             public virtual int getReferenceId()
             {
-                return m_cuveRefId;
+                return m_curveRefId;
             }
         }
 
@@ -81,7 +81,7 @@ namespace Welvidor
                         // Line with same reference if start and end both references to the same line (segment)
                         if (rfaStartPtRef.referenceId == rfaEndPtRef.referenceId) 
                         {
-                            m_cuveRefId = rfaStartPtRef.referenceId;
+                            m_curveRefId = rfaStartPtRef.referenceId;
                             break;
                         }
                     }
@@ -311,7 +311,7 @@ namespace Welvidor
             private int m_qmdSktPlnId;
             private XYZ m_origin;
             private XYZ m_normal;
-            private ElementId ownerSoildId;
+            private ElementId ownerSolidId;
             private CurveLoopType m_curveLoopType;
             private List<List<CRfaCurve>> m_curveLstList;
 
@@ -469,7 +469,7 @@ namespace Welvidor
             public int qmdSktPlnId;
             public XYZ origin;
             public XYZ normal;
-            public ElementId ownerSoildId;
+            public ElementId ownerSolidId;
             public List<List<CRfaProfilePoint>> m_rfaProfilePoints;
             public List<List<CRfaCurve>> m_curveLstList;
 
@@ -481,14 +481,14 @@ namespace Welvidor
             }
         }
 
-        #endregion Rfa path for swap
+        #endregion Rfa path for sweep
 
         #region Rfa Element
 
         internal class CRfaElement
         {
             public ElementId rfaElementId;
-            public int qmdPrimtiveId;
+            public int qmdPrimitiveId;
             public XYZ pos;
             public int conctHostDsgnPlnId;
             public int conctLockDsgnPlnId;
@@ -504,7 +504,7 @@ namespace Welvidor
             public CRfaElement()
             {
                 rfaElementId = null;
-                qmdPrimtiveId = -1;
+                qmdPrimitiveId = -1;
                 conctLockDsgnPlnIds = new List<int>();
             }
         }
@@ -721,7 +721,7 @@ namespace Welvidor
 
             # endregion Rfa Solid methods
 
-            # region Getter & Setter Rfs Solid
+            # region Getter & Setter Rfa Solid
 
             public Element solidElement 
             {
@@ -731,7 +731,7 @@ namespace Welvidor
             public bool isVoid { [return: MarshalAs(UnmanagedType.U1)] get { return m_isVoid; } [param: MarshalAs(UnmanagedType.U1)] set { m_isVoid = value; } }
             public int qmdId { get { return m_qmdId; } set { m_qmdId = value; } }
 
-            # endregion Getter & Setter Rfs Solid
+            # endregion Getter & Setter Rfa Solid
         }
 
         # endregion Rfa Solid
@@ -923,7 +923,7 @@ namespace Welvidor
         internal partial class CRfaView 
         {
 
-            private View m_refLevlVw = null;
+            private View m_refLevelVw = null;
             private View m_leftVw = null;
             private View m_frontVw = null;
             private View m_3dVw = null;
@@ -935,7 +935,7 @@ namespace Welvidor
             }
             public View planView 
             {
-                get { return m_refLevlVw; }
+                get { return m_refLevelVw; }
             }
             public View leftView 
             {

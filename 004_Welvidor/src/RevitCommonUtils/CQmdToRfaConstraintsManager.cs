@@ -180,10 +180,10 @@ namespace Welvidor.RevitCommonUtils
 
         }
 
-        public bool addAlignmentToEndPoints(View vW_Profile, Curve cuve, CRfaCurve rfaCurve)
+        public bool addAlignmentToEndPoints(View vW_Profile, Curve curve, CRfaCurve rfaCurve)
         {
-            addAlignmentToPoint(vW_Profile, rfaCurve.getEndPoint(0), cuve.GetEndPointReference(0), rfaCurve.getReferenceId());
-            addAlignmentToPoint(vW_Profile, rfaCurve.getEndPoint(1), cuve.GetEndPointReference(1), rfaCurve.getReferenceId());
+            addAlignmentToPoint(vW_Profile, rfaCurve.getEndPoint(0), curve.GetEndPointReference(0), rfaCurve.getReferenceId());
+            addAlignmentToPoint(vW_Profile, rfaCurve.getEndPoint(1), curve.GetEndPointReference(1), rfaCurve.getReferenceId());
             return true;
         }
 

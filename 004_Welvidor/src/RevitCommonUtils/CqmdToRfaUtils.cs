@@ -77,7 +77,7 @@ namespace Welvidor.RevitCommonUtils
         }
 
         
-        // -------------------- Conversion Metods ------------------------------------
+        // -------------------- Conversion Methods ------------------------------------
         public static XYZ MmToFeetPoint(XYZ mmIn)
         {
             XYZ xyzOut = new XYZ(mmIn.X / 304.8, mmIn.Y / 304.8, mmIn.Z / 304.8);
@@ -113,7 +113,7 @@ namespace Welvidor.RevitCommonUtils
             XYZ xyzOut = new XYZ(ftInX * 304.8, ftInY * 304.8, ftInZ * 304.8);
             return xyzOut;
         }
-        // -------------------- Conversion Metods ------------------------------------
+        // -------------------- Conversion Methods ------------------------------------
 
         public unsafe static String getDesignPlaneOffsetVariable(CQmodelRfa* qmdRfaMdl, int plnId)
         {
@@ -201,7 +201,7 @@ namespace Welvidor.RevitCommonUtils
             projPoint = projectToPlane(plane, pointToProject.rfaPoint);
 
             newPoint = new CRfaProfilePoint(pointToProject.rfaDimensions, projPoint,
-                pointToProject.cuveType, pointToProject.variableName);
+                pointToProject.curveType, pointToProject.variableName);
 
             return newPoint;
 
@@ -397,18 +397,18 @@ namespace Welvidor.RevitCommonUtils
             }
         }
 
-        public static Curve curveTransform(Curve cuve, double profileAngleTpXY, XYZ origin, XYZ profileNormal,
+        public static Curve curveTransform(Curve curve, double profileAngleToXY, XYZ origin, XYZ profileNormal,
             XYZ profileXaxis, XYZ pathPlaneNormal)
         {
             Transform transform = null;
 
             transform = Transform.CreateTranslation(XYZ.Zero.Subtract(origin));
 
-            cuve = cuve.CreateTransformed(transform);
+            curve = curve.CreateTransformed(transform);
 
-            transform = Transform.CreateRotationAtPoint(profileXaxis, profileAngleTpXY, XYZ.Zero);
+            transform = Transform.CreateRotationAtPoint(profileXaxis, profileAngleToXY, XYZ.Zero);
 
-            cuve = cuve.CreateTransformed(transform);
+            curve = curve.CreateTransformed(transform);
             
             XYZ xAxisToPlane = XYZ.BasisX;
             XYZ yAxisToPlane = XYZ.BasisY;
@@ -428,14 +428,14 @@ namespace Welvidor.RevitCommonUtils
                         diffAngleToProfXaxis = 2*Math.PI - diffAngleToProfXaxis;
                     }
                     transform = Transform.CreateRotationAtPoint(XYZ.BasisZ, diffAngleToProfXaxis, XYZ.Zero);
-                    cuve = cuve.CreateTransformed(transform);
+                    curve = curve.CreateTransformed(transform);
                 }
                 tPlane = new Plane(XYZ.BasisX, XYZ.Zero);
                 transform = Transform.CreateReflection(tPlane);
-                cuve = cuve.CreateTransformed(transform);
+                curve = curve.CreateTransformed(transform);
 
             }
-                //Normal OK and parralel to Z
+                //Normal OK and parallel to Z
             else if (Math.Abs(pathPlaneNormal.Z) < 0.0000001 &&
                 profileNormal.CrossProduct(zAxisToPlane).GetLength() < 0.0000001)
             {
@@ -451,10 +451,10 @@ namespace Welvidor.RevitCommonUtils
                             diffAngleToProfXaxis = 2*Math.PI - diffAngleToProfXaxis;
                         }
                         transform = Transform.CreateRotationAtPoint(XYZ.BasisZ, diffAngleToProfXaxis, XYZ.Zero);
-                        cuve = cuve.CreateTransformed(transform);
+                        curve = curve.CreateTransformed(transform);
                     }
                 }
-                    //Normal OK and parralel to X
+                    //Normal OK and parallel to X
                 else if (pathPlaneNormal.CrossProduct(xAxisToPlane).GetLength() < 0.0000001)
                 {
                     diffAngleToProfXaxis = xAxisToPlane.AngleTo(profileXaxis);
@@ -467,11 +467,11 @@ namespace Welvidor.RevitCommonUtils
                             diffAngleToProfXaxis = 2*Math.PI - diffAngleToProfXaxis;
                         }
                         transform = Transform.CreateRotationAtPoint(XYZ.BasisZ, diffAngleToProfXaxis, XYZ.Zero);
-                        cuve = cuve.CreateTransformed(transform);
+                        curve = curve.CreateTransformed(transform);
                     }
                     tPlane = new Plane(XYZ.BasisX, XYZ.Zero);
                     transform = Transform.CreateReflection(tPlane);
-                    cuve = cuve.CreateTransformed(transform);
+                    curve = curve.CreateTransformed(transform);
 
                 }
             } 
@@ -484,11 +484,11 @@ namespace Welvidor.RevitCommonUtils
                     Math.Abs(diffAngleToProfXaxis - Math.PI) > 0.0001)
                 {
                     transform = Transform.CreateRotationAtPoint(XYZ.BasisZ, diffAngleToProfXaxis, XYZ.Zero);
-                    cuve = cuve.CreateTransformed(transform);
+                    curve = curve.CreateTransformed(transform);
                 }
             }
             
-            return cuve;
+            return curve;
         }
 
         public static CurveArray getOffsetedCurves(CurveArray curveArrIn, XYZ profileNormal, double offset)
