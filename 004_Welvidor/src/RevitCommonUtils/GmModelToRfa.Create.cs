@@ -140,7 +140,7 @@ namespace Welvidor.RevitCommonUtils
          {
             case 1:
                QMDBox box = new QMDBox();
-               box.ExclutionThikness = feet(node->v[0]);
+               box.ExtrusionThickness = feet(node->v[0]);
                box.ProfilePointArray = pts;
                qmd = box;
                break;
@@ -212,7 +212,7 @@ namespace Welvidor.RevitCommonUtils
             case 10:
                QMDNut nut = new QMDNut();
                nut.Diameter1 = feet(node->v[0]);
-               nut.Heigth = feet(node->v[1]);
+               nut.Height = feet(node->v[1]);
                nut.NmbOfCorners = node->flags;
                qmd = nut;
                break;
@@ -238,7 +238,7 @@ namespace Welvidor.RevitCommonUtils
                qmd = circular;
                break;
             case 14:
-               QMDSecterFace sector = new QMDSecterFace();
+               QMDSectorFace sector = new QMDSectorFace();
                sector.Radius1 = feet(node->v[0]);
                sector.Angle = node->v[1];
                sector.StartP = pts[0];
@@ -285,14 +285,14 @@ namespace Welvidor.RevitCommonUtils
                else ((QMDBallsegment)qmd).Ballsegment(app, doc);
                break;
             case 6: ((QMDElbow)qmd).Elbow(app, doc); break;
-            case 7: ((QMDTorus)qmd).Trous(app, doc); break;
+            case 7: ((QMDTorus)qmd).Torus(app, doc); break;
             case 8: ((QMDCir_Rect_Reduction)qmd).Cir_Rect_Reduction(app, doc); break;
             case 9: ((QMDCPCollar)qmd).CPCollar(app, doc); break;
             case 10: ((QMDNut)qmd).Nut(app, doc); break;
             case 11: ((QMDThreePFace)qmd).ThreePFace(app, doc); break;
             case 12: ((QMDFourPFace)qmd).FourPFace(app, doc); break;
             case 13: ((QMDCircularFace)qmd).CircularFace(app, doc); break;
-            case 14: ((QMDSecterFace)qmd).SecterFace(app, doc); break;
+            case 14: ((QMDSectorFace)qmd).SectorFace(app, doc); break;
             case 15: ((QMDSegmentFace)qmd).SegmentFace(app, doc); break;
             case 16: ((QMDArcCornerFaceZeroWidth)qmd).ArcCornerFaceZeroWidth(app, doc); break;
          }

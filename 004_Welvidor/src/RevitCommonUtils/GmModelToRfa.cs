@@ -49,7 +49,7 @@ namespace Welvidor.RevitCommonUtils
       {
          *m = (lac * lac - lbc * lbc + lab * lab) / (2.0 * lab); //line AD 
          *n = Math.Abs(lab - *m);                                 //line BD 
-         *hc = Math.Sqrt(lac * lac - *m * *m);                    //heigth of triangle 
+         *hc = Math.Sqrt(lac * lac - *m * *m);                    //height of triangle 
       }      
 
       protected virtual void Dispose(bool A_0)

@@ -13,7 +13,7 @@ namespace Welvidor.RevitCommonUtils
     {
         private double m_radius1;
         private double m_angle;
-        private double m_heigth;
+        private double m_height;
         private XYZ m_startPoint;
         private XYZ m_endPoint;
         private XYZ m_pointOnArc;
@@ -26,11 +26,11 @@ namespace Welvidor.RevitCommonUtils
             }
         }
 
-        public double Heigth
+        public double Height
         {
             set
             {
-                m_heigth = value;
+                m_height = value;
             }
         }
 

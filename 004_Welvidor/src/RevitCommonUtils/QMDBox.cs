@@ -11,12 +11,12 @@ namespace Welvidor.RevitCommonUtils
 	public class QMDBox:QMDBase
 	{
 		#region private member
-		double m_exclutionThikness;
+		double m_extrusionThickness;
 		List<XYZ> m_pointArray;
 		#endregion
 		#region interface property
-		public double ExclutionThikness
-		{set{m_exclutionThikness = value;}}
+		public double ExtrusionThickness
+		{set{m_extrusionThickness = value;}}
 		public List<XYZ> ProfilePointArray
 		{set{m_pointArray = value;}}
 		#endregion
@@ -72,11 +72,11 @@ namespace Welvidor.RevitCommonUtils
 				 curvearrarray1.Append(curvearr1);
 				 un = new Unit();
 				 E = un.mmTofeet(0.1);
-				 if(m_exclutionThikness<2*E)
-				 {m_exclutionThikness = 2*E;}
+				 if(m_extrusionThickness<2*E)
+				 {m_extrusionThickness = 2*E;}
 				 newsweep = familyCreate.NewExtrusion(true, curvearrarray1,sketchPlane1,0.1);
 				 newsweep.StartOffset = 0;
-				 newsweep.EndOffset = m_exclutionThikness;
+				 newsweep.EndOffset = m_extrusionThickness;
 				 
 			}
 			catch(Exception ex)

@@ -37,7 +37,7 @@ namespace Welvidor.RevitCommonUtils
     /// <summary>
     /// 
     /// </summary>
-    public Double Heigth
+    public Double Height
     {
       set { m_height = value; }
     }

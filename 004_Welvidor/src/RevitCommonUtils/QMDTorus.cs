@@ -17,7 +17,7 @@ namespace Welvidor.RevitCommonUtils
   	{set{m_radius2 = value;}}
     #endregion
   	#region method
-  	public void Trous(Autodesk.Revit.ApplicationServices.Application m_revitApp,Autodesk.Revit.DB.Document m_familyDocument)
+  	public void Torus(Autodesk.Revit.ApplicationServices.Application m_revitApp,Autodesk.Revit.DB.Document m_familyDocument)
   	{ 	FamilyItemFactory familyCreate = null;
   		XYZ p1 = null;
   		Plane plane1 = null;
@@ -79,7 +79,7 @@ namespace Welvidor.RevitCommonUtils
   			m_errorInfo = m_errorInfo + "QMDTorus/Unexpected exceptions occur When Creating Torus : " + e1.ToString() + "\r\n";
   		}
     }
-    //end of method Trous
+    //end of method Torus
   	#endregion
 }
 }

@@ -12,7 +12,7 @@ using Autodesk.Revit.UI;
 
 namespace Welvidor.RevitCommonUtils
 {
-    public class QMDSecterFace : QMDBase
+    public class QMDSectorFace : QMDBase
     {
         private double m_radius1;
         private double m_angle;
@@ -61,7 +61,7 @@ namespace Welvidor.RevitCommonUtils
         }
         
         
-        public void SecterFace(
+        public void SectorFace(
               Autodesk.Revit.ApplicationServices.Application m_revitApp,
               Autodesk.Revit.DB.Document m_familyDocument)
         {
@@ -123,7 +123,7 @@ namespace Welvidor.RevitCommonUtils
             {
                 m_errCount++;
                 geomErr = 1;
-                this.m_errorInfo += "QMDSecterFace/Unexpected exceptions occur When Creating SecterFace : " + e.ToString() + "\r\n";
+                this.m_errorInfo += "QMDSectorFace/Unexpected exceptions occur When Creating SectorFace : " + e.ToString() + "\r\n";
             } 
         }
 

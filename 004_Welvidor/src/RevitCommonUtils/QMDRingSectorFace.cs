@@ -9,7 +9,7 @@ using Autodesk.Revit.UI;
 
 namespace Welvidor.RevitCommonUtils
 {
-    public class QMDRingSecterFace : QMDBase
+    public class QMDRingSectorFace : QMDBase
     {
         private double m_radius1;
         private double m_angle;
