@@ -15,20 +15,17 @@ namespace Welvidor.TemplateUtils
 {
     public class TemplateXMLDB
     {
-        static StringReader m_textReader = CResourcesXMLManger.TemplateXML;
+        static StringReader m_textReader = CResourcesXMLManager.TemplateXML;
         static string m_xmlFilePath = @"E:\Revit\RevitCommonUtils\RevitCommonUtils\Xml\TemplatesXML.xml";
         static private TemplateDataBase m_templateDB = null;
 
 
-        private static List<CParamDef> getParamter(int partClassId)
+        private static List<CParamDef> getParameter(int partClassId)
         {
-            readrXML();
+            readXML();
 
             List<CParamDef> paramDefList = new List<CParamDef>();
             CParamDef paramDef = null;
-
-            CXMLParameterDef xmlParamDef = null;
-            CPartClassIdBinding pCBinding = null;
 
             foreach (CXMLParameterDef parameter in m_templateDB.Parameters)
             {
@@ -47,26 +44,23 @@ namespace Welvidor.TemplateUtils
             return paramDefList;
         }
 
-        private static List<CParamDef> getParamter(string category)
+        private static List<CParamDef> getParameter(string category)
         {
-            readrXML();
+            readXML();
 
             List<CParamDef> paramDefList = new List<CParamDef>();
             CParamDef paramDef = null;
 
-            CXMLParameterDef xmlParamDef = null;
-            CBuiltInCategoryBinding bCBinding = null;
-
             foreach (CXMLParameterDef parameter in m_templateDB.Parameters)
             {
-                foreach (CBuiltInCategoryBinding BuiltInCategory in parameter.CateList)
+                foreach (CBuiltInCategoryBinding categoryBinding in parameter.CateList)
                 {
-                    if (BuiltInCategory.BuiltInCategory == category )
+                    if (categoryBinding.BuiltInCategory == category )
                     {
                         paramDef = new CParamDef();
                         paramDef.paramId = (int)Enum.Parse(typeof(BuiltInParameter), parameter.BuiltInParameter);
                         paramDef.categoryBindings.Add( new CCategoryBinding((Autodesk.Revit.DB.BuiltInCategory)Enum.Parse(typeof(Autodesk.Revit.DB.BuiltInCategory), category),
-                                false, false, BuiltInCategory.DefaultValue, ""));
+                                false, false, categoryBinding.DefaultValue, ""));
                         paramDefList.Add(paramDef);
                     }
                 }
@@ -75,16 +69,16 @@ namespace Welvidor.TemplateUtils
             return paramDefList;
         }
 
-        public static List<CParamDef> getParamter(string category, int partClassId)
+        public static List<CParamDef> getParameter(string category, int partClassId)
         {
-             readrXML();
+             readXML();
 
-             List<CParamDef> paramDefClassIdList = new List<CParamDef>();
-             List<CParamDef> paramDefCategoryList = new List<CParamDef>();
+             List<CParamDef> paramDefClassIdList;
+             List<CParamDef> paramDefCategoryList;
         
 
-            paramDefClassIdList = getParamter(partClassId);
-            paramDefCategoryList = getParamter(category);
+            paramDefClassIdList = getParameter(partClassId);
+            paramDefCategoryList = getParameter(category);
 
             if (paramDefCategoryList.Count > 0)
                 paramDefClassIdList.AddRange(paramDefCategoryList);
@@ -93,13 +87,11 @@ namespace Welvidor.TemplateUtils
 
         public static CTemplate getTemplate(int partClassId, int hostType, int geomType)
         {
-            readrXML();
+            readXML();
 
             List<CTemplate> templateList = new List<CTemplate>();
 
 
-            CTemplate template = null;
-            CPartClassIdBinding partClass = null;
             foreach (CTemplate tp in m_templateDB.Templates)
             {
                 if (tp.HostType == hostType && tp.GeomType == geomType)
@@ -116,20 +108,16 @@ namespace Welvidor.TemplateUtils
             }
             if (templateList.Count == 1)
             {
-                template = templateList[0];
-                
-                return template;
+                return templateList[0];
             }
             return null;
         }
 
         public static CTemplate getTemplate(string category, int hostType, int geomType)
         {
-            readrXML();
+            readXML();
             List<CTemplate> templateList = new List<CTemplate>();
 
-            CTemplate template = null;
-            CBuiltInCategoryBinding categoryBinding = null;
             foreach (CTemplate tp in m_templateDB.Templates)
             {
                 if (tp.HostType == hostType && tp.GeomType == geomType)
@@ -146,21 +134,16 @@ namespace Welvidor.TemplateUtils
             }
             if (templateList.Count == 1)
             {
-                template = templateList[0];
-
-                return template;
+                return templateList[0];
             }
             return null;
         }
 
         public static CTemplate getTemplate(string category, int partClassId, int hostType, int geomType)
         {
-            readrXML();
+            readXML();
             List<CTemplate> templateList = new List<CTemplate>();
             
-            CTemplate template = null;
-            CBuiltInCategoryBinding categoryBinding = null;
-            CPartClassIdBinding partClass = null;
             foreach (CTemplate tp in m_templateDB.Templates)
             {
                 if (tp.HostType == hostType && tp.GeomType == geomType)
@@ -186,22 +169,18 @@ namespace Welvidor.TemplateUtils
             }
             if (templateList.Count == 1)
             {
-                template = templateList[0];
-
-                return template;
+                return templateList[0];
             }
             return null;
 
         }
 
-        public static bool readrXML()
+        public static bool readXML()
         {
-            object obj = null;
             if (m_textReader != null && m_templateDB == null)
             {
                 XmlSerializer s = new XmlSerializer(typeof(TemplateDataBase));
-                obj = s.Deserialize(m_textReader);
-                m_templateDB = (TemplateDataBase)obj;
+                m_templateDB = (TemplateDataBase)s.Deserialize(m_textReader);
             }
 
             return true;

@@ -7,7 +7,7 @@ namespace Welvidor.TemplateUtils
     /// <summary>
     /// The XML resources of the library: the template database (TemplatesXML.xml, embedded).
     /// </summary>
-    public class CResourcesXMLManger
+    public class CResourcesXMLManager
     {
         public static StringReader TemplateXML
         {
