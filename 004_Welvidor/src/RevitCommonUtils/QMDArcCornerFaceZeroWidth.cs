@@ -67,9 +67,6 @@ namespace Welvidor.RevitCommonUtils
 
                 profile.Append(loop_curves);
 
-                Unit unit=new Unit();
-                double min_tol = unit.mmTofeet(1);
-
                 extrusionObject = cfiFamAppCreation.NewExtrusion
                     (true, profile, norPlane, 0.01);
                 extrusionObject.StartOffset = -m_faceThickness / 2;

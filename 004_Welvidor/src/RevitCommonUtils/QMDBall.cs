@@ -34,7 +34,6 @@ namespace Welvidor.RevitCommonUtils
   		Unit un = null;
   		double DIstep;
   		Revolution newrevolution = null;
-  		Exception e1;
   		try
   		{
   			familyCreate = m_familyDocument.FamilyCreate;
@@ -47,8 +46,6 @@ namespace Welvidor.RevitCommonUtils
 			arc2 = Arc.Create(plane2,m_radius,-Math.PI/2,Math.PI/2);
 			curvearrarray1 = new CurveArrArray();
 			curvearr2 = new CurveArray();
-			p1 = new XYZ();
-			p2 = new XYZ();
 			p1 = arc2.GetEndPoint(0);
 			p2 = arc2.GetEndPoint(1);
 			ln2 = Line.CreateBound(p1,p2);
@@ -60,10 +57,9 @@ namespace Welvidor.RevitCommonUtils
   		}
   		catch(Exception ex)
   		{
-  			e1 = ex;
   			m_errCount = m_errCount + 1;
   			geomErr = 1;
-  			m_errorInfo = m_errorInfo + "QMDBall/Unexpected exceptions occur When Creating Ball : " + e1.ToString() + "\r\n";
+  			m_errorInfo = m_errorInfo + "QMDBall/Unexpected exceptions occur When Creating Ball : " + ex.ToString() + "\r\n";
   		}
   	}
   	#endregion

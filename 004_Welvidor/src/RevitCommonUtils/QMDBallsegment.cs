@@ -142,7 +142,6 @@ namespace Welvidor.RevitCommonUtils
       line11 = null;
       line12 = null;
       geomPlane2 = null;
-      faminfactor = null;
       line14 = null;
       rev2 = null;
       rev1 = null;
@@ -159,12 +158,9 @@ namespace Welvidor.RevitCommonUtils
         geomPlane1 = m_revitApp.Create.NewPlane(m_normal, m_basePoint);
         sketch1 = SketchPlane.Create(m_familyDocument,geomPlane1);
         arc1 = Arc.Create(geomPlane1,m_radius1,0,Math.PI/2);
-        xPos1 = new XYZ();
         xPos1 = arc1.GetEndPoint(0);
-        pTest = new XYZ();
         pTest = xPos1.Subtract(arc1.Center);
         pTest = pTest.Normalize();
-        pC = new XYZ();
         pC = m_normal.CrossProduct(pTest);
         pC = pC.Normalize();
         m_normal = m_normal.Negate();
@@ -172,17 +168,12 @@ namespace Welvidor.RevitCommonUtils
         geomPlane2 = m_revitApp.Create.NewPlane(pC,m_basePoint);
         sketch2 = SketchPlane.Create(m_familyDocument,geomPlane2);
 
-        pX = new XYZ();
         pX = pC.Multiply(m_radius1);
-        pPx = new XYZ();
         pPx = pC.Multiply(m_radius1-m_faceThickness);
-        pStart = new XYZ();
         pStart = m_basePoint;
         pStart = pStart.Add(pTest.Multiply(m_radius2));
-        pEnd = new XYZ();
         pEnd = m_normal.Multiply(m_segmentLength);
         pEnd = pEnd.Add(pStart);
-        pInner = new XYZ();
         pInner = pC.Multiply(m_radius2-m_faceThickness);
         pInner = pInner.Add(pStart);
         cRad = Ellipse.Create(pStart,m_segmentLength, m_radius1-m_radius2, m_normal, pTest,0,Math.PI/2);
@@ -194,20 +185,15 @@ namespace Welvidor.RevitCommonUtils
         profile1 = new CurveArray(); // pole krivek
         profArray2 = new CurveArrArray();
         profile2 = new CurveArray();
-        XYZ endPoint1 = new XYZ();
-        XYZ endPoint2 = new XYZ();
-        XYZ endPoint3 = new XYZ();
-        XYZ endPoint4 = new XYZ();
-        endPoint1 = cRad.GetEndPoint(0);
-        endPoint2 = cRad.GetEndPoint(1);
-        endPoint3 = cRad2.GetEndPoint(0);
-        endPoint4 = cRad2.GetEndPoint(1);
+        XYZ endPoint1 = cRad.GetEndPoint(0);
+        XYZ endPoint2 = cRad.GetEndPoint(1);
+        XYZ endPoint3 = cRad2.GetEndPoint(0);
+        XYZ endPoint4 = cRad2.GetEndPoint(1);
         line11 = Line.CreateBound(endPoint1, pStart);
         line12 = Line.CreateBound(endPoint2, pStart);
         line13 = Line.CreateBound(endPoint3, pStart);
         line14 = Line.CreateBound(endPoint4, pStart);
         
-        pPc = new XYZ();
         pPc = m_basePoint;
         pPc = pPc.Add(m_normal.Multiply(m_segmentLength));
         geoCurve11 = Line.CreateBound(m_basePoint, pPc);
@@ -306,11 +292,7 @@ namespace Welvidor.RevitCommonUtils
       line13 = null;
       line11 = null;
       arcSide = null;
-      line11 = null;
-      line12 = null;
-      line13 = null;
       geomPlane2 = null;
-      faminfactor = null;
       rev2 = null;
       rev1 = null;
       dstE2 = null;
@@ -328,14 +310,13 @@ namespace Welvidor.RevitCommonUtils
         xPe2 = xPe2.Normalize();
         geomPlane1 = m_revitApp.Create.NewPlane(m_normal, m_basePoint);
         sketch1 = SketchPlane.Create(m_familyDocument,geomPlane1);
-        xP1 = new XYZ(); xP1 = m_basePoint; xP1 = m_basePoint.Add(xPe2.Multiply(m_radius1));
-        xP2 = new XYZ(); xP2 = m_basePoint; xP2 = m_basePoint.Add(m_dirVector.Multiply(m_segmentLength));
-        xP3 = new XYZ(); xP3 = xP2;
+        xP1 = m_basePoint.Add(xPe2.Multiply(m_radius1));
+        xP2 = m_basePoint.Add(m_dirVector.Multiply(m_segmentLength));
+        xP3 = xP2;
         if (m_radius2 != 0) xP3 = xP3.Add(xPe2.Multiply(m_radius2));
-        pt12 = new XYZ(); pt12 = m_basePoint.Add(m_dirVector.Multiply(m_segmentLength/2));
+        pt12 = m_basePoint.Add(m_dirVector.Multiply(m_segmentLength/2));
         Double midH = m_ballRadius - m_fullSegLength + m_segmentLength/2;
         Double midH2 = Math.Sqrt(m_ballRadius*m_ballRadius - midH*midH);
-        xPe1 = new XYZ();
         xPe1 = pt12;
         xPe1 = xPe1.Add(xPe2.Multiply(midH2));
 
@@ -497,8 +478,6 @@ namespace Welvidor.RevitCommonUtils
       profile1 = null;
       profArray1 = null;
       
-      faminfactor = null;
-      
       arcSide = null;
       arc2 = null;
       line11 = null;
@@ -542,8 +521,7 @@ namespace Welvidor.RevitCommonUtils
         profArray1 = new CurveArrArray(); // pole krivkovych poli
 
         profile1 = new CurveArray(); // pole krivek
-        XYZ endpoint1 = new XYZ();
-        endpoint1 = m_basePoint;
+        XYZ endpoint1 = m_basePoint;
         endpoint1 = endpoint1.Add(m_dirVector.Multiply(m_segmentLength));
 
         line11 = Line.CreateBound(m_basePoint, endpoint1);

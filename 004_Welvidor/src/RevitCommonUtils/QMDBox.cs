@@ -43,20 +43,14 @@ namespace Welvidor.RevitCommonUtils
 			Extrusion newsweep = null;
 			Unit un = null;
 			double E;
-			Exception e;
 			try
 				{
 				 familyCreate = m_familyDocument.FamilyCreate;
-				 p1 = new XYZ();
 				 p1 = m_pointArray[0];
 				 plane1 = m_revitApp.Create.NewPlane(m_normal,p1);
 				 sketchPlane1 = SketchPlane.Create(m_familyDocument,plane1);
 				 curvearrarray1 = new CurveArrArray();
 				 curvearr1 = new CurveArray();
-				 xyz11 = new XYZ();
-				 xyz12 = new XYZ();
-				 xyz13 = new XYZ();
-				 xyz14 = new XYZ();
 				 xyz11 = m_pointArray[0];
 				 xyz12 = m_pointArray[1];
 				 xyz13 = m_pointArray[2];
@@ -81,10 +75,9 @@ namespace Welvidor.RevitCommonUtils
 			}
 			catch(Exception ex)
 			{
-				e = ex;
 				m_errCount = m_errCount + 1;
 				geomErr = 1;
-				m_errorInfo = m_errorInfo + "QMDBox/Unexpected exceptions occur When creating Box : " + e.ToString() + "\r\n";
+				m_errorInfo = m_errorInfo + "QMDBox/Unexpected exceptions occur When creating Box : " + ex.ToString() + "\r\n";
 			}
 		}
 		#endregion

@@ -78,7 +78,6 @@ namespace Welvidor.RevitCommonUtils
             try
             {
                 cfiFamAppCreation = m_familyDocument.FamilyCreate;
-                normalPlane = new XYZ();
                 normalPlane = m_basePoint_plane.Subtract(m_basePoint_duct);
                 normalPlane = normalPlane.Normalize();
 

@@ -53,8 +53,6 @@ namespace Welvidor.RevitCommonUtils
         	CombinableElement ce1 = null;
         	CombinableElement ce2 = null;
         	
-        	Exception e;
-        	
         	XYZ vectorX = null;
   			XYZ topLeftPoint;	
   			XYZ topBottomPoint;
@@ -102,7 +100,6 @@ namespace Welvidor.RevitCommonUtils
   				if(m_diameter1<eTh)
   				{m_diameter1=eTh;}
   				
-  				vectorX = new XYZ();
   				vectorX = m_normal.CrossProduct(m_startDir);
   				vectorX = vectorX.Normalize();
   				
@@ -269,10 +266,9 @@ namespace Welvidor.RevitCommonUtils
   		}
   		catch(Exception ex)
   		{
-  			e = ex;
   			m_errCount = m_errCount + 1;
   			geomErr = 1;
-  			m_errorInfo = m_errorInfo + "QMDCir_Rect_Reduction/Unexpected exceptions occur When Creating Cir_Rect_Reduction : " + e.ToString() + "\r\n";
+  			m_errorInfo = m_errorInfo + "QMDCir_Rect_Reduction/Unexpected exceptions occur When Creating Cir_Rect_Reduction : " + ex.ToString() + "\r\n";
   		}
    }
    #endregion

@@ -72,7 +72,6 @@ namespace Welvidor.RevitCommonUtils
                 cfiFamAppCreation = m_familyDocument.FamilyCreate;
                 geomPlane1 = m_revitApp.Create.NewPlane(m_normal, m_basePoint);
                 
-                vCenter = new XYZ();
                 vCenter = m_basePoint.Add(m_normal.Multiply(m_height));
                 vCenter = vCenter.Add(geomPlane1.XVec.Multiply(m_nonCentralDistance));
                 geomPlane3 = m_revitApp.Create.NewPlane(m_normal, vCenter);

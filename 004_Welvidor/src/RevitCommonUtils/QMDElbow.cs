@@ -44,12 +44,10 @@ namespace Welvidor.RevitCommonUtils
   		CurveArray curvearr2 = null;
   		CurveArray curvearr3 = null;
   		Sweep newsweep = null;
-  		Profile pfl = null;
   		double thd;
   		Arc arc1,arc2,arc3,arc4;
   		SweepProfile sp1 = null;
   		Arc centerArc;//中心线的弧
-  		Exception e1;
   		try
   		    {
   		       familyCreate = m_familyDocument.FamilyCreate;
@@ -62,7 +60,6 @@ namespace Welvidor.RevitCommonUtils
   		       curvearr1 = new CurveArray();
   		       curvearr2 = new CurveArray();
   		       curvearr3 = new CurveArray();
-  		       pfl = new Profile();
   		       thd = m_diameter1/2-m_faceThickness;
   		       arc1 = Arc.Create(plane1,m_diameter1/2,0,Math.PI);
   		       arc2 = Arc.Create(plane1,m_diameter1/2,Math.PI,2*Math.PI);
@@ -90,10 +87,9 @@ namespace Welvidor.RevitCommonUtils
   		    
   		    catch (Exception ex)
   		{
-  			e1 = ex;
   			m_errCount = m_errCount + 1;
   			geomErr = 1;
-  			m_errorInfo = m_errorInfo + "QMDElbow/Unexpected exceptions occur When Creating Elbow  : " + e1.ToString() + "\r\n";
+  			m_errorInfo = m_errorInfo + "QMDElbow/Unexpected exceptions occur When Creating Elbow  : " + ex.ToString() + "\r\n";
   		}
   		
   	}

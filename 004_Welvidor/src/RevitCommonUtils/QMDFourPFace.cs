@@ -89,13 +89,8 @@ namespace Welvidor.RevitCommonUtils
       try
       {
         faminfactor = m_familyDocument.FamilyCreate;
-        v1 = new XYZ();
-        v4 = new XYZ();
-        v2 = new XYZ();
         v2 = m_point2;
-        v3 = new XYZ();
         v3 = m_point1.Subtract(m_point2);
-        N = new XYZ();
         N = m_point3.Subtract(m_point2);
         v1 = v3.CrossProduct(N);
         v1 = v1.Normalize();

@@ -97,7 +97,6 @@ namespace Welvidor.RevitCommonUtils
         {
           if (i == 0)
           {
-            xPos = new XYZ();
             xPos = geomPlane.Origin.Add(geomPlane.XVec.Multiply(nutrad));
           }
           else // i >0

@@ -67,9 +67,6 @@ namespace Welvidor.RevitCommonUtils
         {
 
             Plane geomPlane = null;
-            Unit unit;
-            
-            double min_tol;
             
             SketchPlane norPlane = null;
             CurveArrArray profile = null;
@@ -91,28 +88,21 @@ namespace Welvidor.RevitCommonUtils
                 arc1 =
                     Autodesk.Revit.DB.Arc.Create(m_startPoint, m_endPoint, m_pointOnArc);
                             
-                XYZ Vec1 = new XYZ();
-                XYZ endpoint = new XYZ();
-                XYZ startpoint = new XYZ();
-
-                
-                Vec1 = arc1.Center;
-                startpoint = arc1.GetEndPoint(0);
-                endpoint = arc1.GetEndPoint(1);
+                XYZ center = arc1.Center;
+                XYZ startpoint = arc1.GetEndPoint(0);
+                XYZ endpoint = arc1.GetEndPoint(1);
 
                 
                 Autodesk.Revit.DB.Line line1 = null;
                 Autodesk.Revit.DB.Line line2 = null;
 
-                line1 = Autodesk.Revit.DB.Line.CreateBound(endpoint, Vec1);
-                line2 = Autodesk.Revit.DB.Line.CreateBound(Vec1, startpoint);
+                line1 = Autodesk.Revit.DB.Line.CreateBound(endpoint, center);
+                line2 = Autodesk.Revit.DB.Line.CreateBound(center, startpoint);
                 idArray.Append(arc1);
                 idArray.Append(line1);
                 idArray.Append(line2);
 
                 profile.Append(idArray);
-                unit = new Unit();
-                min_tol = unit.mmTofeet(1.0);
 
                 ExtrusionObject = cfiFamAppCreation.NewExtrusion(
                     true, profile, norPlane, 0.01);

@@ -66,9 +66,6 @@ namespace Welvidor.RevitCommonUtils
         {
 
             Plane geomPlane = null;
-            Unit unit;
-
-            double min_tol;
 
             SketchPlane norPlane = null;
             CurveArrArray profile = null;
@@ -89,18 +86,13 @@ namespace Welvidor.RevitCommonUtils
                 arc1 = 
                     Autodesk.Revit.DB.Arc.Create(m_startPoint, m_endPoint, m_pointOnArc);
 
-                XYZ endpoint = new XYZ();
-                XYZ startpoint = new XYZ();
-
-                startpoint = arc1.GetEndPoint(0);
-                endpoint = arc1.GetEndPoint(1);
+                XYZ startpoint = arc1.GetEndPoint(0);
+                XYZ endpoint = arc1.GetEndPoint(1);
                 Autodesk.Revit.DB.Line line1 = null;
                 line1 = Autodesk.Revit.DB.Line.CreateBound(startpoint, endpoint);
                 idArray.Append(arc1);
                 idArray.Append(line1);
                 profile.Append(idArray);
-                unit = new Unit();
-                min_tol = unit.mmTofeet(1.0);
 
                 ExtrusionObject = cfiFamAppCreation.NewExtrusion(
                     true, profile, norPlane, 0.01);

@@ -76,12 +76,8 @@ namespace Welvidor.RevitCommonUtils
       try
       {
         faminfactor = m_familyDocument.FamilyCreate;
-        N = new XYZ();
-        v2 = new XYZ();
         v2 = m_point2;
-        v1 = new XYZ();
         v1 = m_point1.Subtract(m_point2);
-        v3 = new XYZ();
         v3 = m_point3.Subtract(m_point2);
         N = v1.CrossProduct(v3);
         N = N.Normalize();

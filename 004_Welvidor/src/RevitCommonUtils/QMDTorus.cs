@@ -27,13 +27,11 @@ namespace Welvidor.RevitCommonUtils
   		CurveArray curvearr1 = null;
   		CurveArray curvearr2 = null;
   		Sweep newsweep;
-  		Profile pfl = null;
   		Arc arc1 = null;
   		Arc arc2 = null;
   		Arc arc3 = null;
   		SweepProfile sp1 = null;
   		Unit un = null;
-		Exception e1;
   		try
   		    {
   		    	familyCreate = m_familyDocument.FamilyCreate;
@@ -44,7 +42,6 @@ namespace Welvidor.RevitCommonUtils
   		    	curvearrarray1 = new CurveArrArray();
   		    	curvearr1 = new CurveArray();
   		    	curvearr2 = new CurveArray();
-  		    	pfl = new Profile();
   		    	un = new Unit();
   		    	double halfThd;
   		    	
@@ -73,10 +70,9 @@ namespace Welvidor.RevitCommonUtils
   		    
   		catch (Exception ex)
   		{
-  			e1 = ex;
   			m_errCount = m_errCount + 1;
   			geomErr = 1;
-  			m_errorInfo = m_errorInfo + "QMDTorus/Unexpected exceptions occur When Creating Torus : " + e1.ToString() + "\r\n";
+  			m_errorInfo = m_errorInfo + "QMDTorus/Unexpected exceptions occur When Creating Torus : " + ex.ToString() + "\r\n";
   		}
     }
     //end of method Torus
