@@ -72,11 +72,11 @@ namespace Welvidor
 
                 foreach (CRfaReference rRef in startPoint.rfaDimensions) 
                 {
-                    rfaStartPtRef = rRef as CRfaReference;
+                    rfaStartPtRef = rRef;
 
                     foreach (CRfaReference eRef in endPoint.rfaDimensions) 
                     {
-                        rfaEndPtRef = eRef as CRfaReference;
+                        rfaEndPtRef = eRef;
 
                         // Line with same reference if start and end both references to the same line (segment)
                         if (rfaStartPtRef.referenceId == rfaEndPtRef.referenceId) 
@@ -116,17 +116,14 @@ namespace Welvidor
 
             public override CRfaCurve getOppositeCurve() 
             {
-                CRfaCurve rfaOppositeCurve = new CRfaLine(m_rfaEndPoints[1], m_rfaEndPoints[0]);                
-                return rfaOppositeCurve;                
+                return new CRfaLine(m_rfaEndPoints[1], m_rfaEndPoints[0]);
             }
 
             public override CRfaCurve getTranslatedCurve(XYZ moveVector)
             {
                 CRfaProfilePoint startPoint_Transed = m_rfaEndPoints[0].getTranslatedPoint(moveVector);
                 CRfaProfilePoint endPoint_Transed = m_rfaEndPoints[1].getTranslatedPoint(moveVector);
-                CRfaCurve rfaTranslatedCurve = new CRfaLine(startPoint_Transed, endPoint_Transed);
-                
-                return rfaTranslatedCurve;
+                return new CRfaLine(startPoint_Transed, endPoint_Transed);
             }
         }
 
@@ -188,9 +185,7 @@ namespace Welvidor
 
             public override CRfaCurve getOppositeCurve()
             {                
-                CRfaCurve rfaOppositeCurve = new CRfaArc(m_rfaEndPoints[1], m_rfaEndPoints[0], m_pointOnArc);
-                
-                return rfaOppositeCurve;                
+                return new CRfaArc(m_rfaEndPoints[1], m_rfaEndPoints[0], m_pointOnArc);
             }
 
             public override CRfaCurve getTranslatedCurve(XYZ moveVector)
@@ -198,9 +193,7 @@ namespace Welvidor
                 CRfaProfilePoint startPoint_Transed = m_rfaEndPoints[0].getTranslatedPoint(moveVector);
                 CRfaProfilePoint endPoint_Transed = m_rfaEndPoints[1].getTranslatedPoint(moveVector);
                 CRfaProfilePoint pointOnArc_Transed = m_pointOnArc.getTranslatedPoint(moveVector);
-                CRfaCurve rfaTranslatedCurve = new CRfaArc(startPoint_Transed, endPoint_Transed, pointOnArc_Transed);
-                
-                return rfaTranslatedCurve;
+                return new CRfaArc(startPoint_Transed, endPoint_Transed, pointOnArc_Transed);
             }
         }
 
@@ -288,9 +281,7 @@ namespace Welvidor
                 // translated profile center
                 CRfaProfilePoint centerPoint_Transed = m_centerPoint.getTranslatedPoint(moveVector);
                 Plane plane = new Plane(((Arc)(m_curve)).Normal, centerPoint_Transed.rfaPoint);
-                CRfaCurve rfaTranslatedCurve = new CRfaCircle(plane, centerPoint_Transed, m_radius, m_byDiameter, m_profileType);
-                
-                return rfaTranslatedCurve;
+                return new CRfaCircle(plane, centerPoint_Transed, m_radius, m_byDiameter, m_profileType);
             }
         }
         

@@ -42,9 +42,8 @@ namespace Welvidor.RevitCommonUtils
         unsafe public  bool getConnectorParameterNames(CQmodelRfa* qmdRfaMdl, ref List<string> ductConnectorParamNames,
             ref List<string> pipeConnectorParamNames)
         {
-            string  paramName = null;;
+            string  paramName = null;
             string paramName2 = null, paramName3 = null;
-            paramName3 = null;
             
             CQmrConnectionPoint* c = Module1.gpp(qmdRfaMdl);
 
@@ -79,7 +78,6 @@ namespace Welvidor.RevitCommonUtils
                 }
                 else if (Module1.gpb(c) > 300 && Module1.gpb(c) < 700)
                 {
-                    paramName = "";
                     paramName = new string (Module1.gpe (c));
 
                     if (!string.IsNullOrEmpty(paramName) && !pipeConnectorParamNames.Contains(paramName))

@@ -22,9 +22,6 @@ namespace Welvidor.RevitCommonUtils
         
         public void addConstraintsToPolygonProfile(View vW_Profile, CRfaSketch rfaSketch, List<CRfaCurve> currentCurveLoop, FamilyParameter polygonRadParam, bool  isDimByDiameter)
         {
-            ModelCurve CurrentModelArc = null;
-            Line l = null;
-            Line lnew = null;
             string  newVarName = null;
             FamilyParameter cenSdParam = null;
             string cenSdFormula = null;
@@ -39,21 +36,6 @@ namespace Welvidor.RevitCommonUtils
             ModelCurve revitModelLine = null;
             ReferenceArray refArray = null;
             ReferenceArray refArray2 = null;
-            l = null;
-            lnew = null;
-            newVarName = null;
-            cenSdParam = null;
-            cenSdFormula = null;
-            arc = null;
-            mc1 = null;
-            param_mc1 = null;
-            arc_u1 = null;
-            Revit_arc = null;
-            createdModelCurves = null;
-            crv = null;
-            revitModelLine = null;
-            refArray = null;
-            refArray2 = null;
             int currentCurveLoopCount = 0;
             
             currentCurveLoopCount = currentCurveLoop.Count-1;
@@ -125,9 +107,6 @@ namespace Welvidor.RevitCommonUtils
             Arc revitArc = null;
             FamilyParameter param = null;
             ReferenceArray refArray = null;
-            param = null;
-            refArray = null;
-            revitArc = null;
             arc = (ModelArc)modelArc;
             center = arc.CenterPointReference;
 
@@ -150,10 +129,6 @@ namespace Welvidor.RevitCommonUtils
             FamilyParameter param = null;
             Parameter param_norefer = null;
             Arc revitArc = null;
-            param_norefer = null;
-            param = null;
-            ara = null;
-            mc = null;
             rfaLine = new CRfaLine(rfaArc.getEndPoint(0), rfaArc.getEndPoint(1));
             mc = m_familyDoc.FamilyCreate.NewModelCurve(rfaLine.rfaCurve, modelArc.SketchPlane);
             mc.ChangeToReferenceLine();

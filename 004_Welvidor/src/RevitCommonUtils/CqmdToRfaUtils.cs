@@ -60,8 +60,6 @@ namespace Welvidor.RevitCommonUtils
             fcdColl.OfClass(typeof(ReferencePlane));
             fItor = fcdColl.GetElementIterator();
 
-            tRef = null;
-
             while (fItor.MoveNext())
             {
                 Element elem = fItor.Current;
@@ -80,49 +78,39 @@ namespace Welvidor.RevitCommonUtils
         // -------------------- Conversion Methods ------------------------------------
         public static XYZ MmToFeetPoint(XYZ mmIn)
         {
-            XYZ xyzOut = new XYZ(mmIn.X / 304.8, mmIn.Y / 304.8, mmIn.Z / 304.8);
-            return xyzOut;
+            return new XYZ(mmIn.X / 304.8, mmIn.Y / 304.8, mmIn.Z / 304.8);
         }
 
         public static double MmToFeet(double mmIn)
         {
-            double doubleOut = mmIn / 304.8;
-            return doubleOut;
+            return mmIn / 304.8;
         }
 
         public static XYZ MmToFeetXYZ(double mmInX, double mmInY, double mmInZ)
         {
-            XYZ xyzOut = new XYZ(mmInX / 304.8, mmInY / 304.8, mmInZ / 304.8);
-            return xyzOut;
+            return new XYZ(mmInX / 304.8, mmInY / 304.8, mmInZ / 304.8);
         }
 
         public static XYZ FeetToMmPoint(XYZ ftIn)
         {
-            XYZ xyzOut = new XYZ(ftIn.X * 304.8, ftIn.Y * 304.8, ftIn.Z * 304.8);
-            return xyzOut;
+            return new XYZ(ftIn.X * 304.8, ftIn.Y * 304.8, ftIn.Z * 304.8);
         }
 
         public static double FeetToMm(double ftIn)
         {
-            double doubleOut = ftIn * 304.8;
-            return doubleOut;
+            return ftIn * 304.8;
         }
 
         public static XYZ FeetToMmXYZ(double ftInX, double ftInY, double ftInZ)
         {
-            XYZ xyzOut = new XYZ(ftInX * 304.8, ftInY * 304.8, ftInZ * 304.8);
-            return xyzOut;
+            return new XYZ(ftInX * 304.8, ftInY * 304.8, ftInZ * 304.8);
         }
         // -------------------- Conversion Methods ------------------------------------
 
         public unsafe static String getDesignPlaneOffsetVariable(CQmodelRfa* qmdRfaMdl, int plnId)
         {
-            String tPlaneOffsetVariableName = null;
-
             CQmrDsgPlane* dsgPln = Module1.gqd(qmdRfaMdl, plnId);
-            tPlaneOffsetVariableName = new String(Module1.gnr(dsgPln));
-
-            return tPlaneOffsetVariableName;
+            return new String(Module1.gnr(dsgPln));
         }
 
         public static CRfaSketch projectToSketchPlaneBlendTopProfile(CRfaSketch rfaSketch)
@@ -188,9 +176,7 @@ namespace Welvidor.RevitCommonUtils
             double newY = y - B * t;
             double newZ = z - C * t;
 
-            XYZ pOut = new XYZ(newX, newY, newZ);
-
-            return pOut;
+            return new XYZ(newX, newY, newZ);
         }
 
         public static CRfaProfilePoint projectToPlane(Plane plane, CRfaProfilePoint pointToProject)
@@ -218,9 +204,7 @@ namespace Welvidor.RevitCommonUtils
 
             double D = -(pOnPlane.X * A + pOnPlane.Y * B + pOnPlane.Z * C);
 
-            double dist = (A * x + B * y + C * z + D) / Math.Sqrt(A * A + B * B + C * C);
-            
-            return dist;
+            return (A * x + B * y + C * z + D) / Math.Sqrt(A * A + B * B + C * C);
         }
 
         public static XYZ projectToLine(Line line, XYZ p0)
@@ -273,8 +257,7 @@ namespace Welvidor.RevitCommonUtils
                         Element element = m_familyDoc.GetElement(crv.Reference);
                         if (element != null)
                         {
-                            ModelCurve modelCrv = (ModelCurve)element;
-                            return modelCrv;
+                            return (ModelCurve)element;
                         }
                         else
                         {
@@ -328,8 +311,7 @@ namespace Welvidor.RevitCommonUtils
         public static double angleToPlane(Plane plane)
         {
             double angle = Math.Asin(XYZ.BasisZ.DotProduct(plane.Normal));
-            double outAngle = Math.Abs(angle - Math.PI/2);
-            return outAngle;
+            return Math.Abs(angle - Math.PI/2);
         }
 
         public static Transform curveTransform(XYZ origin, XYZ profileNormal, XYZ pathPlaneNormal)
@@ -344,7 +326,6 @@ namespace Welvidor.RevitCommonUtils
 
 
             curve1 = Line.CreateUnbound(origin, pathPlaneNormal);
-            tolerance = 0.000000001;
             translationMtx = Transform.CreateTranslation(XYZ.Zero.Subtract(origin));
 
             curve1 = curve1.CreateTransformed(translationMtx);
@@ -512,7 +493,7 @@ namespace Welvidor.RevitCommonUtils
                     Line lineTmp1 = Line.CreateBound(curve.GetEndPoint(0), curve.Evaluate(0.1, true));
                     XYZ checkToIncrtOrDcrt = profileNormal.CrossProduct(lineTmp1.Direction);
                     Arc arcLine = (Arc) curve;
-                    XYZ checkVect = ((Line)lineTmp1).Evaluate(0.5, false).Subtract(arcLine.Center).Normalize();
+                    XYZ checkVect = lineTmp1.Evaluate(0.5, false).Subtract(arcLine.Center).Normalize();
 
                     bool addRadi = false;
                     if (checkToIncrtOrDcrt.AngleTo(checkVect) < Math.PI / 2)
@@ -550,7 +531,7 @@ namespace Welvidor.RevitCommonUtils
             {
                 if (!curveLstTmp[i].IsCyclic && !curveLstTmp[i + 1].IsCyclic)
                 {
-                    IntersectionResultArray resArr = new IntersectionResultArray();
+                    IntersectionResultArray resArr;
 
                     Line line1 = (Line) curveLstTmp[i];
                     Line line2 = (Line) curveLstTmp[i + 1];
@@ -569,7 +550,7 @@ namespace Welvidor.RevitCommonUtils
 
                 else if (!curveLstTmp[i].IsCyclic && curveLstTmp[i + 1].IsCyclic)
                 {
-                    IntersectionResultArray resArr = new IntersectionResultArray();
+                    IntersectionResultArray resArr;
 
                     Line line1 = (Line)curveLstTmp[i];
                     Line unbndLine1 = Line.CreateUnbound(line1.GetEndPoint(0), line1.Direction);
@@ -610,7 +591,7 @@ namespace Welvidor.RevitCommonUtils
 
                 else if (curveLstTmp[i].IsCyclic && !curveLstTmp[i + 1].IsCyclic)
                 {
-                    IntersectionResultArray resArr = new IntersectionResultArray();
+                    IntersectionResultArray resArr;
 
                     Arc arc = (Arc)curveLstTmp[i];
                     Arc circle = Arc.Create(arc.Center, arc.Radius, 0, 2 * Math.PI, arc.XDirection, arc.YDirection);
