@@ -58,14 +58,13 @@ namespace Welvidor.RevitCommonUtils
          }         
          else
             retVal = duplicateType();
-         return (bool)retVal;
+         return retVal;
       }
 
       public override Autodesk.Revit.DB.FamilySymbol loadToProject(Autodesk.Revit.DB.Document project, ref Autodesk.Revit.DB.Transaction projDocTr)
       {
-         Autodesk.Revit.DB.FamilySymbol Valve = null;
+         Autodesk.Revit.DB.FamilySymbol symbol = null;
          Autodesk.Revit.DB.FamilySymbol returnData;
-         string longName = null;
 
          if (projDocTr.HasStarted()) projDocTr.Commit();
 
@@ -82,11 +81,10 @@ namespace Welvidor.RevitCommonUtils
             m_familyInProject.Name = m_productFamily.familyName;
             foreach (Autodesk.Revit.DB.FamilySymbol fSym in m_familyInProject.Symbols())
             {
-               Valve = fSym;
-               longName = Valve.Name;
-               if(Valve.Name == m_productFamily.symbolName)
+               symbol = fSym;
+               if(symbol.Name == m_productFamily.symbolName)
                {
-                  return Valve;
+                  return symbol;
                }
             }
             returnData = null;
@@ -402,7 +400,7 @@ namespace Welvidor.RevitCommonUtils
             else retVal = retVal && false; 
          }
 
-         return (bool)retVal;
+         return retVal;
       }
 
       [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
@@ -453,7 +451,7 @@ namespace Welvidor.RevitCommonUtils
          }
          else retVal = retVal && false;
 
-         return (bool)retVal;
+         return retVal;
       }
 
       [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
@@ -465,13 +463,13 @@ namespace Welvidor.RevitCommonUtils
          retVal = changeConnectorSettings() && retVal;
          retVal = removeParameters() && retVal;
 
-         return (bool)retVal;
+         return retVal;
       }
 
       [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-      protected override void Dispose(bool A_0)
+      protected override void Dispose(bool disposing)
       {
-         if (A_0)
+         if (disposing)
          {
             try
             {

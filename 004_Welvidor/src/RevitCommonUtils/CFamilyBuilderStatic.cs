@@ -243,18 +243,14 @@ namespace Welvidor.RevitCommonUtils
          int ductCounter = 0;
          int conCounter = 0;
          List<CMagiConnector> conList = new List<CMagiConnector>();
-         CMagiConnector tempCon = new CMagiConnector();
-         CRevFamilyConnector rfaCon = null;
-         CMagiConnector[] tempList = null;
+         CMagiConnector tempCon = null;
 
          for (conCounter = 0; conCounter < m_gmModelToRfa.ConList.Count; ++conCounter)
          {
-            tempCon = new CMagiConnector();
             tempCon = m_gmModelToRfa.ConList[conCounter];
             if (!m_productFamily.skipConnector(tempCon.ConTypeID))
                conList.Add(m_gmModelToRfa.ConList[conCounter]);
          }
-         tempList = conList.ToArray();
 
          if (m_productFamily.rfaCategory == 104 ||
                (m_productFamily.partClassId == 210 &&
@@ -305,8 +301,7 @@ namespace Welvidor.RevitCommonUtils
          Autodesk.Revit.DB.FamilyParameter pm = null;
          for (conCounter = 0; conCounter < m_gmModelToRfa.ConList.Count; conCounter++)
          {
-            CMagiConnector tempCon = new CMagiConnector();
-            tempCon = m_gmModelToRfa.ConList[conCounter];
+            CMagiConnector tempCon = m_gmModelToRfa.ConList[conCounter];
             if (!m_productFamily.skipConnector(tempCon.ConTypeID))
                conList.Add(m_gmModelToRfa.ConList[conCounter]);
          }
@@ -315,8 +310,7 @@ namespace Welvidor.RevitCommonUtils
 
          for (short i = 0; i < conNumber; i++)
          {
-            CMagiConnector p1 = new CMagiConnector();
-            p1 = tempList[i];
+            CMagiConnector p1 = tempList[i];
             conNumber2 = (short)(i + 1);
 
             if (conNumber == 1)
@@ -325,7 +319,7 @@ namespace Welvidor.RevitCommonUtils
                param = "concLocR" + System.Convert.ToString(conNumber2);
 
             pm = m_familyDocument.FamilyManager.get_Parameter(param);
-            tempValue = (double)radiusOp.mmTofeet(p1.ConLocR);
+            tempValue = radiusOp.mmTofeet(p1.ConLocR);
             if (tempValue < 0.01) tempValue = 0.01;
             m_familyDocument.FamilyManager.Set(pm, tempValue);
 
@@ -381,12 +375,10 @@ namespace Welvidor.RevitCommonUtils
 
       protected void createConnectors()
       {
-         CRevFamilyConnector rfaConnector = null;
          if (m_productFamily.options.connectorsOnDemandAdd)
          {
-            foreach (CRevFamilyConnector rfaCon in m_productFamily.rfaConnectors)
+            foreach (CRevFamilyConnector rfaConnector in m_productFamily.rfaConnectors)
             {
-               rfaConnector = rfaCon;
                rfaConnector.revApplication = m_app;
                rfaConnector.familyDocument = m_familyDocument;
                rfaConnector.create();
@@ -409,13 +401,13 @@ namespace Welvidor.RevitCommonUtils
 
          retVal = retVal && changeConnectorSettings();
 
-         return (bool)retVal;
+         return retVal;
       }
 
       [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-      protected override void Dispose(bool A_0)
+      protected override void Dispose(bool disposing)
       {
-         if (A_0)
+         if (disposing)
          {
             try
             {

@@ -14,8 +14,7 @@ namespace Welvidor.RevitCommonUtils
 
       public List<ElementId> failedElements()
       {
-         List<ElementId> failedElementIDs = m_failedElems;
-         return failedElementIDs;
+         return m_failedElems;
       }
    }
 }

@@ -52,9 +52,9 @@ namespace Welvidor.RevitCommonUtils
          *hc = Math.Sqrt(lac * lac - *m * *m);                    //height of triangle 
       }      
 
-      protected virtual void Dispose(bool A_0)
+      protected virtual void Dispose(bool disposing)
       {
-         if (A_0)
+         if (disposing)
          {
             disposeManagedObjects();
          }

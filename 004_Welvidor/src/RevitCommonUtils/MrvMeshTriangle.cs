@@ -24,7 +24,6 @@ namespace Welvidor.RevitCommonUtils
         {
             XYZ rtVal = null; // the function return value
 
-            rtVal = new XYZ();
             rtVal = (XYZ)m_MeshTriangle.GetValue(index);
             return rtVal;
         }

@@ -15,11 +15,11 @@ namespace Welvidor.RevitCommonUtils
          return circularProfile;
       }
 
-      public Autodesk.Revit.DB.Arc ArcProfile(Autodesk.Revit.ApplicationServices.Application m_revit, Autodesk.Revit.DB.Plane plane, double radius, double srartAngle, double endAngle)
+      public Autodesk.Revit.DB.Arc ArcProfile(Autodesk.Revit.ApplicationServices.Application m_revit, Autodesk.Revit.DB.Plane plane, double radius, double startAngle, double endAngle)
       {
          Autodesk.Revit.DB.Arc arc = null;
 
-         arc = Arc.Create(plane, radius, srartAngle, endAngle);
+         arc = Arc.Create(plane, radius, startAngle, endAngle);
       
          return arc;
       }
