@@ -22,12 +22,12 @@ namespace Welvidor.SymbolUtils.Creation
     {
       m_familyDocument = familyDocument;
       m_isAirArrow     = isAirArrow;
-      m_scalFactor     = scaleFactor;
+      m_scaleFactor    = scaleFactor;
       m_util           = new CSupport();
     }
 
     //
-    // Create detail in a cureve array
+    // Create detail in a curve array
     //
     public bool createDetailCurves(CurveArray curveArr)
     {
@@ -44,10 +44,9 @@ namespace Welvidor.SymbolUtils.Creation
         if(curveArr.IsEmpty) { ret = ts.rollBack() ; }
         else {
           ts.start();
-          double scaleFactor = 1.0 / (double) m_scalFactor ;
+          double scaleFactor = 1.0 / m_scaleFactor ;
           curveArr = m_util.getScaledCurves(curveArr, scaleFactor, m_isAirArrow, false) ;
           view     = getView() ;
-          dcArr    = null ;
           if((view != null) && (curveArr != null) && (curveArr.Size > 0)) {
             try {
               dcArr  = creationFamily.NewDetailCurveArray(view, curveArr);
@@ -93,7 +92,6 @@ namespace Welvidor.SymbolUtils.Creation
       CurveLoop         curveLoop ;
       string            errStr ;
       FilledRegion      filledRegion ;
-      Exception         err ;
       bool              freg ;
       bool              ret ;
 
@@ -111,12 +109,11 @@ namespace Welvidor.SymbolUtils.Creation
         m_util           = new CSupport() ;
 
         if(curveArrArr.Count > 0) {
-          double scaleFactor = 1.0 / (double) m_scalFactor ;
+          double scaleFactor = 1.0 / m_scaleFactor ;
           ts.start();
           view = getView() ;
           freg = false ;
           fregTypeList = CElementIter.findElements(m_familyDocument, typeof(FilledRegionType)) ;
-          fregType     = null ;
           if(fregTypeList.Count > 0) {
             fregType = fregTypeList[0] ;
           }
@@ -142,9 +139,8 @@ namespace Welvidor.SymbolUtils.Creation
                 filledRegion = FilledRegion.Create(m_familyDocument, fregType.Id, view.Id, curveLoopList);
                 freg         = true ;
               } catch (Exception err1) {
-                err          = err1 ;
                 freg         = false ;
-                m_errorInfo  = err.Message ;
+                m_errorInfo  = err1.Message ;
                 m_errCount ++ ;
               }
             }
@@ -185,7 +181,7 @@ namespace Welvidor.SymbolUtils.Creation
         m_util           = new CSupport() ;
 
         if(curveArrArr.Count > 0) {
-          double scaleFactor = 1.0 / (double) m_scalFactor ;
+          double scaleFactor = 1.0 / m_scaleFactor ;
           ts.start();
           view = getView() ;
           freg = false ;
@@ -247,7 +243,6 @@ namespace Welvidor.SymbolUtils.Creation
       bool               ret ;
       string             typeName;
       double             ftTextSize ;
-      Exception          err = null ;
       double             containerWidth;
 
       txtNoteType = null ;
@@ -266,7 +261,6 @@ namespace Welvidor.SymbolUtils.Creation
         }
         else {
           ts.start();
-          txtNoteType = null ;
           typeIndex   = 1 ;
           succeed     = false ;
 
@@ -303,9 +297,8 @@ namespace Welvidor.SymbolUtils.Creation
                   typeIndex ++ ;
                   succeed   = true ;
                 } catch (Exception err1) {
-                  err          = err1 ;
                   succeed      = false;
-                  m_errorInfo  = err.Message ;
+                  m_errorInfo  = err1.Message ;
                   m_errCount ++ ;
                 }
               }
@@ -336,7 +329,6 @@ namespace Welvidor.SymbolUtils.Creation
       List<Element>   teList ;
       bool            ret ;
       string          typeName;
-      Exception       err = null ;
 
       teList    = null ;
       textElem  = null ;
@@ -352,7 +344,6 @@ namespace Welvidor.SymbolUtils.Creation
         }
         else {
           ts.start();
-          txtType = null ;
           count   = 0 ;
           foreach(CTextAttribute textAttribute in textAttributeList) {
             txtAttribute   = textAttribute ;
@@ -400,8 +391,7 @@ namespace Welvidor.SymbolUtils.Creation
                 textElem.get_Parameter(BuiltInParameter.TEXT_ALIGN_HORZ).Set((int) txtAttribute.hAlign);
                 textElem.get_Parameter(BuiltInParameter.TEXT_ALIGN_VERT).Set((int) txtAttribute.vAlign);
               } catch (Exception err1) {
-                err          = err1 ;
-                m_errorInfo  = err.Message;
+                m_errorInfo  = err1.Message;
                 m_errCount ++ ;
               }
               // Increment to get the next param  
@@ -491,7 +481,7 @@ namespace Welvidor.SymbolUtils.Creation
     private string                     m_errorInfo ;
     private CurveArray                 m_2DCurves ;
     private List<CurveArrArray>        m_2DShapes ;
-    private short                      m_scalFactor ;
+    private short                      m_scaleFactor ;
     private bool                       m_isAirArrow ;
 
     public int errCount

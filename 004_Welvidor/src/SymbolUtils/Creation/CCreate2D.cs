@@ -36,7 +36,7 @@ namespace Welvidor.SymbolUtils.Creation
         {
             Document doc = null;
             doc = m_revitApp.OpenDocumentFile((m_templatePath + @"\Metric Generic Model.rfa"));
-            return ( (doc != null) ? doc : null );
+            return doc;
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace Welvidor.SymbolUtils.Creation
         /// It places an instance of the symbol on a host element and sets a name for the symbol-type in sychonization 
         /// with the symbol name.
         /// At end it returns the document of Static2DTemp.rfa.
-        /// Also: this method is SmybolName safe! Type name of family is built from symbol name, e.g.: 3-SU-007_0
+        /// Also: this method is SymbolName safe! Type name of family is built from symbol name, e.g.: 3-SU-007_0
         /// </summary>
         /// <param name="genericDoc">document of generic model template with category 2D.
         /// It can get used for new family creation!</param>
@@ -96,7 +96,6 @@ namespace Welvidor.SymbolUtils.Creation
                 parHideInRefPlan.Set(1);
                 parHide = newFamily.get_Parameter((BuiltInParameter)(-1012808));
                 parHide.Set(0);
-                newType = null;
                 foreach (FamilySymbol fSymb in newFamily.Symbols())
                 {
                     if (fSymb != null)
@@ -107,10 +106,8 @@ namespace Welvidor.SymbolUtils.Creation
                 newType.Name = newFamily.Name;
 
                 insPos = new XYZ(0, 0, 0);
-                host = null;
                 support = new CSupport();
                 host = support.getHostedElement(retDoc);
-                symbol = null;
                 if ((host != null) && (newType != null))
                 {
                     symbol = retDoc.NewFamilyInstance(insPos, newType, host, StructuralType.NonStructural);
@@ -131,14 +128,14 @@ namespace Welvidor.SymbolUtils.Creation
         }//Methods End
 
         /// <summary>
-        /// Method loads the AnotTemplate.rfa an returns the document object
+        /// Method loads the AnnotTemplate.rfa an returns the document object
         /// </summary>
         /// <returns>document object of Generic Annotation Symbol template</returns>
         public Document newAnnotation2D()
         {
             Document retDoc = null;
             retDoc = m_revitApp.OpenDocumentFile(m_templatePath + @"\AnnotTemplate.rfa");
-            return ((retDoc != null) ? retDoc : null);
+            return retDoc;
         }
 
         /// <summary>
@@ -151,7 +148,7 @@ namespace Welvidor.SymbolUtils.Creation
 
             retDoc = m_revitApp.OpenDocumentFile(m_templatePath + @"\Magi_Air_Arrow.rfa");
 
-            return ((retDoc != null) ? retDoc : null);
+            return retDoc;
         }
 
         /// <summary>
@@ -165,7 +162,7 @@ namespace Welvidor.SymbolUtils.Creation
 
             retDoc = m_revitApp.OpenDocumentFile((m_templatePath + @"\SymbolWithLabels.rfa"));
 
-            return ((retDoc != null) ? retDoc : null);
+            return retDoc;
         }
 
         public Document newCircuitSymbol2D()
@@ -174,7 +171,7 @@ namespace Welvidor.SymbolUtils.Creation
 
             retDoc = m_revitApp.OpenDocumentFile((m_templatePath + @"\SchematicCircuitSymbol.rfa"));
 
-            return ((retDoc != null) ? retDoc : null);
+            return retDoc;
         }
     }//Class End
 }//Namespace End

@@ -116,8 +116,6 @@ namespace Welvidor.SymbolUtils.Creation
             bool retBool = true;
             CTransaction transaction = null;
             Extrusion fillPatt = null;
-            bool boolValue;
-            CurveArrArray shape = null;
             Category genModelCat;
             CategoryNameMap genModelCatMap;
             Category newGenModelCat;
@@ -131,9 +129,8 @@ namespace Welvidor.SymbolUtils.Creation
                 {
                     retBool = true;
                     transaction.start();
-                    foreach (CurveArrArray shape_loopVariable in shapes)
+                    foreach (CurveArrArray shape in shapes)
                     {
-                        shape = shape_loopVariable;
                         if (shape.Size > 0)
                         {
                             sketchPlane = util.createSketchPlane(m_familyDocument);
@@ -159,19 +156,16 @@ namespace Welvidor.SymbolUtils.Creation
                     }//Foreach End
                     if (retBool == true)
                     {
-                        boolValue = transaction.commit();
-                        return boolValue;
+                        return transaction.commit();
                     }
                     else
                     {
-                        boolValue = transaction.rollBack();
-                        return boolValue;
+                        return transaction.rollBack();
                     }
                 }//First Else Branch
                 else
                 {
-                    boolValue = transaction.rollBack();
-                    return boolValue;
+                    return transaction.rollBack();
                 }
             }//First Using End
        }//First Method End
@@ -189,7 +183,6 @@ namespace Welvidor.SymbolUtils.Creation
         #region method createTextNotes(List<TextNoteCreationData> textNoteDataList)
         public bool createTextNotes(List<TextNoteCreationData> textNoteDataList)
         {
-            TextNoteCreationData td;
             TextNoteType ntS = null;
             CTransaction transaction = null;
             int noteTypeCount = 0;
@@ -209,18 +202,17 @@ namespace Welvidor.SymbolUtils.Creation
 
                     if ((textNoteDataList.Count > 0) && (v != null))
                     {
-                        foreach (TextNoteCreationData td_loopVariable in textNoteDataList)
+                        foreach (TextNoteCreationData td in textNoteDataList)
                         {
-                            td = td_loopVariable;
                             note = creationFamily.NewTextNote(v, td.origin, td.baseVec, td.upVec, td.textSize, td.textAlign, td.text);
                             if (note != null)
                             {
-                                double test = Math.Round(td.textSize * 304.8, 1);
+                                double textSizeMm = Math.Round(td.textSize * 304.8, 1);
 
                                 if (ntS == null)
                                 {
                                     ntS = note.TextNoteType;
-                                    ntS.Name = "Type " + noteTypeCount + " " + test + " mm";
+                                    ntS.Name = "Type " + noteTypeCount + " " + textSizeMm + " mm";
                                     parTextSize = ntS.get_Parameter(BuiltInParameter.TEXT_SIZE);
                                     if (parTextSize != null)
                                     {
@@ -231,7 +223,7 @@ namespace Welvidor.SymbolUtils.Creation
                                 }
                                 else
                                 {
-                                    ntS = (TextNoteType)note.TextNoteType.Duplicate("Type " + noteTypeCount + " " + test + " mm");
+                                    ntS = (TextNoteType)note.TextNoteType.Duplicate("Type " + noteTypeCount + " " + textSizeMm + " mm");
                                     parTextSize = ntS.get_Parameter(BuiltInParameter.TEXT_SIZE);
                                     if (parTextSize != null)
                                     {

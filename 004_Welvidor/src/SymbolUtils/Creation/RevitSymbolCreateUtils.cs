@@ -44,8 +44,7 @@ namespace Welvidor.SymbolUtils.Creation
         {
             get
             {
-                XYZ val = m_origin;
-                return val;
+                return m_origin;
             }
         }
 
@@ -53,8 +52,7 @@ namespace Welvidor.SymbolUtils.Creation
         {
             get
             {
-                XYZ val = m_baseVec;
-                return val;
+                return m_baseVec;
             }
         }
 
@@ -62,8 +60,7 @@ namespace Welvidor.SymbolUtils.Creation
         {
             get
             {
-                XYZ val = m_upVec;
-                return val;
+                return m_upVec;
             }
         }
 
@@ -71,8 +68,7 @@ namespace Welvidor.SymbolUtils.Creation
         {
             get
             {
-                Double val = m_textSize;
-                return val;
+                return m_textSize;
             }
         }
 
@@ -80,8 +76,7 @@ namespace Welvidor.SymbolUtils.Creation
         {
             get
             {
-                Int16 val = m_txtAlignFlag;
-                return val;
+                return m_txtAlignFlag;
             }
         }
 
@@ -94,8 +89,7 @@ namespace Welvidor.SymbolUtils.Creation
         {
             get
             {
-                String val = m_text;
-                return val;
+                return m_text;
             }
         }
 
@@ -141,8 +135,7 @@ namespace Welvidor.SymbolUtils.Creation
         {
             get
             {
-                XYZ val = m_origin;
-                return val;
+                return m_origin;
             }
         }
 
@@ -150,8 +143,7 @@ namespace Welvidor.SymbolUtils.Creation
         {
             get
             {
-                XYZ val = m_baseVec;
-                return val;
+                return m_baseVec;
             }
         }
 
@@ -159,8 +151,7 @@ namespace Welvidor.SymbolUtils.Creation
         {
             get
             {
-                XYZ val = m_upVec;
-                return val;
+                return m_upVec;
             }
         }
 
@@ -168,8 +159,7 @@ namespace Welvidor.SymbolUtils.Creation
         {
             get
             {
-                Double val = m_textSize;
-                return val;
+                return m_textSize;
             }
         }
 
@@ -177,8 +167,7 @@ namespace Welvidor.SymbolUtils.Creation
         {
             get
             {
-                Int16 val = m_txtAlignFlag;
-                return val;
+                return m_txtAlignFlag;
             }
         }
 
@@ -196,8 +185,7 @@ namespace Welvidor.SymbolUtils.Creation
         {
             get
             {
-                String val = m_text;
-                return val;
+                return m_text;
             }
         }
 
@@ -205,8 +193,7 @@ namespace Welvidor.SymbolUtils.Creation
         {
             get
             {
-                String val = m_tag;
-                return val;
+                return m_tag;
             }
         }
     }

@@ -23,8 +23,7 @@ namespace Welvidor.SymbolUtils.Geometry
         {
             get
             {
-                int nCount = m_errCount;
-                return nCount;
+                return m_errCount;
             }
         }
 
@@ -32,8 +31,7 @@ namespace Welvidor.SymbolUtils.Geometry
         {
             get
             {
-                string errorInfo = m_errorInfo;
-                return errorInfo;
+                return m_errorInfo;
             }
         }
 
@@ -41,8 +39,7 @@ namespace Welvidor.SymbolUtils.Geometry
         {
             get
             {
-                Autodesk.Revit.DB.CurveArray curveArray = m_curveArray;
-                return curveArray;
+                return m_curveArray;
             }
         }
 
@@ -54,12 +51,6 @@ namespace Welvidor.SymbolUtils.Geometry
             Autodesk.Revit.DB.Curve newCurve = null;
             double checkingRadius;
 
-            System.Exception ex;
-
-            Utility.CUnit unit = null;
-
-            ex = null;
-
             sInfo = "";
             try
             {
@@ -69,10 +60,6 @@ namespace Welvidor.SymbolUtils.Geometry
                 sInfo = sInfo + "End Angle : " + endAngle + "\r\n";
                 sInfo = sInfo + "X axis : " + xAxis.ToString() + "\r\n";
                 sInfo = sInfo + "Y axis : " + yAxis.ToString() + "\r\n";
-
-                unit = new Utility.CUnit();
-
-                newCurve = null;
 
                 if (startAngle < -2 * System.Math.PI)
                 {
@@ -132,9 +119,8 @@ namespace Welvidor.SymbolUtils.Geometry
             }
             catch (System.Exception err)
             {
-                ex = err;
                 m_errCount = m_errCount + 1;
-                m_errorInfo = m_errorInfo + "Unexpected exceptions occur when creating Arc : " + ex.ToString() + "\r\n";
+                m_errorInfo = m_errorInfo + "Unexpected exceptions occur when creating Arc : " + err.ToString() + "\r\n";
                 m_errorInfo = m_errorInfo + sInfo;
                 return false;
             }
@@ -145,26 +131,17 @@ namespace Welvidor.SymbolUtils.Geometry
             string sInfo = null;
 
             Autodesk.Revit.DB.Curve newCurve = null;
-            System.Exception ex;
 
             double distancePointToPoint;
             double distancePointToMidPointOfArc;
             double distanceMidPointOfArcToPoint;
 
-            Utility.CUnit unit = null;
-
-            ex = null;
-
             sInfo = "";
             try
             {
-                unit = new Utility.CUnit();
-
                 sInfo = sInfo + "Start Point : " + endPoint0.ToString() + "\r\n";
                 sInfo = sInfo + "End Point : " + endPoint1.ToString() + "\r\n";
                 sInfo = sInfo + "Mid Point : " + pointOnArc.ToString() + "\r\n";
-
-                newCurve = null;
 
                 distancePointToPoint = endPoint0.DistanceTo(endPoint1);
                 distanceMidPointOfArcToPoint = endPoint1.DistanceTo(pointOnArc);
@@ -199,9 +176,8 @@ namespace Welvidor.SymbolUtils.Geometry
             }
             catch (System.Exception err)
             {
-                ex = err;
                 m_errCount = m_errCount + 1;
-                m_errorInfo = m_errorInfo + "Unexpected exceptions occur when creating Arc : " + ex.ToString() + "\r\n";
+                m_errorInfo = m_errorInfo + "Unexpected exceptions occur when creating Arc : " + err.ToString() + "\r\n";
                 m_errorInfo = m_errorInfo + sInfo;
                 return false;
             }
@@ -213,22 +189,13 @@ namespace Welvidor.SymbolUtils.Geometry
 
             string sInfo = null;
 
-            System.Exception ex;
-
-            Utility.CUnit unit = null;
-
             newCurve = null;
-            ex = null;
 
             sInfo = "";
             try
             {
                 sInfo = sInfo + "Center Point : " + centerPoint.ToString() + "\r\n";
                 sInfo = sInfo + "Radius : " + radius + "\r\n";
-
-                unit = new Utility.CUnit();
-
-                newCurve = null;
 
                 if (radius > 1)
                 {
@@ -258,9 +225,8 @@ namespace Welvidor.SymbolUtils.Geometry
             }
             catch (System.Exception err)
             {
-                ex = err;
                 m_errCount = m_errCount + 1;
-                m_errorInfo = m_errorInfo + "Unexpected exceptions occur When Creating Circle : " + ex.ToString() + "\r\n";
+                m_errorInfo = m_errorInfo + "Unexpected exceptions occur When Creating Circle : " + err.ToString() + "\r\n";
                 m_errorInfo = m_errorInfo + sInfo;
                 return false;
             }
@@ -271,15 +237,8 @@ namespace Welvidor.SymbolUtils.Geometry
             string sInfo = null;
             Autodesk.Revit.DB.Curve newCurve = null;
 
-            System.Exception ex;
-
             double checkingRadiusX;
             double checkingRadiusY;
-
-
-            Utility.CUnit unit = null;
-
-            ex = null;
 
             sInfo = "";
             try
@@ -291,10 +250,6 @@ namespace Welvidor.SymbolUtils.Geometry
                 sInfo = sInfo + "End Angle : " + endAngle + "\r\n";
                 sInfo = sInfo + "X axis : " + xVec + "\r\n";
                 sInfo = sInfo + "Y axis : " + yVec + "\r\n";
-
-                unit = new Utility.CUnit();
-
-                newCurve = null;
 
                 if (startAngle < -2 * System.Math.PI)
                 {
@@ -358,9 +313,8 @@ namespace Welvidor.SymbolUtils.Geometry
             }
             catch (System.Exception err)
             {
-                ex = err;
                 m_errCount = m_errCount + 1;
-                m_errorInfo = m_errorInfo + "Unexpected exceptions occur When Creating Ellipse : " + ex.ToString() + "\r\n";
+                m_errorInfo = m_errorInfo + "Unexpected exceptions occur When Creating Ellipse : " + err.ToString() + "\r\n";
                 m_errorInfo = m_errorInfo + sInfo;
                 return false;
             }
@@ -372,13 +326,9 @@ namespace Welvidor.SymbolUtils.Geometry
 
             string sInfo = null;
 
-            System.Exception ex;
             double distancePointToPoint;
 
             newCurve = null;
-            ex = null;
-
-            Utility.CUnit unit = null;
 
             sInfo = "";
             try
@@ -386,11 +336,7 @@ namespace Welvidor.SymbolUtils.Geometry
                 sInfo = sInfo + "Start Point : " + endPoint0.ToString() + "\r\n";
                 sInfo = sInfo + "End Point : " + endPoint1.ToString() + "\r\n";
 
-                unit = new Utility.CUnit();
-
                 distancePointToPoint = endPoint0.DistanceTo(endPoint1);
-
-                newCurve = null;
 
                 if (distancePointToPoint > 1)
                 {
@@ -421,33 +367,25 @@ namespace Welvidor.SymbolUtils.Geometry
             }
             catch (System.Exception err)
             {
-                ex = err;
                 m_errCount = m_errCount + 1;
-                m_errorInfo = m_errorInfo + "Unexpected exceptions occur When Creating Line : " + ex.ToString() + "\r\n";
+                m_errorInfo = m_errorInfo + "Unexpected exceptions occur When Creating Line : " + err.ToString() + "\r\n";
                 m_errorInfo = m_errorInfo + sInfo;
                 return false;
             }
         }
 
-        public bool newPolyLine(List<Autodesk.Revit.DB.XYZ> poinList)
+        public bool newPolyLine(List<Autodesk.Revit.DB.XYZ> pointList)
         {
-            int nCount = 10;
+            int nCount;
             Autodesk.Revit.DB.XYZ[] pointArray = null;
             bool bCreated;
-
-            System.Exception ex;
 
             Autodesk.Revit.DB.XYZ firstPoint = null;
             Autodesk.Revit.DB.XYZ secondPoint = null;
 
-            firstPoint = null;
-            secondPoint = null;
-
-            ex = null;
-
             try
             {
-                pointArray = poinList.ToArray();
+                pointArray = pointList.ToArray();
 
                 bCreated = pointArray.Length > 1;
 
@@ -465,9 +403,8 @@ namespace Welvidor.SymbolUtils.Geometry
             }
             catch (System.Exception err)
             {
-                ex = err;
                 m_errCount = m_errCount + 1;
-                m_errorInfo = m_errorInfo + "Unexpected exceptions occur When Creating PolyLine: " + ex.ToString() + "\r\n";
+                m_errorInfo = m_errorInfo + "Unexpected exceptions occur When Creating PolyLine: " + err.ToString() + "\r\n";
                 return false;
             }
         }

@@ -19,8 +19,7 @@ namespace Welvidor.SymbolUtils.Geometry
         {
             get
             {
-                List<Creation.TextNoteCreationData> textNoteList = m_textNoteList;
-                return textNoteList;
+                return m_textNoteList;
             }
         }
 
@@ -38,12 +37,6 @@ namespace Welvidor.SymbolUtils.Geometry
             Creation.TextNoteCreationData textNoteData = null;
 
 
-
-            Utility.CUnit unit = null;
-
-            unit = new Utility.CUnit();
-
-
             if ((text != null) && (position != null) && (directionX != null) && (directionY != null))
             {
 
@@ -52,7 +45,7 @@ namespace Welvidor.SymbolUtils.Geometry
                 xInterval = 0;
                 yInterval = 0;
 
-                nCount = (int)text.Length;
+                nCount = text.Length;
 
                 switch (textAlignFlag)
                 {
@@ -156,10 +149,6 @@ namespace Welvidor.SymbolUtils.Geometry
             Creation.TextNoteCreationData textNoteData;
 
             textNoteData = null;
-
-            Utility.CUnit unit = null;
-
-            unit = new Utility.CUnit();
 
             if ((text != null) && (position != null) && (directionX != null) && (directionY != null))
             {

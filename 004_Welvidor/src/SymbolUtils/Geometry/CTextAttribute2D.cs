@@ -18,8 +18,7 @@ namespace Welvidor.SymbolUtils.Geometry
         {
             get
             {
-                List<Creation.CTextAttribute> textAttributeList = m_textAttributeList;
-                return textAttributeList;
+                return m_textAttributeList;
             }
         }
 
@@ -35,19 +34,13 @@ namespace Welvidor.SymbolUtils.Geometry
             int nCount;
             Creation.CTextAttribute textAttribute = null;
 
-
-
-            Utility.CUnit unit = null;
-
-            unit = new Utility.CUnit();
-
             if ((text != null) && (tag != null) && (position != null) && (directionX != null) && (directionY != null))
             {
                 xInterval = 0;
 
                 yInterval = 0;
 
-                nCount = (int)text.Length;
+                nCount = text.Length;
 
 
                 switch (textAlignFlag)
@@ -143,12 +136,6 @@ namespace Welvidor.SymbolUtils.Geometry
             Creation.CTextAttribute textAttribute;
 
             textAttribute = null;
-
-            Utility.CUnit unit = null;
-
-            unit = new Utility.CUnit();
-
-
 
             if ((text != null) && (tag != null) && (position != null) && (directionX != null) && (directionY != null))
             {

@@ -24,8 +24,6 @@ namespace Welvidor.SymbolUtils.Utility
         {
             SketchPlane sketchPlane = null;
             Plane geomPlane = null;
-            ItemFactoryBase familyFactory = null;
-            familyFactory = familyDocument.FamilyCreate;
             Autodesk.Revit.ApplicationServices.Application app = null;
             app = familyDocument.Application;
             geomPlane = app.Create.NewPlane(new XYZ(0.0, 0.0, 1.0), new XYZ(0.0, 0.0, 0.0));
@@ -36,9 +34,9 @@ namespace Welvidor.SymbolUtils.Utility
         /// <summary>
         /// Get Hosted Element for given family document.
         /// </summary>
-        /// <param name="_familyDoc"></param>
+        /// <param name="familyDoc"></param>
         /// <returns>Element</returns>
-        public Autodesk.Revit.DB.Element getHostedElement(Autodesk.Revit.DB.Document _familyDoc)
+        public Autodesk.Revit.DB.Element getHostedElement(Autodesk.Revit.DB.Document familyDoc)
         {
             ICollection<Element> allElements = null;
             String eid = null;
@@ -47,33 +45,32 @@ namespace Welvidor.SymbolUtils.Utility
             FamilyParameter Fpnote1 = null;
             String fidStr = null;
             String[] splitToStr = null;
-            IEnumerator<Element> it3_2 = null;
+            IEnumerator<Element> it = null;
             Element e = null;
-            allElements = null;
-            String m_Id = null;
-            String m_UniqueId = null;
+            String id = null;
+            String uniqueId = null;
 
-            allElements = CElementIter.findElements(_familyDoc, typeof(SketchPlane));
+            allElements = CElementIter.findElements(familyDoc, typeof(SketchPlane));
             eid = "";
             unqid = "";
-            Fp1 = _familyDoc.FamilyManager.get_Parameter("SketchPlaneIDs");
-            Fpnote1 = _familyDoc.FamilyManager.get_Parameter("SketchPlaneIDsNote");
+            Fp1 = familyDoc.FamilyManager.get_Parameter("SketchPlaneIDs");
+            Fpnote1 = familyDoc.FamilyManager.get_Parameter("SketchPlaneIDsNote");
             if (Fp1 != null && Fpnote1 != null)
             {
-                fidStr = _familyDoc.FamilyManager.CurrentType.AsString(Fp1);
+                fidStr = familyDoc.FamilyManager.CurrentType.AsString(Fp1);
                 char[] delimiterChars = { ';' };
                 splitToStr = fidStr.Split(delimiterChars);
                 eid = splitToStr[0];
                 unqid = splitToStr[1];
-                _familyDoc.FamilyManager.RemoveParameter(Fp1);
-                _familyDoc.FamilyManager.RemoveParameter(Fpnote1);
+                familyDoc.FamilyManager.RemoveParameter(Fp1);
+                familyDoc.FamilyManager.RemoveParameter(Fpnote1);
             }
-            for (it3_2 = allElements.GetEnumerator(); it3_2.MoveNext(); )
+            for (it = allElements.GetEnumerator(); it.MoveNext(); )
             {
-                e = it3_2.Current;
-                m_Id = e.Id.ToString();
-                m_UniqueId = e.UniqueId;
-                if (m_Id == eid && m_UniqueId == unqid)
+                e = it.Current;
+                id = e.Id.ToString();
+                uniqueId = e.UniqueId;
+                if (id == eid && uniqueId == unqid)
                 {
                     return e;
                 }
@@ -195,12 +192,10 @@ namespace Welvidor.SymbolUtils.Utility
             else if (null != results && 1 == results.Size)
             {
                 IEnumerator it = results.GetEnumerator();
-                IntersectionResult resTmp = null;
                 IntersectionResult res = null;
                 while (it.MoveNext())
                 {
-                    resTmp = (IntersectionResult)it.Current;
-                    res = resTmp;
+                    res = (IntersectionResult)it.Current;
                 }
                 center = res.XYZPoint;
 

@@ -9,7 +9,6 @@ namespace Welvidor.SymbolUtils.Utility
         Autodesk.Revit.DB.Transaction m_trans;
         public CTransaction(Autodesk.Revit.DB.Document doc, string transName)
         {
-            m_trans = null;
             m_trans = new Autodesk.Revit.DB.Transaction(doc, transName);
         }
         private void releaseTransaction()

@@ -60,7 +60,6 @@ namespace Welvidor.SymbolUtils.Utility
             XYZ Center = null;
             XYZ zeroPoint = null;
             XYZ zeroDirectVec = null;
-            XYZ resultPoint = null;
             bool isYOnly, isXOnly, isACXOnly, isACYOnly;
             Int16 pointIndex = 0;
 
@@ -165,9 +164,7 @@ namespace Welvidor.SymbolUtils.Utility
 
             zeroDirectVec = Center.Add(zeroPoint.Multiply(radius));
 
-            resultPoint = zeroDirectVec;
-
-            return resultPoint;
+            return zeroDirectVec;
         }
 
         public bool isAcuteTriangle(XYZ point1, XYZ point2, XYZ point3)
@@ -267,7 +264,7 @@ namespace Welvidor.SymbolUtils.Utility
             return onePoints;
         }
         
-        public double radiusOfIncenralCicle(XYZ point1, XYZ point2, XYZ point3)
+        public double radiusOfIncentralCircle(XYZ point1, XYZ point2, XYZ point3)
         {
             double radius;
             double triangleArea = Math.Abs(0.5 * (point1.X * (point2.Y - point3.Y) + point2.X * (point3.Y - point1.Y) + point3.X * (point1.Y - point2.Y)));

@@ -28,13 +28,13 @@ namespace Welvidor.SymbolUtils.Utility
 
         public static XYZ mmTofeetXYZ(XYZ mmXYZ)
         {
-            XYZ mmTofeet = null;
-            double m_z, m_x, m_y;
-            m_x = mmXYZ.X;
-            m_y = mmXYZ.Y;
-            m_z = mmXYZ.Z;
-            mmTofeet = new XYZ(CUnit.mmTofeet(m_x), CUnit.mmTofeet(m_y), CUnit.mmTofeet(m_z));
-            return mmTofeet;
+            XYZ feetXYZ = null;
+            double z, x, y;
+            x = mmXYZ.X;
+            y = mmXYZ.Y;
+            z = mmXYZ.Z;
+            feetXYZ = new XYZ(CUnit.mmTofeet(x), CUnit.mmTofeet(y), CUnit.mmTofeet(z));
+            return feetXYZ;
         }
     }
 }
