@@ -27,7 +27,7 @@ namespace Welvidor
         }
 
         /// <summary>
-        /// A standard reference plane that a profile point lies on (CRfaRefrencePlane: 1 Left/Right, 2 Front/Back, 3 XY).
+        /// A standard reference plane that a profile point lies on (CRfaReferencePlane: 1 Left/Right, 2 Front/Back, 3 XY).
         /// </summary>
         internal class CRfaReference
         {
@@ -51,14 +51,14 @@ namespace Welvidor
         {
             private List<CRfaReference> m_rfaDimensions;
             private XYZ m_rfaPoint;
-            private int m_cuveType;
+            private int m_curveType;
             private string m_variableName;
 
-            public CRfaProfilePoint(IEnumerable<CRfaReference> rfaDimensions, XYZ rfaPoint, int cuveType, string variableName)
+            public CRfaProfilePoint(IEnumerable<CRfaReference> rfaDimensions, XYZ rfaPoint, int curveType, string variableName)
             {
                 m_rfaDimensions = new List<CRfaReference>(rfaDimensions);
                 m_rfaPoint = rfaPoint;
-                m_cuveType = cuveType;
+                m_curveType = curveType;
                 m_variableName = variableName;
             }
 
@@ -72,9 +72,9 @@ namespace Welvidor
                 get { return m_rfaPoint; }
             }
 
-            public int cuveType
+            public int curveType
             {
-                get { return m_cuveType; }
+                get { return m_curveType; }
             }
 
             public string variableName
@@ -88,14 +88,14 @@ namespace Welvidor
             public CRfaProfilePoint getTranslatedPoint(XYZ moveVector)
             {
                 return new CRfaProfilePoint(m_rfaDimensions.Where(r => Math.Abs(moveVector[r.referenceId - 1]) < 1e-9),
-                    m_rfaPoint.Add(moveVector), m_cuveType, m_variableName);
+                    m_rfaPoint.Add(moveVector), m_curveType, m_variableName);
             }
         }
 
         # endregion Rfa Profile Point
 
 
-        # region Rfa View and Refrence Plane
+        # region Rfa View and Reference Plane
 
         internal partial class CRfaView
         {
@@ -109,8 +109,8 @@ namespace Welvidor
 
                 foreach (View view in new FilteredElementCollector(familyDoc).OfClass(typeof(View)))
                 {
-                    if (view.ViewType == ViewType.FloorPlan && (m_refLevlVw == null || view.Name == "Ref. Level"))
-                        m_refLevlVw = view;
+                    if (view.ViewType == ViewType.FloorPlan && (m_refLevelVw == null || view.Name == "Ref. Level"))
+                        m_refLevelVw = view;
                     else if (view.ViewType == ViewType.Elevation && view.Name == "Front")
                         m_frontVw = view;
                     else if (view.ViewType == ViewType.Elevation && view.Name == "Left")
@@ -125,19 +125,19 @@ namespace Welvidor
             /// </summary>
             public View viewOf(XYZ normal)
             {
-                if (Math.Abs(normal.Z) > 1 - 1e-9) return m_refLevlVw;
+                if (Math.Abs(normal.Z) > 1 - 1e-9) return m_refLevelVw;
                 if (Math.Abs(normal.Y) > 1 - 1e-9) return m_frontVw;
                 if (Math.Abs(normal.X) > 1 - 1e-9) return m_leftVw;
                 return m_3dVw;
             }
         }
 
-        partial class CRfaRefrencePlane
+        partial class CRfaReferencePlane
         {
             /// <summary>
             /// The template's center planes; the XY plane is added (in the open transaction) when there is none.
             /// </summary>
-            public void getRefrencePlanes()
+            public void getReferencePlanes()
             {
                 m_LR_refPlane = CQmdToRfaUtils.getRefPlane(leftRightNameString, m_familyDoc);
                 m_FB_refPlane = CQmdToRfaUtils.getRefPlane(frontBackNameString, m_familyDoc);
@@ -153,7 +153,7 @@ namespace Welvidor
             /// <summary>
             /// The plane of a CRfaReference id.
             /// </summary>
-            public ReferencePlane refrencePlane(int referenceId)
+            public ReferencePlane referencePlane(int referenceId)
             {
                 switch (referenceId)
                 {
@@ -165,7 +165,7 @@ namespace Welvidor
             }
         }
 
-        # endregion Rfa View and Refrence Plane
+        # endregion Rfa View and Reference Plane
 
 
         #region CQmdToRfaProfile
@@ -370,11 +370,11 @@ namespace Welvidor
             }
 
             [return: MarshalAs(UnmanagedType.U1)]
-            unsafe public override bool addConstrains()
+            unsafe public override bool addConstraints()
             {
                 associateOffset(m_solidElement.get_Parameter(BuiltInParameter.EXTRUSION_START_PARAM), CQmrSolid.planeId(m_sd));
                 associateOffset(m_solidElement.get_Parameter(BuiltInParameter.EXTRUSION_END_PARAM), CQmrSolid.endPlaneId(m_sd));
-                m_ConsMgr.addConstrainsToSketch(m_profile, m_profile.isRotatable);
+                m_ConsMgr.addConstraintsToSketch(m_profile, m_profile.isRotatable);
                 return true;
             }
         }
@@ -401,10 +401,10 @@ namespace Welvidor
             }
 
             [return: MarshalAs(UnmanagedType.U1)]
-            public override bool addConstrains()
+            public override bool addConstraints()
             {
-                m_ConsMgr.addConstrainsToSketch(m_profile, false);
-                m_ConsMgr.addConstrainsToProfileCurves_Lines(m_axis, m_axisRfaLine, m_ConsMgr.profileView(m_profile.normal), false);
+                m_ConsMgr.addConstraintsToSketch(m_profile, false);
+                m_ConsMgr.addConstraintsToProfileCurves_Lines(m_axis, m_axisRfaLine, m_ConsMgr.profileView(m_profile.normal), false);
                 return true;
             }
         }
@@ -432,10 +432,10 @@ namespace Welvidor
             }
 
             [return: MarshalAs(UnmanagedType.U1)]
-            public override bool addConstrains()
+            public override bool addConstraints()
             {
-                m_ConsMgr.addConstrainsToSketch(m_profilePath, false);
-                m_ConsMgr.addConstrainsToSketch(m_profile, m_profile.isRotatable);
+                m_ConsMgr.addConstraintsToSketch(m_profilePath, false);
+                m_ConsMgr.addConstraintsToSketch(m_profile, m_profile.isRotatable);
                 return true;
             }
         }
@@ -465,12 +465,12 @@ namespace Welvidor
             }
 
             [return: MarshalAs(UnmanagedType.U1)]
-            unsafe public override bool addConstrains()
+            unsafe public override bool addConstraints()
             {
                 associateOffset(m_solidElement.LookupParameter("First End"), CQmrSolid.planeId(m_sd));
                 associateOffset(m_solidElement.LookupParameter("Second End"), CQmrSolid.endPlaneId(m_sd));
-                m_ConsMgr.addConstrainsToSketch(m_bottomProfile, m_bottomProfile.isRotatable);
-                m_ConsMgr.addConstrainsToSketch(m_topProfile, m_topProfile.isRotatable);
+                m_ConsMgr.addConstraintsToSketch(m_bottomProfile, m_bottomProfile.isRotatable);
+                m_ConsMgr.addConstraintsToSketch(m_topProfile, m_topProfile.isRotatable);
                 return true;
             }
         }
@@ -500,11 +500,11 @@ namespace Welvidor
             }
 
             [return: MarshalAs(UnmanagedType.U1)]
-            public override bool addConstrains()
+            public override bool addConstraints()
             {
-                m_ConsMgr.addConstrainsToSketch(m_profilePath, false);
-                m_ConsMgr.addConstrainsToSketch(m_bottomProfile, m_bottomProfile.isRotatable);
-                m_ConsMgr.addConstrainsToSketch(m_topProfile, m_topProfile.isRotatable);
+                m_ConsMgr.addConstraintsToSketch(m_profilePath, false);
+                m_ConsMgr.addConstraintsToSketch(m_bottomProfile, m_bottomProfile.isRotatable);
+                m_ConsMgr.addConstraintsToSketch(m_topProfile, m_topProfile.isRotatable);
                 return true;
             }
         }
@@ -554,9 +554,9 @@ namespace Welvidor
                     {
                         tr.Start();
                         m_rfaViews = new CRfaView(m_familyDoc);
-                        m_rfaRefrencePlances = new CRfaRefrencePlane(m_familyDoc);
-                        m_qmdRfaCreater = new CQmdToRfaFamilyCreater(m_familyDoc, m_qm, m_qmr, m_productFamily, m_rotating_CsId);
-                        if (!m_qmdRfaCreater.createSolids())
+                        m_rfaReferencePlanes = new CRfaReferencePlane(m_familyDoc);
+                        m_qmdRfaCreator = new CQmdToRfaFamilyCreator(m_familyDoc, m_qm, m_qmr, m_productFamily, m_rotating_CsId);
+                        if (!m_qmdRfaCreator.createSolids())
                         {
                             return false;
                         }

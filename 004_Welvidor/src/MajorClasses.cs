@@ -25,7 +25,7 @@ namespace Welvidor
         {
             protected List<CRfaProfilePoint> m_rfaEndPoints;
             protected Curve m_curve;
-            protected int m_cuveRefId;
+            protected int m_curveRefId;
 
             public abstract bool isCyclic { [return: MarshalAs(UnmanagedType.U1)] get; }            
             [return: MarshalAs(UnmanagedType.U1)] public abstract bool isEqual(Curve line);
@@ -45,7 +45,7 @@ namespace Welvidor
 
             public virtual int getReferenceId()
             {
-                return m_cuveRefId;
+                return m_curveRefId;
             }
         }
 
@@ -72,16 +72,16 @@ namespace Welvidor
 
                 foreach (CRfaReference rRef in startPoint.rfaDimensions) 
                 {
-                    rfaStartPtRef = rRef as CRfaReference;
+                    rfaStartPtRef = rRef;
 
                     foreach (CRfaReference eRef in endPoint.rfaDimensions) 
                     {
-                        rfaEndPtRef = eRef as CRfaReference;
+                        rfaEndPtRef = eRef;
 
                         // Line with same reference if start and end both references to the same line (segment)
                         if (rfaStartPtRef.referenceId == rfaEndPtRef.referenceId) 
                         {
-                            m_cuveRefId = rfaStartPtRef.referenceId;
+                            m_curveRefId = rfaStartPtRef.referenceId;
                             break;
                         }
                     }
@@ -116,17 +116,14 @@ namespace Welvidor
 
             public override CRfaCurve getOppositeCurve() 
             {
-                CRfaCurve rfaOppositeCurve = new CRfaLine(m_rfaEndPoints[1], m_rfaEndPoints[0]);                
-                return rfaOppositeCurve;                
+                return new CRfaLine(m_rfaEndPoints[1], m_rfaEndPoints[0]);
             }
 
             public override CRfaCurve getTranslatedCurve(XYZ moveVector)
             {
                 CRfaProfilePoint startPoint_Transed = m_rfaEndPoints[0].getTranslatedPoint(moveVector);
                 CRfaProfilePoint endPoint_Transed = m_rfaEndPoints[1].getTranslatedPoint(moveVector);
-                CRfaCurve rfaTranslatedCurve = new CRfaLine(startPoint_Transed, endPoint_Transed);
-                
-                return rfaTranslatedCurve;
+                return new CRfaLine(startPoint_Transed, endPoint_Transed);
             }
         }
 
@@ -188,9 +185,7 @@ namespace Welvidor
 
             public override CRfaCurve getOppositeCurve()
             {                
-                CRfaCurve rfaOppositeCurve = new CRfaArc(m_rfaEndPoints[1], m_rfaEndPoints[0], m_pointOnArc);
-                
-                return rfaOppositeCurve;                
+                return new CRfaArc(m_rfaEndPoints[1], m_rfaEndPoints[0], m_pointOnArc);
             }
 
             public override CRfaCurve getTranslatedCurve(XYZ moveVector)
@@ -198,9 +193,7 @@ namespace Welvidor
                 CRfaProfilePoint startPoint_Transed = m_rfaEndPoints[0].getTranslatedPoint(moveVector);
                 CRfaProfilePoint endPoint_Transed = m_rfaEndPoints[1].getTranslatedPoint(moveVector);
                 CRfaProfilePoint pointOnArc_Transed = m_pointOnArc.getTranslatedPoint(moveVector);
-                CRfaCurve rfaTranslatedCurve = new CRfaArc(startPoint_Transed, endPoint_Transed, pointOnArc_Transed);
-                
-                return rfaTranslatedCurve;
+                return new CRfaArc(startPoint_Transed, endPoint_Transed, pointOnArc_Transed);
             }
         }
 
@@ -288,9 +281,7 @@ namespace Welvidor
                 // translated profile center
                 CRfaProfilePoint centerPoint_Transed = m_centerPoint.getTranslatedPoint(moveVector);
                 Plane plane = new Plane(((Arc)(m_curve)).Normal, centerPoint_Transed.rfaPoint);
-                CRfaCurve rfaTranslatedCurve = new CRfaCircle(plane, centerPoint_Transed, m_radius, m_byDiameter, m_profileType);
-                
-                return rfaTranslatedCurve;
+                return new CRfaCircle(plane, centerPoint_Transed, m_radius, m_byDiameter, m_profileType);
             }
         }
         
@@ -311,7 +302,7 @@ namespace Welvidor
             private int m_qmdSktPlnId;
             private XYZ m_origin;
             private XYZ m_normal;
-            private ElementId ownerSoildId;
+            private ElementId ownerSolidId;
             private CurveLoopType m_curveLoopType;
             private List<List<CRfaCurve>> m_curveLstList;
 
@@ -469,7 +460,7 @@ namespace Welvidor
             public int qmdSktPlnId;
             public XYZ origin;
             public XYZ normal;
-            public ElementId ownerSoildId;
+            public ElementId ownerSolidId;
             public List<List<CRfaProfilePoint>> m_rfaProfilePoints;
             public List<List<CRfaCurve>> m_curveLstList;
 
@@ -481,14 +472,14 @@ namespace Welvidor
             }
         }
 
-        #endregion Rfa path for swap
+        #endregion Rfa path for sweep
 
         #region Rfa Element
 
         internal class CRfaElement
         {
             public ElementId rfaElementId;
-            public int qmdPrimtiveId;
+            public int qmdPrimitiveId;
             public XYZ pos;
             public int conctHostDsgnPlnId;
             public int conctLockDsgnPlnId;
@@ -504,7 +495,7 @@ namespace Welvidor
             public CRfaElement()
             {
                 rfaElementId = null;
-                qmdPrimtiveId = -1;
+                qmdPrimitiveId = -1;
                 conctLockDsgnPlnIds = new List<int>();
             }
         }
@@ -533,10 +524,10 @@ namespace Welvidor
             private unsafe CQmodel* m_qm;
             private unsafe CQmodelRfa* m_qmr;
             private CProductFamily m_productFamily;
-            private CQmdToRfaFamilyCreater m_qmdRfaCreater;
-            private CQmdToRfaConstrainsManager m_qmdRfaConstMgr;
+            private CQmdToRfaFamilyCreator m_qmdRfaCreator;
+            private CQmdToRfaConstraintsManager m_qmdRfaConstMgr;
             private CQmdToRfaConnectorManager m_qmdRfaConnMgr;
-            private CRfaRefrencePlane m_rfaRefrencePlances;
+            private CRfaReferencePlane m_rfaReferencePlanes;
             private CRfaView m_rfaViews;
 
             #endregion Qmd2013ToRfa unmanaged & managed class objects
@@ -606,7 +597,7 @@ namespace Welvidor
             unsafe protected CQmodelRfa* m_qmdRfaMdl;
             unsafe protected CQmrSolid* m_sd;
             protected CQmdToRfaProfile m_qmdToRfaProfile;
-            protected CQmdToRfaConstrainsManager m_ConsMgr;
+            protected CQmdToRfaConstraintsManager m_ConsMgr;
             protected Element m_solidElement;
             protected String m_visibleParam;
 
@@ -618,7 +609,7 @@ namespace Welvidor
             {
                 
                 CRfaView view = null;
-                CRfaRefrencePlane refPlane = null;
+                CRfaReferencePlane refPlane = null;
 
 
                 m_familyDoc = familyDoc;
@@ -628,8 +619,8 @@ namespace Welvidor
                
                 m_qmdToRfaProfile = new CQmdToRfaProfile(familyDoc, qmdRfaMdl);
                 view = new CRfaView(familyDoc);
-                refPlane = new CRfaRefrencePlane(familyDoc);
-                m_ConsMgr = new CQmdToRfaConstrainsManager(familyDoc, view, refPlane, rotating_CsId);
+                refPlane = new CRfaReferencePlane(familyDoc);
+                m_ConsMgr = new CQmdToRfaConstraintsManager(familyDoc, view, refPlane, rotating_CsId);
 
 
                 if (Module1.gov(m_sd))
@@ -651,11 +642,11 @@ namespace Welvidor
             }
 
             /// <summary>
-            /// Add constrains for Revit object in Family Document
+            /// Add constraints for Revit object in Family Document
             /// </summary>
             /// <returns></returns>
             [return: MarshalAs(UnmanagedType.U1)]
-            public virtual bool addConstrains()
+            public virtual bool addConstraints()
             {
                 return false;
             }           
@@ -721,7 +712,7 @@ namespace Welvidor
 
             # endregion Rfa Solid methods
 
-            # region Getter & Setter Rfs Solid
+            # region Getter & Setter Rfa Solid
 
             public Element solidElement 
             {
@@ -731,7 +722,7 @@ namespace Welvidor
             public bool isVoid { [return: MarshalAs(UnmanagedType.U1)] get { return m_isVoid; } [param: MarshalAs(UnmanagedType.U1)] set { m_isVoid = value; } }
             public int qmdId { get { return m_qmdId; } set { m_qmdId = value; } }
 
-            # endregion Getter & Setter Rfs Solid
+            # endregion Getter & Setter Rfa Solid
         }
 
         # endregion Rfa Solid
@@ -923,7 +914,7 @@ namespace Welvidor
         internal partial class CRfaView 
         {
 
-            private View m_refLevlVw = null;
+            private View m_refLevelVw = null;
             private View m_leftVw = null;
             private View m_frontVw = null;
             private View m_3dVw = null;
@@ -935,7 +926,7 @@ namespace Welvidor
             }
             public View planView 
             {
-                get { return m_refLevlVw; }
+                get { return m_refLevelVw; }
             }
             public View leftView 
             {
@@ -949,11 +940,11 @@ namespace Welvidor
         # endregion Rfa View class
 
 
-        #region Rfa Refrence Plane
+        #region Rfa Reference Plane
         /// <summary>
         /// Standard reference planes of the family document
         /// </summary>
-        partial class CRfaRefrencePlane 
+        partial class CRfaReferencePlane 
         {
             private ReferencePlane m_LR_refPlane;
             private ReferencePlane m_FB_refPlane;
@@ -963,12 +954,12 @@ namespace Welvidor
             private static string xyPlaneNameString = "XYPLANE";
             private static string leftRightNameString = "Center (Left/Right)";
 
-            #region Conctructor 
+            #region Constructor 
 
-            public CRfaRefrencePlane(Document familyDoc) 
+            public CRfaReferencePlane(Document familyDoc) 
             {
                 m_familyDoc = familyDoc;
-                getRefrencePlanes();
+                getReferencePlanes();
             }
 
             #endregion Constructor
@@ -992,7 +983,7 @@ namespace Welvidor
 
             #endregion Getter and setter methods
         }
-        #endregion Rfa Refrence Plane
+        #endregion Rfa Reference Plane
 
         #region CQmdToRfaProfile
         /// <summary>

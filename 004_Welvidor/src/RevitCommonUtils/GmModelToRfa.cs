@@ -49,12 +49,12 @@ namespace Welvidor.RevitCommonUtils
       {
          *m = (lac * lac - lbc * lbc + lab * lab) / (2.0 * lab); //line AD 
          *n = Math.Abs(lab - *m);                                 //line BD 
-         *hc = Math.Sqrt(lac * lac - *m * *m);                    //heigth of triangle 
+         *hc = Math.Sqrt(lac * lac - *m * *m);                    //height of triangle 
       }      
 
-      protected virtual void Dispose(bool A_0)
+      protected virtual void Dispose(bool disposing)
       {
-         if (A_0)
+         if (disposing)
          {
             disposeManagedObjects();
          }

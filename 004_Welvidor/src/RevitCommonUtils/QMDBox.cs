@@ -11,12 +11,12 @@ namespace Welvidor.RevitCommonUtils
 	public class QMDBox:QMDBase
 	{
 		#region private member
-		double m_exclutionThikness;
+		double m_extrusionThickness;
 		List<XYZ> m_pointArray;
 		#endregion
 		#region interface property
-		public double ExclutionThikness
-		{set{m_exclutionThikness = value;}}
+		public double ExtrusionThickness
+		{set{m_extrusionThickness = value;}}
 		public List<XYZ> ProfilePointArray
 		{set{m_pointArray = value;}}
 		#endregion
@@ -43,20 +43,14 @@ namespace Welvidor.RevitCommonUtils
 			Extrusion newsweep = null;
 			Unit un = null;
 			double E;
-			Exception e;
 			try
 				{
 				 familyCreate = m_familyDocument.FamilyCreate;
-				 p1 = new XYZ();
 				 p1 = m_pointArray[0];
 				 plane1 = m_revitApp.Create.NewPlane(m_normal,p1);
 				 sketchPlane1 = SketchPlane.Create(m_familyDocument,plane1);
 				 curvearrarray1 = new CurveArrArray();
 				 curvearr1 = new CurveArray();
-				 xyz11 = new XYZ();
-				 xyz12 = new XYZ();
-				 xyz13 = new XYZ();
-				 xyz14 = new XYZ();
 				 xyz11 = m_pointArray[0];
 				 xyz12 = m_pointArray[1];
 				 xyz13 = m_pointArray[2];
@@ -72,19 +66,18 @@ namespace Welvidor.RevitCommonUtils
 				 curvearrarray1.Append(curvearr1);
 				 un = new Unit();
 				 E = un.mmTofeet(0.1);
-				 if(m_exclutionThikness<2*E)
-				 {m_exclutionThikness = 2*E;}
+				 if(m_extrusionThickness<2*E)
+				 {m_extrusionThickness = 2*E;}
 				 newsweep = familyCreate.NewExtrusion(true, curvearrarray1,sketchPlane1,0.1);
 				 newsweep.StartOffset = 0;
-				 newsweep.EndOffset = m_exclutionThikness;
+				 newsweep.EndOffset = m_extrusionThickness;
 				 
 			}
 			catch(Exception ex)
 			{
-				e = ex;
 				m_errCount = m_errCount + 1;
 				geomErr = 1;
-				m_errorInfo = m_errorInfo + "QMDBox/Unexpected exceptions occur When creating Box : " + e.ToString() + "\r\n";
+				m_errorInfo = m_errorInfo + "QMDBox/Unexpected exceptions occur When creating Box : " + ex.ToString() + "\r\n";
 			}
 		}
 		#endregion

@@ -37,7 +37,7 @@ namespace Welvidor.RevitCommonUtils
     /// <summary>
     /// 
     /// </summary>
-    public Double Heigth
+    public Double Height
     {
       set { m_height = value; }
     }
@@ -97,7 +97,6 @@ namespace Welvidor.RevitCommonUtils
         {
           if (i == 0)
           {
-            xPos = new XYZ();
             xPos = geomPlane.Origin.Add(geomPlane.XVec.Multiply(nutrad));
           }
           else // i >0

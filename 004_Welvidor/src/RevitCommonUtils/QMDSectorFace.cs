@@ -12,7 +12,7 @@ using Autodesk.Revit.UI;
 
 namespace Welvidor.RevitCommonUtils
 {
-    public class QMDSecterFace : QMDBase
+    public class QMDSectorFace : QMDBase
     {
         private double m_radius1;
         private double m_angle;
@@ -61,15 +61,12 @@ namespace Welvidor.RevitCommonUtils
         }
         
         
-        public void SecterFace(
+        public void SectorFace(
               Autodesk.Revit.ApplicationServices.Application m_revitApp,
               Autodesk.Revit.DB.Document m_familyDocument)
         {
 
             Plane geomPlane = null;
-            Unit unit;
-            
-            double min_tol;
             
             SketchPlane norPlane = null;
             CurveArrArray profile = null;
@@ -91,28 +88,21 @@ namespace Welvidor.RevitCommonUtils
                 arc1 =
                     Autodesk.Revit.DB.Arc.Create(m_startPoint, m_endPoint, m_pointOnArc);
                             
-                XYZ Vec1 = new XYZ();
-                XYZ endpoint = new XYZ();
-                XYZ startpoint = new XYZ();
-
-                
-                Vec1 = arc1.Center;
-                startpoint = arc1.GetEndPoint(0);
-                endpoint = arc1.GetEndPoint(1);
+                XYZ center = arc1.Center;
+                XYZ startpoint = arc1.GetEndPoint(0);
+                XYZ endpoint = arc1.GetEndPoint(1);
 
                 
                 Autodesk.Revit.DB.Line line1 = null;
                 Autodesk.Revit.DB.Line line2 = null;
 
-                line1 = Autodesk.Revit.DB.Line.CreateBound(endpoint, Vec1);
-                line2 = Autodesk.Revit.DB.Line.CreateBound(Vec1, startpoint);
+                line1 = Autodesk.Revit.DB.Line.CreateBound(endpoint, center);
+                line2 = Autodesk.Revit.DB.Line.CreateBound(center, startpoint);
                 idArray.Append(arc1);
                 idArray.Append(line1);
                 idArray.Append(line2);
 
                 profile.Append(idArray);
-                unit = new Unit();
-                min_tol = unit.mmTofeet(1.0);
 
                 ExtrusionObject = cfiFamAppCreation.NewExtrusion(
                     true, profile, norPlane, 0.01);
@@ -123,7 +113,7 @@ namespace Welvidor.RevitCommonUtils
             {
                 m_errCount++;
                 geomErr = 1;
-                this.m_errorInfo += "QMDSecterFace/Unexpected exceptions occur When Creating SecterFace : " + e.ToString() + "\r\n";
+                this.m_errorInfo += "QMDSectorFace/Unexpected exceptions occur When Creating SectorFace : " + e.ToString() + "\r\n";
             } 
         }
 

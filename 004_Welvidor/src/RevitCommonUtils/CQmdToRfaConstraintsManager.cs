@@ -9,22 +9,19 @@ using Welvidor.Revit;
 
 namespace Welvidor.RevitCommonUtils
 {
-    partial class CQmdToRfaConstrainsManager
+    partial class CQmdToRfaConstraintsManager
     {
-        #region Fieds
+        #region Fields
 
         CRfaView m_rfaViews = null;
-        CRfaRefrencePlane m_rfaRefPlanes = null;
+        CRfaReferencePlane m_rfaRefPlanes = null;
         Autodesk.Revit.DB.Document m_familyDoc = null;
         int m_rotating_CsId = -1;
         #endregion
 
         
-        public void addConstrainsToPolygonProfile(View vW_Profile, CRfaSketch rfaSketch, List<CRfaCurve> currentCurveLoop, FamilyParameter polygonRadParam, bool  isDimByDiameter)
+        public void addConstraintsToPolygonProfile(View vW_Profile, CRfaSketch rfaSketch, List<CRfaCurve> currentCurveLoop, FamilyParameter polygonRadParam, bool  isDimByDiameter)
         {
-            ModelCurve CurrentModelArc = null;
-            Line l = null;
-            Line lnew = null;
             string  newVarName = null;
             FamilyParameter cenSdParam = null;
             string cenSdFormula = null;
@@ -39,21 +36,6 @@ namespace Welvidor.RevitCommonUtils
             ModelCurve revitModelLine = null;
             ReferenceArray refArray = null;
             ReferenceArray refArray2 = null;
-            l = null;
-            lnew = null;
-            newVarName = null;
-            cenSdParam = null;
-            cenSdFormula = null;
-            arc = null;
-            mc1 = null;
-            param_mc1 = null;
-            arc_u1 = null;
-            Revit_arc = null;
-            createdModelCurves = null;
-            crv = null;
-            revitModelLine = null;
-            refArray = null;
-            refArray2 = null;
             int currentCurveLoopCount = 0;
             
             currentCurveLoopCount = currentCurveLoop.Count-1;
@@ -84,7 +66,7 @@ namespace Welvidor.RevitCommonUtils
 
             arc_u1 = (ModelArc)mc1;
             Revit_arc = (Arc)arc_u1.GeometryCurve;
-            addAligmentToPoint(vW_Profile, arc.center, arc_u1.CenterPointReference);
+            addAlignmentToPoint(vW_Profile, arc.center, arc_u1.CenterPointReference);
 
             createdModelCurves = new List<ModelCurve>();
             foreach (CRfaCurve curve in currentCurveLoop)
@@ -125,9 +107,6 @@ namespace Welvidor.RevitCommonUtils
             Arc revitArc = null;
             FamilyParameter param = null;
             ReferenceArray refArray = null;
-            param = null;
-            refArray = null;
-            revitArc = null;
             arc = (ModelArc)modelArc;
             center = arc.CenterPointReference;
 
@@ -150,10 +129,6 @@ namespace Welvidor.RevitCommonUtils
             FamilyParameter param = null;
             Parameter param_norefer = null;
             Arc revitArc = null;
-            param_norefer = null;
-            param = null;
-            ara = null;
-            mc = null;
             rfaLine = new CRfaLine(rfaArc.getEndPoint(0), rfaArc.getEndPoint(1));
             mc = m_familyDoc.FamilyCreate.NewModelCurve(rfaLine.rfaCurve, modelArc.SketchPlane);
             mc.ChangeToReferenceLine();
@@ -162,7 +137,7 @@ namespace Welvidor.RevitCommonUtils
             if (param_norefer != null)
                 param_norefer.Set(0);
 
-            addConstrainsToProfileCurves_Lines(mc, rfaLine, vW_Profile, isCAProfile);
+            addConstraintsToProfileCurves_Lines(mc, rfaLine, vW_Profile, isCAProfile);
 
             if (string.IsNullOrEmpty(rfaArc.pointOnArc.variableName))
                 return true;
@@ -180,10 +155,10 @@ namespace Welvidor.RevitCommonUtils
 
         }
 
-        public bool addAligmentToEndPoints(View vW_Profile, Curve cuve, CRfaCurve rfaCurve)
+        public bool addAlignmentToEndPoints(View vW_Profile, Curve curve, CRfaCurve rfaCurve)
         {
-            addAligmentToPoint(vW_Profile, rfaCurve.getEndPoint(0), cuve.GetEndPointReference(0), rfaCurve.getReferenceId());
-            addAligmentToPoint(vW_Profile, rfaCurve.getEndPoint(1), cuve.GetEndPointReference(1), rfaCurve.getReferenceId());
+            addAlignmentToPoint(vW_Profile, rfaCurve.getEndPoint(0), curve.GetEndPointReference(0), rfaCurve.getReferenceId());
+            addAlignmentToPoint(vW_Profile, rfaCurve.getEndPoint(1), curve.GetEndPointReference(1), rfaCurve.getReferenceId());
             return true;
         }
 
