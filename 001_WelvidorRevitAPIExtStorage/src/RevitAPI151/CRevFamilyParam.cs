@@ -61,7 +61,7 @@ namespace WelvidorRevitAPI151
 		private bool m_isShared;
 		private BuiltInParameterGroup m_group = BuiltInParameterGroup.INVALID;
 		private ParameterType m_type = ParameterType.Invalid;
-		private bool m_isInstant;
+		private bool m_isInstance;
 
 		public CRevFamilyParam(BuiltInParameter builtInParameter)
 		{
@@ -80,7 +80,7 @@ namespace WelvidorRevitAPI151
 			m_isShared = true;
 			m_group = definition.group;
 			m_type = definition.type;
-			m_isInstant = definition.isInstance;
+			m_isInstance = definition.isInstance;
 			if (doc.IsFamilyDocument && doc.FamilyManager.get_Parameter(definition.guid) == null)
 			{
 				if (doc.IsModifiable)
@@ -104,17 +104,17 @@ namespace WelvidorRevitAPI151
 			m_name = name;
 		}
 
-		public CRevFamilyParam(string name, ParameterType type, BuiltInParameterGroup group, bool isInstant)
-			: this(name, type, group, isInstant, null)
+		public CRevFamilyParam(string name, ParameterType type, BuiltInParameterGroup group, bool isInstance)
+			: this(name, type, group, isInstance, null)
 		{
 		}
 
-		public CRevFamilyParam(string name, ParameterType type, BuiltInParameterGroup group, bool isInstant, string formula)
+		public CRevFamilyParam(string name, ParameterType type, BuiltInParameterGroup group, bool isInstance, string formula)
 		{
 			m_name = name;
 			m_type = type;
 			m_group = group;
-			m_isInstant = isInstant;
+			m_isInstance = isInstance;
 			m_formula = formula;
 		}
 
@@ -138,7 +138,7 @@ namespace WelvidorRevitAPI151
 
 		public ParameterType type { get { return m_type; } }
 
-		public bool isInstant { get { return m_isInstant; } }
+		public bool isInstance { get { return m_isInstance; } }
 
 		#endregion
 	}

@@ -218,12 +218,12 @@ namespace Welvidor.RevitCommonUtils
                                        string           familyParam,  
                                        ParameterType    familyParamType, 
                                        BuiltInParameterGroup familyParamGroup,
-                                       bool                  isInstant) 
+                                       bool                  isInstance) 
         {
             m_connectorParams.Add(new CRevElementParam(elemParam, new CRevFamilyParam(familyParam,
                                                                                       familyParamType, 
                                                                                       familyParamGroup, 
-                                                                                      isInstant )));
+                                                                                      isInstance )));
         }
         public void connectorParamsAdd(BuiltInParameter elemParam, CRevParamValue value)
         {
@@ -234,12 +234,12 @@ namespace Welvidor.RevitCommonUtils
                                     string      familyParam, 
                                     ParameterType familyParamType, 
                                     BuiltInParameterGroup familyParamGroup,
-                                    bool                  isInstant)
+                                    bool                  isInstance)
         {
             connectorHolderParams.Add(new CRevElementParam(elemParam, new CRevFamilyParam(familyParam,
                                                                                           familyParamType,
                                                                                           familyParamGroup,
-                                                                                          isInstant)));
+                                                                                          isInstance)));
         }
 
         public static int sortByTypeId(CRevFamilyConnector connector1, CRevFamilyConnector connector2)
@@ -708,7 +708,7 @@ namespace Welvidor.RevitCommonUtils
                         }
                         if ((familyParameter == null) && (famParam.isShared == false) && (famParam.isBuiltIn == false))
                         {
-                            familyParameter = m_familyDocument.FamilyManager.AddParameter(famParam.name, famParam.group,   famParam.type, famParam.isInstant);
+                            familyParameter = m_familyDocument.FamilyManager.AddParameter(famParam.name, famParam.group,   famParam.type, famParam.isInstance);
                         }
                         m_familyDocument.FamilyManager.AssociateElementParameterToFamilyParameter(paramInstance, familyParameter);
                         if(m_isParametricRfa &&  (connectorParam.builtInParamName == BuiltInParameter.CONNECTOR_RADIUS))
@@ -827,7 +827,7 @@ namespace Welvidor.RevitCommonUtils
                         familyParameter = m_familyDocument.FamilyManager.get_Parameter(famParam.name);
                         if ((familyParameter == null) && (famParam.isShared == false))
                         {
-                            familyParameter = m_familyDocument.FamilyManager.AddParameter(famParam.name, famParam.group, famParam.type, famParam.isInstant);
+                            familyParameter = m_familyDocument.FamilyManager.AddParameter(famParam.name, famParam.group, famParam.type, famParam.isInstance);
                         }
                         m_familyDocument.FamilyManager.AssociateElementParameterToFamilyParameter(paramInstance, familyParameter);
                     }//connectorParam.associatedFamilyParam
