@@ -254,7 +254,7 @@ public class CElectricalFamily : CProductFamily
     }
 
 
-    // skips a conector
+    // skips a connector
     public override Boolean skipConnector(Int32 qmdConnectorTypeId)
     {
         Boolean rtVal;

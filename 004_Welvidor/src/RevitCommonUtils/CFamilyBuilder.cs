@@ -259,7 +259,7 @@ namespace Welvidor.RevitCommonUtils
             Autodesk.Revit.DB.FamilyParameter mLengthTypeParam2D = null;
             Autodesk.Revit.DB.FamilyParameter minLengthTypeParam2D = null;
             Autodesk.Revit.DB.FamilyParameter mWidthTypeParam2D = null;
-            Autodesk.Revit.DB.FamilyParameter mSymbolMinLenghtParam2D = null;
+            Autodesk.Revit.DB.FamilyParameter mSymbolMinLengthParam2D = null;
             Autodesk.Revit.DB.FamilyParameter mLengthTypeParam2D1 = null;
             Autodesk.Revit.DB.FamilyParameter mLengthTypeParam2D2 = null;
             Autodesk.Revit.DB.FamilyParameter mHeightTypeParam2D1 = null;
@@ -359,7 +359,7 @@ namespace Welvidor.RevitCommonUtils
                         mHeightTypeParam2D2 = m_familyDocument.FamilyManager.get_Parameter("H2_2D");
                         mWidthTypeParam2D = m_familyDocument.FamilyManager.get_Parameter("W2D");
                         minLengthTypeParam2D = m_familyDocument.FamilyManager.get_Parameter("L2D_Min");
-                        mSymbolMinLenghtParam2D = m_familyDocument.FamilyManager.get_Parameter("Use Minimum Symbol Size");
+                        mSymbolMinLengthParam2D = m_familyDocument.FamilyManager.get_Parameter("Use Minimum Symbol Size");
                         associateOffsetParamY2D = m_familyDocument.FamilyManager.get_Parameter("dY2D");
                         associateOffsetParamX2D = m_familyDocument.FamilyManager.get_Parameter("dX2D");
                         associateOffsetParamAng2D = m_familyDocument.FamilyManager.get_Parameter("ang2D");
@@ -371,7 +371,7 @@ namespace Welvidor.RevitCommonUtils
                             {
                                 m_familyDocument.FamilyManager.Set(minLengthTypeParam2D, minLengthTypePar2D.AsDouble());
 
-                                if (mLengthTypeParam2D != null && mSymbolMinLenghtParam2D != null)
+                                if (mLengthTypeParam2D != null && mSymbolMinLengthParam2D != null)
                                 {
                                     currentType = m_familyDocument.FamilyManager.CurrentType;
 
@@ -379,11 +379,11 @@ namespace Welvidor.RevitCommonUtils
                                     {
                                         if (currentType.AsDouble(mLengthTypeParam2D).Value < minLengthTypePar2D.AsDouble())
                                         {
-                                            m_familyDocument.FamilyManager.Set(mSymbolMinLenghtParam2D, 1);
+                                            m_familyDocument.FamilyManager.Set(mSymbolMinLengthParam2D, 1);
                                         }
                                         else
                                         {
-                                            m_familyDocument.FamilyManager.Set(mSymbolMinLenghtParam2D, 0);
+                                            m_familyDocument.FamilyManager.Set(mSymbolMinLengthParam2D, 0);
                                         }
                                     }
                                 }
@@ -426,9 +426,9 @@ namespace Welvidor.RevitCommonUtils
                             }
 
 
-                            if ((symbolMinLengthPar2D != null) && (mSymbolMinLenghtParam2D != null))
+                            if ((symbolMinLengthPar2D != null) && (mSymbolMinLengthParam2D != null))
                             {
-                                m_familyDocument.FamilyManager.AssociateElementParameterToFamilyParameter(symbolMinLengthPar2D, mSymbolMinLenghtParam2D);
+                                m_familyDocument.FamilyManager.AssociateElementParameterToFamilyParameter(symbolMinLengthPar2D, mSymbolMinLengthParam2D);
                             }
 
                             if ((heightPar != null) && (mHeightParam != null))
@@ -612,7 +612,7 @@ namespace Welvidor.RevitCommonUtils
             FamilyType currentType = null;
             string[] rfaParArr2, rfaParArr1;
             Autodesk.Revit.DB.FamilyParameter minLengthTypeParam2D;
-            Autodesk.Revit.DB.FamilyParameter symbolMinLenghtParam2D;
+            Autodesk.Revit.DB.FamilyParameter symbolMinLengthParam2D;
             Autodesk.Revit.DB.FamilyParameter lengthTypeParam2D;
             Unit unit = new Unit();
 
@@ -645,10 +645,10 @@ namespace Welvidor.RevitCommonUtils
             }
 
             minLengthTypeParam2D = m_familyDocument.FamilyManager.get_Parameter("L2D_Min");
-            symbolMinLenghtParam2D = m_familyDocument.FamilyManager.get_Parameter("Use Minimum Symbol Size");
+            symbolMinLengthParam2D = m_familyDocument.FamilyManager.get_Parameter("Use Minimum Symbol Size");
             lengthTypeParam2D = m_familyDocument.FamilyManager.get_Parameter("L2D");
 
-            if (minLengthTypeParam2D != null && symbolMinLenghtParam2D != null && lengthTypeParam2D != null)
+            if (minLengthTypeParam2D != null && symbolMinLengthParam2D != null && lengthTypeParam2D != null)
             {
                 currentType = m_familyDocument.FamilyManager.CurrentType;
 
@@ -656,11 +656,11 @@ namespace Welvidor.RevitCommonUtils
                 {
                     if (currentType.AsDouble(lengthTypeParam2D).Value < currentType.AsDouble(minLengthTypeParam2D).Value)
                     {
-                        m_familyDocument.FamilyManager.Set(symbolMinLenghtParam2D, 1);
+                        m_familyDocument.FamilyManager.Set(symbolMinLengthParam2D, 1);
                     }
                     else
                     {
-                        m_familyDocument.FamilyManager.Set(symbolMinLenghtParam2D, 0);
+                        m_familyDocument.FamilyManager.Set(symbolMinLengthParam2D, 0);
                     }
                 }
             }
@@ -672,7 +672,7 @@ namespace Welvidor.RevitCommonUtils
             Autodesk.Revit.DB.Parameter familyParameter = null;
             string[] rfaParArr2, rfaParArr1;
             Autodesk.Revit.DB.Parameter minLengthTypeParam2D;
-            Autodesk.Revit.DB.Parameter symbolMinLenghtParam2D;
+            Autodesk.Revit.DB.Parameter symbolMinLengthParam2D;
             Autodesk.Revit.DB.Parameter lengthTypeParam2D;
             Unit unit = new Unit();
 
@@ -703,18 +703,18 @@ namespace Welvidor.RevitCommonUtils
             }
 
             minLengthTypeParam2D = familySymbol.LookupParameter("L2D_Min");
-            symbolMinLenghtParam2D = familySymbol.LookupParameter("Use Minimum Symbol Size");
+            symbolMinLengthParam2D = familySymbol.LookupParameter("Use Minimum Symbol Size");
             lengthTypeParam2D = familySymbol.LookupParameter("L2D");
 
-            if (minLengthTypeParam2D != null && symbolMinLenghtParam2D != null && lengthTypeParam2D != null)
+            if (minLengthTypeParam2D != null && symbolMinLengthParam2D != null && lengthTypeParam2D != null)
             {
                 if (lengthTypeParam2D.AsDouble() < minLengthTypeParam2D.AsDouble())
                 {
-                    symbolMinLenghtParam2D.Set(1);
+                    symbolMinLengthParam2D.Set(1);
                 }
                 else
                 {
-                    symbolMinLenghtParam2D.Set(0);
+                    symbolMinLengthParam2D.Set(0);
                 }
             }
 

@@ -157,7 +157,7 @@ public class CGasDeviceFamily : CProductFamily
     }
     
 
-    // skips a conector
+    // skips a connector
     public override Boolean skipConnector(Int32 qmdConnectorTypeId)
     {
         return false;
