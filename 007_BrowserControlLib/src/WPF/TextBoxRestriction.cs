@@ -66,9 +66,9 @@ namespace BrowserControlLib.WPF
             DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var txtbox = (TextBox)d;
-            txtbox.TextChanged += (obj2, changeEvent) =>
+            txtbox.TextChanged += (sender, changeEvent) =>
             {
-                var tbx = (TextBox)obj2;
+                var tbx = (TextBox)sender;
                 var unrestrictedText = GetUnrestrictedText(tbx);
                 var allowedChars = GetRestrictValidChars(tbx);
 
