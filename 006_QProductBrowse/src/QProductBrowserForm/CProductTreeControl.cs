@@ -23,9 +23,6 @@ using BrowserControlLib.WPF;
 using Qdraw;
 using BrowserControlLib;
 using BrowserControlLib.Utils;
-using QProductBrowse.src.Common;
-using QProductBrowse.src.WPF.ViewModels;
-using QProductBrowse.src.WPF.Controls;
 
 namespace QProductBrowse.QProductBrowserForm
 {
